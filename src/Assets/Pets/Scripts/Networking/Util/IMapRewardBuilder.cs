@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public interface IMapRewardBuilder
+{
+    void BuildMapReward(int rewardIndex);
+}

@@ -1,0 +1,6 @@
+namespace leash.core.subsystems
+{
+	public class GameSystems : MonobehaviorSubsystemContainerSingleton<GameSystems>
+	{
+	}
+}

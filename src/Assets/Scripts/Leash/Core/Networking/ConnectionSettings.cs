@@ -1,0 +1,7 @@
+namespace leash.core.network
+{
+	public class ConnectionSettings
+	{
+		public static int ConnectionLimit { get; set; }
+	}
+}

@@ -1,0 +1,7 @@
+public class EntityNotFoundEvent : ZGameEvent
+{
+    public EntityNotFoundEvent() : base()
+    {
+    }
+
+}

@@ -1,0 +1,6 @@
+public class UserNotAuthenticatedEvent : ZGameEvent
+{
+    public UserNotAuthenticatedEvent() : base()
+    {
+    }
+}

@@ -1,0 +1,11 @@
+using UnityEngine;
+using ProtoBuf;
+
+public class MapCharacterSpeech : MonoBehaviour
+{
+	public string m_CharacterSpeech;
+	
+	void Start ()
+	{
+	}
+}

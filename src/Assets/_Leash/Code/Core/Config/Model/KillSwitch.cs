@@ -1,0 +1,33 @@
+namespace leash.core.config.model
+{
+	public enum KillSwitch
+	{
+		SWRVE,
+		FACEBOOK,
+		SYNERGY,
+		UPSIGHT,
+		GAMECENTER,
+		GOOGLEPLAY,
+		WWCE,
+		DCN,
+		LOGGLY,
+		MARKETPLACESERVER,
+		DLC_TELEMETRY,
+		GAE,
+		DDA,
+		EA2,
+		Offerwall,
+		BannerAd,
+		InterstitialAd,
+		Notification,
+		RateApp,
+		MTX_ANDROID,
+		MTX_IOS,
+		HOCKEYAPP,
+		Xpromo,
+		IEPromos,
+		EmailInvites,
+		SMSInvites,
+		StopUpsightOnPause
+	}
+}

@@ -1,0 +1,8 @@
+namespace leash.core.config.model
+{
+	public enum Placement
+	{
+		GameLaunch,
+		Mailbox
+	}
+}

@@ -1,0 +1,4 @@
+namespace leash.core.facebook
+{
+	public delegate void DeleteAppRequestCallback(bool success);
+}

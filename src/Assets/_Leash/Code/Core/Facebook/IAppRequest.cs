@@ -1,0 +1,9 @@
+namespace leash.core.facebook
+{
+	public interface IAppRequest
+	{
+		AppRequestInfo Info { get; }
+
+		IAppRequestData Data { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace leash.core.facebook
+{
+	public interface IAppRequestData
+	{
+		string Message { get; }
+
+		string GetData();
+	}
+}

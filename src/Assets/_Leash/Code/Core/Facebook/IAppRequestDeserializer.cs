@@ -1,0 +1,7 @@
+namespace leash.core.facebook
+{
+	public interface IAppRequestDeserializer
+	{
+		DeserializeResult Deserialize(string raw, out IAppRequestData deserialized);
+	}
+}

@@ -1,0 +1,8 @@
+namespace leash.core.facebook
+{
+	public enum SendAppRequestFilter
+	{
+		None,
+		AppNonUsers,
+	}
+}

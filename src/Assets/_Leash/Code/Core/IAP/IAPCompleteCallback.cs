@@ -1,0 +1,4 @@
+namespace leash.core.iap
+{
+	public delegate void IAPCompleteCallback(bool bSuccess, int nTotalPurchaseCents);
+}

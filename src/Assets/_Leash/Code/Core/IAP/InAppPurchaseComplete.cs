@@ -1,0 +1,4 @@
+namespace leash.core.iap
+{
+    public delegate void InAppPurchaseComplete(InAppPurchase purchase, bool puchaseItemFailure);
+}

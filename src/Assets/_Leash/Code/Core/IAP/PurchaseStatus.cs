@@ -1,0 +1,12 @@
+namespace leash.core.iap 
+{
+	public enum PurchaseStatus
+	{
+		NotStarted,
+		Completed,
+		CompletedAsync,
+		Initiated,
+		Failed,
+		Canceled
+	}
+}

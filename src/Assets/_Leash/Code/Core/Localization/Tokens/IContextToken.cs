@@ -1,0 +1,7 @@
+namespace leash.core.localization.tokens
+{
+	public interface IContextToken : IToken
+	{
+		string TokenKey { get; }
+	}
+}

@@ -1,0 +1,9 @@
+namespace leash.game.effects
+{
+	public enum ArtEventType
+	{
+		Enable,
+		Disable,
+		SortingLayerChange,
+	}
+}

@@ -1,0 +1,7 @@
+namespace leash.game.effects
+{
+	public enum TimeTrigger {
+		OnStart,
+		NormalizedTime,
+	}
+}

@@ -1,0 +1,4 @@
+namespace leash.game.facebook
+{
+	public delegate void UnreadAppRequestsChangedCallback(int unreadCount);
+}

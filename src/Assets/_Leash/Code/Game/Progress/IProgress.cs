@@ -1,0 +1,7 @@
+namespace leash.game.progress
+{
+	public interface IProgress
+	{
+		int maxLevelNum { get; }
+	}
+}

@@ -1,0 +1,10 @@
+namespace leash.game.progress
+{
+	public enum MapEntryType
+	{
+		Default,
+		OnWin,
+		OnLose,
+		GameOver
+	}
+}

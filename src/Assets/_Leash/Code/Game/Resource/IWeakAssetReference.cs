@@ -1,0 +1,11 @@
+namespace leash.game.resourcemanager
+{
+	public interface IWeakAssetReference
+	{
+		string GUID { get; }
+
+		string AssetName { get; }
+
+		UnityEngine.Object LoadedObject { get; }
+	}
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+namespace PrefabEvolution
+{
+    [AddComponentMenu("")]
+    public class EvolvePrefab : PEPrefabScript
+    {
+        
+    }
+}

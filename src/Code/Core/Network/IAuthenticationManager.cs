@@ -1,0 +1,9 @@
+using leash.core.subsystems;
+
+namespace leash.core.network
+{
+	public interface IAuthenticationManager : ISubsystem
+	{
+		UserSession Session { get; }
+	}
+}

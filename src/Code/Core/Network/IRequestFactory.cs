@@ -1,0 +1,7 @@
+namespace leash.core.network
+{
+	public interface IRequestFactory
+	{
+		IRequest Resource(string uri);
+	}
+}

@@ -1,0 +1,7 @@
+namespace leash.core.network
+{
+	public interface IRequestPreprocessor
+	{
+		void preprocess (IRequest request);
+	}
+}

@@ -1,0 +1,7 @@
+namespace leash.core.network
+{
+	public interface IResponsePostprocessor
+	{
+		void postprocess (IResponse response);
+	}
+}

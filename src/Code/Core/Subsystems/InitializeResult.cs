@@ -1,0 +1,10 @@
+namespace leash.core.subsystems
+{
+	public enum InitializeResult
+	{
+		None,
+		InProgress,
+		Success,
+		Failure,
+	}
+}

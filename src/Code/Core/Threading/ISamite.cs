@@ -1,0 +1,9 @@
+using System;
+
+namespace leash.core.threading
+{
+	public interface ISamite
+	{
+		void DispatchToMainThread(Action action);
+	}
+}

@@ -1,0 +1,4 @@
+namespace leash.core.util.operations
+{
+	public delegate void CompletedCallback(bool success);
+}

@@ -1,0 +1,9 @@
+namespace leash.game.analytics
+{
+	public enum AdAction {
+		Show,
+		Fail,
+		Click,
+		Exit
+	}
+}

@@ -1,0 +1,5 @@
+namespace leash.core.iap
+{
+	public delegate void NimbleTransactionCallback (INimbleTransaction transaction);
+
+}

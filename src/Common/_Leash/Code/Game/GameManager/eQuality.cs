@@ -1,0 +1,10 @@
+namespace leash.game
+{
+	public enum eQuality
+	{
+		auto = 0,
+		verylow,
+		low,
+		normal
+	}
+}

@@ -1,0 +1,7 @@
+namespace leash.game.progress
+{
+	// Event fired when app config is updated
+	public class AppConfigUpdatedEvent : ZGameEvent
+	{
+	}
+}

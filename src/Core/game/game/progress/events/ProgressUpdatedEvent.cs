@@ -1,0 +1,9 @@
+namespace leash.game.progress
+{
+	/// <summary>
+	/// General progression event
+	/// </summary>
+	public class ProgressUpdatedEvent : ZGameEvent
+	{
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class RemainingMovesBannerEvent : ZGameEvent
+{
+	public RemainingMovesBannerEvent() {}
+}

@@ -1,0 +1,7 @@
+namespace leash.game.util
+{
+	public static class GameConstants
+	{
+		public const int 	kLastFTUELevel 			= 15;
+	}
+}

@@ -1,0 +1,13 @@
+namespace leash.game.winflowcontrol
+{
+	public enum WinFlowControlStage
+	{
+		ShowWinPopup,
+		ShowBonusMovesPopup,
+		ExistingCombosPlayOut,
+		MovesBecomeCombos,
+		BonusCombosPlayOut,
+		FeedBackTextShowing,
+		PrepForWinFlow
+	}
+}

@@ -1,0 +1,6 @@
+using UnityEngine;
+
+public class PuzzlePieceIcon : MonoBehaviour 
+{
+	public GameObject m_IconPrefab = null;
+}

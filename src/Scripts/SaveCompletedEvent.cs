@@ -1,0 +1,2 @@
+public class SaveCompletedEvent : ZGameEvent {
+}

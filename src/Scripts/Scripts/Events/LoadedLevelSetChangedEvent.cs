@@ -1,0 +1,9 @@
+namespace leash.game.events
+{
+    public class LoadedLevelSetChanged : ZGameEvent
+    {
+        public LoadedLevelSetChanged()
+        {
+        }
+    }
+}

@@ -1,0 +1,7 @@
+using UnityEngine;
+
+public class DimmerAdded : ZGameEvent
+{}
+
+public class DimmerRemoved : ZGameEvent
+{}

@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public class UIFileSaveFailed : MonoBehaviour
+{
+   public void Close()
+   {
+      Destroy(gameObject);
+   }
+}

@@ -1,0 +1,19 @@
+using UnityEngine;
+
+public class SettingsPanelTouchCheck : MonoBehaviour
+{
+    public static SettingsPanelTouchCheck Get;
+
+    public Collider m_Collider;
+
+    private void OnEnable()
+    {
+        Get = this;
+    }
+
+    private void OnDisable()
+    {
+        Get = null;
+    }
+
+}

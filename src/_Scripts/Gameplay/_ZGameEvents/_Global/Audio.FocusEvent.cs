@@ -1,0 +1,15 @@
+using UnityEngine;
+
+
+namespace Assets.Pets.Scripts
+{
+	public class AudioFocusEvent : ZGameEvent
+	{
+		public readonly bool GainedFocus;
+		
+		public AudioFocusEvent(bool didGainFocus)
+	    {
+			GainedFocus = didGainFocus;
+	    }
+	}
+}

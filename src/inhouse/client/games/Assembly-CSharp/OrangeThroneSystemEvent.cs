@@ -1,0 +1,10 @@
+namespace leash.game.progress
+{
+    public class OrangeThroneSystemInitializedEvent : ZGameEvent
+    {   
+    }
+
+    public class OrangeThroneNewEventEnteredEvent : ZGameEvent
+    {
+    }
+}

@@ -1,0 +1,4 @@
+public interface IUISendGiftButtonOwner
+{
+    void OnSendGiftButtonPressed(UISendGiftButton button);
+}

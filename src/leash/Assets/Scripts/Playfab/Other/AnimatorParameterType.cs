@@ -1,0 +1,9 @@
+using UnityEngine;
+
+public enum AnimatorParameterType
+{
+    tBool,
+    tInt,
+    tFloat,
+    tTrigger
+}

@@ -1,0 +1,10 @@
+using UnityEngine;
+
+/// <summary>
+/// AudioItem sub item types.
+/// </summary>
+public enum AudioSubItemType
+{
+	Clip,
+	Item,
+}
