@@ -130,7 +130,7 @@ public class ShowCoinStoreEvent : ZGameEvent
    public bool m_bWithChefShop;
    public int m_iMissingAmount;
 
-   public ShowCoinStoreEvent(bool bWithChefShop, int iMissingAmount = 0)
+   public ShowCoinStoreEvent(bool bWithChefShop = false, int iMissingAmount = 0)
    {
       m_bWithChefShop = bWithChefShop;
       m_iMissingAmount = iMissingAmount;

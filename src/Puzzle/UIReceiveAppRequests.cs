@@ -90,7 +90,7 @@ public class UIReceiveAppRequests : leash.game.ui.UILeashDialog
         User user = view.AppRequest.Info.From;
         if( view.AppRequest.Data.IsRequest && giftManager.CanSendLivesToFriend(user.Id) )
         {
-            GiftReceivedAppRequestData data = new GiftReceivedAppRequestData( zSybeZoUser.GiftTypes.life, 1 );
+            GiftReceivedAppRequestData data = new GiftReceivedAppRequestData( zFriendFlixUser.GiftTypes.life, 1 );
             SendAppRequestCallback cb = result => GiftReceivedRequestSent( result, view.AppRequest );
             string title = GiftReceivedAppRequestData.MakeSingleRecipientTitle( user );
             facebookManager.SendAppRequest(user.Id, data, title, cb);
@@ -105,7 +105,7 @@ public class UIReceiveAppRequests : leash.game.ui.UILeashDialog
             bool wantsLives = CanSendLivesToUser( user.Id );
             if( wantsLives )
             {
-                GiftRequestedAppRequestData data = new GiftRequestedAppRequestData(zSybeZoUser.GiftTypes.life, 1);
+                GiftRequestedAppRequestData data = new GiftRequestedAppRequestData(zFriendFlixUser.GiftTypes.life, 1);
                 SendAppRequestCallback cb = result =>
                 {
                     if ( result.Status == Status.Success )
@@ -251,7 +251,7 @@ public class UIReceiveAppRequests : leash.game.ui.UILeashDialog
     
     bool ShouldSendLivesAfterAcceptingLives(AppRequest<GiftAppRequestData> request)
     {
-        if (request.Data.GiftType != zSybeZoUser.GiftTypes.life)
+        if (request.Data.GiftType != zFriendFlixUser.GiftTypes.life)
         {
             return false;
         }
@@ -266,7 +266,7 @@ public class UIReceiveAppRequests : leash.game.ui.UILeashDialog
     
     void GiftReceivedRequestSent( SendAppRequestResult result, AppRequest<GiftAppRequestData> requestToDelete )
     {
-        AnalyticsService.LogCustomEvent_FBRequest( kAnalyticsName, result, zSybeZoUser.GiftTypes.life.ToString() );
+        AnalyticsService.LogCustomEvent_FBRequest( kAnalyticsName, result, zFriendFlixUser.GiftTypes.life.ToString() );
         
         // Only delete the request if it was successfully sent
         if (result.Status != Status.Success)

@@ -7,7 +7,7 @@ using leash.core.subsystems;
 using leash.game.localization;
 using leash.game.progress;
 using leash.game.facebook;
-using zSybeZoUser;
+using static zFriendFlixUser;
 
 public class SendGiftEvent : ZGameEvent
 {

@@ -16,6 +16,7 @@ using leash.core.config.model;
 
 using ApplicationStartupSystem = leash.game.systems.GameStartup;
 using Application = UnityEngine.Application;
+using DebugFlags = leash.core.debug.DebugFlags;
 
 namespace leash.core.network
 {
@@ -26,7 +27,7 @@ namespace leash.core.network
 	///
 	public class GAEHelper : Singleton<GAEHelper>
 	{
-		public string AdminUrl { get { return kAdminServerUrl; } }
+		public string AdminUrl { get { return ConfigSettings.AdminServerUrl; } }
 
 		private readonly static LogEmitter m_LogEmitter = new LogEmitter(LogGroups.Service, "GAEHelper");
 		static LogEmitter Log { get { return m_LogEmitter; } }
@@ -74,7 +75,7 @@ namespace leash.core.network
 
 				Log.Assert(!string.IsNullOrEmpty(host), "CreateUri", "empty game server host");
 
-				m_Uri = string.Format( "{0}://{1}:{2}", kGameServerProtocol, host, kGameServerPort );
+				m_Uri = string.Format( "{0}://{1}:{2}", ConfigSettings.GameServerProtocol, host, ConfigSettings.GameServerPort );
 
 				Log.Info("CreateUri", "m_Uri: {0}", m_Uri);
 			}

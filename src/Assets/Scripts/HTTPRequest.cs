@@ -28,6 +28,7 @@ public class HTTPRequest
 
 	public HTTPRequest WithTimeout(float timeout)
 	{
+		m_Request.WithTimeout(TimeSpan.FromSeconds(timeout));
 		return this;
 	}
 

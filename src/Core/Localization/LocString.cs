@@ -1,4 +1,5 @@
 using System;
+using StringTableToBinary;
 
 namespace leash.core.localization
 {
@@ -109,7 +110,7 @@ namespace leash.core.localization
                             params object[] parameters)
         {
             this.m_Key = key;
-            this.m_KeyHash = key.GetHashCode();
+            this.m_KeyHash = StringTableToBinaryGlobal.GetHashCode(key);
 
             this.m_GetStringDelegate = getStringDelegate;
             this.m_GetStringFromHashDelegate = getStringFromHashDelegate;

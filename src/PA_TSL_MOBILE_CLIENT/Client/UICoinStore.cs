@@ -533,7 +533,7 @@ public class UICoinStore : UILeashDialog
             return;
         }
 
-        if (zCurrentUser.instance.IsOfAge && zAdManager.instance.CanShowOfferwall() && TestSetup.@get.m_EnableOfferwall)
+        if (zCurrentUser.instance.IsOfAge && zAdManager.instance.CanShowOfferwall() && TestSetup.Get.m_EnableOfferwall)
         {
             UIOfferWallButton button = m_OfferwallButton.GetComponent<UIOfferWallButton>();
             if (button != null)

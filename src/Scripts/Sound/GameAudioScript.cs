@@ -87,7 +87,7 @@ public class GameAudioScript : BaseBehaviour
         m_sfxVolume = SubsystemContainerSingleton<GameSystems>.Get<IAudioManager>().GetVolumeForSFX();
         EnableMusic(true);
         EnableSfx(true);
-        PlayerPrefs.Instance.ExecuteAfterLoad(LocalLoad);
+        WelmeRa.PlayerPrefs.Instance.ExecuteAfterLoad(LocalLoad);
     }
 
     void LocalLoad()

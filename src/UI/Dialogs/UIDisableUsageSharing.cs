@@ -3,6 +3,7 @@ using UnityEngine;
 using leash.core.subsystems;
 using Assets.Pets.Scripts;
 using leash.game.analytics;
+using leash.game.ui;
 
 public class UIDisableUsageSharing : UILeashDialog 
 {

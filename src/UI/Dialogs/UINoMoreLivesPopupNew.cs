@@ -142,7 +142,7 @@ public class UINoMoreLivesPopupNew : UILeashDialog
 
     void iapCallback(CPurchaseResult result)
     {
-        if (result.m_oPurchaseResult == currencyResult.Type.SUCCESS)
+        if (result.m_oPurchaseResult == CoinPurchaseProducts.PurchaseResult.Success)
         {
             // need to play doober for both refill live products
             IPlayerLives playerLives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();

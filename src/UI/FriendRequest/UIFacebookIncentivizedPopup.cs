@@ -78,7 +78,7 @@ public class UIFacebookIncentivizedPopup : UILeashDialog
    }
 
    #region Private Helpers
-   private void OnRewardGiven( zFriendDravetecUser.CAsyncOperationResult result )
+   private void OnRewardGiven( zFriendFlixUser.CAsyncOperationResult result )
    {
       Log.Assert( result.Success, "OnRewardGiven", "Failed to give Facebook Reward!" );
       m_AwardResult = result.Success;
@@ -95,9 +95,9 @@ public class UIFacebookIncentivizedPopup : UILeashDialog
 
          IUIGlobal uiGlobal = SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>();
 
-         UIDoober coinDoobers = uiGlobal.CreateDoober( zFriendDravetecUser.GiftTypes.Coins, coins.m_Quantity );
-         UIDoober liveDoobers = uiGlobal.CreateDoober( zFriendDravetecUser.GiftTypes.InfiniteLives, lives.m_Quantity );
-         UIDoober powerupDoobers = uiGlobal.CreateDoober( zFriendDravetecUser.GiftTypes.PowerupPregameColorbomb, powerup.m_Quantity );
+         UIDoober coinDoobers = uiGlobal.CreateDoober( zFriendFlixUser.GiftTypes.Coins, coins.m_Quantity );
+         UIDoober liveDoobers = uiGlobal.CreateDoober( zFriendFlixUser.GiftTypes.InfiniteLives, lives.m_Quantity );
+         UIDoober powerupDoobers = uiGlobal.CreateDoober( zFriendFlixUser.GiftTypes.PowerupPregameColorbomb, powerup.m_Quantity );
 
          if( coinDoobers != null ) { coinDoobers.Launch( DooberBehavior.Single ); }
          if( liveDoobers != null ) { liveDoobers.Launch( DooberBehavior.Single ); }

@@ -46,7 +46,7 @@ public class UIFriendGift : MonoBehaviour
       {
          buttonText  = PetsLocalization.CreateLocString( "strings", "#Mail_Collect" );
 
-         string giftString = zFriendDravetecUser.getGiftString( AppRequest.Data.GiftType, AppRequest.Data.Quantity );
+         string giftString = zFriendFlixUser.getGiftString( AppRequest.Data.GiftType, AppRequest.Data.Quantity );
 
          if( AppRequest.Data.Quantity > 1 )
          {

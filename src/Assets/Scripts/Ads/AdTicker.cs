@@ -6,7 +6,8 @@ public enum AdGroup
     DisableAds,
     InternalAds,
     DisableBannerAds,
-    EnableAds
+    EnableAds,
+    ControlGroup
 }
 
 public enum AdLocation

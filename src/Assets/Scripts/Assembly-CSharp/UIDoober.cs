@@ -1,6 +1,6 @@
 using UnityEngine;
 using UnityEngine.UI;
-using zFriendFlixUser;
+using static zFriendFlixUser;
 using leash.game;
 using leash.game.ui;
 using leash.core.localization.ui;

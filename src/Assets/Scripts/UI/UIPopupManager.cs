@@ -82,6 +82,11 @@ namespace leash.game.ui
 				return true;
 			}
 
+			if (m_StackedDialogParent == null)
+			{
+				return false;
+			}
+
 			stateInfo = m_StackedDialogParent.GetCurrentAnimatorStateInfo(0);
 			if (!stateInfo.IsName("Inactive")) 
 			{
@@ -91,7 +96,7 @@ namespace leash.game.ui
 			return false;
 		}
 
-		public void InitializePopupManager(Animator popupParent, Animator stackedPopupParent, GameObject dimSurface)
+		public void InitializePopupManager(Animator popupParent, Animator stackedPopupParent = null, GameObject dimSurface = null)
 		{
 			m_DialogParent = popupParent;
 			m_StackedDialogParent = stackedPopupParent;

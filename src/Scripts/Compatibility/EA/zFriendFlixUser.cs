@@ -1413,7 +1413,7 @@ public class zFriendFlixUser : MonoBehaviour///////////////
             var giftPercentage = ZUserKeys.GetInt("CoinStoreBonusPercentage", 0);
             if (giftPercentage > 0)
             {
-                DateTime expireDate = ZUserKeys.GetDate("CoinStoreBonusExpireDate");
+                DateTime expireDate = ZUserKeys.GetDate("CoinStoreBonusExpireDate", DateTime.MinValue);
                 if (AppTime.Now > expireDate)
                 {
                     CoinStoreGiftBonusPercentage = 0;

@@ -75,7 +75,7 @@ namespace leash.game.puzzle
                     break;
                 case ObstacleType.Squirrel:
                     DestroyPiece( boardSpot );
-                    EvilWall.Type type = m_ObstacleLevel == 1 ? EvilWall.Type.squirrel1Normal : EvilWall.Type.squirrel1Hard;
+                    EvilWall.Type type = m_ObstacleLevel == 1 ? EvilWall.Type.Normal : EvilWall.Type.Mega;
                     boardSpot.InitializeEvilWall( type );
                     break;
                 case ObstacleType.Frog:

@@ -76,7 +76,7 @@ namespace leash.game.puzzle
 
         private void OnPieceSelection( PieceSelectionEvent e )
         {
-            if ( e.type == PieceSelectionEvent.Type.Selected
+            if ( e.type == PieceSelectionEvent.EType.selected
                 && e.PuzzlePiece != null )
             {
                 Log.Info( "OnPieceSelection", "Replacing piece {0} with type {1}", e.PuzzlePiece.print, m_ComboTypeToAdd );

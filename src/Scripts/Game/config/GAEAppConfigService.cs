@@ -212,7 +212,7 @@ namespace leash.core.config
 			String configVersion = GetClientVersion();
 			String serverEnv = GetServerEnv();
 
-			return String.Format(kCdnUrl + kAppConfigUrl, serverEnv, configVersion);
+			return String.Format(ConfigSettings.ConfigCdnUrl + kAppConfigUrl, serverEnv, configVersion);
 		}
 
 		private String GetServerEnv()

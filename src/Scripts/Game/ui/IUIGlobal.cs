@@ -7,7 +7,7 @@ using com.ea.pets.model.proto;
 namespace leash.game.ui
 {
 
-	using SagaMap;
+	using static SagaMap;
 
 	public interface IUIGlobal : ISubsystem
 	{
@@ -35,7 +35,7 @@ namespace leash.game.ui
 		GameObject			showModalDialog ( GameObject dialogPrefab );
 		UIDoober			CreateDoober( zFriendFlixUser.GiftTypes type, int quantity );
 
-		void				destroyModalsAndPopups( bool bPlaySound );
+		void				destroyModalsAndPopups( bool bPlaySound = true );
 
 		// debug
 		void	ShowDebugMenu ();

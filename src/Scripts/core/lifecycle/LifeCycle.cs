@@ -18,6 +18,7 @@ namespace leash.core.lifecycle
         }
 
         public State SessionState { get; private set; }
+        public LifeCycleChangeEvent(State state) { SessionState = state; }
     }
 
     public class LifeCycle : BaseBehaviour

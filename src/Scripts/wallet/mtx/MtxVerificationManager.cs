@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using System.IO;
-using com.ea.pets.model;
+using Serializer = com.ea.pets.model.Serializer;
 using com.ea.pets.model.proto;
 using leash.core.config;
 using leash.core.iap;
@@ -177,7 +177,7 @@ namespace leash.core.wallet.mtx
 			var stream = new MemoryStream();
 			s_Serializer.Serialize( stream, protoObject );
 			
-			Uri uri = Singleton<GAEHelper>.Instance.CreateUri( endpoint );
+			string uri = Singleton<GAEHelper>.Instance.CreateUri( endpoint );
 			
 			var request = new HTTPRequest( uri )
 				.WithPostMethod()

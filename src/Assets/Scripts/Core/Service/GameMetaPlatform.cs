@@ -119,7 +119,7 @@ public class GameMetaPlatform : BaseBehaviour, ISocialService
     }
 
     // mostly a convenience function to reduce verbosity since most authentications don't need a result
-    public void Authenticate(Action<bool> pReportResult, bool bSilent = false)
+    public void Authenticate(Action<bool> pReportResult = null, bool bSilent = false)
     {
         if (pReportResult == null)
         {

@@ -587,7 +587,7 @@ namespace leash.game
 
         private void OnTransactionComplete(CoinPurchaseCompletedEvent e)
         {
-            if (e.Result.m_oPurchaseResult != PurchaseResult.Success)
+            if (e.Result.m_oPurchaseResult != CoinPurchaseProducts.PurchaseResult.Success)
                 return;
 
             if (e.ProductId.StartsWith("progressionmap"))

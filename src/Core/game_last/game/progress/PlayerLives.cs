@@ -3,7 +3,7 @@ using System.Collections;
 
 using UnityEngine;
 
-using com.ea.pets.model.Serializer;
+using com.ea.pets.model;
 using com.ea.pets.model.proto;
 using com.ea.pets.model.Types;
 

@@ -608,7 +608,7 @@ public class zAdManager : MonoBehaviour
     {
         Log.Info("OfferwallAdCreditedEvent", "I got OfferwallAdCreditedEvent, current credits = {0}  totalCredits = {1}", dict["credits"], dict["totalCredits"]);
         zFriendFlixUser.EarnCoinsFromGrind("OfferWall", 1, System.Convert.ToInt32(dict["credits"]), true);
-        ZEventSystem.Raise(new DisplayDialogEvent("Credit received" + dict["credits"]));
+        ZEventSystem.Raise(new DisplayDialogEvent("Credit received" + dict["credits"], 0f, null, null));
         AnalyticsService.LogCustomEvent_OfferwallAdReward("Coins");
     }
 
@@ -633,7 +633,7 @@ public class zAdManager : MonoBehaviour
 
         int fteDaysOfferwall = Config.getValue("OfferwallEligbilityDaysPlayed", 0);
         int oywEligbilitySpend = Config.getValue("OfferwallEligbilitySpend", 0);
-        int coinsSpent = ZUserKeys.GetInt("CoinsSpent");
+        int coinsSpent = ZUserKeys.GetInt("CoinsSpent", 0);
 
         return m_IsSupersonicInitialized &&
                m_IsOfferwallAvailable && 
@@ -789,7 +789,7 @@ public class zAdManager : MonoBehaviour
     {
         Log.Info("WaitForSupersonicCallbackCompletionStatus", "Waiting for completion status.");
 
-        ZEventSystem.Raise(new ShowBusyDialogEvent());
+        ZEventSystem.Raise(new ShowBusyDialogEvent(true));
 
         if(!Singleton<leash.core.wallet.supersonic.SupersonicWalletService>.Instance.RequestInProgress)
         {

@@ -63,7 +63,8 @@ public class UIPrefabber : MonoBehaviour
         ZEventSystem.Raise(new UIPrefabberEvent(UIPrefabber.etypes.buttonClick, this));
     }
 
-    public static GameObject Build(GameObject prefab, Transform tTarget)
+    // Generic, so that Build(prefab, null) means the parent overload below.
+    public static GameObject Build<T>(GameObject prefab, T tTarget) where T : Transform
     {
         if (prefab == null)
         {

@@ -537,7 +537,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     void PurchaseExtendedMovesCallback(CPurchaseResult oPurchaseResult)
     {
-        if (oPurchaseResult.m_oPurchaseResult == eCPurchaseResult.Success)
+        if (oPurchaseResult.m_oPurchaseResult == CoinPurchaseProducts.PurchaseResult.Success)
         {
             onExtendGamePurchaseComplete(oPurchaseResult.PurchaseId);
             progressEvent.AddPurchaseCents(oPurchaseResult.m_nTotalPurchaseCents);

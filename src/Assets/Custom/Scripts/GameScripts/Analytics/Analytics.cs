@@ -58,7 +58,7 @@ namespace leash.game.analytics
                 m_oNimbTrackingComp.SetEnabled(false);
             }
 
-            string pendingRoundEndDataJson = ZUserKeys.GetString(ZUserKeys.PendingRoundEndEvent, string.Empty);
+            string pendingRoundEndDataJson = ZUserKeys.GetString(UserGameKeys.LocalKeys.PendingRoundEndEvent, string.Empty);
 
             if (!string.IsNullOrEmpty(pendingRoundEndDataJson))
             {
@@ -71,7 +71,7 @@ namespace leash.game.analytics
 
                 // Once we've submitted the data, we can clear out the ZUserKeys we
                 // were using.
-                ZUserKeys.SetString(ZUserKeys.PendingRoundEndEvent, string.Empty);
+                ZUserKeys.SetString(UserGameKeys.LocalKeys.PendingRoundEndEvent, string.Empty);
             }
            
             yield return InitializeResult.Success;
@@ -106,11 +106,11 @@ namespace leash.game.analytics
 
         private string BuildCustomerID()
         {
-            string sCustomerID = zCurrentUser.instance.getString(ZUserKeys.DeviceList, string.Empty, UserDataStore.LocalAndServer).Split(',')[0].Trim();
+            string sCustomerID = zCurrentUser.instance.getString(UserGameKeys.LocServKeys.DeviceList, string.Empty, UserDataStore.LocalAndServer).Split(',')[0].Trim();
 
             if (string.IsNullOrEmpty(sCustomerID))
             {
-                sCustomerID = ZUserKeys.GetString(ZUserKeys.InstallID, string.Empty);
+                sCustomerID = ZUserKeys.GetString(UserGameKeys.LocalKeys.InstallID, string.Empty);
 
                 if (string.IsNullOrEmpty(sCustomerID))
                 {
@@ -124,7 +124,7 @@ namespace leash.game.analytics
         private void SetCustomerID(string sID)
         {
             CustomerID = sID;
-            ZUserKeys.SetString(ZUserKeys.InstallID, CustomerID);
+            ZUserKeys.SetString(UserGameKeys.LocalKeys.InstallID, CustomerID);
             ZEventSystem.Raise(new AnalyticsEvent(AnalyticsEvent.eActions.setCustomerID));
 
             // Fire a progress dirty event as well so that Nimble will send the new CSC ID when it
@@ -136,7 +136,7 @@ namespace leash.game.analytics
         {
             bool bIsTracking = true;
 
-            bIsTracking &= ((zCurrentUser.instance != null) && zCurrentUser.instance.getBool(ZUserKeys.TelemetryEnabled, true, UserDataStore.LocalAndServer));
+            bIsTracking &= ((zCurrentUser.instance != null) && zCurrentUser.instance.getBool(UserGameKeys.LocalKeys.TelemetryEnabled, true, UserDataStore.LocalAndServer));
 
             // If we're not tracking according to ZUserKeys, don't bother checking Synergy go ahead and return early.
             if (bIsTracking)
@@ -149,7 +149,7 @@ namespace leash.game.analytics
 
         public void ToggleTelemetry()
         {
-            bool bTelemenetryEnabled = !zCurrentUser.instance.getBool(ZUserKeys.TelemetryEnabled, true, UserDataStore.LocalAndServer);
+            bool bTelemenetryEnabled = !zCurrentUser.instance.getBool(UserGameKeys.LocalKeys.TelemetryEnabled, true, UserDataStore.LocalAndServer);
             // Track that the player opt'ed out, before actually opting them out.
             if (!bTelemenetryEnabled)
             {
@@ -163,7 +163,7 @@ namespace leash.game.analytics
             m_oNimbTrackingComp.SetEnabled(bTelemenetryEnabled);
 
             // Toggle Pets counterpart.
-            zCurrentUser.instance.setBool(ZUserKeys.TelemetryEnabled, bTelemenetryEnabled, UserDataStore.LocalAndServer);
+            zCurrentUser.instance.setBool(UserGameKeys.LocalKeys.TelemetryEnabled, bTelemenetryEnabled, UserDataStore.LocalAndServer);
         }
 
         public static AnalyticsEventData CreateEventData(SynergyTrackingEventType eEventType)

@@ -85,7 +85,7 @@ public class FriendsLeaderboard : MonoBehaviour, IUISendGiftButtonOwner
         var facebookManager = SubsystemContainerSingleton<GameSystems>.Get<IFacebookManager>();
 
         facebookManager.SendAppRequest(button.ProfileUser.Id,
-          new GiftReceivedAppRequestData( zFriendFlixUser.GiftTypes.life, count: 1 ),
+          new GiftReceivedAppRequestData( zFriendFlixUser.GiftTypes.life, quantity: 1 ),
           GiftReceivedAppRequestData.MakeSingleRecipientTitle( button.ProfileUser ),
           delegate(SendAppRequestResult result)
           {

@@ -39,7 +39,7 @@ public class ScreenDialog : UILeashDialog
         PlaySFX(m_AnimateOutBeginSFX);
     }
 
-    public void Init(string dialog_title, string dialog_text, ButtonOption[] options)
+    public void Init(string dialog_title, string dialog_text, params ButtonOption[] options)
     {
         m_DialogTitle.text = dialog_title;
         m_DialogText.text = dialog_text;

@@ -5,7 +5,7 @@ using leash.core.facebook;
 using leash.core.killswitches;
 using leash.core.localization.ui;
 using leash.core.logging;
-using leash.core.network.GAEHelper;
+using static leash.core.network.GAEHelper;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.facebook;

@@ -2,6 +2,8 @@ using System.Collections.Generic;
 
 using leash.core.localization.tokens;
 
+using StringTableToBinary;
+
 namespace leash.core.localization
 {
     public class StringTable
@@ -35,7 +37,7 @@ namespace leash.core.localization
 
         public bool AddEntry(string key, IToken[] tokens)
         {
-            int keyHash = key.GetHashCode();
+            int keyHash = StringTableToBinaryGlobal.GetHashCode(key);
             return this.AddEntry(keyHash, tokens);
         }
 
@@ -61,7 +63,7 @@ namespace leash.core.localization
                 return null;
             }
 
-            int keyHash = key.GetHashCode();
+            int keyHash = StringTableToBinaryGlobal.GetHashCode(key);
             if (!this.m_Strings.ContainsKey(keyHash))
             {
                 LocUtils.LogWarning("[StringTable.GetEntry] Couldn't find key (" + key + ") in string table (" + this.m_TableName + ").");

@@ -1,3 +1,5 @@
+// Where a file imports both leash.core.debug and leash.core.config.model, DebugFlags is this enum.
+global using DebugFlags = leash.core.debug.DebugFlags;
 using System;
 
 namespace leash.core.debug

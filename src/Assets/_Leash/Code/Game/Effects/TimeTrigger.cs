@@ -1,7 +1,7 @@
 namespace leash.game.effects
 {
 	public enum TimeTrigger {
-		OnStart,
+		Enter,
 		NormalizedTime,
 	}
 }

@@ -659,7 +659,7 @@ namespace leash.core.iap
 		{
 			m_pBundledGiftQueue.Clear();
 
-			zCurrentUser pCurrentUser = zCurrentUser.instance;
+			ICurrentUser pCurrentUser = zCurrentUser.instance;
 
 			Hashtable pBundledGifts = pCurrentUser.getHashTable(kBundledGiftsKey, kBundledGiftDataStore);
 			if (pBundledGifts != null)

@@ -1,5 +1,5 @@
 using System;
-using com.ea.pets.model;
+using Serializer = com.ea.pets.model.Serializer;
 using com.ea.pets.model.proto;
 using leash.core.config;
 using leash.core.logging;

@@ -25,12 +25,12 @@ namespace leash.game.util
                 return;
             }
 
-            if (!Config.getValue<bool>("DisableFTUEVariantFixup"))
+            if (!Config.getValue<bool>("DisableFTUEVariantFixup", false))
             {
                 BuildFTUEVariantMap();
             }
 
-            if (!Config.getValue<bool>("DisableEndOfChapterFixup"))
+            if (!Config.getValue<bool>("DisableEndOfChapterFixup", false))
             {
                 m_StarsToRestoreForEndOfChapterFixup = Config.getValue<int>("EndOfChapterFixupStarsRestored", kDefaultStarsRestoredForFixup);
                 
@@ -54,7 +54,7 @@ namespace leash.game.util
         public void GetFixedScoreAndStarValues(int levelID, bool isLevelCompleted, List<int> levelHighScores, List<int> levelStarCounts, out int highScore, out int stars)
         {
             List<int> variantUnit;
-            if (!Config.getValue<bool>("DisableFTUEVariantFixup") && m_FTUEVariantMap != null && m_FTUEVariantMap.TryGetValue(levelID, out variantUnit))
+            if (!Config.getValue<bool>("DisableFTUEVariantFixup", false) && m_FTUEVariantMap != null && m_FTUEVariantMap.TryGetValue(levelID, out variantUnit))
             {
                 GetScoreAndStars(variantUnit, levelHighScores, levelStarCounts, out highScore, out stars);
             }
@@ -167,7 +167,7 @@ namespace leash.game.util
 
             if (!IsStarRestoreValueValid) return;
 
-            if (Config.getValue<bool>("DisableEndOfChapterFixup")) return;
+            if (Config.getValue<bool>("DisableEndOfChapterFixup", false)) return;
 
             LevelRuntime lastCompletedLevel = playerProgress.GetLastCompletedLevel();
             if (lastCompletedLevel == null)

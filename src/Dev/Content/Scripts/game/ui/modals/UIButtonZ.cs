@@ -8,6 +8,30 @@ public class UIMessageEvent : ZGameEvent
     public string command { get; private set; }
     public int intData { get; private set; }
     public string submittedInput { get; private set; }
+
+    // A button's press: its click command and int data; sSubmittedInput is the text a field submitted, or null.
+    public UIMessageEvent( UIButtonZ button, string sSubmittedInput )
+        : this( button != null ? button.m_ClickCommand : null, button != null ? button.m_IntData : 0, button )
+    {
+        submittedInput = sSubmittedInput;
+    }
+
+    public UIMessageEvent( UIButtonZ button )
+        : this( button, null )
+    {
+    }
+
+    public UIMessageEvent( string sCommand )
+        : this( sCommand, 0, null )
+    {
+    }
+
+    public UIMessageEvent( string sCommand, int nIntData, UIButtonZ button )
+    {
+        command = sCommand;
+        intData = nIntData;
+        buttonZ = button;
+    }
 }
 
 public class UIButtonZ : MonoBehaviour

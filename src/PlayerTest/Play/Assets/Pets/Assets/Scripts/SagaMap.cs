@@ -2,7 +2,7 @@ using System;
 using System.Collections;
 using System.Collections.Generic;
 using Assets.Pets.Scripts;
-using calvetra.pets.model.proto;
+using com.ea.pets.model.proto;
 using leash.core.assetbundles;
 using leash.core.config;
 using leash.core.debug;

@@ -187,7 +187,7 @@ public class Objective
 
         m_nCollected += nAmount;
         
-        leash.core.events.ZEventSystem.Raise<ObjectiveCollectedEvent>(new ObjectiveCollectedEvent(eType, m_nTarget, m_nCollected, nAmount));
+        ZEventSystem.Raise<ObjectiveCollectedEvent>(new ObjectiveCollectedEvent(eType, m_nTarget, m_nCollected, nAmount));
         
         if (Remaining == 0)
         {
@@ -213,7 +213,7 @@ public class Objective
 
         m_nCollected += amount;
         
-        leash.core.events.ZEventSystem.Raise<ObjectiveCollectedEvent>(new ObjectiveCollectedEvent(type, m_nTarget, m_nCollected, amount));
+        ZEventSystem.Raise<ObjectiveCollectedEvent>(new ObjectiveCollectedEvent(type, m_nTarget, m_nCollected, amount));
         
         if (Remaining == 0)
         {
@@ -237,7 +237,7 @@ public class Objective
             value = m_nTarget;
         }
 
-        leash.core.events.ZEventSystem.Raise<UIObjectiveHUD.ObjectiveUpdateHUDEvent>(
+        ZEventSystem.Raise<UIObjectiveHUD.ObjectiveUpdateHUDEvent>(
             new UIObjectiveHUD.ObjectiveUpdateHUDEvent(m_eType, value));
     }
 

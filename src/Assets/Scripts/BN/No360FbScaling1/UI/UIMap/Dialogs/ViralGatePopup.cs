@@ -394,7 +394,7 @@ public class ViralGatePopup : UILeashDialog
     }
     void ViralGatePurchaseCallback(CPurchaseResult oPurchaseResult)
     {
-        if (oPurchaseResult.m_oPurchaseResult == CPurchaseResult.PurchaseResult.Success)
+        if (oPurchaseResult.m_oPurchaseResult == CoinPurchaseProducts.PurchaseResult.Success)
         {
             CancelDialog();
             OnClosePopup();

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the music setting is toggled (the value is in ZUserKeys "EnableMusic").
+/// </summary>
+public class ToggleMusicEvent : ZGameEvent
+{
+}

@@ -1,0 +1,9 @@
+using System;
+
+[Flags]
+public enum UserDataStore
+{
+    Local = 1,
+    Server = 2,
+    LocalAndServer = Local | Server
+}

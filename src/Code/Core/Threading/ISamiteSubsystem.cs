@@ -1,0 +1,8 @@
+using leash.core.subsystems;
+
+namespace leash.core.threading
+{
+	public interface ISamiteSubsystem : ISamite, ISubsystem
+	{
+	}
+}

@@ -1,0 +1,27 @@
+using System;
+
+namespace leash.core.time
+{
+	/// <summary>
+	/// The game's clock, in UTC.
+	/// </summary>
+	public static class AppTime
+	{
+		/// <summary>
+		/// The device's current time, in UTC.
+		/// </summary>
+		public static DateTime Now
+		{
+			get { return DateTime.UtcNow; }
+		}
+
+		/// <summary>
+		/// The current time on the server's clock, in UTC. The server's time is not known
+		/// (TimeManager.HasServerTime), so it is the device's.
+		/// </summary>
+		public static DateTime ServerNow
+		{
+			get { return Now; }
+		}
+	}
+}

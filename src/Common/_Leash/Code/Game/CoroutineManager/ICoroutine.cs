@@ -1,0 +1,9 @@
+namespace leash.game
+{
+	/// <summary>
+	/// A coroutine started through the ICoroutineManager.
+	/// </summary>
+	public interface ICoroutine
+	{
+	}
+}

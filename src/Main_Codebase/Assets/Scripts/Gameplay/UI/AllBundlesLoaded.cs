@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when every asset bundle the game needs is loaded.
+/// </summary>
+public class AllBundlesLoaded : ZGameEvent
+{
+}

@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the saga map is entered.
+/// </summary>
+public class EnterMapEvent : ZGameEvent
+{
+}

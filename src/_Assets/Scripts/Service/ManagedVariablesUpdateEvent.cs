@@ -1,0 +1,6 @@
+/// <summary>
+/// Raised when the Upsight managed variables have been updated.
+/// </summary>
+public class ManagedVariablesUpdateEvent : ZGameEvent
+{
+}

@@ -1,0 +1,9 @@
+/// <summary>
+/// The map a reward chest sits on.
+/// </summary>
+public enum MapRewardType
+{
+	SagaMap,
+	OrangeThroneMap,
+	RoadsideReward
+}
