@@ -547,6 +547,96 @@ namespace MatchThree
 				m_bMerge = false;
 				m_bTap = false;
 			}
+
+			/// <summary>
+			/// What the swap's match blocks are worth for a hint; null for a merge or a tap (no blocks).
+			/// </summary>
+			public CPotentialMatchBlocks pMatches
+			{
+				get { return (m_pBlocks != null) ? new CPotentialMatchBlocks(m_pBlocks) : null; }
+			}
+		}
+
+		/// <summary>
+		/// The match blocks a potential swap makes: p1 a plain match of 3, p2 a match making a line clear,
+		/// p3 one making a bomb or an AI targeter, p4 one making a color bomb or changer (null when none).
+		/// </summary>
+		public class CPotentialMatchBlocks
+		{
+			public CMatchBlock p1;
+			public CMatchBlock p2;
+			public CMatchBlock p3;
+			public CMatchBlock p4;
+
+			private List<CMatchBlock> m_pBlocks;
+
+			public CPotentialMatchBlocks(List<CMatchBlock> pBlocks)
+			{
+				m_pBlocks = pBlocks;
+				foreach(CMatchBlock pBlock in pBlocks)
+				{
+					switch(pBlock.m_eMatchType)
+					{
+						case EMatchType.Match_3:
+							p1 = p1 ?? pBlock;
+							break;
+						case EMatchType.Match_4_Row:
+						case EMatchType.Match_4_Col:
+							p2 = p2 ?? pBlock;
+							break;
+						case EMatchType.Match_5:
+						case EMatchType.Match_5_Plus:
+							p4 = p4 ?? pBlock;
+							break;
+						case EMatchType.None:
+							break;
+						default:
+							p3 = p3 ?? pBlock;
+							break;
+					}
+				}
+			}
+
+			/// <summary>
+			/// The number of matched pieces whose type is one of the objective types.
+			/// </summary>
+			public int calcObjectiveMatchIntersections(HashSet<Objective.Types> pObjectiveTypes)
+			{
+				int nCount = 0;
+				foreach(CMatchBlock pBlock in m_pBlocks)
+				{
+					if(pObjectiveTypes != null && pObjectiveTypes.Contains(Puzzle.MatchingPieceTypeToObjectiveType(pBlock.m_ePieceType)))
+					{
+						nCount += pBlock.m_nCount;
+					}
+				}
+				return nCount;
+			}
+
+			/// <summary>
+			/// Whether a matched piece lies in a positive score zone.
+			/// </summary>
+			public bool hasScoreZoneIntersections()
+			{
+				foreach(CMatchBlock pBlock in m_pBlocks)
+				{
+					foreach(CSpan pSpan in pBlock.m_pSpanList)
+					{
+						CRPair cr;
+						for(cr.row = pSpan.m_oStart.row; cr.row <= pSpan.m_oEnd.row; cr.row++)
+						{
+							for(cr.col = pSpan.m_oStart.col; cr.col <= pSpan.m_oEnd.col; cr.col++)
+							{
+								if(ScoreZone.IsInAnyZone(cr) == ScoreZone.Mode.Positive)
+								{
+									return true;
+								}
+							}
+						}
+					}
+				}
+				return false;
+			}
 		}
 
 		public void InitMatchData()

@@ -282,8 +282,8 @@ public class PuzzlePieceMod : MonoBehaviour
         int nIndex = -1;
         int nPuzzleSpecialStart = 24;
 
-        if ( ePieceType <  PuzzlePiece.eMatchingPieceType.BlueDonut ||
-             ePieceType >  PuzzlePiece.eMatchingPieceType.GreenCookie ) {
+        if ( ePieceType <  PuzzlePiece.eMatchingPieceType.p1 ||
+             ePieceType >  PuzzlePiece.eMatchingPieceType.p6 ) {
             return null;
         }
 

@@ -79,7 +79,7 @@ public partial class Puzzle : BaseBehaviour
 				PuzzlePieceMod ppm = m_PostMoveQueue.Dequeue();
 				if (ppm != null) {
 					s_Log.Assert(ppm.specialPieceLogic != null, "MatchThree_crProcessPostMoveQueue", "Null SPL: {0}", ppm.name);
-					yield return StartCoroutine(crSPL(ppm));
+					yield return StartCoroutine(crSPL(ppm, false, false));
 				}
 			}
 		}
@@ -243,12 +243,13 @@ public partial class Puzzle : BaseBehaviour
 
 		PuzzleProgressEvent prog = e.puzzle.progressEvent;
 		PuzzleMovesEvent moves = e.puzzle.movesEvent;
-		if (TestSetup.get.m_SimulationSetup.m_SimulationType == TestSetup.SimulationType.Continuous ||
-		    TestSetup.get.m_SimulationSetup.m_SimulationType == TestSetup.SimulationType.Playlist)
+		if (TestSetup.Get.m_SimulationSetup.m_SimulationType == TestSetup.SimulationType.Continuous ||
+		    TestSetup.Get.m_SimulationSetup.m_SimulationType == TestSetup.SimulationType.Playlist)
 			AIFileLoggingUtility.ReportGameResultOffline(prog, moves);
 	}
 
 	public static Puzzle get { get; private set; }
+	public static Puzzle Get { get { return get; } }
 
 	public SelectionListEvent selectedList { get; private set; }
 
@@ -842,7 +843,7 @@ public partial class Puzzle : BaseBehaviour
 		DebugMenu.AddAction("Puzzle/Shimmer Test", OnDebugShimmerTest);
 		DebugMenu.AddAction("Puzzle/Complete Wave", OnDebugCompleteWave);
 
-		freeChaining |= TestSetup.get.m_FreeChaining;
+		freeChaining |= TestSetup.Get.m_FreeChaining;
 	}
 
 	void Update()

@@ -42,7 +42,7 @@ public class Stage : MonoBehaviour
 	{
 		switch(e.etype)
 		{
-		case leash.game.ui.UIPrefabber.etypes.buttonClick:
+		case UIPrefabber.etypes.buttonClick:
 			switch(e.instance.baseName)
 			{
 			case "pfPlayButton":

@@ -84,7 +84,7 @@ public partial class Puzzle : BaseBehaviour
 		LevelRuntime pLevel = pGameManager.SelectedLevelRuntime;
 		int levelNumber = pLevel.OverallLevelIndex + 1;
 
-		if (TestSetup.@get.m_SimulationSetup.m_IsCheckinTest)
+		if (TestSetup.Get.m_SimulationSetup.m_IsCheckinTest)
 			Singleton<CheckInTestManager>.Instance.AdvanceCheckinTest();
 
 		isCurrentLevel = (pLevel == pPlayerProgress.GetFurthestUnlockedLevel());
@@ -642,7 +642,7 @@ public partial class Puzzle : BaseBehaviour
 		// we pick the concrete mod instead (row or column)
 		if (PuzzlePieceMod.IsRowOrColumnClear(nextRewardMod))
 		{
-			nextRewardMod = (PuzzleRandomNumberSequence.Get().Range(0, 2) == 0) ? PuzzlePieceMod.eTypes.ad_row_clear : PuzzlePieceMod.eTypes.are_column_clear;
+			nextRewardMod = (PuzzleRandomNumberSequence.Get().Range(0, 2) == 0) ? PuzzlePieceMod.eTypes.RowClear : PuzzlePieceMod.eTypes.ColumnClear;
 		}
 
 		return nextRewardMod;
@@ -668,8 +668,6 @@ public partial class Puzzle : BaseBehaviour
 			m_HiddenDoggyBags.Add(gumballClone.transform, rewardPiece);
 			rewardPiece.transform.localScale = Vector3.zero;
 
-			bool keepHUDPosition = true;
-
 			if (mlr.m_RewardFlightFX) Prefabber.Build(mlr.m_RewardFlightFX, gumballClone.transform, true);
 			
 			ZEventSystem.Raise(new AnimateToTargetEvent(
@@ -677,10 +675,7 @@ public partial class Puzzle : BaseBehaviour
 				m_MovesLeftRewardMarker,
 				rewardPiece.gameObject.transform, // rewardPiece is a board transform
 				gameObject.transform,
-				AnimateToTargetEvent.eAnimType.HUDToPuzzle_doggybagreward,
-				repositionAfterAnim: false,
-				fromHUD: false,
-				ignoreZOverride: keepHUDPosition));
+				AnimateToTargetEvent.eAnimType.HUDToPuzzle_doggybagreward));
 		}
 	}
 }

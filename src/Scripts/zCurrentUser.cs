@@ -243,7 +243,7 @@ public class zCurrentUser: zUser, leash.game.usermanager.ICurrentUser
 			setString( "SynergyID", sSynergyID, UserDataStore.LocalAndServer );
 		}
 
-		if (TestSetup.get.m_VerboseUserDebug)
+		if (TestSetup.Get != null && TestSetup.Get.m_VerboseUserDebug)
 		{
 		}
 		
@@ -410,7 +410,7 @@ public class zCurrentUser: zUser, leash.game.usermanager.ICurrentUser
 	
 		mergeOfflineToParseUserData(bFirstLogin);
 		
-		if (TestSetup.get.m_VerboseUserDebug)
+		if (TestSetup.Get != null && TestSetup.Get.m_VerboseUserDebug)
 		{
 		}
 		

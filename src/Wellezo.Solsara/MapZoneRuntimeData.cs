@@ -155,7 +155,7 @@ public class MapZoneRuntimeData {
 
         State = LoadingState.Loading;
 
-        m_MapRef.LoadAssetAsync<GameObject>();
+        m_MapRef.LoadAssetAsync<GameObject>(null);
         while(m_MapRef.LoadedObject == null) {
             yield return null;
         }
@@ -205,7 +205,7 @@ public class MapZoneRuntimeData {
             if (LoadedPrefab != null) {
                 var globalUI = leash.core.subsystems.SubsystemContainerSingleton<leash.core.subsystems.GameSystems>.Get<IUIGlobal>();
                 bool isInWipe = (globalUI == null) || globalUI.inWipe;
-                var flags = isInWipe ? 0 : ZDestroy.Flags.DispatchFinalize;
+                var flags = isInWipe ? 0 : ZDestroy.Flags.StaggerDestroy;
                 ZDestroy.Destroy(LoadedPrefab, 0f, flags);
                 LoadedPrefab = null;
                 Zone = null;

@@ -383,7 +383,7 @@ public partial class Puzzle : BaseBehaviour
         {
             if (bs.puzzlePiece)
             {
-                bs.puzzlePiece.Deactivate(true);    // AI can't interact with this piece anymore
+                bs.puzzlePiece.DisableSelection(true);    // AI can't interact with this piece anymore
             }
         }
 
@@ -407,29 +407,21 @@ public partial class Puzzle : BaseBehaviour
 
         try
         {
-            HitInfo.Source eSource;
-            if (pSwapInfo != null)
-            {
-                eSource = HitInfo.Source.USER;
-            }
-            else
-            {
-                eSource = HitInfo.Source.MATCH;
-            }
-
-            HitInfo hitInfo = new HitInfo(progressEvent.BaseScore, m_nNumCascadeMatches * puzzleLevelData.PuzzleLevelGameRes.m_CascadeSettings.m_BonusPerCascadeLevel, true, true, false, false, eSource);
-            AddNormanLightHalfLitSpot(GetBoardSpot(new CRPair(pBlock.m_MatchCenter.row, pBlock.m_MatchCenter.col)), hitInfo);
+            // A match is a normal hit; the player's swap makes it a user hit
+            HitInfo hitInfo = new HitInfo(0, 0f, false, false, false, pSwapInfo != null);
+            CRPair crMatchCenter = MatchThree_GetBoardAnalyzer().ChooseMatchCenter(pSwapInfo, pBlock);
+            AddNormanLightHalfLitSpot(GetBoardSpot(crMatchCenter), hitInfo);
 
             nNumMatchPieces = matchSpots.Count;
 
             ppCenter = matchSpots[0].puzzlePiece; // probably will be overwritten
 
-            int nCenterRow = pBlock.m_MatchCenter.row;
-            int nCenterCol = pBlock.m_MatchCenter.col;
+            int nCenterRow = crMatchCenter.row;
+            int nCenterCol = crMatchCenter.col;
 
             for (int n = 0; n < nNumMatchPieces; n++)
             {
-                if (matchSpots[n].row == nCenterRow && matchSpots[n].col == nCenterCol && matchSpots[n].puzzlePiece)
+                if (matchSpots[n].coordinates.row == nCenterRow && matchSpots[n].coordinates.col == nCenterCol && matchSpots[n].puzzlePiece)
                 {
                     ppCenter = matchSpots[n].puzzlePiece;
                     break;
@@ -492,23 +484,17 @@ public partial class Puzzle : BaseBehaviour
                     }
             }
 
-            if (bIsMatch5Plus)
+            // Score the match while its pieces are on the board (the hits below remove them)
+            if (!bIsMatch5Plus)
             {
-                // Reset all tray piece combinations when a 5+ Match activates
-                progressEvent.InvalidateTemperatureRecipe();
+                MatchThree_ScorePopForSpots(matchSpots, ppCenter.boardSpot.coordinates);
             }
-
 
             // We will later set the one that we chose to permanently be the on-spot piece to become the SpecialPiece
             //
-            matchSpots.Remove(ppCenter.boardSpot);
-
-            if (ppCenter)
+            if (ppPrefab)
             {
-                if (ppCenter.IsWootMatchSpecial)        // Once a spot is hit it can count for score zone achievement
-                {
-                    ppCenter.IsWootMatchSpecial = false;
-                }
+                matchSpots.Remove(ppCenter.boardSpot);
             }
 
 
@@ -526,16 +512,11 @@ public partial class Puzzle : BaseBehaviour
             else
             {
                 // Hit all the pieces in the list
-                hitInfo.m_bCountsForScoreZones = true;
+                ScoreZone.MatchDetected(matchSpots, pSwapInfo != null);
                 HitBoardSpots(matchSpots, hitInfo);
             }
 
             MatchThree_CreateBorder(matchSpots, pBlock);
-
-            if (!bIsMatch5Plus)
-            {
-                MatchThree_ScorePopForSpots(matchSpots, ppCenter.boardSpot.coordinates);
-            }
 
             // Expected time elapsed.
             float fNumberOfSecondsUntilBorderShouldFadeOut = 0.8f;
@@ -815,8 +796,8 @@ public partial class Puzzle : BaseBehaviour
     {
         foreach (BoardSpot boardSpot in pSpots)
         {
-            ScoreZone.Type zoneType = ScoreZone.IsInAnyZone(boardSpot.coordinates);
-            if (zoneType != ScoreZone.Type.None)
+            ScoreZone.Mode zoneType = ScoreZone.IsInAnyZone(boardSpot.coordinates);
+            if (zoneType != ScoreZone.Mode.None)
                 return;
         }
 
@@ -1045,7 +1026,9 @@ public partial class Puzzle : BaseBehaviour
 
         ePrefabType = (CommonLevelSetRes.ePrefabTypes)nCounter;
 
-        PuzzlePiece pRet = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().levelSetPrefabs.getPrefab(ePrefabType).GetComponent<PuzzlePiece>();
+        // A level set without this special piece's prefab makes no special piece
+        GameObject pPrefab = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().levelSetPrefabs.getPrefab(ePrefabType);
+        PuzzlePiece pRet = (pPrefab != null) ? pPrefab.GetComponent<PuzzlePiece>() : null;
         return pRet;
     }
 
@@ -1056,36 +1039,36 @@ public partial class Puzzle : BaseBehaviour
         {
             case EMatchType.Match_5_Plus:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.MEGA_C_COLLETOR;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.ColorChanger;
                 }
                 break;
             case EMatchType.Match_5:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.COLOR_BOMB;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.ColorBomb;
                 }
                 break;
             case EMatchType.Match_4_Col:
             case EMatchType.Match_Q_Long_V:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.SUPER_STRIPE_VERTICAL;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.RowClear;
                 }
                 break;
             case EMatchType.Match_4_Row:
             case EMatchType.Match_Q_Long_H:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.MEGA_STRIPE_HORIZONTAL;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.ColumnClear;
                 }
                 break;
             case EMatchType.Match_T:
             case EMatchType.Match_Wedge:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.BOMB;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.Bomb;
                 }
                 break;
             case EMatchType.Match_Square:
             case EMatchType.Match_Q:
                 {
-                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.AREA_CLEAR;
+                    nCounter = (int)CommonLevelSetRes.eComboPrefabTypes.PieceAITargeter;
                 }
                 break;
             default:
@@ -1181,7 +1164,7 @@ public partial class Puzzle : BaseBehaviour
                 if (pp)
                 {
                     pp.IsMovingAniShuffle = false;
-                    pp.Reset();
+                    pp.SetTransform();
                 }
             }
         }, 0.4f, onTask: s =>
@@ -1222,7 +1205,7 @@ public partial class Puzzle : BaseBehaviour
 
                         ttCorrupted.Execute(this);
 
-                        AudioLib pAudioLib = SubsystemContainerSingleton<AudioSystem>.Get().audioLib;
+                        AudioLib pAudioLib = AudioSystem.Instance.audioLib;
                         AudioTaskHandle pHandle = pAudioLib.PlaySFX(m_eShuffleSFXId, 1,0,true);
 
                         while (ttCorrupted.IsRunning(this))
@@ -1252,7 +1235,7 @@ public partial class Puzzle : BaseBehaviour
             yield return null;
         }
 
-        yield return SubsystemContainerSingleton<AudioSystem>.Get().audioLib.PlaySFXMovie(m_eShuffleSFXId, 2,true);
+        yield return AudioSystem.Instance.audioLib.PlaySFXMovie(m_eShuffleSFXId, 2,true);
 
         yield return null;              // time to make all the pieces turn like a crank.
 

@@ -29,6 +29,15 @@ namespace Facebook.Unity
 			public string Title;
 			public bool Cancelled;              // the friend picker was closed without picking anyone
 			public bool Deleted;                // the game deleted it through the Graph API (DELETE {id})
+			public string FromId;               // who sent it: null for the player (sent by the game), else a friend (StandInReceiveRequest)
+		}
+
+		/// <summary>A friend of the logged-in player (an entry of StandInFriends).</summary>
+		public class StandInFriend
+		{
+			public string Id;
+			public string FirstName;
+			public string LastName;
 		}
 
 		/// <summary>An app invite as the game sent it through FB.Mobile.AppInvite (an entry of StandInAppInvites).</summary>
@@ -41,6 +50,13 @@ namespace Facebook.Unity
 		// Host/test API: every app request the game sent, in order (deleted and cancelled ones included, flagged).
 		// The ones sent and not deleted are also what the Graph API answers for /me/apprequests.
 		public static readonly List<StandInAppRequest> StandInSentRequests = new List<StandInAppRequest>();
+
+		// Host/test API: the app requests that friends sent to the player (StandInReceiveRequest), in order; the ones
+		// not deleted are answered for /me/apprequests, before the ones the game sent.
+		public static readonly List<StandInAppRequest> StandInReceivedRequests = new List<StandInAppRequest>();
+
+		// Host/test API: the logged-in player's friends, answered for /me/friends. Empty by default: the player has no friends.
+		public static readonly List<StandInFriend> StandInFriends = new List<StandInFriend>();
 
 		// Host/test API: every app invite the game sent, in order.
 		public static readonly List<StandInAppInvite> StandInAppInvites = new List<StandInAppInvite>();
@@ -58,6 +74,8 @@ namespace Facebook.Unity
 			ResetStaticVariables();
 			AccessToken.CurrentAccessToken = null;
 			StandInSentRequests.Clear();
+			StandInReceivedRequests.Clear();
+			StandInFriends.Clear();
 			StandInAppInvites.Clear();
 			StandInPickRecipients.Clear();
 			StandInActivateAppCount = 0;
@@ -65,6 +83,24 @@ namespace Facebook.Unity
 		}
 
 		private static int s_NextRequestId = 1;
+
+		// Host/test API: a friend sends the player an app request (data as the game encodes it); returns it, with its id.
+		public static StandInAppRequest StandInReceiveRequest(string fromId, string message, string data)
+		{
+			StandInAppRequest request = new StandInAppRequest();
+			request.Id = NextRequestId();
+			request.FromId = fromId;
+			request.Message = message;
+			request.Data = data;
+			request.To = new List<string> { StandInUserId };
+			StandInReceivedRequests.Add(request);
+			return request;
+		}
+
+		private static string NextRequestId()
+		{
+			return (s_NextRequestId++).ToString(System.Globalization.CultureInfo.InvariantCulture) + "0000000000";
+		}
 
 		public static bool IsInitialized { get; private set; }
 
@@ -162,7 +198,7 @@ namespace Facebook.Unity
 			}
 			else
 			{
-				request.Id = (s_NextRequestId++).ToString(System.Globalization.CultureInfo.InvariantCulture) + "0000000000";
+				request.Id = NextRequestId();
 				Dictionary<string, object> answer = new Dictionary<string, object>();
 				answer["request"] = request.Id;
 				answer["to"] = new List<object>(request.To);
@@ -203,7 +239,7 @@ namespace Facebook.Unity
 			}
 		}
 
-		// The in-memory graph: the logged-in user, no friends, and the app requests the game sent and has not deleted.
+		// The in-memory graph: the logged-in user, StandInFriends, and the app requests received and sent, not deleted.
 		private static StandInResult AnswerGraph(string query, HttpMethod method, IDictionary<string, string> formData)
 		{
 			Dictionary<string, string> parameters = new Dictionary<string, string>();
@@ -248,12 +284,21 @@ namespace Facebook.Unity
 				}
 				if (path == "me/friends")
 				{
-					return Page(new List<object>(), parameters);
+					List<object> friends = new List<object>();
+					foreach (StandInFriend friend in StandInFriends)
+					{
+						Dictionary<string, object> item = new Dictionary<string, object>();
+						item["id"] = friend.Id;
+						item["first_name"] = friend.FirstName;
+						item["last_name"] = friend.LastName;
+						friends.Add(item);
+					}
+					return Page(friends, parameters);
 				}
 				if (path == "me/apprequests")
 				{
 					List<object> requests = new List<object>();
-					foreach (StandInAppRequest request in StandInSentRequests)
+					foreach (StandInAppRequest request in AllRequests())
 					{
 						if (request.Id != null && !request.Deleted)
 						{
@@ -287,9 +332,21 @@ namespace Facebook.Unity
 			return StandInResult.Failure("(#803) Some of the aliases you requested do not exist: " + path);
 		}
 
+		private static IEnumerable<StandInAppRequest> AllRequests()
+		{
+			foreach (StandInAppRequest request in StandInReceivedRequests)
+			{
+				yield return request;
+			}
+			foreach (StandInAppRequest request in StandInSentRequests)
+			{
+				yield return request;
+			}
+		}
+
 		private static StandInAppRequest FindRequest(string id)
 		{
-			foreach (StandInAppRequest request in StandInSentRequests)
+			foreach (StandInAppRequest request in AllRequests())
 			{
 				if (request.Id != null && !request.Deleted && request.Id == id)
 				{
@@ -304,6 +361,18 @@ namespace Facebook.Unity
 			Dictionary<string, object> from = new Dictionary<string, object>();
 			from["id"] = StandInUserId;
 			from["name"] = StandInUserFirstName + " " + StandInUserLastName;
+			if (request.FromId != null)
+			{
+				from["id"] = request.FromId;
+				from["name"] = request.FromId;
+				foreach (StandInFriend friend in StandInFriends)
+				{
+					if (friend.Id == request.FromId)
+					{
+						from["name"] = friend.FirstName + " " + friend.LastName;
+					}
+				}
+			}
 
 			Dictionary<string, object> item = new Dictionary<string, object>();
 			item["id"] = request.Id;

@@ -16,7 +16,6 @@ using leash.core.config.model;
 
 using ApplicationStartupSystem = leash.game.systems.GameStartup;
 using Application = UnityEngine.Application;
-using DebugFlags = leash.core.debug.DebugFlags;
 
 namespace leash.core.network
 {

@@ -322,11 +322,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private Queue<Puzzle.QueuedPiece> m_pPostCascadePendingPieces;
 
-    private List<Puzzle.NormanLightSpotHit> m_HalfLitSpots;
+    private List<Puzzle.NormanLightSpotHit> m_HalfLitSpots = new List<Puzzle.NormanLightSpotHit>();
 
     private List<Puzzle.DelayedPieceTrigger> m_pDelayedPieces;
 
-    private HashSet<SpecialPiece> m_pActiveSpecialPieceSet;
+    private HashSet<SpecialPiece> m_pActiveSpecialPieceSet = new HashSet<SpecialPiece>();
 
     private int m_nHitSpotsHolds;
 
@@ -366,7 +366,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private PuzzleRandomNumberSequence m_pPuzzleRandomNumberSequence;
 
-    private List<PuzzleNextMoveOperation> m_pOrderedNextMoveOperationList;
+    private List<PuzzleNextMoveOperation> m_pOrderedNextMoveOperationList = new List<PuzzleNextMoveOperation>();
 
     private bool m_IsPuzzleRoundInProgress;
 
@@ -376,7 +376,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private bool bSimStarted;
 
-    private List<Puzzle.PendingEvilWall> m_PendingEvilWalls;
+    private List<Puzzle.PendingEvilWall> m_PendingEvilWalls = new List<Puzzle.PendingEvilWall>();
 
     private ZEventBank m_EventBank;
 
@@ -390,7 +390,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private bool m_RetractPowerupInProgress;
 
-    private readonly string[] m_impulsePurchases;
+    private readonly string[] m_impulsePurchases = new string[] { "moremoves" };
 
     private bool m_bResume;
 
@@ -404,11 +404,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private bool m_bSideFillDir;
 
-    private List<BoardSpot> m_actives;
+    private List<BoardSpot> m_actives = new List<BoardSpot>();
 
-    private List<BoardSpot> m_activesRev;
+    private List<BoardSpot> m_activesRev = new List<BoardSpot>();
 
-    private Stack<BoardSpot> m_fillStack;
+    private Stack<BoardSpot> m_fillStack = new Stack<BoardSpot>();
 
     private float m_fInputStartTime;
 
@@ -427,7 +427,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private List<PuzzlePiece> hintChain;
 
-    private List<GameObject> m_HintGameObjects;
+    private List<GameObject> m_HintGameObjects = new List<GameObject>();
 
     private bool m_bFinishingMove;
 
@@ -435,7 +435,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
     private Dictionary<Transform, PuzzlePiece> m_HiddenDoggyBags;
 
-    private Queue<PuzzlePieceMod> m_PostMoveQueue;
+    private Queue<PuzzlePieceMod> m_PostMoveQueue = new Queue<PuzzlePieceMod>();
 
     private double m_dLastPostMoveQueueUse;
 

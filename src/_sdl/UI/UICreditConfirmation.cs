@@ -91,7 +91,7 @@ namespace leash.game.ui
             if (giftType == zFriendFlixUser.GiftTypes.Coins)
             {
                 if (Application.internetReachability == NetworkReachability.NotReachable ||
-                    CurrencyAwardService.TxStatus == TxStatus.TXSTATUS_NONE ||
+                    CurrencyAwardService.TxStatus == CurrencyAwardService.TransactionStatus.InProgress ||
                     Authentication.Session== null)
                 {
                     return false;

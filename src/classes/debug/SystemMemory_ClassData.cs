@@ -15,15 +15,20 @@ public static class SystemMemory
     /// @note This is cheap to call
     /// </remarks>
     /// <returns>mono heap size</returns>
-    [DllImport("mono", EntryPoint = "mono_gc_get_heap_size", CallingConvention = CallingConvention.Cdecl)]
-    public static extern Int64 GetMonoHeapSize();
+    // The game runs on .NET, not Mono: its GC answers what mono_gc_get_heap_size did.
+    public static Int64 GetMonoHeapSize()
+    {
+        return GC.GetGCMemoryInfo().HeapSizeBytes;
+    }
 
     /// <summary>
     /// Gets the size of the used Mono heap
     /// </summary>
     /// <returns>used mono heap size</returns>
-    [DllImport("mono", EntryPoint = "mono_gc_get_used_size", CallingConvention = CallingConvention.Cdecl)]
-    public static extern Int64 GetMonoUsedSize();
+    public static Int64 GetMonoUsedSize()
+    {
+        return GC.GetTotalMemory(false);
+    }
 
     /// <summary>
     /// Log an overview of memory stats.

@@ -152,7 +152,7 @@ namespace leash.game.cascadefeedback
 
         private void OnPuzzlePieceDestroyedEvent(PuzzlePieceDestroyed e)
         {
-            if (e.type == PuzzlePieceDestroyed.PuzzlePieceDestroyedRequestType.Standard)
+            if (e.type == PuzzlePieceDestroyed.types.normal)
             {
                 ++m_PiecesDestroyedThisRound;
             }

@@ -150,34 +150,56 @@ public class InputTracker : MonoBehaviour
 		vPos = m_vLast;
 		bSeveralFingers = false;
 		int nTouches = Input.touchCount;
-		if (nTouches > 0 || m_nFingerId != kNoFinger)
+		if (nTouches == 0 && m_nFingerId == kNoFinger)
 		{
-			if (nTouches > 1 && !m_IgnoreMultitouch)
-			{
-				bSeveralFingers = true;
-				m_nFingerId = kNoFinger;
-				return false;
-			}
+			vPos = Input.mousePosition;
+			return Input.GetMouseButton(0);
+		}
 
-			for (int i = 0; i < nTouches; i++)
+		int nDown = 0;
+		bool bTrackedSeen = false;
+		bool bTrackedDown = false;
+		Touch firstDown = new Touch();
+		for (int i = 0; i < nTouches; i++)
+		{
+			Touch touch = Input.GetTouch(i);
+			bool bDown = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
+			if (bDown && nDown++ == 0)
 			{
-				Touch touch = Input.GetTouch(i);
-				if (m_nFingerId == kNoFinger || touch.fingerId == m_nFingerId)
-				{
-					vPos = touch.position;
-					bool bTouchDown = touch.phase != TouchPhase.Ended && touch.phase != TouchPhase.Canceled;
-					m_nFingerId = bTouchDown ? touch.fingerId : kNoFinger;
-					return bTouchDown;
-				}
+				firstDown = touch;
 			}
+			if (m_nFingerId != kNoFinger && touch.fingerId == m_nFingerId)
+			{
+				bTrackedSeen = true;
+				bTrackedDown = bDown;
+				vPos = touch.position;
+			}
+		}
 
-			// The tracked finger is gone.
+		if (nDown > 1 && !m_IgnoreMultitouch)
+		{
+			bSeveralFingers = true;
 			m_nFingerId = kNoFinger;
 			return false;
 		}
 
-		vPos = Input.mousePosition;
-		return Input.GetMouseButton(0);
+		if (m_nFingerId != kNoFinger)
+		{
+			if (!bTrackedSeen || !bTrackedDown)
+			{
+				m_nFingerId = kNoFinger;
+				return false;
+			}
+			return true;
+		}
+
+		if (nDown == 0)
+		{
+			return false;
+		}
+		m_nFingerId = firstDown.fingerId;
+		vPos = firstDown.position;
+		return true;
 	}
 
 	private void Begin(Vector2 vPos)

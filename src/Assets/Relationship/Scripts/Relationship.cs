@@ -435,7 +435,7 @@ public class Relationship : BaseBehaviour
             if (!playerStateDTO.HasReceivedScratchReward)
             {
                 playerStateDTO.HasReceivedScratchReward = true;
-                zFriendFlixUser.GiveRewards(m_ScratchRewardNames, "Scratch Max Reward");
+                zFriendFlixUser.GiveRewards(m_ScratchRewardNames, "Scratch Max Reward", false);
 
             }
             
@@ -1204,7 +1204,7 @@ public class Relationship : BaseBehaviour
     {
         if (zFriendFlixUser.isGiftAllowed(item.m_GiftType))
         {
-            if (item.m_GiftType == zFriendFlixUser.GiftTypes.Life && SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().HasPurchasedUnlimitedLives)
+            if (item.m_GiftType == zFriendFlixUser.GiftTypes.life && SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().HasPurchasedUnlimitedLives)
             {
                 rewardSet.m_RewardItems.Add(m_FallbackBonus);
                 return;

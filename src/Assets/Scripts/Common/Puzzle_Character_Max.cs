@@ -100,7 +100,7 @@ public class Puzzle_Character_Max : BaseBehaviour
 	{
 		int minLevelValue = (int)m_MinCascadeLevelBreakout;
 		int eventValue = (int)niceMoveEvent.PuzzleFeedbackType;
-		int invalidType = (int)CascadeFeedbackController.FeedbackType.FT_Cascade_Invalid;
+		int invalidType = (int)CascadeFeedbackController.FeedbackType.Count;
 		bool greaterThanOrEqualMin = (minLevelValue <= eventValue);
 		bool lessThanMax = (eventValue < invalidType);
 

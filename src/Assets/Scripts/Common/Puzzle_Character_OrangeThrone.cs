@@ -111,7 +111,7 @@ public class Puzzle_Character_OrangeThrone : BaseBehaviour
 	{
 		int minLevelValue = (int)m_MinCascadeLevelBreakout;
 		int eventValue = (int)niceMoveEvent.PuzzleFeedbackType;
-		int invalidType = (int)CascadeFeedbackController.FeedbackType.FT_Cascade_Invalid;
+		int invalidType = (int)CascadeFeedbackController.FeedbackType.Count;
 		bool greaterThanOrEqualMin = (minLevelValue <= eventValue);
 		bool lessThanMax = (eventValue < invalidType);
 		
@@ -188,7 +188,7 @@ public class Puzzle_Character_OrangeThrone : BaseBehaviour
 			}
 			
 			PuzzleLevelData puzzleData = Puzzle.get.puzzleLevelData;
-			PieceSetData pieceSetData = puzzleData.GetPieceSetData(null);
+			PieceSetData pieceSetData = puzzleData.GetPieceSetData();
 			int count = pieceSetData.prefabs.Count;
 			int randomIndex = Random.Range(0, count);
 			

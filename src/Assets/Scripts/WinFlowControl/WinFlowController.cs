@@ -71,7 +71,7 @@ namespace leash.game.winflowcontrol
         {
             bool shouldStartView =
                 // Kick off when the game shows its unit breakdown popup.
-                (e.ControlStageType == WinFlowControlStage.UnitBreakDownPopupShowing) ||
+                (e.ControlStageType == WinFlowControlStage.ShowWinPopup) ||
                 // Kick off when the bonus moves popup shows.
                 (e.ControlStageType == WinFlowControlStage.ShowBonusMovesPopup) ||
                 // Kick off early to get the visuals up and running faster.

@@ -44,14 +44,16 @@ public partial class Puzzle : BaseBehaviour
     /// Wrapper for fetching several BoardCell(s) <para/>
     /// Puzzle.GetBoardCells(CRPair, CRPair)
     /// </summary>
-    public IEnumerable<BoardCell> GetBoardCells(CRPair crMin, CRPair crMax)
+    public List<BoardCell> GetBoardCells(CRPair crMin, CRPair crMax)
     {
+        List<BoardCell> boardCells = new List<BoardCell>();
         foreach (CRPair cr in CRPair.BlockSet(crMin, crMax))
         {
             BoardCell bc = GetBoardCell(cr);
             if (bc != null)
-                yield return bc;
+                boardCells.Add(bc);
         }
+        return boardCells;
     }
 
     /// <summary>
@@ -285,7 +287,7 @@ public partial class Puzzle : BaseBehaviour
         {
             if (  pp.IsAvailable 
                && !pp.IsBlocked
-               && pp.m_MatchingType == PuzzlePiece.eMatchingType.none 
+               && pp.m_MatchingType == PuzzlePiece.eMatchingTypes.matching 
                && pp.m_MatchingPieceType != PuzzlePiece.eMatchingPieceType.none
                && !pp.IsSpecialPiece)
             {
@@ -558,7 +560,7 @@ public partial class Puzzle : BaseBehaviour
 
     public IEnumerator crFTUEPopup(GameObject popupPrefab)
     {
-        if (TestSetup.IsSimulating || TestSetup.get.m_SkipPresentations)
+        if (TestSetup.IsSimulating || TestSetup.Get.m_SkipPresentations)
         {
             yield break;
         }
@@ -594,7 +596,7 @@ public partial class Puzzle : BaseBehaviour
 
     public IEnumerator crFTUE(List<global::leash.game.puzzle.PuzzleFTUESteps> ftueSteps)
     {
-        if (TestSetup.IsSimulating || TestSetup.get.m_SkipPresentations)
+        if (TestSetup.IsSimulating || TestSetup.Get.m_SkipPresentations)
         {
             yield break;
         }
@@ -781,7 +783,7 @@ public partial class Puzzle : BaseBehaviour
             m_UIFTUE = UIPrefabber.Build(puzzleLevelData.PuzzleLevelSetRes.FTUEInstructions, null);
             goTracker.Add(m_UIFTUE, true, true);
 
-            ZEventSystem.Raise<UIFTUEAnimateOnOff>(new UIFTUEAnimateOnOff());
+            ZEventSystem.Raise(new UIFTUEAnimateOnOff());
         }
 
         while (!m_UIFTUE.gameObject.activeInHierarchy)
@@ -825,7 +827,7 @@ public partial class Puzzle : BaseBehaviour
             dialogScript.m_tapped = false;
         }
 
-        ZEventSystem.Raise<DialogAnimateStop>(new DialogAnimateStop());
+        ZEventSystem.Raise(new DialogAnimateStop());
 
         if (m_UIFTUE == null)
         {

@@ -33,7 +33,7 @@ public partial class Puzzle : BaseBehaviour
 		this.m_sBackButtonFunction.Add("pause");
 
 		IUIGlobal uiGlobal = SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>();
-		uiGlobal.disableBackbutton();
+		uiGlobal.disableBackbutton(0.3f);
 		while (uiGlobal.inWipe)
 		{
 			yield return null;
@@ -93,11 +93,11 @@ public partial class Puzzle : BaseBehaviour
 	IEnumerator crCheckDebugAutoComplete()
 	{
 		yield return new WaitForSeconds(6f);
-		if (TestSetup.@get.m_AutoWinLevel)
+		if (TestSetup.Get.m_AutoWinLevel)
 		{
 			OnDebugQuestSuccess(0);
 		}
-		else if (TestSetup.@get.m_AutoFailLevel == true)
+		else if (TestSetup.Get.m_AutoFailLevel == true)
 		{
 			OnDebugQuestEnd(0);
 		}
@@ -105,7 +105,7 @@ public partial class Puzzle : BaseBehaviour
 
 	IEnumerator crPresentObjectivePopup()
 	{
-		if (TestSetup.@get.m_SkipPresentations || TestSetup.@get.m_DemoMode)
+		if (TestSetup.Get.m_SkipPresentations || TestSetup.Get.m_DemoMode)
 		{
 			yield break;
 		}

@@ -69,8 +69,8 @@ public partial class Puzzle : BaseBehaviour
 
 			foreach (PuzzlePiece pp in allPieces)
 			{
-				pp.DisableSelection();
-				pp.Darken();
+				pp.DisableSelection(true);
+				pp.Darken(true);
 			}
 			foreach (PuzzlePiece pPiece in pieces)
 			{
@@ -184,8 +184,8 @@ public partial class Puzzle : BaseBehaviour
 
 		foreach (PuzzlePiece pp in allPieces)
 		{
-			pp.DisableSelection();
-			pp.Darken();
+			pp.DisableSelection(true);
+			pp.Darken(true);
 		}
 
 		foreach (BoardSpot bs in board)

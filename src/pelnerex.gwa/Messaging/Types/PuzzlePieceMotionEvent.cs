@@ -17,6 +17,8 @@ public class PuzzlePieceMotionEvent : ZGameEvent
 
 		startMovingBS,		// now considered to be moving by the boardspot
 		stopMovingBS,		// now considered stop moving by the boardspot
+
+		Falling,			// a piece falls, with its speed and direction (GameAudioScript plays the drop sound)
 	}
 
 	public PuzzlePieceMotionEvent ( PuzzlePiece Piece, types t )

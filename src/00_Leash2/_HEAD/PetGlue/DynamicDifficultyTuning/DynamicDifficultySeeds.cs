@@ -118,7 +118,7 @@ public class DynamicDifficultySeeds : BaseBehaviour
                     BuildOfflineSeedTable(offlineSeedsJSON);
                     FileUtils.SaveFile(m_DDSeedFilePath, offlineSeedsJSON);
                     FileUtils.ExcludeFromBackup(m_DDSeedFilePath);
-                    ZUserKeys.SetDate("DDSeedTableLastFetched", AppTime.Now);
+                    ZUserKeys.SetDate("DDSeedTableLastFetched", AppTime.Now, "o");
                 }
             }
             else

@@ -60,7 +60,7 @@ public class Metamap : MonoBehaviour
         // pop window
         UIPopupAnimator.DismissAndDestroy(gameObject);
         IUIGlobal ui = SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>();
-        ui.popPopup(this, true);
+        ui.popPopup(false, true);
     }
 
     public void DisableMetaMap()

@@ -232,7 +232,7 @@ namespace leash.game.progress
         // dependencies
         public System.Type[] GetDependencies()
         {
-            return new System.Type[] { typeof(leash.game.usermanager.IUserManager) };
+            return new System.Type[] { typeof(leash.game.usermanager.IUserManager), typeof(ICoroutineManager) };
         }
 
         public void Shutdown()

@@ -301,7 +301,7 @@ public class UIMapReward : MonoBehaviour
 		{
 			bool isOrangeThrone = SubsystemContainerSingleton<GameSystems>.Get<leash.game.IGameManager>().gameState == leash.game.state.eStates.OrangeThroneMap;
 
-			m_InstantiatedRewardFTUE = UIPrefabber.Build(m_RewardsFTUEPopup, null);
+			m_InstantiatedRewardFTUE = UIPrefabber.Build(m_RewardsFTUEPopup, (GameObject)null);
 			m_GameObjects.Add( m_InstantiatedRewardFTUE );
 
 			if (m_InstantiatedRewardFTUE != null)

@@ -609,7 +609,6 @@ public class UIGameHUD : MonoBehaviour
     
     void OnAnimateObjectiveList(ObjectiveManager.AnimateObjectiveList e)
     {
-        if (Puzzle.get.GetCharacter() != Puzzle.types.tiki)
         {
             m_ObjectiveListAnimator.SetTrigger(e.m_AnimateIn ? k_AnimateOBjectivesIn : k_AnimateObjectivesOut);
         }

@@ -64,7 +64,7 @@ public class ScoreZone : MonoBehaviour
 
         transform.localPosition = vPos;
 
-        Vector3 vScale = Vector3.forward + ( crSize + CRPair.m_Relatives[3] ).asVector;
+        Vector3 vScale = Vector3.forward + (Vector3)( crSize + CRPair.m_Relatives[3] ).asVector;
         vScale.x = vScale.y;
 
         PerformScaleFit( crSize.col + 1, crSize.row + 1 );

@@ -3,24 +3,29 @@ using leash.core.logging;
 using UnityEngine;
 
 /// <summary>
-/// Carries an object along a path of transforms while one of its animation clips plays: m_Object is
-/// placed on the spline through m_Path at the clip's normalized time. A path point may be tied to a
-/// target (SetTarget) and then follows it. On Start it raises AnimationConnectorEvent "Startup", so that
-/// the scene can tie its path points (BoardGenerator ties "PuzzleCenter" and "TopCenter").
+/// An animation that carries an object along a path of named transforms (the path points the clip animates
+/// between, such as "a" and "b"). The object to carry goes under m_Object; PlayClip plays one of its clips.
+/// At Start it raises AnimationConnectorEvent "Startup" so that listeners can pin path points to targets
+/// (SetTarget): a pinned path point follows its target's position every frame. While the clip plays, m_Object
+/// sits on the spline through the path points at the clip's normalized time, so what it carries goes from the
+/// first point to the last.
 /// </summary>
 public class AnimationConnector : MonoBehaviour
 {
-	public const string kStartupEvent = "Startup";
+	private static readonly LogEmitter s_Log = new LogEmitter(LogGroups.Animation, "AnimationConnector");
 
-	private static readonly LogEmitter s_Log = new LogEmitter(LogGroups.UI, "AnimationConnector");
+	public const string kStartupEvent = "Startup";
 
 	public Transform[] m_Path = new Transform[0];
 	public Transform m_Object;
 	public Animation m_Animation;
 
-	private Dictionary<Transform, Transform> m_Targets = new Dictionary<Transform, Transform>();
+	private readonly Dictionary<Transform, Transform> m_Targets = new Dictionary<Transform, Transform>();
 	private string m_Clip;
 
+	/// <summary>
+	/// The path point of that name, or null.
+	/// </summary>
 	public Transform GetPathTransform(string sName)
 	{
 		foreach (Transform t in m_Path)
@@ -30,27 +35,26 @@ public class AnimationConnector : MonoBehaviour
 				return t;
 			}
 		}
-
 		s_Log.Warning("GetPathTransform", "{0} has no path point {1}", name, sName);
 		return null;
 	}
 
+	/// <summary>
+	/// Pins a path point to a target: from now on it sits where the target is.
+	/// </summary>
 	public void SetTarget(Transform tPathPoint, Transform tTarget)
 	{
 		if (tPathPoint == null)
 		{
 			return;
 		}
-
 		if (tTarget == null)
 		{
 			m_Targets.Remove(tPathPoint);
+			return;
 		}
-		else
-		{
-			m_Targets[tPathPoint] = tTarget;
-			tPathPoint.position = tTarget.position;
-		}
+		m_Targets[tPathPoint] = tTarget;
+		tPathPoint.position = tTarget.position;
 	}
 
 	public void PlayClip(string sClip)
@@ -63,18 +67,18 @@ public class AnimationConnector : MonoBehaviour
 		UpdateObject();
 	}
 
-	private void Start()
+	void Start()
 	{
 		ZEventSystem.Raise(new AnimationConnectorEvent(this, kStartupEvent));
 	}
 
-	private void LateUpdate()
+	void LateUpdate()
 	{
-		foreach (KeyValuePair<Transform, Transform> pair in m_Targets)
+		foreach (KeyValuePair<Transform, Transform> pin in m_Targets)
 		{
-			if (pair.Key != null && pair.Value != null)
+			if (pin.Key != null && pin.Value != null)
 			{
-				pair.Key.position = pair.Value.position;
+				pin.Key.position = pin.Value.position;
 			}
 		}
 

@@ -332,7 +332,7 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
     public void Pause()
     {
         var uiGlobal = SubsystemContainerSingleton<GameSystems>.Get<leash.game.ui.IUIGlobal>();
-        if (m_DisablePauseMenu || uiGlobal.isModalDialogActive() || TestSetup.get.m_DemoMode)
+        if (m_DisablePauseMenu || uiGlobal.isModalDialogActive() || TestSetup.Get.m_DemoMode)
             return;
         StartCoroutine(PauseGame());
     }

@@ -447,7 +447,7 @@ namespace leash.game.logging
       if (puzzleLevel.m_Objectives == null) {
         return;
       }
-      if (puzzleLevel.m_Objectives.m_Type == ObjectiveTreeDefinition.Type.Single) {
+      if (puzzleLevel.m_Objectives.m_Type == ObjectiveTree.ProcessingType.Single) {
         AddSingleObjectiveCount(puzzleLevel.m_Objectives.SingleObjective, puzzleLevel);
       }
       else if (puzzleLevel.m_Objectives.m_MultipleObjectives != null) {
@@ -456,7 +456,7 @@ namespace leash.game.logging
           if (firstLevelObjective == null) {
             continue;
           }
-          if (firstLevelObjective.m_Type == ObjectiveTreeDefinition.Type.Single) {
+          if (firstLevelObjective.m_Type == ObjectiveTree.ProcessingType.Single) {
             AddSingleObjectiveCount(firstLevelObjective.SingleObjective, puzzleLevel);
           }
           else if (firstLevelObjective.m_MultipleObjectives != null) {
@@ -465,7 +465,7 @@ namespace leash.game.logging
               if (secondLevelObjective == null) {
                 continue;
               }
-              if (secondLevelObjective.m_Type == ObjectiveTreeDefinition.Type.Single) {
+              if (secondLevelObjective.m_Type == ObjectiveTree.ProcessingType.Single) {
                 AddSingleObjectiveCount(secondLevelObjective.SingleObjective, puzzleLevel);
               }
               else if (secondLevelObjective.m_MultipleObjectives != null) {

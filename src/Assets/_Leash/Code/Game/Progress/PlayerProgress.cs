@@ -37,6 +37,7 @@ namespace leash.game.progress
 		private readonly RoundHistoryTracker m_RoundHistory = new RoundHistoryTracker();
 		private PlayerProgressSaveData m_PersistentData;
 		private bool m_ShowHiddenLevels;
+		private int m_KnownFurthestLevelIndex = -1;
 
 		public List<ChapterRuntime> Chapters { get { return m_Chapters; } }
 		public RoundHistoryTracker RoundHistory { get { return m_RoundHistory; } }
@@ -64,7 +65,8 @@ namespace leash.game.progress
 				ZEventBank.Listener<UserLoaded>(OnUserDataChanged),
 				ZEventBank.Listener<OfflineUserRestored>(OnUserDataChanged),
 				ZEventBank.Listener<GameStateLoadedSuccessEvent>(OnUserDataChanged),
-				ZEventBank.Listener<UnlockLevelsEvent>(OnUnlockLevels));
+				ZEventBank.Listener<UnlockLevelsEvent>(OnUnlockLevels),
+				ZEventBank.Listener<ProgressRoundOverCalculated>(OnRoundOverCalculated));
 
 			if (!Reinitialize())
 			{
@@ -285,9 +287,21 @@ namespace leash.game.progress
 			StoreFurthestUnlockedChapter();
 		}
 
+		// A won round that moves the player on unlocks the next level.
+		private void OnRoundOverCalculated(ProgressRoundOverCalculated e)
+		{
+			LevelRuntime furthest = GetFurthestUnlockedLevel();
+			if (furthest != null && furthest.OverallLevelIndex != m_KnownFurthestLevelIndex)
+			{
+				ZEventSystem.Raise(new UnlockLevelsEvent());
+			}
+		}
+
 		private void StoreFurthestUnlockedChapter()
 		{
-			ChapterRuntime chapter = GetFurthestUnlockedChapter();
+			LevelRuntime furthest = GetFurthestUnlockedLevel();
+			m_KnownFurthestLevelIndex = furthest != null ? furthest.OverallLevelIndex : -1;
+			ChapterRuntime chapter = furthest != null ? furthest.ContainingChapter : null;
 			ICurrentUser user = zCurrentUser.instance;
 			if (chapter != null && user != null)
 			{

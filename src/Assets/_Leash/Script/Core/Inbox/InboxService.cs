@@ -28,7 +28,7 @@ namespace leash.core.inbox
 		/// <summary>
 		/// The host for the inbox message server
 		/// </summary>
-		private const string gameInboxServerHost = "https://messages.example";
+		public static string gameInboxServerHost = "https://messages.example";
 
 		/// <summary>
 		/// Dictionary for all the messages we have cached

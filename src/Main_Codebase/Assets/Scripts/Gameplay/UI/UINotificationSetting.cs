@@ -45,7 +45,7 @@ public class UINotificationSetting : MonoBehaviour
             // Reset "Last Rejection" date
             if (!m_Selected)
             {
-                ZUserKeys.SetDate("LastSeenMainLocalNotificationPromptDate", AppTime.Now);
+                ZUserKeys.SetDate("LastSeenMainLocalNotificationPromptDate", AppTime.Now, "yyyy-MM-ddTHH:mm:ssK");
             }
 
             ZUserKeys.SetBool(notification, m_Selected);

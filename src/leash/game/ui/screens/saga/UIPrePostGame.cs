@@ -464,7 +464,7 @@ public class UIPrePostGame : UIPrePostFailCommon
 
                   Puzzle.@get.FinalizeRound();
               
-                  global.PostRoundMapBehavior = m_CanceledPopup ? SagaMap.PostRoundMapBehavior.OnClick : SagaMap.PostRoundMapBehavior.Normal;
+                  global.PostRoundMapBehavior = m_CanceledPopup ? SagaMap.PostRoundMapBehavior.FocusOnNode : SagaMap.PostRoundMapBehavior.OpenNextRoundScreen;
               }
               Puzzle.@get.PostGame(Puzzle.PostGameAction.ReturnToMap);
             }

@@ -8,9 +8,7 @@ using leash.game.ai;
 using leash.game.logic.facebook;
 using leash.game.progress;
 
-#if ENABLE_LOG_ASSERT
 using leash.core.logging;
-#endif
 
 public class TestSetup : MonoBehaviour
 {
@@ -29,6 +27,7 @@ public class TestSetup : MonoBehaviour
 	
 	public TestData m_TestData;
 	static public TestData Get { get; private set; }  
+	static public TestData get { get { return Get; } }
 	static public SimulationSetup SimSetup { get { return Get == null ? null : Get.m_SimulationSetup; } }
 	static public NetworkSetup NetSetup    { get { return Get == null ? null : Get.m_NetworkSetup;    } }
 	public enum SimulationType { None, OneShot, Continuous, CheckinTest, Playlist, NormalPlaythrough }

@@ -1,10 +1,11 @@
 using System;
 using System.Collections;
+using leash.core.iap.nimble;
 using leash.core.subsystems;
 using leash.core.wallet.mtx;
 using leash.core.wallet.mtx.models;
 
-namespace leash.core.iap.nimble
+namespace leash.core.iap
 {
 	internal class NimbleSubsystem : ISubsystem, INimble
 	{

@@ -145,6 +145,7 @@ public class SagaMap : MonoBehaviour
         FadingOut,
         Faded,
         FadingIn,
+        Fade1 = Normal,     // the map at full alpha (the name Relationship reads)
     }
 
     public enum PostRoundMapBehavior
@@ -1518,7 +1519,7 @@ public class SagaMap : MonoBehaviour
         SetupMax();
         yield return null;
 
-        m_pUnityHUD = UIPrefabber.Build(m_UnityMapHUD, null);
+        m_pUnityHUD = UIPrefabber.Build(m_UnityMapHUD, (GameObject)null);
         IUIGlobal uiGlobal = SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>();
 
         ChapterRuntime activeGateChapter = SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetCurrentActiveViralGateChapter();
@@ -1620,7 +1621,7 @@ public class SagaMap : MonoBehaviour
             CenterCameraOnPosition(m_ZoneData[0].Zone.orderedTrans[0]);
             uiGlobal.forceInFTUE(true);
 
-            GameObject ftueDialogInstance = UIPrefabber.Build(m_FtueDialogPrefab, null);
+            GameObject ftueDialogInstance = UIPrefabber.Build(m_FtueDialogPrefab, (GameObject)null);
 
             m_GameObjects.Add(ftueDialogInstance);
 

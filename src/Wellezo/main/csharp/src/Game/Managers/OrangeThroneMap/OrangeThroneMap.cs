@@ -74,7 +74,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 		orangeThroneSystem.OnEventMapRequested();
 		
 		m_InstantiatedUIManager = Object.Instantiate<UIManager>(m_UIManagerPrefab);
-		m_InstantiatedHUD = UIPrefabber.Build(m_HudPrefab, null);
+		m_InstantiatedHUD = UIPrefabber.Build(m_HudPrefab, (GameObject)null);
 		
 		orangeThroneSystem.BuildOrangeThroneLevels();
 		orangeThroneSystem.RebuildAllMetadata();
@@ -96,7 +96,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 			m_EntryType = orangeThroneSystem.CurrentMapEntryType;
 		}
 		
-		if (m_EntryType == MapEntryType.Normal)
+		if (m_EntryType == MapEntryType.Default)
 		{
 			if (m_Animator != null)
 			{
@@ -194,12 +194,12 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 			{
 				BuildMapReward(Mathf.Min(orangeThroneSystem.GetRewardTierCount() - 1, orangeThroneSystem.RewardTiersCollected));
 
-				if (m_EntryType == MapEntryType.Normal) 
+				if (m_EntryType == MapEntryType.Default) 
 				{
 					BuildRibbonMesh();
 				}
 
-				if (m_EntryType == MapEntryType.Normal || orangeThroneSystem.LevelsCompleted < m_Nodes.Count)
+				if (m_EntryType == MapEntryType.Default || orangeThroneSystem.LevelsCompleted < m_Nodes.Count)
 				{
 					StartCoroutine(AnimateVFXDownSpline());
 				}
@@ -304,7 +304,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 		audioManager.PlaySFX("sfx_orange_throne_map_spline_down");
 		
 		IOrangeThroneSystem manager = SubsystemContainerSingleton<GameSystems>.Get<IOrangeThroneSystem>();
-		if (m_EntryType == MapEntryType.Normal)
+		if (m_EntryType == MapEntryType.Default)
 		{
 			m_NextNodeToShow = m_Nodes.Count - 1;
 			m_NextNodeT = (1.0f / (m_NodeCount - 1)) * m_NextNodeToShow;
@@ -327,7 +327,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 				t = 0;
 			}
 			
-			if (m_EntryType == MapEntryType.Normal) 
+			if (m_EntryType == MapEntryType.Default) 
 			{
 				m_RibbonMesh.SetVisibleOneToT(t);
 			}
@@ -361,7 +361,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 			ShowNextNode(true);
 		}
 		
-		if (m_EntryType == MapEntryType.Normal) 
+		if (m_EntryType == MapEntryType.Default) 
 		{
 			m_RibbonMesh.SetVisibleOneToT(0f);
 			ZEventSystem.Raise(new EnableInputEvent());
@@ -434,7 +434,7 @@ public class OrangeThroneMap : MonoBehaviour, IMapRewardBuilder
 				}
 			}
 		}
-		else if (m_EntryType == MapEntryType.Normal)
+		else if (m_EntryType == MapEntryType.Default)
 		{
 			// Intro screen before any level is completed
 			if (orangeThroneSystem.LevelsCompleted == 0 && !zCurrentUser.instance.getBool("HasSeenOrangeThroneIntroFTUE", false, UserDataStore.LocalAndServer))

@@ -1,0 +1,133 @@
+using System;
+using System.Collections.Generic;
+using GameServer;
+using leash.core.iap;
+using leash.core.subsystems;
+using leash.game.ui;
+using Newtonsoft.Json.Linq;
+using Pets.Tests.User;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Iap
+{
+	// Starts the subsystems of purchases the way the game does (GameStartup's definitions, through UserGame), for a new
+	// player on a new device, with an app config that sells coins, and the purchase dialog built as its prefab.
+	public static class IapGame
+	{
+		public const string kCoinsSku = "com.ea.pets.coins100";
+		public const string kBigCoinsSku = "com.ea.pets.coins500";
+		public const string kStarterPackSku = "com.ea.pets.starterpack";
+		public const string kPurchaseConfirmPrefab = "UI/Popups/PurchaseConfirm";
+
+		// Coins for sale (100 for $0.99, 500 for $3.99), a starter pack for levels 1-10 (200 coins and 3 lives)
+		// and a product bought with coins (extra moves for 50 coins).
+		private const string kStore = @"{
+			""mtxProducts"": [
+				{ ""title"": ""#Coins_Small"", ""google_id"": ""com.ea.pets.coins100"", ""price"": ""0.99"", ""quantityBase"": 100,
+				  ""consumable"": true, ""displayInStore"": true, ""bundledGifts"": [] },
+				{ ""title"": ""#Coins_Big"", ""google_id"": ""com.ea.pets.coins500"", ""price"": ""3.99"", ""quantityBase"": 500,
+				  ""consumable"": true, ""displayInStore"": true, ""bundledGifts"": [] },
+				{ ""title"": ""#StarterPack"", ""google_id"": ""com.ea.pets.starterpack"", ""price"": ""1.99"", ""quantityBase"": 200,
+				  ""consumable"": true, ""displayInStore"": false, ""bundledGifts"": [ { ""giftType"": 1, ""quantity"": 3 } ] }
+			],
+			""purchaseProducts"": [ { ""id"": ""ExtraMoves"", ""cost"": 50, ""quantity"": 1, ""includedPowerUps"": [] } ],
+			""starterPacks"": [ { ""productGoogleId"": ""com.ea.pets.starterpack"", ""minLevel"": 1, ""maxLevel"": 10 } ]
+		}";
+
+		public static GameServerStandIn Server
+		{
+			get { return UserGame.Server; }
+		}
+
+		public static IIAPManager IAP
+		{
+			get { return GameSystems.Get<IIAPManager>(); }
+		}
+
+		public static string UserId
+		{
+			get { return Authentication.Session.UserID; }
+		}
+
+		// Starts the subsystems of the given interfaces (and the IAP manager) for a new player; editConfig changes the app config.
+		public static void Start(Action<JObject> editConfig = null, params Type[] interfaces)
+		{
+			SystemInfo.deviceUniqueIdentifier = "iap-" + Guid.NewGuid().ToString("N");
+			Authentication.Logout();
+			UserGame.Reset();
+			UserGame.EditAppConfig(config =>
+			{
+				config.Merge(JObject.Parse(kStore));
+				if (editConfig != null)
+				{
+					editConfig(config);
+				}
+			});
+			NimbleBridge_StandIn.Reset();
+			NimbleBridge_MTX.StandInAddCatalogItem(kCoinsSku, 0.99f);
+			NimbleBridge_MTX.StandInAddCatalogItem(kBigCoinsSku, 3.99f);
+			NimbleBridge_MTX.StandInAddCatalogItem(kStarterPackSku, 1.99f);
+			Server.WalletUnavailable = false;
+
+			List<Type> roots = new List<Type>(interfaces);
+			roots.Add(typeof(IIAPManager));
+			roots.Add(typeof(leash.game.ICoroutineManager));
+			roots.Add(typeof(leash.game.IGameManager));
+			Assert.True(UserGame.Start(roots.ToArray()));
+			RunUntil(() => Authentication.IsAuthenticated);
+
+			UIPopupManager.Instance.PopupPrefabDictionary = new Dictionary<UIDialogType, string>
+			{
+				{ UIDialogType.PurchaseConfirmation, kPurchaseConfirmPrefab },
+			};
+			StandIn.RegisterPrefab(kPurchaseConfirmPrefab, go =>
+			{
+				UIPurchaseConfirmDialog dialog = go.AddComponent<UIPurchaseConfirmDialog>();
+				dialog.m_SuccessRoot = new GameObject("Success");
+				dialog.m_SuccessRoot.transform.SetParent(go.transform, false);
+				dialog.m_FailureRoot = new GameObject("Failure");
+				dialog.m_FailureRoot.transform.SetParent(go.transform, false);
+			});
+		}
+
+		// The requests this test's player sent under the path.
+		public static List<GameServerStandIn.RecordedRequest> RequestsTo(string pathPrefix)
+		{
+			return Server.RequestsTo(pathPrefix).FindAll(r => r.Headers.ContainsKey("user_id") && r.Headers["user_id"] == UserId);
+		}
+
+		public static void RunUntil(Func<bool> condition)
+		{
+			UserGame.RunUntil(condition);
+		}
+
+		// Runs the game for the given seconds of game time, letting the network answer between frames.
+		public static void RunSeconds(float seconds)
+		{
+			int frames = Mathf.CeilToInt(seconds / StandIn.FrameStep);
+			for (int i = 0; i < frames; i++)
+			{
+				StandIn.RunFrames(1);
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
+		// Buys a product with the coin store row's buy button (UICoinIAP) and waits until the purchase has ended.
+		public static UIPurchaseConfirmDialog BuyFromCoinRow(string sku)
+		{
+			UICoinIAP row = new GameObject("UICoinIAP").AddComponent<UICoinIAP>();
+			row.m_Product = IAP.GetIAPProduct(sku);
+			row.BuyCoins();
+			RunUntil(() => !IAP.IsPurchasing());
+			return PurchaseDialog();
+		}
+
+		// The purchase dialog the game put up last, or null.
+		public static UIPurchaseConfirmDialog PurchaseDialog()
+		{
+			UIPurchaseConfirmDialog[] dialogs = Resources.FindObjectsOfTypeAll<UIPurchaseConfirmDialog>();
+			return dialogs.Length == 0 ? null : dialogs[dialogs.Length - 1];
+		}
+	}
+}

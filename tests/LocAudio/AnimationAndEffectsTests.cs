@@ -1,0 +1,192 @@
+using System.Collections.Generic;
+using leash.game.effects;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.LocAudio
+{
+	public class AnimationAndEffectsTests
+	{
+		[Fact]
+		public void MecanimStateTrackerSetsItsBoolAndRaisesItsStateEvents()
+		{
+			LocalizationTests.ResetEngine();
+			Animator animator = new GameObject("Max").AddComponent<Animator>();
+			MecanimStateTracker tracker = ScriptableObject.CreateInstance<MecanimStateTracker>();
+			tracker.m_StatePath = "Base Layer.Celebrate";
+			tracker.m_TrackingName = "isCelebrating";
+			tracker.m_Type = MecanimTracker.TrackerTypes.Bool;
+			tracker.m_EnterEvent = MecanimTracker.StateEvents.PlaySFX;
+			tracker.m_EnterEventParam = "sfx_max_bark";
+			tracker.m_ExitEvent = MecanimTracker.StateEvents.AnimationFinish;
+			tracker.m_AutoTranitionToStateTrigger = new MecanimStateTracker.TimedAutoStateTrigger();
+			tracker.OnEnable();
+			var raised = new List<MecanimTracker.MecanimStateEvent>();
+			ZEventSystem.EventDelegate<MecanimTracker.MecanimStateEvent> onState = e => raised.Add(e);
+			ZEventSystem.AddListener(onState);
+			try
+			{
+				animator.Play("Celebrate");
+				AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
+
+				tracker.OnStateEnter(animator, state, 0);
+				Assert.True(animator.GetBool("isCelebrating"));
+
+				tracker.OnStateExit(animator, state, 0);
+				Assert.False(animator.GetBool("isCelebrating"));
+
+				Assert.Equal(2, raised.Count);
+				Assert.Equal(MecanimTracker.StateEvents.PlaySFX, raised[0].m_StateEvent);
+				Assert.Equal("sfx_max_bark", raised[0].m_StateParams);
+				Assert.Same(animator, raised[0].CallingAnimator);
+				Assert.Equal(MecanimTracker.StateEvents.AnimationFinish, raised[1].m_StateEvent);
+			}
+			finally
+			{
+				ZEventSystem.RemoveListener(onState);
+			}
+		}
+
+		[Fact]
+		public void AStateTriggersTheAnimatorsRegisteredUnderItsIdentifiersUnlessDisabled()
+		{
+			LocalizationTests.ResetEngine();
+			GameObject duke = new GameObject("Duke");
+			Animator dukeAnimator = duke.AddComponent<Animator>();
+			duke.SetActive(false);
+			duke.AddComponent<AnimatorRegisterWithManager>().m_Identifier = "duke";
+			duke.SetActive(true);
+			TriggerAnimatorOnStateEnter onEnter = ScriptableObject.CreateInstance<TriggerAnimatorOnStateEnter>();
+			onEnter.m_AnimatorIdentifiers = new List<string> { "duke" };
+			onEnter.m_Trigger = "wave";
+			onEnter.m_BlockIfAnimatorIsDisabled = true;
+			Animator max = new GameObject("Max").AddComponent<Animator>();
+
+			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.True(dukeAnimator.StandInIsTriggerSet("wave"));
+
+			dukeAnimator.ResetTrigger("wave");
+			dukeAnimator.enabled = false;
+			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.False(dukeAnimator.StandInIsTriggerSet("wave"));
+
+			// Leaving the scene unregisters it.
+			dukeAnimator.enabled = true;
+			duke.SetActive(false);
+			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.False(dukeAnimator.StandInIsTriggerSet("wave"));
+		}
+
+		[Fact]
+		public void ArtTriggerFromStateTurnsOnTheArtOfItsEffectName()
+		{
+			LocalizationTests.ResetEngine();
+			GameObject pet = new GameObject("Pet");
+			Animator animator = pet.AddComponent<Animator>();
+			GameObject sparkle = new GameObject("Sparkle");
+			sparkle.transform.SetParent(pet.transform, false);
+			pet.SetActive(false);
+			EnableGameObjectFromMecanim enabler = pet.AddComponent<EnableGameObjectFromMecanim>();
+			enabler.EffectNames = new[] { "sparkle" };
+			enabler.ArtObjects = new[] { sparkle };
+			pet.SetActive(true);
+			StandIn.RunFrames(1);
+			Assert.False(sparkle.activeSelf);
+
+			ArtTriggerFromState trigger = ScriptableObject.CreateInstance<ArtTriggerFromState>();
+			trigger.EventType = ArtEventType.Enable;
+			trigger.StringName = "sparkle";
+			trigger.Timer = TimeTrigger.Enter;
+			trigger.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.True(sparkle.activeSelf);
+
+			trigger.EventType = ArtEventType.Disable;
+			trigger.Timer = TimeTrigger.NormalizedTime;
+			trigger.TriggerTime = 0.5f;
+			trigger.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.True(sparkle.activeSelf);
+			StandIn.RunFrames(20);
+			trigger.OnStateUpdate(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+			Assert.False(sparkle.activeSelf);
+		}
+
+		[Fact]
+		public void PieceEffectBuildsItsFxTintedForThePieceTypeAndPlaysItsSound()
+		{
+			LocalizationTests.ResetEngine();
+			GameObject fx = new GameObject("fx_clear");
+			GameObject redPart = new GameObject("p1");
+			redPart.transform.SetParent(fx.transform, false);
+			GameObject bluePart = new GameObject("p2");
+			bluePart.transform.SetParent(fx.transform, false);
+			PieceTypeEffect typeEffect = fx.AddComponent<PieceTypeEffect>();
+			typeEffect.m_TypeEffects = new[]
+			{
+				new PieceTypeEffect.TypeEffect { m_PieceType = PuzzlePiece.eMatchingPieceType.p1, m_Effect = redPart },
+				new PieceTypeEffect.TypeEffect { m_PieceType = PuzzlePiece.eMatchingPieceType.p2, m_Effect = bluePart }
+			};
+			FxTintColor tint = fx.AddComponent<FxTintColor>();
+			tint.m_Renderers = new Renderer[] { fx.AddComponent<MeshRenderer>() };
+			PieceEffect effect = new PieceEffect
+			{
+				m_FX = fx,
+				m_FxAsChild = true,
+				m_sound = new SoundEffect { m_playSound = true, m_soundName = "sfx_tile_clear" }
+			};
+			// The piece prefab that the objective icon shows (a prefab: never awake in the scene).
+			GameObject piecePrefab = new GameObject("pf_piece_blue");
+			piecePrefab.SetActive(false);
+			PuzzlePiece bluePiece = piecePrefab.AddComponent<PuzzlePiece>();
+			bluePiece.m_MatchingPieceType = PuzzlePiece.eMatchingPieceType.p2;
+			bluePiece.m_FXColor = Color.blue;
+			GameObject icon = new GameObject("ObjectiveIcon");
+			var sounds = new List<string>();
+			ZEventSystem.EventDelegate<PlaySoundEvent> onSound = e => sounds.Add(e.soundName);
+			ZEventSystem.AddListener(onSound);
+			try
+			{
+				effect.PlayIconEffect(icon, bluePiece);
+			}
+			finally
+			{
+				ZEventSystem.RemoveListener(onSound);
+			}
+
+			Assert.Equal(new[] { "sfx_tile_clear" }, sounds);
+			Assert.Equal(1, icon.transform.childCount);
+			Transform built = icon.transform.GetChild(0);
+			Assert.True(built.Find("p2").gameObject.activeSelf);
+			Assert.False(built.Find("p1").gameObject.activeSelf);
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			built.GetComponent<Renderer>().GetPropertyBlock(block);
+			Assert.Equal(Color.blue, block.GetColor("_TintColor"));
+		}
+
+		[Fact]
+		public void CameraShakesOnItsEventAndScaleToFitCameraFillsTheView()
+		{
+			LocalizationTests.ResetEngine();
+			GameObject cameraObject = new GameObject("Camera");
+			Animator cameraAnimator = cameraObject.AddComponent<Animator>();
+			cameraObject.AddComponent<CameraShake>();
+			Camera camera = cameraObject.AddComponent<Camera>();
+			camera.fieldOfView = 90f;
+			camera.aspect = 2f;
+
+			new GameObject("Raiser").AddComponent<CameraShakeEventRaiser>().RaiseCameraShakeEvent(0.75f);
+			Assert.True(cameraAnimator.StandInIsTriggerSet("shake"));
+
+			GameObject backdrop = new GameObject("Backdrop");
+			backdrop.transform.position = new Vector3(0f, 0f, 10f);
+			backdrop.SetActive(false);
+			ScaleToFitCamera fit = backdrop.AddComponent<ScaleToFitCamera>();
+			fit.m_Camera = camera;
+			backdrop.SetActive(true);
+			StandIn.RunFrames(1);
+
+			// 90 degrees at 10 units: 20 high, 40 wide; the height follows the width unless limited.
+			Assert.Equal(40f, backdrop.transform.localScale.x, 3);
+			Assert.Equal(40f, backdrop.transform.localScale.y, 3);
+		}
+	}
+}

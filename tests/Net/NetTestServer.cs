@@ -1,0 +1,51 @@
+using System;
+using System.Threading;
+using GameServer;
+using leash.core.config;
+using UnityEngine;
+
+namespace Pets.Tests.Net
+{
+	// The game server stand-in, started once for the net tests, and the game's settings pointed at it.
+	public static class NetTestServer
+	{
+		private static GameServerStandIn s_Server;
+
+		public static GameServerStandIn Start()
+		{
+			if (s_Server == null)
+			{
+				s_Server = GameServerStandIn.Start();
+			}
+			PointGameAt(s_Server);
+			return s_Server;
+		}
+
+		public static void PointGameAt(GameServerStandIn server)
+		{
+			Uri address = new Uri(server.BaseAddress);
+			ConfigSettings.ConfigCdnUrl = server.BaseAddress + "/cdn";
+			ConfigSettings.GameServerProtocol = address.Scheme;
+			ConfigSettings.GameServerHost = address.Host;
+			ConfigSettings.GameServerPort = address.Port;
+			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
+			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
+			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+		}
+
+		// Runs frames (and lets the network answer) until the condition holds, or fails after a few seconds.
+		public static void RunUntil(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(10);
+			while (!condition())
+			{
+				if (DateTime.UtcNow > end)
+				{
+					throw new TimeoutException("The condition did not come true");
+				}
+				StandIn.RunFrames(1);
+				Thread.Sleep(2);
+			}
+		}
+	}
+}
