@@ -1,7 +1,10 @@
 using System;
 using System.Collections.Generic;
+using System.Reflection;
 using GameServer;
+using leash.core.config;
 using leash.core.iap;
+using leash.core.network;
 using leash.core.subsystems;
 using leash.game.ui;
 using Newtonsoft.Json.Linq;
@@ -19,10 +22,12 @@ namespace Pets.Tests.Iap
 		public const string kBigCoinsSku = "com.ea.pets.coins500";
 		public const string kStarterPackSku = "com.ea.pets.starterpack";
 		public const string kPurchaseConfirmPrefab = "UI/Popups/PurchaseConfirm";
+		public const string kCoinStorePrefab = "UI/Popups/CoinStore";
+		public const string kCoinRowPrefab = "UI/CoinStoreRow";
 
 		// Coins for sale (100 for $0.99, 500 for $3.99), a starter pack for levels 1-10 (200 coins and 3 lives)
 		// and a product bought with coins (extra moves for 50 coins).
-		private const string kStore = @"{
+		public const string kStore = @"{
 			""mtxProducts"": [
 				{ ""title"": ""#Coins_Small"", ""google_id"": ""com.ea.pets.coins100"", ""price"": ""0.99"", ""quantityBase"": 100,
 				  ""consumable"": true, ""displayInStore"": true, ""bundledGifts"": [] },
@@ -50,12 +55,14 @@ namespace Pets.Tests.Iap
 			get { return Authentication.Session.UserID; }
 		}
 
-		// Starts the subsystems of the given interfaces (and the IAP manager) for a new player; editConfig changes the app config.
-		public static void Start(Action<JObject> editConfig = null, params Type[] interfaces)
+		// Starts the subsystems of the given interfaces (and the IAP manager) for a new player; editConfig changes the app
+		// config, beforeStart runs just before the subsystems start.
+		public static void Start(Action<JObject> editConfig = null, Action beforeStart = null, params Type[] interfaces)
 		{
 			SystemInfo.deviceUniqueIdentifier = "iap-" + Guid.NewGuid().ToString("N");
 			Authentication.Logout();
 			UserGame.Reset();
+			Singleton.DestroySingletons();
 			UserGame.EditAppConfig(config =>
 			{
 				config.Merge(JObject.Parse(kStore));
@@ -70,25 +77,65 @@ namespace Pets.Tests.Iap
 			NimbleBridge_MTX.StandInAddCatalogItem(kStarterPackSku, 1.99f);
 			Server.WalletUnavailable = false;
 
+			if (beforeStart != null)
+			{
+				beforeStart();
+			}
 			List<Type> roots = new List<Type>(interfaces);
 			roots.Add(typeof(IIAPManager));
 			roots.Add(typeof(leash.game.ICoroutineManager));
-			roots.Add(typeof(leash.game.IGameManager));
+			roots.Add(typeof(IUIGlobal));
+			roots.Add(typeof(leash.game.analytics.IAnalytics));
+			roots.Add(typeof(leash.core.shutdown.IShutdownHook));
+			roots.Add(typeof(IGameConfigManager));
 			Assert.True(UserGame.Start(roots.ToArray()));
-			RunUntil(() => Authentication.IsAuthenticated);
+			// The game starts on the app config it ships, then takes the server's.
+			RunUntil(() => Authentication.IsAuthenticated && GAEAppConfigService.Instance.CurrentSource == GAEHelper.Source.SERVER);
 
-			UIPopupManager.Instance.PopupPrefabDictionary = new Dictionary<UIDialogType, string>
-			{
-				{ UIDialogType.PurchaseConfirmation, kPurchaseConfirmPrefab },
-			};
-			StandIn.RegisterPrefab(kPurchaseConfirmPrefab, go =>
+			// The scene's objects of the player's coins, gifts and credits, and of ads.
+			new GameObject("zFriendFlixUser").AddComponent<zFriendFlixUser>();
+			zCrazyKitchenCredits credits = new GameObject("zCrazyKitchenCredits").AddComponent<zCrazyKitchenCredits>();
+			credits.m_Connectors = new List<zCrazyKitchenCredits.Connector>();
+			new GameObject("zAdManager").AddComponent<zAdManager>();
+			RunSeconds(0.5f);	// their start and its saves
+
+			// The popups of purchases as prefabs: the purchase dialog, and the coin store with its row, offer wall button
+			// and ads panel.
+			RegisterPopup(UIDialogType.PurchaseConfirmation, kPurchaseConfirmPrefab, go =>
 			{
 				UIPurchaseConfirmDialog dialog = go.AddComponent<UIPurchaseConfirmDialog>();
-				dialog.m_SuccessRoot = new GameObject("Success");
-				dialog.m_SuccessRoot.transform.SetParent(go.transform, false);
-				dialog.m_FailureRoot = new GameObject("Failure");
-				dialog.m_FailureRoot.transform.SetParent(go.transform, false);
+				dialog.m_SuccessRoot = Child(go, "Success");
+				dialog.m_FailureRoot = Child(go, "Failure");
 			});
+			StandIn.RegisterPrefab(kCoinRowPrefab, go => go.AddComponent<UICoinIAP>());
+			Action<GameObject> coinStore = go =>
+			{
+				UICoinStore store = go.AddComponent<UICoinStore>();
+				store.m_ItemParent = Child(go, "Items");
+				store.m_IAPEntryPrefab = Resources.Load<GameObject>(kCoinRowPrefab);
+				store.m_OfferwallButton = Child(go, "OfferWall");
+				store.m_OfferwallButton.AddComponent<UIOfferWallButton>();
+				store.m_AdButtonPanel = Child(go, "AdButtons");
+			};
+			RegisterPopup(UIDialogType.CoinStore, kCoinStorePrefab, coinStore);
+			RegisterPopup(UIDialogType.ContextualCoinStore, kCoinStorePrefab, coinStore);
+		}
+
+		// Builds the popup of the type as a prefab at the path (under Resources), added to UIGlobal's list of popups.
+		public static void RegisterPopup(UIDialogType type, string path, Action<GameObject> build)
+		{
+			StandIn.RegisterPrefab(path, build);
+			FieldInfo field = typeof(UIPopupManager).GetField("m_PopupReferences", BindingFlags.Instance | BindingFlags.NonPublic);
+			Dictionary<UIDialogType, string> popups = (Dictionary<UIDialogType, string>)field.GetValue(UIPopupManager.Instance) ?? new Dictionary<UIDialogType, string>();
+			popups[type] = "Assets/Resources/" + path + ".prefab";
+			UIPopupManager.Instance.PopupPrefabDictionary = popups;
+		}
+
+		public static GameObject Child(GameObject parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			return child;
 		}
 
 		// The requests this test's player sent under the path.

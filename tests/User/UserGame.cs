@@ -40,6 +40,8 @@ namespace Pets.Tests.User
 		{
 			GameSystems.Instance.Shutdown();
 			StandIn.Reset();
+			Authentication.Logout();
+			new AchievementTracker();	// the app's tracker starts uninitialized
 			if (!keepPlayer || s_DataPath == null)
 			{
 				s_DataPath = Path.Combine(Path.GetTempPath(), "pets-user-tests", Guid.NewGuid().ToString("N"));
@@ -95,7 +97,7 @@ namespace Pets.Tests.User
 		{
 			List<leash.core.debug.DebugMenuItem> items = new List<leash.core.debug.DebugMenuItem>();
 			Dictionary<string, string> folders = new Dictionary<string, string>();
-			DebugMenu.GetDebugMenuItems(path.Substring(0, path.LastIndexOf('/')), ref items, ref folders);
+			DebugMenu.GetDebugMenuItems(path.Contains("/") ? path.Substring(0, path.LastIndexOf('/')) : string.Empty, ref items, ref folders);
 			leash.core.debug.DebugMenuItem item = items.Find(i => i.Key == path);
 			if (item.ValueType == leash.core.debug.DebugMenuItem.Type.Action)
 			{

@@ -287,6 +287,8 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 		m_nNumCascadeMatches = 0;
 		isCascading = false;
 		SwapInfo = null;
+		// A move starts a destruction round of its own: a spot is hit once a round (BoardSpot.HitCheck).
+		IncDestructionRound();
 
 		PuzzlePiece ppFirst = pSelection.first;
 		PuzzlePiece ppLast = pSelection.last;

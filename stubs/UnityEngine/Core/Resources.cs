@@ -286,7 +286,10 @@ namespace UnityEngine
 				JsonObjectContract c = base.CreateObjectContract(objectType);
 				if (c.DefaultCreator == null && !objectType.IsAbstract && !objectType.IsInterface)
 				{
-					c.DefaultCreator = () => Activator.CreateInstance(objectType, true);
+					// As Unity does, an object without a parameterless constructor is made without running one.
+					c.DefaultCreator = () => objectType.GetConstructor(BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic, null, Type.EmptyTypes, null) != null
+						? Activator.CreateInstance(objectType, true)
+						: System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(objectType);
 				}
 				return c;
 			}

@@ -56,6 +56,7 @@ namespace leash.game.progress
 			{
 				typeof(IUserManager),
 				typeof(IGameConfigManager),
+				typeof(leash.core.swrve.ISwrve),	// the chapters' viral gates read their Swrve variation
 			};
 		}
 

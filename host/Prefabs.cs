@@ -1,0 +1,284 @@
+using System;
+using System.Collections.Generic;
+using leash.core.localization.ui;
+using leash.game.puzzle;
+using leash.game.resourcemanager;
+using leash.game.ui;
+using UnityEngine;
+using UnityEngine.UI;
+
+namespace Host
+{
+	// The prefabs that the start and the jobs load, by Resources path: the game's components on them, and a blank
+	// placeholder for each serialized field that the code uses without a null check.
+	public static class Prefabs
+	{
+		public static readonly Dictionary<string, Action<GameObject>> Table = new Dictionary<string, Action<GameObject>>
+		{
+			{ "Main Camera", g => { g.tag = "MainCamera"; g.AddComponent<Camera>(); } },
+			// The start-up prefabber's list: the first flow, which requests the first state.
+			{ "InitialFlow", g => g.AddComponent<InitialFlow>() },
+			// The title state: its splash, and the login panel it adds to the loading screen (the play button).
+			{ "pfr_title", g =>
+				{
+					g.AddComponent<StageSet>();
+					Title title = g.AddComponent<Title>();
+					Title.ui ui = new Title.ui();
+					ui.m_ReturnSplash = Resources.Load<GameObject>("TitleReturnSplash");
+					ui.m_LoginNew = Resources.Load<GameObject>("TitleLoginNew");
+					StartScene.Set(title, "m_UI", ui);
+				}
+			},
+			{ "TitleReturnSplash", g => { } },
+			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
+			{ "pfr_map", g => g.AddComponent<StageSet>() },
+			// The puzzle state (as the puzzle board's parts need it): the puzzle, its win flow and cameos, the pools
+			// and anchors it builds into, its scene and HUD.
+			{ "pfr_puzzle", go =>
+				{
+					go.AddComponent<StageSet>();
+					global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
+					go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
+					go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+					puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
+					puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
+					puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
+					puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
+					puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
+					puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
+					puzzle.m_ScrollForObjectiveScript = Child(go, "Scroll").AddComponent<PuzzleScrollForObjective>();
+					puzzle.m_ScrollForObjectiveScript.enabled = false;
+					puzzle.m_BoardStencilContainer = Child(go, "Stencil");
+					puzzle.m_BoardStencilContainer.SetActive(false);
+					puzzle.m_BoardStencilTop = Child(puzzle.m_BoardStencilContainer, "Top");
+					puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
+					puzzle.m_UnoccludedLayerName = "Default";
+					puzzle.m_HintTime = 5f;
+					puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
+					puzzle.m_UI = new global::Puzzle.ui();
+					puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+				}
+			},
+			{ "Puzzle/Pieces/P1", go => Piece(go, 1) },
+			{ "Puzzle/Pieces/P2", go => Piece(go, 2) },
+			{ "Puzzle/Pieces/P3", go => Piece(go, 3) },
+			{ "Puzzle/Pieces/P4", go => Piece(go, 4) },
+			{ "Puzzle/MatchBorder", go =>
+				{
+					go.AddComponent<MeshFilter>();
+					go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
+					PuzzleMatchBorder border = go.AddComponent<PuzzleMatchBorder>();
+					border.m_HorizontalEdgeMesh = new Mesh();
+					border.m_VerticalEdgeMesh = new Mesh();
+					border.m_OutsideCornerMesh = new Mesh();
+					border.m_InsideCornerMesh = new Mesh();
+				}
+			},
+			{ "Puzzle/OutOfMovesPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OutOfMoves },
+			{ "Puzzle/PostRoundPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.PostRoundPopup },
+			{ "Puzzle/PostGameFailPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.PostGameFail },
+			{ "Puzzle/Powerups/Hammer", go =>
+				{
+					go.AddComponent<PuzzlePieceMod>().m_Type = PuzzlePieceMod.eTypes.FriendHammer;
+					go.AddComponent<SPPowerupHammer>();
+				}
+			},
+			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
+			{ "Puzzle/PieceDarken", go => { } },
+			{ "Puzzle/PuzzleScene", go =>
+				{
+					ZEnvironment environment = go.AddComponent<ZEnvironment>();
+					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					environment.m_CenterAnchor = go.transform;
+				}
+			},
+			{ "Puzzle/GameHUD", go =>
+				{
+					UIGameHUD hud = go.AddComponent<UIGameHUD>();
+					hud.m_AnchorPuzzleTopRight = Child(go, "TopRight").transform;
+					hud.m_AnchorPuzzleTopRight.localPosition = new Vector3(4, 4, 10);
+					hud.m_AnchorPuzzleBottomLeft = Child(go, "BottomLeft").transform;
+					hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
+					hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
+				}
+			},
+			{ "pfr_restarttransition", g => { g.AddComponent<StageSet>(); g.AddComponent<RestartState>(); } },
+		};
+
+		// The prefabs of UIGlobal.m_AllUIPopupsAndScreens, by dialog type (loaded from "UI/<type>").
+		public static readonly Dictionary<UIDialogType, Action<GameObject>> Dialogs = new Dictionary<UIDialogType, Action<GameObject>>
+		{
+			{ UIDialogType.DebugHUD, go => { } },
+			{ UIDialogType.PromptNoNetwork, go => { } },
+			{ UIDialogType.PromptEnableCellular, go => { } },
+			{ UIDialogType.UpdateRequired, go => { } },
+			{ UIDialogType.OKPopup, go =>
+				{
+					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OKPopup;
+					UISystemDialog dialog = go.AddComponent<UISystemDialog>();
+					dialog.m_Title = Label(go, "Title");
+					dialog.m_Description = Label(go, "Description");
+					Child(go, "OK").AddComponent<Button>();
+				}
+			},
+			{ UIDialogType.SmallTwoButtonDialog, go =>
+				{
+					ScreenDialog dialog = go.AddComponent<ScreenDialog>();
+					dialog.m_DialogType = UIDialogType.SmallTwoButtonDialog;
+					dialog.m_DialogTitle = Label(go, "Title");
+					dialog.m_DialogText = Label(go, "Text");
+					dialog.m_DialogChoiceBox = Child(go, "Choices");
+					dialog.m_CancelButton = Child(go, "Cancel");
+					for (int i = 0; i < 2; i++)
+					{
+						GameObject button = Child(dialog.m_DialogChoiceBox, "Choice" + i);
+						button.AddComponent<Button>();
+						Label(button, "Label");
+					}
+				}
+			},
+			{ UIDialogType.ConfirmationDialog, go =>
+				{
+					UIConfirmationDialog dialog = go.AddComponent<UIConfirmationDialog>();
+					dialog.m_DialogType = UIDialogType.ConfirmationDialog;
+					dialog.m_Title = Label(go, "Title").gameObject;
+					dialog.m_Description = Label(go, "Description").gameObject;
+				}
+			},
+			{ UIDialogType.PleaseRateDialog, go =>
+				{
+					PleaseRate rate = go.AddComponent<PleaseRate>();
+					rate.m_DialogType = UIDialogType.PleaseRateDialog;
+					rate.m_Message = Child(go, "Message").AddComponent<InputField>();
+					rate.m_Email = Child(go, "Email").AddComponent<InputField>();
+				}
+			},
+			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
+			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
+			{ UIDialogType.Coppa, go =>
+				{
+					UICoppaPopup coppa = go.AddComponent<UICoppaPopup>();
+					coppa.m_DialogType = UIDialogType.Coppa;
+					coppa.m_ButtonEnabled = Child(go, "Accept");
+					coppa.m_ButtonEnabled.AddComponent<Button>();
+					PersistentCall.Wire(coppa.m_ButtonEnabled, coppa, "OnAccept");
+					coppa.m_ButtonDisabled = Child(go, "AcceptDisabled");
+					Slider age = Child(go, "AgeSlider").AddComponent<Slider>();
+					age.maxValue = 99f;
+					age.wholeNumbers = true;
+					PersistentCall.Wire(age.gameObject, coppa, "OnSliderChange");
+					coppa.m_ButtonAnimator = coppa.m_ButtonEnabled.AddComponent<Animator>();
+					coppa.m_AgeLabel = Label(go, "Age");
+				}
+			},
+			{ UIDialogType.ScreenWipe, go =>
+				{
+					LoadingScreen loading = go.AddComponent<LoadingScreen>();
+					loading.ChildRoot = Child(go, "ChildRoot");
+					UIScreenWipe wipe = Child(go, "Wipe").AddComponent<UIScreenWipe>();
+					wipe.m_FadeElement = Child(wipe.gameObject, "Fade").AddComponent<Image>();
+				}
+			},
+			{ UIDialogType.LoadingBar, go =>
+				{
+					LoadingBar bar = go.AddComponent<LoadingBar>();
+					bar.m_Fill = Child(go, "Fill").AddComponent<Image>();
+				}
+			},
+			{ UIDialogType.FTUEInstructions, go =>
+				{
+					UITutorialDialog tutorial = Child(go, "Tutorial").AddComponent<UITutorialDialog>();
+					tutorial.m_DefaultFTUEDisplay = new UITutorialDialog.FTUE_Display();
+					tutorial.m_DefaultFTUEDisplay.m_InstructionBubble = Child(tutorial.gameObject, "Bubble");
+					tutorial.m_DefaultFTUEDisplay.m_InstructionLabel = Label(tutorial.m_DefaultFTUEDisplay.m_InstructionBubble, "Label");
+				}
+			},
+		};
+
+		// Registers the table and the dialogs with the engine's stand-in.
+		public static void Register()
+		{
+			foreach (KeyValuePair<string, Action<GameObject>> prefab in Table)
+			{
+				StandIn.RegisterPrefab(prefab.Key, prefab.Value);
+			}
+			foreach (KeyValuePair<UIDialogType, Action<GameObject>> dialog in Dialogs)
+			{
+				Action<GameObject> build = dialog.Value;
+				StandIn.RegisterPrefab("UI/" + dialog.Key, go =>
+				{
+					build(go);
+					// Serialized arrays of engine objects are empty, not null, in Unity's prefabs.
+					foreach (UILeashDialog leashDialog in go.GetComponentsInChildren<UILeashDialog>(true))
+					{
+						leashDialog.m_AnimatedButtons = new Animator[0];
+						leashDialog.m_PostAnimActivate = new GameObject[0];
+					}
+				});
+			}
+		}
+
+		// The start scene's UI root: UIGlobal, its popup parents, splash screen and the list of its dialogs.
+		public static void BuildUIGlobal(GameObject go)
+		{
+			go.AddComponent<UIButtonZ>().m_ClickCommand = "backbutton";
+			UIGlobal global = go.AddComponent<UIGlobal>();
+			StartScene.Set(global, "m_DialogParent", PopupParent(go, "DialogParent"));
+			StartScene.Set(global, "m_StackedDialogParent", PopupParent(go, "StackedDialogParent"));
+			StartScene.Set(global, "m_AboveLoadingScreenParent", PopupParent(go, "AboveLoadingScreenParent"));
+			StartScene.Set(global, "m_CloseSurface", Child(go, "CloseSurface"));
+			StartScene.Set(global, "m_HUDCanvas", Child(go, "HUDCanvas").AddComponent<Canvas>());
+
+			GameObject splash = Child(go, "Splash");
+			splash.AddComponent<LoadingScreen>().ChildRoot = Child(splash, "ChildRoot");
+			StartScene.Set(global, "m_SplashScreen", splash);
+
+			List<DialogAndTypePair> pairs = new List<DialogAndTypePair>();
+			foreach (UIDialogType type in Dialogs.Keys)
+			{
+				pairs.Add(new DialogAndTypePair { DialogType = type, DialogName = "Assets/Resources/UI/" + type + ".prefab" });
+			}
+			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
+		}
+
+		private static void Piece(GameObject go, int n)
+		{
+			PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
+			piece.m_PieceType = (CommonLevelSetRes.ePrefabTypes)n;
+			piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(n - 1);
+			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
+		}
+
+		// A button as the game's prefabs wire it: its click calls UIButtonZ.OnClick, which raises the command.
+		public static UIButtonZ CommandButton(GameObject parent, string name, string command)
+		{
+			GameObject go = Child(parent, name);
+			UIButtonZ buttonZ = go.AddComponent<UIButtonZ>();
+			buttonZ.m_ClickCommand = command;
+			go.AddComponent<Button>();
+			PersistentCall.Wire(go, buttonZ, "OnClick");
+			return buttonZ;
+		}
+
+		private static GameObject PopupParent(GameObject root, string name)
+		{
+			GameObject parent = Child(root, name);
+			parent.AddComponent<Animator>().StandInState = "Inactive";
+			parent.AddComponent<UIDialogAnimParent>();
+			parent.AddComponent<PopupParentClips>();
+			return parent;
+		}
+
+		public static GameObject Child(GameObject parent, string name)
+		{
+			GameObject child = new GameObject(name);
+			child.transform.SetParent(parent.transform, false);
+			return child;
+		}
+
+		public static TMPro_LocalizedLabel Label(GameObject parent, string name)
+		{
+			return Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+		}
+	}
+}

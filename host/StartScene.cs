@@ -1,0 +1,112 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using GameServer;
+using leash.core.config;
+using leash.core.swrve;
+using leash.game.systems;
+using leash.game.usermanager;
+using UnityEngine;
+using UnityEngine.SceneManagement;
+
+namespace Host
+{
+	// Plays Unity's part at the start: points the game at the server stand-in and a data folder, builds the
+	// start scene "pets" (GameStartup and the GameObjects of its serialized fields) and the prefabs the game loads.
+	public static class StartScene
+	{
+		public const string kSceneName = "pets";
+
+		public static GameServerStandIn Server { get; private set; }
+
+		public static void Prepare(string dataPath)
+		{
+			StandIn.DataPath = dataPath;
+			StandIn.ResourcesPath = RepositoryResources();
+			if (Server == null)
+			{
+				Server = GameServerStandIn.Start();
+			}
+			string appConfig = Path.Combine(StandIn.ResourcesPath, "Config", "remoteconfig.json");
+			if (File.Exists(appConfig))
+			{
+				Server.AppConfigJson = File.ReadAllText(appConfig);
+			}
+			PointGameAt(Server);
+			Prefabs.Register();
+			Device.Install();
+			StandIn.RegisterScene(kSceneName, Build);
+			StandIn.RegisterScene("RestartTransition", () => new GameObject("SceneLoader").AddComponent<SceneLoader>());
+		}
+
+		// Starts the game as Unity does: loads the start scene (its objects wake and start on the next frames).
+		public static void Start(string dataPath)
+		{
+			Prepare(dataPath);
+			SceneManager.LoadScene(kSceneName);
+		}
+
+		// The data the game ships: Resources/ at the repository's root (this file is host/StartScene.cs).
+		private static string RepositoryResources([CallerFilePath] string thisFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "Resources"));
+		}
+
+		// The game's settings name the real servers; here they name the stand-in.
+		public static void PointGameAt(GameServerStandIn server)
+		{
+			Uri address = new Uri(server.BaseAddress);
+			ConfigSettings.ConfigCdnUrl = server.BaseAddress + "/cdn";
+			ConfigSettings.GameServerProtocol = address.Scheme;
+			ConfigSettings.GameServerHost = address.Host;
+			ConfigSettings.GameServerPort = address.Port;
+			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
+			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
+			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+		}
+
+		private static void Build()
+		{
+			GameObject camera = new GameObject("StartupCamera");
+			Camera startupCamera = camera.AddComponent<Camera>();
+
+			GameObject ui = new GameObject("UIGlobal");
+			Prefabs.BuildUIGlobal(ui);
+			GameObject user = new GameObject("UserManager");
+			user.AddComponent<zUserManager>();
+			GameObject swrve = new GameObject("Swrve");
+			swrve.AddComponent<ZSwrve>();
+
+			GameObject prefabber = new GameObject("StartupPrefabber");
+			Prefabber startupPrefabber = prefabber.AddComponent<Prefabber>();
+			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("InitialFlow") });
+			BuildIfNotFinal buildIfNotFinal = prefabber.AddComponent<BuildIfNotFinal>();
+
+			GameObject start = new GameObject("GameStartup");
+			start.AddComponent<TestSetup>();
+			start.AddComponent<leash.core.lifecycle.LifeCycle>();
+			new GameObject("DynamicDifficulty").AddComponent<DynamicDifficultyManager>();
+			GameStartup startup = start.AddComponent<GameStartup>();
+			Set(startup, "m_MonobehaviorSubsystems", new[] { ui, user, swrve });
+			Set(startup, "m_StartupPrefabber", startupPrefabber);
+			Set(startup, "m_BuildIfNotFinal", buildIfNotFinal);
+			Set(startup, "m_StartupCamera", startupCamera);
+		}
+
+		// Sets a serialized field, as the scene file would.
+		public static void Set(object target, string field, object value)
+		{
+			for (Type type = target.GetType(); type != null; type = type.BaseType)
+			{
+				FieldInfo info = type.GetField(field, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
+				if (info != null)
+				{
+					info.SetValue(target, value);
+					return;
+				}
+			}
+			throw new MissingFieldException(target.GetType().Name, field);
+		}
+	}
+}

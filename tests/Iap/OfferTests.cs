@@ -1,0 +1,129 @@
+using System;
+using System.Collections.Generic;
+using leash.core.subsystems;
+using leash.core.time;
+using leash.game.progress;
+using leash.game.starterpack;
+using leash.game.ui.iap;
+using leash.game.upsell;
+using Newtonsoft.Json.Linq;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Iap
+{
+	public class OfferTests
+	{
+		[Fact]
+		public void AStarterPackIsOfferedAtItsLevelsUntilItIsBought()
+		{
+			// A second pack is for levels 20-30, beyond a new player.
+			IapGame.Start(config => ((JArray)config["starterPacks"]).Add(JObject.Parse("{ \"productGoogleId\": \"com.ea.pets.coins500\", \"minLevel\": 20, \"maxLevel\": 30 }")),
+				null, typeof(IStarterPackManager), typeof(IPlayerProgress));
+			IStarterPackManager packs = GameSystems.Get<IStarterPackManager>();
+			List<StarterPackDTO> offered = new List<StarterPackDTO>();
+			packs.GetAvailablePacks(offered);
+			Assert.Equal(new[] { IapGame.kStarterPackSku }, offered.ConvertAll(p => p.productGoogleId));
+
+			NimbleBridge_MTX.StandInCompleteNextPurchase();
+			UIStarterPack pack = new GameObject("UIStarterPack").AddComponent<UIStarterPack>();
+			pack.Setup(IapGame.IAP.GetIAPProduct(IapGame.kStarterPackSku), null);
+			pack.HandleBuyButtonClicked();
+			IapGame.RunUntil(() => !IapGame.IAP.IsPurchasing());
+
+			packs.GetAvailablePacks(offered);
+			Assert.Empty(offered);
+			Assert.Equal(200, LocalWallet.GetBalance());
+			Assert.Equal(200, IapGame.Server.WalletBalance(IapGame.UserId));
+		}
+
+		[Fact]
+		public void AnUpsellRunsUntilItsTimeIsUpAndIsNotOfferedAgain()
+		{
+			IapGame.Start(config => config["upsells"] = Upsells(1), null, typeof(IUpsellManager), typeof(IPlayerProgress), typeof(ITimerManager));
+			IUpsellManager upsells = GameSystems.Get<IUpsellManager>();
+			bool ended = false;
+			ZEventSystem.EventDelegate<UpsellPromotionEndEvent> onEnded = e => ended = true;
+			ZEventSystem.AddListener(onEnded);
+
+			Upsell upsell = upsells.GetActiveUpsell();
+			Assert.Equal("spring", upsell.m_Definition.promotionId);
+			Assert.True(upsell.IsFree());
+			IapGame.RunUntil(() => ended);
+			ZEventSystem.RemoveListener(onEnded);
+
+			Assert.Null(upsells.GetActiveUpsell());
+		}
+
+		[Fact]
+		public void CollectingAFreeUpsellFromItsDialogCreditsItsContentsAndEndsIt()
+		{
+			IapGame.Start(config => config["upsells"] = Upsells(3600), null, typeof(IUpsellManager), typeof(IPlayerProgress), typeof(ITimerManager));
+			UIUpsellDialog dialog = OpenUpsellDialog();
+			Assert.True(dialog.m_CollectBtn.activeSelf);
+			Assert.False(dialog.m_PurchaseBtn.activeSelf);
+
+			dialog.CollectUpsell();
+			StandIn.RunFrames(2);
+
+			Assert.Null(GameSystems.Get<IUpsellManager>().GetActiveUpsell());
+			Assert.Contains(zCrazyKitchenCredits.instance.credits, c => c.itemId == "MapRewardCoin10");
+		}
+
+		// Opens the upsell popup as the map's HUD button does (MapHud.ShowUpsellPopup), with the dialog built as its prefab.
+		private static UIUpsellDialog OpenUpsellDialog()
+		{
+			const string kPrefab = "UI/Popups/UpsellDialog";
+			StandIn.RegisterPrefab("UI/UpsellItem", go =>
+			{
+				UIUpsellItem item = go.AddComponent<UIUpsellItem>();
+				item.m_Icon = go.AddComponent<UnityEngine.UI.Image>();
+				item.m_Label = new GameObject("Label").AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
+				item.m_Label.transform.SetParent(go.transform, false);
+			});
+			IapGame.RegisterPopup(leash.game.ui.UIDialogType.UpsellDialog, kPrefab, go =>
+			{
+				UIUpsellDialog dialog = go.AddComponent<UIUpsellDialog>();
+				dialog.m_PromotionNameLabel = Label(go, "Name");
+				dialog.m_DiscountLabel = Label(go, "Discount");
+				dialog.m_RemainingTimeLabel = Label(go, "Time");
+				dialog.m_PriceLabel = Label(go, "Price");
+				dialog.m_ItemContainer = new GameObject("Items").transform;
+				dialog.m_ItemContainer.SetParent(go.transform, false);
+				dialog.m_ItemPrefab = Resources.Load<GameObject>("UI/UpsellItem");
+				dialog.m_CollectBtn = IapGame.Child(go, "Collect");
+				dialog.m_PurchaseBtn = IapGame.Child(go, "Purchase");
+				dialog.m_DiscountObj = IapGame.Child(go, "DiscountBadge");
+			});
+
+			GameObject popup = leash.game.ui.UIPopupManager.Instance.CreateAndQueuePopup(leash.game.ui.UIDialogType.UpsellDialog);
+			UIUpsellDialog upsellDialog = popup.GetComponent<UIUpsellDialog>();
+			upsellDialog.Setup(GameSystems.Get<IUpsellManager>().GetActiveUpsell());
+			IapGame.RunUntil(() => popup.activeInHierarchy);
+			return upsellDialog;
+		}
+
+		private static leash.core.localization.ui.TMPro_LocalizedLabel Label(GameObject parent, string name)
+		{
+			return IapGame.Child(parent, name).AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
+		}
+
+		// A free upsell running from yesterday to tomorrow for levels 1-10, lasting the given seconds once started.
+		private static JArray Upsells(float duration)
+		{
+			JObject upsell = new JObject
+			{
+				{ "promotionId", "spring" },
+				{ "promotionName", "#Spring" },
+				{ "googleMtxId", string.Empty },
+				{ "startTime", AppTime.Now.AddDays(-1).ToString("o") },
+				{ "endTime", AppTime.Now.AddDays(1).ToString("o") },
+				{ "duration", duration },
+				{ "minLevel", 1 },
+				{ "maxLevel", 10 },
+				{ "contents", new JArray("MapRewardCoin10") },
+			};
+			return new JArray(upsell);
+		}
+	}
+}

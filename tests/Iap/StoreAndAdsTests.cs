@@ -1,0 +1,53 @@
+using System.Collections.Generic;
+using leash.game.progress;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Iap
+{
+	public class StoreAndAdsTests
+	{
+		[Fact]
+		public void TheCoinStoreOpensOnShowCoinStoreAndListsTheCoinsForSaleWithoutOffersOrBanner()
+		{
+			IapGame.Start();
+
+			ZEventSystem.Raise(new ShowCoinStoreEvent());
+			IapGame.RunUntil(() => Object.FindObjectOfType<UICoinStore>() != null);
+			StandIn.RunFrames(1);
+
+			UICoinStore store = Object.FindObjectOfType<UICoinStore>();
+			List<string> rows = new List<string>();
+			foreach (UICoinIAP row in store.m_ItemParent.GetComponentsInChildren<UICoinIAP>())
+			{
+				rows.Add(row.m_Product.Identifier);
+			}
+			Assert.Equal(new[] { IapGame.kCoinsSku, IapGame.kBigCoinsSku }, rows);
+			Assert.False(store.m_OfferwallButton.activeSelf);
+			Assert.False(zAdManager.instance.IsBannerAdShowing());
+		}
+
+		[Fact]
+		public void ARewardedVideoFillsNothingAndGivesNoReward()
+		{
+			IapGame.Start(null, null, typeof(IPlayerProgress), typeof(IPlayerLives));
+			UIVideoAdButton button = new GameObject("UIVideoAdButton").AddComponent<UIVideoAdButton>();
+			button.Location = AdLocation.SagaMap;
+			ShowConfirmationDialogEvent confirmation = null;
+			ZEventSystem.EventDelegate<ShowConfirmationDialogEvent> onConfirmation = e => confirmation = e;
+			ZEventSystem.AddListener(onConfirmation);
+
+			ZEventSystem.Raise(new ShowVideoAd(null, VideoAdType.Coin, AdLocation.CoinStore));
+			confirmation.Callback(true);
+			IapGame.RunSeconds(2);
+			ZEventSystem.RemoveListener(onConfirmation);
+
+			Assert.False(zAdManager.instance.isRewardedVideoAvailable);
+			Assert.False(zAdManager.instance.CanShowVideoAd());
+			Assert.False(button.gameObject.activeSelf);
+			Assert.False(zAdManager.instance.CanShowOfferwall());
+			Assert.Equal(0, LocalWallet.GetBalance());
+			Assert.Empty(IapGame.RequestsTo("/rest/wallet/supersonic"));
+		}
+	}
+}

@@ -1,0 +1,141 @@
+using System.Collections.Generic;
+using System.IO;
+using GameServer;
+using leash.core.config;
+using leash.core.config.model;
+using leash.core.network;
+using leash.game.assetbundlesystem;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Net
+{
+	public class ConfigAndDownloadTests
+	{
+		private static GameServerStandIn Begin()
+		{
+			StandIn.Reset();
+			Samite.Initialize();
+			return NetTestServer.Start();
+		}
+
+		[Fact]
+		public void AppConfigFromTheCdnIsAppliedAndSaved()
+		{
+			GameServerStandIn server = Begin();
+			server.AppConfigJson = "{\"host\":\"127.0.0.1\",\"dlcBuildID\":\"1.0.3\",\"logLevel\":0}";
+			GAEHelper.EnsureInstanceCreated();
+			GAEAppConfigService.Instance.ClearCache();
+			RemoteAppConfigDTO loaded = null;
+			ZEventSystem.EventDelegate<AppConfigLoadedEvent> onLoaded = e => loaded = e.AppConfig;
+			ZEventSystem.AddListener(onLoaded);
+
+			GAEAppConfigService.Instance.LoadFromServer(null);
+			NetTestServer.RunUntil(() => loaded != null && GAEAppConfigService.Instance.HasPersistedStateOnFilesystem);
+			ZEventSystem.RemoveListener(onLoaded);
+			server.AppConfigJson = GameServerStandIn.DefaultAppConfigJson;
+
+			Assert.Equal("127.0.0.1", loaded.host);
+			Assert.Equal(GAEHelper.Source.SERVER, GAEAppConfigService.Instance.CurrentSource);
+			Assert.Equal("1.0.3", ConfigSettings.DLCBundleVersion);
+			Assert.Single(server.RequestsTo("/cdn/appconfig/" + ConfigSettings.ServerEnv + "/" + ConfigSettings.ConfigVersion + "/entry"));
+			Assert.Contains("1.0.3", File.ReadAllText(Path.Combine(Samite.PersistentDataPath, GAEAppConfigService.kFilename)));
+		}
+
+		[Fact]
+		public void CreateUriBuildsEndpointAddressesOnTheGameServer()
+		{
+			GameServerStandIn server = Begin();
+			Assert.Equal(server.BaseAddress + "/rest/user/42/gamestate", GAEHelper.Instance.CreateUri(UserGamestate.kGamestateEndpoint, "42"));
+		}
+
+		[Fact]
+		public void DownloadedContentLandsInTheCacheAndIsAnnounced()
+		{
+			GameServerStandIn server = Begin();
+			DLCCache cache = new DLCCache();
+			cache.m_ServerRoot = ConfigSettings.DLCBaseUrl + "/R_1.0.0";
+			ManifestEntry entry = new ManifestEntry("chapter1", 0x10000000, true, 40, ManifestEntry.DownloadPriority.Chapter1, false, cache);
+			server.PutFile("/dlc/R_1.0.0/AssetBundles/android/chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+			bool announced = false;
+			ZEventSystem.EventDelegate<DownloadCompleteEvent> onComplete = e => announced |= e.m_DownloadEntry.ManifestEntry == entry;
+			ZEventSystem.AddListener(onComplete);
+
+			DownloadStatus? done = null;
+			cache.DownloadFile(entry, status => done = status);
+			NetTestServer.RunUntil(() => done.HasValue && announced);
+			ZEventSystem.RemoveListener(onComplete);
+
+			Assert.Equal(DownloadState.Success, done.Value.State);
+			Assert.True(cache.HasFile(entry, false));
+			Assert.Equal(0, cache.GetDownloadCount(false));
+			Assert.NotNull(cache.LoadFileAsAssetBundle(entry));
+		}
+
+		[Fact]
+		public void AMissingFileOnTheServerEndsTheDownloadAsFailed()
+		{
+			Begin();
+			DLCCache cache = new DLCCache();
+			cache.m_ServerRoot = ConfigSettings.DLCBaseUrl + "/R_9.9.9";
+			ManifestEntry entry = new ManifestEntry("missing", 1, true, 10, ManifestEntry.DownloadPriority.Startup, false, cache);
+
+			DownloadStatus? done = null;
+			cache.DownloadFile(entry, status => done = status);
+			NetTestServer.RunUntil(() => done.HasValue);
+
+			Assert.Equal(DownloadState.Failed, done.Value.State);
+			Assert.Equal(404, done.Value.HttpErrorStatus);
+			Assert.False(cache.HasFile(entry, true));
+			Assert.Equal(1, cache.GetDownloadCount(false));
+		}
+
+		[Fact]
+		public void QueuedDownloadsWithNoNetworkRaiseNetworkNotAvailable()
+		{
+			Begin();
+			DLCCache cache = new DLCCache();
+			cache.m_ServerRoot = ConfigSettings.DLCBaseUrl + "/R_1.0.0";
+			ManifestEntry entry = new ManifestEntry("chapter2", 1, true, 10, ManifestEntry.DownloadPriority.Chapter2, false, cache);
+			bool raised = false;
+			ZEventSystem.EventDelegate<NetworkNotAvailableEvent> onRaised = e => raised = true;
+			ZEventSystem.AddListener(onRaised);
+			Application.internetReachability = NetworkReachability.NotReachable;
+			try
+			{
+				cache.DownloadFile(entry, null, DLCCache.DownloadRequestFlags.Queued);
+				cache.StartQueuedDownloads(true);
+			}
+			finally
+			{
+				Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+				ZEventSystem.RemoveListener(onRaised);
+			}
+
+			Assert.True(raised);
+			Assert.Equal(1, cache.QueuedDownloadCount());
+		}
+
+		[Fact]
+		public void CellularDataIsUsedOnlyOnceThePlayerAllowsIt()
+		{
+			Begin();
+			Application.internetReachability = NetworkReachability.ReachableViaCarrierDataNetwork;
+			try
+			{
+				DLCCache.UseCellularNetwork = false;
+				Assert.False(DLCCache.IsNetworkAvailable(DLCCache.NetworkAvailabilityCheck.CheckForCellularNetworkPermission));
+				Assert.True(DLCCache.NeedCellNetworkPermission);
+				Assert.True(DLCCache.IsNetworkAvailable(DLCCache.NetworkAvailabilityCheck.IgnoreCellDataFlag));
+				DLCCache.UseCellularNetwork = true;
+				Assert.True(DLCCache.IsNetworkAvailable());
+			}
+			finally
+			{
+				Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
+				DLCCache.UseCellularNetwork = false;
+				DLCCache.NeedCellNetworkPermission = false;
+			}
+		}
+	}
+}
