@@ -1,3 +1,4 @@
+using System;
 using System.Reflection;
 using UnityEngine;
 using UnityEngine.UI;
@@ -20,7 +21,7 @@ namespace Host
 
 		private void Awake()
 		{
-			MethodInfo method = m_Target.GetType().GetMethod(m_Method);
+			MethodInfo method = m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method);
 			Button button = GetComponent<Button>();
 			if (button != null)
 			{

@@ -18,6 +18,9 @@ namespace Host
 			{ "Main Camera", g => { g.tag = "MainCamera"; g.AddComponent<Camera>(); } },
 			// The start-up prefabber's list: the first flow, which requests the first state.
 			{ "InitialFlow", g => g.AddComponent<InitialFlow>() },
+			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); } },
+			{ "FriendFlixUser", g => g.AddComponent<zFriendFlixUser>() },
+			{ "CoinPurchaseProducts", g => g.AddComponent<CoinPurchaseProducts>() },
 			// The title state: its splash, and the login panel it adds to the loading screen (the play button).
 			{ "pfr_title", g =>
 				{
@@ -31,7 +34,14 @@ namespace Host
 			},
 			{ "TitleReturnSplash", g => { } },
 			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
-			{ "pfr_map", g => g.AddComponent<StageSet>() },
+			// The map state: its UI manager, and the pre-round popup's play button of the selected level.
+			{ "pfr_map", g =>
+				{
+					g.AddComponent<StageSet>();
+					g.AddComponent<UIManager>();
+					CommandButton(g, "Play", "play");
+				}
+			},
 			// The puzzle state (as the puzzle board's parts need it): the puzzle, its win flow and cameos, the pools
 			// and anchors it builds into, its scene and HUD.
 			{ "pfr_puzzle", go =>
@@ -100,8 +110,15 @@ namespace Host
 					hud.m_AnchorPuzzleBottomLeft = Child(go, "BottomLeft").transform;
 					hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
 					hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
+					hud.m_Powerups = new List<Transform>();
+					for (int i = 0; i < 5; i++)
+					{
+						hud.m_Powerups.Add(Child(go, "Powerup" + i).transform);
+					}
+					hud.m_PowerupPrefab = Resources.Load<GameObject>("Puzzle/UIPowerup");
 				}
 			},
+			{ "Puzzle/UIPowerup", go => go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform },
 			{ "pfr_restarttransition", g => { g.AddComponent<StageSet>(); g.AddComponent<RestartState>(); } },
 		};
 
@@ -183,6 +200,27 @@ namespace Host
 				{
 					LoadingBar bar = go.AddComponent<LoadingBar>();
 					bar.m_Fill = Child(go, "Fill").AddComponent<Image>();
+				}
+			},
+			// The round's end: out of moves (the offer of more, declined by Quit), the win and the loss (Next: to the map).
+			{ UIDialogType.OutOfMoves, go =>
+				{
+					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OutOfMoves;
+					CommandButton(go, "Quit", "OutOfMovesQuit");
+				}
+			},
+			{ UIDialogType.PostRoundPopup, go =>
+				{
+					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
+					dialog.m_DialogType = UIDialogType.PostRoundPopup;
+					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
+				}
+			},
+			{ UIDialogType.PostGameFail, go =>
+				{
+					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
+					dialog.m_DialogType = UIDialogType.PostGameFail;
+					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>

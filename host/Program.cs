@@ -16,7 +16,9 @@ namespace Host
 	//   press PATH           presses the active button at that GameObject path (as `buttons` lists it)
 	//   slide PATH VALUE     moves the active slider at that GameObject path to a value
 	//   buttons              lists the active buttons and sliders
+	//   board                lists the puzzle's pieces (column, row, type) at their screen coordinates, the moves and score
 	//   wait N               runs N frames
+	//   away S               the app loses focus for S seconds (the device's home button) and comes back
 	//   quit                 ends the game
 	public static class Program
 	{
@@ -90,8 +92,14 @@ namespace Host
 				case "wait":
 					StandIn.RunFrames(int.Parse(words[1]));
 					break;
-				case "debugstate":
-					ZEventSystem.Raise(new GameRequestStateEvent((eStates)Enum.Parse(typeof(eStates), words[1]), eStates.map));
+				case "board":
+					PrintBoard();
+					break;
+				case "away":
+					StandIn.SetFocus(false);
+					System.Threading.Thread.Sleep((int)(float.Parse(words[1]) * 1000));
+					StandIn.SetFocus(true);
+					StandIn.RunFrames(kFramesPerStep);
 					break;
 				case "quit":
 					return false;
@@ -100,6 +108,30 @@ namespace Host
 					break;
 			}
 			return !StandIn.QuitRequested;
+		}
+
+		// What the player sees of the board: each piece where it shows on the screen (through the scene camera).
+		private static void PrintBoard()
+		{
+			global::Puzzle puzzle = UnityEngine.Object.FindObjectOfType<global::Puzzle>();
+			if (puzzle == null || ZEnvironment.get == null)
+			{
+				Console.WriteLine("[host] no board");
+				return;
+			}
+			Console.WriteLine("[host] moves " + puzzle.movesEvent.movesLeft + " score " + puzzle.progressEvent.score);
+			foreach (PuzzlePiece piece in puzzle.allPieces.Where(p => p != null && p.boardSpot != null).OrderBy(p => p.coordinates.row).ThenBy(p => p.coordinates.col))
+			{
+				Vector2 screen = ScreenOf(puzzle, piece.coordinates);
+				Console.WriteLine(string.Format("[host] piece {0},{1} {2} at {3:0} {4:0}", piece.coordinates.col, piece.coordinates.row, piece.m_PieceType, screen.x, screen.y));
+			}
+		}
+
+		// Where a board spot shows on the screen, through the puzzle scene's camera.
+		public static Vector2 ScreenOf(global::Puzzle puzzle, CRPair spot)
+		{
+			Vector3 world = puzzle.transform.TransformPoint(puzzle.GetBoardSpot(spot).localPosition);
+			return ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(world);
 		}
 
 		private static void Touch(Vector2 from, Vector2? to)

@@ -4,6 +4,7 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
 using leash.core.config;
+using Newtonsoft.Json.Linq;
 using leash.core.swrve;
 using leash.game.systems;
 using leash.game.usermanager;
@@ -31,7 +32,12 @@ namespace Host
 			string appConfig = Path.Combine(StandIn.ResourcesPath, "Config", "remoteconfig.json");
 			if (File.Exists(appConfig))
 			{
-				Server.AppConfigJson = File.ReadAllText(appConfig);
+				// The app config the server hands out; its game config names the server's difficulty advice.
+				JObject config = JObject.Parse(File.ReadAllText(appConfig));
+				JObject overrides = config["gameConfigOverrides"] as JObject ?? new JObject();
+				overrides["DDARequestEndpointURL"] = Server.BaseAddress + "/advice/{0}/{1}";
+				config["gameConfigOverrides"] = overrides;
+				Server.AppConfigJson = config.ToString();
 			}
 			PointGameAt(Server);
 			Prefabs.Register();
@@ -80,7 +86,7 @@ namespace Host
 
 			GameObject prefabber = new GameObject("StartupPrefabber");
 			Prefabber startupPrefabber = prefabber.AddComponent<Prefabber>();
-			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("InitialFlow") });
+			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("InitialFlow") });
 			BuildIfNotFinal buildIfNotFinal = prefabber.AddComponent<BuildIfNotFinal>();
 
 			GameObject start = new GameObject("GameStartup");

@@ -65,6 +65,15 @@ namespace GameServer
 			}
 		}
 
+		/// <summary>Forgets every linked social account (a test's fresh start).</summary>
+		public void ForgetIdentities()
+		{
+			lock (m_Lock)
+			{
+				m_Identities.Clear();
+			}
+		}
+
 		/// <summary>The user a social account is linked to, or null.</summary>
 		public string LinkedUserOf(string identityType, string externalId)
 		{

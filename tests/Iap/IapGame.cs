@@ -14,8 +14,9 @@ using Xunit;
 
 namespace Pets.Tests.Iap
 {
-	// Starts the subsystems of purchases the way the game does (GameStartup's definitions, through UserGame), for a new
-	// player on a new device, with an app config that sells coins, and the purchase dialog built as its prefab.
+	// Starts the subsystems of purchases the way the game does (GameStartup's own definitions, narrowed by UserGame) for a
+	// new player on a new device, on an app config that sells coins; puts in the scene the objects that purchases use
+	// (zFriendFlixUser, zCrazyKitchenCredits, zAdManager) and builds the popups of purchases as prefabs.
 	public static class IapGame
 	{
 		public const string kCoinsSku = "com.ea.pets.coins100";
@@ -40,6 +41,8 @@ namespace Pets.Tests.Iap
 			""starterPacks"": [ { ""productGoogleId"": ""com.ea.pets.starterpack"", ""minLevel"": 1, ""maxLevel"": 10 } ]
 		}";
 
+		private static readonly string s_Device = SystemInfo.deviceUniqueIdentifier;
+
 		public static GameServerStandIn Server
 		{
 			get { return UserGame.Server; }
@@ -59,7 +62,7 @@ namespace Pets.Tests.Iap
 		// config, beforeStart runs just before the subsystems start.
 		public static void Start(Action<JObject> editConfig = null, Action beforeStart = null, params Type[] interfaces)
 		{
-			SystemInfo.deviceUniqueIdentifier = "iap-" + Guid.NewGuid().ToString("N");
+			NewDevice();
 			Authentication.Logout();
 			UserGame.Reset();
 			Singleton.DestroySingletons();
@@ -72,6 +75,7 @@ namespace Pets.Tests.Iap
 				}
 			});
 			NimbleBridge_StandIn.Reset();
+			Upsight.StandInReset();
 			NimbleBridge_MTX.StandInAddCatalogItem(kCoinsSku, 0.99f);
 			NimbleBridge_MTX.StandInAddCatalogItem(kBigCoinsSku, 3.99f);
 			NimbleBridge_MTX.StandInAddCatalogItem(kStarterPackSku, 1.99f);
@@ -136,6 +140,21 @@ namespace Pets.Tests.Iap
 			GameObject child = new GameObject(name);
 			child.transform.SetParent(parent.transform, false);
 			return child;
+		}
+
+		// A new device: a new player on the server.
+		public static void NewDevice()
+		{
+			SystemInfo.deviceUniqueIdentifier = "iap-" + Guid.NewGuid().ToString("N");
+		}
+
+		// Stops the game and gives the device its own id back, so that the next test starts clean.
+		public static void End()
+		{
+			GameSystems.Instance.Shutdown();
+			Singleton.DestroySingletons();
+			Authentication.Logout();
+			SystemInfo.deviceUniqueIdentifier = s_Device;
 		}
 
 		// The requests this test's player sent under the path.

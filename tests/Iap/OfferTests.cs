@@ -12,8 +12,13 @@ using Xunit;
 
 namespace Pets.Tests.Iap
 {
-	public class OfferTests
+	public class OfferTests : IDisposable
 	{
+		public void Dispose()
+		{
+			IapGame.End();
+		}
+
 		[Fact]
 		public void AStarterPackIsOfferedAtItsLevelsUntilItIsBought()
 		{
@@ -70,6 +75,22 @@ namespace Pets.Tests.Iap
 			Assert.Contains(zCrazyKitchenCredits.instance.credits, c => c.itemId == "MapRewardCoin10");
 		}
 
+		[Fact]
+		public void AnUpsellOnSaleThatIsNotPaidForCreditsNothingAndGoesOn()
+		{
+			IapGame.Start(config => config["upsells"] = Upsells(3600, IapGame.kCoinsSku), null, typeof(IUpsellManager), typeof(IPlayerProgress), typeof(ITimerManager));
+			UIUpsellDialog dialog = OpenUpsellDialog();
+			Assert.True(dialog.m_PurchaseBtn.activeSelf);
+			Assert.Equal("0.99", dialog.m_PriceLabel.text);
+
+			dialog.PurchaseUpsell();
+			IapGame.RunUntil(() => IapGame.PurchaseDialog() != null);
+
+			Assert.True(IapGame.PurchaseDialog().m_FailureRoot.activeSelf);
+			Assert.NotNull(GameSystems.Get<IUpsellManager>().GetActiveUpsell());
+			Assert.DoesNotContain(zCrazyKitchenCredits.instance.credits, c => c.itemId == "MapRewardCoin10");
+		}
+
 		// Opens the upsell popup as the map's HUD button does (MapHud.ShowUpsellPopup), with the dialog built as its prefab.
 		private static UIUpsellDialog OpenUpsellDialog()
 		{
@@ -108,14 +129,15 @@ namespace Pets.Tests.Iap
 			return IapGame.Child(parent, name).AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
 		}
 
-		// A free upsell running from yesterday to tomorrow for levels 1-10, lasting the given seconds once started.
-		private static JArray Upsells(float duration)
+		// An upsell (free, or sold as the product) running from yesterday to tomorrow for levels 1-10, lasting the given
+		// seconds once started.
+		private static JArray Upsells(float duration, string product = "")
 		{
 			JObject upsell = new JObject
 			{
 				{ "promotionId", "spring" },
 				{ "promotionName", "#Spring" },
-				{ "googleMtxId", string.Empty },
+				{ "googleMtxId", product },
 				{ "startTime", AppTime.Now.AddDays(-1).ToString("o") },
 				{ "endTime", AppTime.Now.AddDays(1).ToString("o") },
 				{ "duration", duration },

@@ -1,3 +1,4 @@
+using System;
 using GameServer;
 using leash.core.iap;
 using leash.core.wallet.mtx;
@@ -6,8 +7,13 @@ using Xunit;
 
 namespace Pets.Tests.Iap
 {
-	public class PurchaseTests
+	public class PurchaseTests : IDisposable
 	{
+		public void Dispose()
+		{
+			IapGame.End();
+		}
+
 		[Fact]
 		public void CatalogueReadsTheAppConfigsProductsAndTheStoresPrices()
 		{

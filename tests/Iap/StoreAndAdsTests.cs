@@ -1,3 +1,4 @@
+using System;
 using System.Collections.Generic;
 using leash.game.progress;
 using UnityEngine;
@@ -5,18 +6,23 @@ using Xunit;
 
 namespace Pets.Tests.Iap
 {
-	public class StoreAndAdsTests
+	public class StoreAndAdsTests : IDisposable
 	{
+		public void Dispose()
+		{
+			IapGame.End();
+		}
+
 		[Fact]
 		public void TheCoinStoreOpensOnShowCoinStoreAndListsTheCoinsForSaleWithoutOffersOrBanner()
 		{
 			IapGame.Start();
 
 			ZEventSystem.Raise(new ShowCoinStoreEvent());
-			IapGame.RunUntil(() => Object.FindObjectOfType<UICoinStore>() != null);
+			IapGame.RunUntil(() => UnityEngine.Object.FindObjectOfType<UICoinStore>() != null);
 			StandIn.RunFrames(1);
 
-			UICoinStore store = Object.FindObjectOfType<UICoinStore>();
+			UICoinStore store = UnityEngine.Object.FindObjectOfType<UICoinStore>();
 			List<string> rows = new List<string>();
 			foreach (UICoinIAP row in store.m_ItemParent.GetComponentsInChildren<UICoinIAP>())
 			{
@@ -48,6 +54,18 @@ namespace Pets.Tests.Iap
 			Assert.False(zAdManager.instance.CanShowOfferwall());
 			Assert.Equal(0, LocalWallet.GetBalance());
 			Assert.Empty(IapGame.RequestsTo("/rest/wallet/supersonic"));
+		}
+
+		[Fact]
+		public void UpsightHasNoBillboardToShow()
+		{
+			IapGame.Start();
+			UpsightSystemManager upsight = new GameObject("UpsightSystemManager").AddComponent<UpsightSystemManager>();
+			StandIn.RunFrames(1);
+
+			Assert.False(upsight.IsIEpromoEnabled());
+			Assert.False(upsight.IsXpromoEnabled());
+			Assert.Equal(UpsightConstants.HudButtonMilestones, Upsight.StandInMilestones);
 		}
 	}
 }

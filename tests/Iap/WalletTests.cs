@@ -1,3 +1,4 @@
+using System;
 using leash.core.wallet.common;
 using leash.core.wallet.common.models;
 using leash.game.state;
@@ -6,8 +7,13 @@ using Xunit;
 
 namespace Pets.Tests.Iap
 {
-	public class WalletTests
+	public class WalletTests : IDisposable
 	{
+		public void Dispose()
+		{
+			IapGame.End();
+		}
+
 		[Fact]
 		public void AReceiptTheServerCouldNotTakeIsReplayedEveryTenSecondsUntilItsCoinsArrive()
 		{

@@ -13,24 +13,14 @@ namespace Pets.Tests.Net
 
 		public static GameServerStandIn Start()
 		{
-			if (s_Server == null)
-			{
-				s_Server = GameServerStandIn.Start();
-			}
-			PointGameAt(s_Server);
+			Pets.Tests.TestEngine.Fresh();
+			s_Server = Pets.Tests.TestEngine.Server;
 			return s_Server;
 		}
 
 		public static void PointGameAt(GameServerStandIn server)
 		{
-			Uri address = new Uri(server.BaseAddress);
-			ConfigSettings.ConfigCdnUrl = server.BaseAddress + "/cdn";
-			ConfigSettings.GameServerProtocol = address.Scheme;
-			ConfigSettings.GameServerHost = address.Host;
-			ConfigSettings.GameServerPort = address.Port;
-			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
-			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
-			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+			Pets.Tests.TestEngine.PointGameAt(server);
 		}
 
 		// Runs frames (and lets the network answer) until the condition holds, or fails after a few seconds.

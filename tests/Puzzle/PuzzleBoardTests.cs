@@ -119,6 +119,7 @@ namespace Pets.Tests.Puzzle
 			board.Listen<PuzzleProgressEvent>();
 			board.Listen<PuzzleOutOfMovesEvent>();
 			board.Listen<GameRequestStateEvent>();
+			board.Listen<CancelPowerupEvent>();
 
 			board.Puzzle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("pfr_puzzle")).GetComponent<global::Puzzle>();
 			StandIn.RunFrames(150);
@@ -126,6 +127,9 @@ namespace Pets.Tests.Puzzle
 			return board;
 		}
 
+		// The board's own subsystems (the resource manager, the shutdown hook) are the game's; those of the other parts
+		// (game manager, UI, user, lives, progress, powerups, audio, analytics, dialogs, preferences) answer what the
+		// board reads of them and record its calls.
 		private void StartSubsystems()
 		{
 			CommonLevelSetRes levelSet = CommonLevelSetRes.Load;
@@ -318,8 +322,11 @@ namespace Pets.Tests.Puzzle
 		// The player's finger on the device: pressed on the first piece, dragged onto the other, lifted.
 		public void Swipe(CRPair crFrom, CRPair crTo)
 		{
-			Vector2 vFrom = ScreenOf(crFrom);
-			Vector2 vTo = ScreenOf(crTo);
+			Swipe(ScreenOf(crFrom), ScreenOf(crTo));
+		}
+
+		public void Swipe(Vector2 vFrom, Vector2 vTo)
+		{
 			Input.StandInTouch(0, TouchPhase.Began, vFrom);
 			StandIn.RunFrames(2);
 			Input.StandInTouch(0, TouchPhase.Moved, Vector2.Lerp(vFrom, vTo, 0.5f));
@@ -346,6 +353,26 @@ namespace Pets.Tests.Puzzle
 		{
 			Vector3 vWorld = Puzzle.transform.TransformPoint(Puzzle.GetBoardSpot(cr).localPosition);
 			return ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(vWorld);
+		}
+
+		// The in-round hammer of the test's powerup definitions, with nCount of them, and its button in the HUD.
+		public UIPowerupButton HammerButton(int nCount, out PowerupInventoryItem hammer)
+		{
+			PowerupInventoryEvent inventory = new PowerupInventoryEvent();
+			inventory.Load(null, UserDataStore.Local);
+			hammer = inventory.getInv("#Powerup_SmallMallet_Title");
+			if (nCount > 0)
+			{
+				hammer.gifted(nCount, "test");
+			}
+			UIPowerupButton button = new GameObject("PowerupButton").AddComponent<UIPowerupButton>();
+			button.SetupForInventory(hammer);
+			return button;
+		}
+
+		public Dictionary<BoardSpot, PuzzlePiece> Pieces()
+		{
+			return Puzzle.board.ToDictionary(bs => bs, bs => bs.puzzlePiece);
 		}
 
 		public bool HasMatch()
@@ -396,10 +423,14 @@ namespace Pets.Tests.Puzzle
 		public void ASwapThatMatchesScoresRefillsTheBoardAndSpendsAMove()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
+			int nMovesEvents = board.Raised<PuzzleMovesEvent>().Count;
+			int nProgressEvents = board.Raised<PuzzleProgressEvent>().Count;
 
 			board.PlayAMatch();
 
 			PuzzleMoveCompleteEvent move = Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.True(board.Raised<PuzzleMovesEvent>().Count > nMovesEvents);
+			Assert.True(board.Raised<PuzzleProgressEvent>().Count > nProgressEvents);
 			Assert.True(move.chainQualified);
 			Assert.True(move.moveTotalScore > 0);
 			Assert.Equal(move.moveTotalScore, board.Puzzle.progressEvent.score);
@@ -535,12 +566,8 @@ namespace Pets.Tests.Puzzle
 		public void APowerupFromItsButtonHitsTheTouchedSpotWithoutSpendingAMove()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
-			PowerupInventoryEvent inventory = new PowerupInventoryEvent();
-			inventory.Load(null, UserDataStore.Local);
-			PowerupInventoryItem hammer = inventory.getInv("#Powerup_SmallMallet_Title");
-			hammer.gifted(1, "test");
-			UIPowerupButton button = new GameObject("PowerupButton").AddComponent<UIPowerupButton>();
-			button.SetupForInventory(hammer);
+			PowerupInventoryItem hammer;
+			UIPowerupButton button = board.HammerButton(1, out hammer);
 			CRPair crTarget = new CRPair(2, 2);
 			PuzzlePiece target = board.Puzzle.GetPiece(crTarget);
 
@@ -571,6 +598,62 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(5, info.GameboardHeight);
 			Assert.Equal(4, info.NumberOfFillColors);
 			Assert.Equal(1000, info.OneStarRequirement);
+		}
+
+		// Rules and error paths.
+
+		[Fact]
+		public void ATouchOffTheBoardSelectsNothingAndSpendsNoMove()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			Dictionary<BoardSpot, PuzzlePiece> before = board.Pieces();
+
+			board.Swipe(new Vector2(20, 20), new Vector2(20, 300));
+
+			Assert.Equal(0, board.Puzzle.selectedList.Count);
+			Assert.Equal(before, board.Pieces());
+			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
+			Assert.Empty(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.Empty(board.BoardErrors());
+		}
+
+		[Fact]
+		public void APowerupWithNoneLeftIsNotUsed()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			PowerupInventoryItem hammer;
+			UIPowerupButton button = board.HammerButton(0, out hammer);
+			Dictionary<BoardSpot, PuzzlePiece> before = board.Pieces();
+
+			button.ButtonPressed();
+			StandIn.RunFrames(5);
+			board.Tap(new CRPair(2, 2));
+			StandIn.RunFrames(100);
+
+			Assert.False(board.Puzzle.IsPowerupInProgress);
+			Assert.Equal(before, board.Pieces());
+			Assert.Empty(board.Puzzle.movesEvent.powerupsUsed);
+			Assert.Empty(board.BoardErrors());
+		}
+
+		[Fact]
+		public void APowerupPressedOnceTheRoundIsOverIsCancelled()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			board.Puzzle.movesEvent.AddMoves(1 - board.Puzzle.movesEvent.movesLeft, true);
+			board.PlayAMatch();
+			StandIn.RunFrames(60);
+			Assert.True(board.Puzzle.roundOver);
+			PowerupInventoryItem hammer;
+			UIPowerupButton button = board.HammerButton(1, out hammer);
+
+			button.ButtonPressed();
+			StandIn.RunFrames(5);
+
+			Assert.Single(board.Raised<CancelPowerupEvent>());
+			Assert.False(board.Puzzle.IsPowerupInProgress);
+			Assert.Equal(1, hammer.available);
+			Assert.Empty(board.BoardErrors());
 		}
 	}
 }

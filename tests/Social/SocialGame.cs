@@ -6,6 +6,7 @@ using leash.core.subsystems;
 using leash.game.facebook;
 using leash.game.progress;
 using leash.game.usermanager;
+using Newtonsoft.Json.Linq;
 using Pets.Tests.User;
 using UnityEngine;
 
@@ -29,16 +30,22 @@ namespace Pets.Tests.Social
 		// the player's data and their Facebook log-in.
 		public static void Start(bool keepFacebookLogIn = false)
 		{
-			Start(keepFacebookLogIn, new Type[0]);
+			Start(keepFacebookLogIn, null, new Type[0]);
 		}
 
 		// Starts afresh with more of the game's subsystems.
 		public static void Start(params Type[] more)
 		{
-			Start(false, more);
+			Start(false, null, more);
 		}
 
-		private static void Start(bool keepFacebookLogIn, Type[] more)
+		// Starts afresh with more of the game's subsystems, on an app config changed by editConfig.
+		public static void Start(Action<JObject> editConfig, params Type[] more)
+		{
+			Start(false, editConfig, more);
+		}
+
+		private static void Start(bool keepFacebookLogIn, Action<JObject> editConfig, Type[] more)
 		{
 			if (keepFacebookLogIn)
 			{
@@ -51,8 +58,15 @@ namespace Pets.Tests.Social
 				// A new device: the game's singletons (its keys, its server address) start empty.
 				Singleton.DestroySingletons();
 				FB.StandInReset();
+				UserGame.Server.ForgetIdentities();
 				SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
 			}
+			if (editConfig != null)
+			{
+				UserGame.EditAppConfig(editConfig);
+			}
+			// The device's side of the game's plug-in, as the host plays it.
+			Host.Device.Install();
 			List<Type> subsystems = new List<Type> { typeof(IFacebookManager), typeof(IAppRequestDataManager), typeof(IMessageCenterManager),
 				typeof(IGiftManager), typeof(IFacebookDebug), typeof(FacebookAutomaticSignin), typeof(IPlayerLives), typeof(IUserManager) };
 			subsystems.AddRange(more);

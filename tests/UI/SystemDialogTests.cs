@@ -78,6 +78,7 @@ namespace Pets.Tests.UI
 			Application.internetReachability = NetworkReachability.ReachableViaLocalAreaNetwork;
 			Assert.NotNull(GameObject.Find("PromptEnableCellular(Clone)"));
 			Assert.True(DLCCache.NeedCellNetworkPermission);
+			DLCCache.NeedCellNetworkPermission = false;
 		}
 
 		[Fact]

@@ -9,7 +9,7 @@ using Xunit;
 
 namespace Pets.Tests.UI
 {
-	// Job 8: the age gate of the title screen, and the sound settings.
+	// Job 8: the age gate of the title screen, the rate-us feedback, and the sound settings.
 	public class TitleAndSettingsTests
 	{
 		[Fact]
@@ -50,6 +50,7 @@ namespace Pets.Tests.UI
 			Assert.Equal("POST", sent.Method);
 			Assert.Equal("/pets/userfeedback/" + Authentication.Session.UserID, sent.Path);
 			Assert.Equal("More pets!", ((UserFeedbackDTO)new Serializer().Deserialize(new MemoryStream(sent.Body), null, typeof(UserFeedbackDTO))).Message);
+			Authentication.Logout();
 		}
 
 		[Fact]

@@ -15,14 +15,11 @@ namespace Pets.Tests.User
 			PlayGamesPlatform.StandInReset();
 			PlayGamesPlatform.StandInSignInSucceeds = true;
 			Assert.True(UserGame.Start(typeof(IAchievementManager), typeof(IShutdownHook), typeof(leash.game.usermanager.IUserManager)));
-			GameMetaPlatform platform = new GameObject("GameMetaPlatform").AddComponent<GameMetaPlatform>();
-			platform.Setup();
+			GameMetaPlatform platform = UserGame.StartAchievements();
 			bool? signedIn = null;
 			PlayGamesPlatform.Instance.Authenticate(ok => signedIn = ok, false);
 			UserGame.RunUntil(() => signedIn.HasValue);
 			Assert.True(platform.IsAuthenticated());
-
-			AchievementTracker.Instance.Initialize();
 			return AchievementTracker.Instance;
 		}
 

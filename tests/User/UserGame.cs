@@ -14,60 +14,35 @@ namespace Pets.Tests.User
 {
 	// Starts the subsystems a test needs the way the game does: GameStartup's own creator definitions, narrowed to
 	// the asked-for interfaces and what they depend on, with the zUserManager subsystem on its GameObject; the game
-	// server stand-in answers the game, and the player's data lives in a folder of its own.
+	// server stand-in (the test run's one) answers the game.
 	internal static class UserGame
 	{
-		private static GameServerStandIn s_Server;
-		private static string s_DataPath;
-
-		public static GameServerStandIn Server { get { return s_Server; } }
-
-		public static string DataPath { get { return s_DataPath; } }
-
-		// The repository's Resources folder (this file is tests/User/UserGame.cs).
-		public static string RepositoryResources([CallerFilePath] string thisFile = "")
-		{
-			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", "Resources"));
-		}
+		public static GameServerStandIn Server { get { return TestEngine.Server; } }
 
 		public static string ResourcesFile(string relative)
 		{
 			return Path.Combine(StandIn.ResourcesPath, relative);
 		}
 
-		// A fresh engine and a fresh player (or the same player's saved files when keepPlayer).
+		// A fresh engine and a fresh player on a new device (or the same player's device and saved files when keepPlayer),
+		// with the start scene's TestSetup, the host's prefabs and the shipped app config on the game server.
 		public static void Reset(bool keepPlayer = false)
 		{
-			GameSystems.Instance.Shutdown();
-			StandIn.Reset();
-			Authentication.Logout();
+			TestEngine.Fresh(keepPlayer);
 			new AchievementTracker();	// the app's tracker starts uninitialized
-			if (!keepPlayer || s_DataPath == null)
-			{
-				s_DataPath = Path.Combine(Path.GetTempPath(), "pets-user-tests", Guid.NewGuid().ToString("N"));
-				Directory.CreateDirectory(s_DataPath);
-			}
-			StandIn.DataPath = s_DataPath;
-			StandIn.ResourcesPath = RepositoryResources();
-			Samite.Initialize();
-			if (s_Server == null)
-			{
-				s_Server = GameServerStandIn.Start();
-			}
 			GameObject testSetup = new GameObject("TestSetup");
 			testSetup.AddComponent<TestSetup>();
 			UnityEngine.Object.DontDestroyOnLoad(testSetup);
-			StandIn.RegisterPrefab("Main Camera", g => g.AddComponent<Camera>());
-			s_Server.AppConfigJson = File.ReadAllText(ResourcesFile("Config/remoteconfig.json"));
-			Pets.Tests.Net.NetTestServer.PointGameAt(s_Server);
+			Host.Prefabs.Register();
+			TestEngine.Server.AppConfigJson = File.ReadAllText(ResourcesFile("Config/remoteconfig.json"));
 		}
 
 		// Changes the app config that the game server stand-in serves.
 		public static void EditAppConfig(Action<Newtonsoft.Json.Linq.JObject> edit)
 		{
-			Newtonsoft.Json.Linq.JObject config = Newtonsoft.Json.Linq.JObject.Parse(s_Server.AppConfigJson);
+			Newtonsoft.Json.Linq.JObject config = Newtonsoft.Json.Linq.JObject.Parse(Server.AppConfigJson);
 			edit(config);
-			s_Server.AppConfigJson = config.ToString();
+			Server.AppConfigJson = config.ToString();
 		}
 
 		// Writes a returning player's saved profile where zCurrentUser reads it.
@@ -90,6 +65,35 @@ namespace Pets.Tests.User
 			GameSystems.Instance.Initialize(definitions, behaviours, r => result = r);
 			RunUntil(() => result != InitializeResult.None);
 			return result == InitializeResult.Success;
+		}
+
+		// The object of a prefab carrying the component: Unity fills a prefab's serialized lists, the instance gets them.
+		public static T Instance<T>() where T : Component
+		{
+			GameObject prefab = new GameObject(typeof(T).Name);
+			prefab.SetActive(false);
+			prefab.AddComponent<T>();
+			GameObject go = UnityEngine.Object.Instantiate(prefab);
+			go.SetActive(true);
+			return go.GetComponent<T>();
+		}
+
+		// An object of the app built from the host's prefab table (as zApplication builds "FriendFlixUser").
+		public static GameObject App(string prefab)
+		{
+			GameObject go = UnityEngine.Object.Instantiate(Resources.Load<GameObject>(prefab));
+			UnityEngine.Object.DontDestroyOnLoad(go);
+			return go;
+		}
+
+		// What the app's start does for the achievements: the Google Play Games platform object and the tracker
+		// (the container must hold IShutdownHook).
+		public static GameMetaPlatform StartAchievements()
+		{
+			GameMetaPlatform platform = new GameObject("GameMetaPlatform").AddComponent<GameMetaPlatform>();
+			platform.Setup();
+			AchievementTracker.Instance.Initialize();
+			return platform;
 		}
 
 		// Presses a debug menu action, or sets a debug menu switch, as the debug menu's buttons do.
@@ -216,53 +220,26 @@ namespace Pets.Tests.User
 
 			GameObject go = new GameObject(component.Name);
 			UnityEngine.Object.DontDestroyOnLoad(go);
-			ISubsystem subsystem = (ISubsystem)go.AddComponent(component);
-			if (subsystem is UIGlobal)
+			if (component == typeof(UIGlobal))
 			{
-				SetUpUIGlobal((UIGlobal)subsystem);
-			}
-			behaviours.Add(subsystem);
-			return subsystem;
-		}
-
-		// The serialized fields that UIGlobal's start reads: its HUD canvas, splash screen and the debug HUD prefab.
-		private static void SetUpUIGlobal(UIGlobal ui)
-		{
-			GameObject canvas = new GameObject("HUDCanvas");
-			canvas.transform.SetParent(ui.transform, false);
-			GameObject splash = new GameObject("SplashScreen");
-			splash.AddComponent<LoadingScreen>();
-			splash.transform.SetParent(canvas.transform, false);
-			StandIn.RegisterPrefab("UI/DebugHUD", g => { });
-			DialogAndTypePair debugHud = new DialogAndTypePair();
-			debugHud.DialogType = leash.game.ui.UIDialogType.DebugHUD;
-			debugHud.DialogName = "Assets/Resources/UI/DebugHUD.prefab";
-
-			foreach (string parent in new[] { "m_DialogParent", "m_StackedDialogParent", "m_AboveLoadingScreenParent", "m_CloseSurface" })
-			{
-				GameObject go = new GameObject(parent);
-				go.transform.SetParent(canvas.transform, false);
-				go.AddComponent<Animator>();
-				go.AddComponent<leash.game.ui.UIDialogAnimParent>();
-				SetField(ui, parent, go);
-			}
-			SetField(ui, "m_HUDCanvas", canvas.AddComponent<Canvas>());
-			SetField(ui, "m_SplashScreen", splash);
-			SetField(ui, "m_AllUIPopupsAndScreens", new DialogAndTypePair[] { debugHud });
-		}
-
-		private static void SetField(object target, string name, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo field = t.GetField(name, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic);
-				if (field != null)
+				Host.Prefabs.BuildUIGlobal(go);
+				// A blank reward (doober) prefab: the map's and the chase's gifts fly one in.
+				FieldInfo reward = typeof(UIGlobal).GetField("m_RewardPrefab", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
+				if (reward.GetValue(go.GetComponent<UIGlobal>()) == null)
 				{
-					field.SetValue(target, value);
-					return;
+					GameObject doober = new GameObject("Doober");
+					doober.SetActive(false);
+					UnityEngine.Object.DontDestroyOnLoad(doober);
+					reward.SetValue(go.GetComponent<UIGlobal>(), doober);
 				}
 			}
-			throw new MissingFieldException(target.GetType().Name, name);
+			else
+			{
+				go.AddComponent(component);
+			}
+			ISubsystem subsystem = (ISubsystem)go.GetComponent(component);
+			behaviours.Add(subsystem);
+			return subsystem;
 		}
 	}
 }

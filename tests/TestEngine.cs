@@ -1,0 +1,118 @@
+using System;
+using System.Collections;
+using System.IO;
+using System.Reflection;
+using System.Runtime.CompilerServices;
+using GameServer;
+using leash.core.subsystems;
+using leash.core.config;
+using UnityEngine;
+
+namespace Pets.Tests
+{
+	// One clean start for every suite: the game's statics and the stand-ins back to a new app on a new device, and one
+	// game server stand-in that the game is pointed at for the whole run (the game keeps the server address it first
+	// builds, so every suite must name the same server).
+	internal static class TestEngine
+	{
+		private static GameServerStandIn s_Server;
+
+		// The one game server stand-in of the test run.
+		public static GameServerStandIn Server
+		{
+			get
+			{
+				if (s_Server == null)
+				{
+					s_Server = GameServerStandIn.Start();
+				}
+				return s_Server;
+			}
+		}
+
+		// Stops the game and the engine and forgets what the last test left: subsystems, singletons, event listeners,
+		// objects, prefabs, scenes, time, the session and a sign-in under way, work queued for the main thread, cached
+		// saved values, and what the SDK stand-ins recorded. keepDevice keeps the Facebook log-in (the same player
+		// starting the game again on their device). Points the game at the shared server stand-in.
+		public static void Fresh(bool keepDevice = false)
+		{
+			if (keepDevice && Environment.GetEnvironmentVariable("ISO_OLD") == "1")
+			{
+				GameSystems.Instance.Shutdown();
+				Singleton.DestroySingletons();
+				ZEventSystem.Shutdown();
+				StandIn.Reset();
+				Authentication.Logout();
+				return;
+			}
+			GameSystems.Instance.Shutdown();
+			Singleton.DestroySingletons();
+			ZEventSystem.Shutdown();
+			DebugMenu.Shutdown();
+			StandIn.Reset();
+			Authentication.Logout();
+			ClearStatic(typeof(Authentication), "s_PendingCallbacks");	// the answer to an earlier test's sign-in
+			ClearStatic(typeof(Samite), "s_MainThreadActions");		// earlier tests' network answers
+			if (!keepDevice) ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
+
+			Input.StandInReset();
+			EtceteraAndroid.StandInReset();
+			NimbleBridge_StandIn.Reset();
+			Upsight.StandInReset();
+			AudioController.StandInReset();
+			GooglePlayGames.PlayGamesPlatform.StandInReset();
+			if (!keepDevice)
+			{
+				// A new device: its own data folder, not logged in to Facebook; the server, which keeps one player per
+				// device, knows no player of it, and forgets what earlier tests set and sent.
+				Facebook.Unity.FB.StandInReset();
+				SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
+				StandIn.DataPath = Path.Combine(Path.GetTempPath(), "pets-tests", Guid.NewGuid().ToString("N"));
+				Directory.CreateDirectory(StandIn.DataPath);
+				Server.Forget();
+			}
+			StandIn.ResourcesPath = RepositoryResources();
+			Samite.Initialize();	// the main thread's work pumped again, and the data path cached (again after a suite sets its own)
+			PointGameAt(Server);
+			SetStatic(typeof(Host.StartScene), "Server", Server);	// the host's start uses the same server
+		}
+
+		// The game's settings name the real servers; here they name the stand-in.
+		public static void PointGameAt(GameServerStandIn server)
+		{
+			Uri address = new Uri(server.BaseAddress);
+			ConfigSettings.ConfigCdnUrl = server.BaseAddress + "/cdn";
+			ConfigSettings.GameServerProtocol = address.Scheme;
+			ConfigSettings.GameServerHost = address.Host;
+			ConfigSettings.GameServerPort = address.Port;
+			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
+			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
+			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+		}
+
+		// The repository's Resources folder (this file is tests/TestEngine.cs).
+		public static string RepositoryResources([CallerFilePath] string thisFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "Resources"));
+		}
+
+		private static void SetStatic(Type type, string property, object value)
+		{
+			type.GetProperty(property, BindingFlags.Static | BindingFlags.Public | BindingFlags.NonPublic).SetValue(null, value);
+		}
+
+		private static void ClearStatic(Type type, string field)
+		{
+			FieldInfo info = type.GetField(field, BindingFlags.Static | BindingFlags.NonPublic | BindingFlags.Public);
+			if (info == null)
+			{
+				throw new MissingFieldException(type.Name, field);
+			}
+			object value = info.GetValue(null);
+			lock (value)
+			{
+				((IEnumerable)value).GetType().GetMethod("Clear").Invoke(value, null);
+			}
+		}
+	}
+}

@@ -1,0 +1,53 @@
+using com.ea.pets.model.proto;
+using leash.core.network;
+using leash.core.swrve;
+using leash.game.chase;
+using leash.game.progress;
+using Xunit;
+
+namespace Pets.Tests.User
+{
+	public class ChaseTests
+	{
+		[Fact]
+		public void AChasePutsThreeTimedPrizesOnTheNextLevelsAndWinningOneGrantsIt()
+		{
+			UserGame.Reset();
+			Assert.True(UserGame.Start(typeof(IChaseManager), typeof(IPlayerProgressPostDLCInitialization), typeof(IPlayerLives), typeof(ISwrve), typeof(IGAEServiceSubsystem)));
+			IChaseManager chase = UserGame.Get<IChaseManager>();
+			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
+			IPlayerLives lives = UserGame.Get<IPlayerLives>();
+
+			// A new player is far below the chase's first level: no chase starts.
+			chase.CheckForChaseStart();
+			Assert.False(chase.IsChaseActive);
+
+			// The debug menu starts one: its prizes sit on the furthest level and the two after it, with a time
+			// limit for each from the levels' expected win rates and the time the player's lives take to come back.
+			while (lives.lives > 0)
+			{
+				lives.LostLife();
+			}
+			UserGame.DebugMenuItem("Start Chase Event");
+			Assert.True(chase.IsChaseActive);
+			for (int i = 0; i < 3; i++)
+			{
+				Assert.Equal(i, chase.GetChaseInfo(i).LevelIndex);
+				Assert.Equal(ChaseObjectState.Active, chase.GetChaseInfo(i).State);
+			}
+
+			// The second level's prize is a life: winning the level grants it.
+			int before = lives.lives;
+			LevelRuntime second = progress.GetLevelFromOverallIndex(1);
+			second.Score = 1600;
+			second.Stars = 1;
+			ZEventSystem.Raise(new ProgressRoundOverCalculated(second));
+			UserGame.RunSeconds(0.2f);
+
+			Assert.Equal(ChaseObjectState.Collected, chase.GetChaseInfo(1).State);
+			Assert.Equal(before + 1, lives.lives);
+			Assert.Null(chase.GetChaseInfoAtLevel(1));
+			Assert.Equal(ChaseObjectState.Active, chase.GetChaseInfo(2).State);
+		}
+	}
+}

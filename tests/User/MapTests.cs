@@ -1,0 +1,91 @@
+using leash.core.network;
+using leash.core.shutdown;
+using leash.core.swrve;
+using leash.game;
+using leash.game.progress;
+using UnityEngine;
+using UnityEngine.UI;
+using Xunit;
+
+namespace Pets.Tests.User
+{
+	public class MapTests
+	{
+		private static IPlayerProgress StartMap()
+		{
+			UserGame.Reset();
+			Assert.True(UserGame.Start(typeof(IGameManager), typeof(IPlayerProgressPostDLCInitialization), typeof(IPlayerLives),
+				typeof(ISwrve), typeof(IGAEServiceSubsystem), typeof(IShutdownHook), typeof(leash.core.iap.IIAPManager)));
+			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
+			progress.SimulateLevelProgressUpToIndex(1);
+			return progress;
+		}
+
+		private static MapNode Node(int levelIndex)
+		{
+			// The node prefab: its button, wired up when the node wakes.
+			GameObject go = new GameObject("MapNode" + levelIndex);
+			go.SetActive(false);
+			MapNode node = go.AddComponent<MapNode>();
+			node.m_Button = go.AddComponent<Button>();
+			go.SetActive(true);
+			node.Set(levelIndex);
+			return node;
+		}
+
+		[Fact]
+		public void MapNodesShowTheProgressAndTappingAReachedLevelOpensIt()
+		{
+			IPlayerProgress progress = StartMap();
+			new GameObject("UIManager").AddComponent<UIManager>();
+			IGameManager game = UserGame.Get<IGameManager>();
+			MapNode done = Node(0);
+			MapNode next = Node(1);
+			MapNode locked = Node(2);
+
+			Assert.Equal(MapNode.eState.unlocked, done.CurrentState);
+			Assert.Equal(MapNode.eState.active, next.CurrentState);
+			Assert.Equal(MapNode.eState.locked, locked.CurrentState);
+
+			locked.m_Button.onClick.Invoke();
+			Assert.NotSame(progress.GetLevelFromOverallIndex(2), game.SelectedLevelRuntime);
+
+			next.m_Button.onClick.Invoke();
+			Assert.Same(progress.GetLevelFromOverallIndex(1), game.SelectedLevelRuntime);
+		}
+
+		[Fact]
+		public void TheEndOfChapterChestNeedsItsStarsAndCollectingItGivesItsGift()
+		{
+			IPlayerProgress progress = StartMap();
+			UserGame.App("FriendFlixUser");
+
+			// The map's rewards object, instantiated from its prefab.
+			GameObject prefab = new GameObject("MapRewards");
+			prefab.SetActive(false);
+			prefab.AddComponent<MapRewardsData>();
+			prefab.AddComponent<MapRewards>();
+			GameObject chests = Object.Instantiate(prefab);
+			chests.SetActive(true);
+			MapRewards rewards = chests.GetComponent<MapRewards>();
+			IPlayerLives lives = UserGame.Get<IPlayerLives>();
+			lives.LostLife();
+
+			// The chest after the chapter's last level: the app config's first end-of-chapter reward, for three stars.
+			MapRewardInfo chest = rewards.CalcMapRewardInfoForLevelIndex(MapRewardType.SagaMap, 2, 0, false);
+			Assert.Equal(zFriendFlixUser.GiftTypes.life, Assert.Single(chest.m_Rewards).m_GiftType);
+			Assert.Equal(MapRewardRequirement.RequirementType.StarCount, Assert.Single(chest.m_AdditionalRequirements).m_Requirement);
+			Assert.False(rewards.isMapRewardEarned(chest));
+
+			progress.SimulateLevelProgressUpToIndex(3);
+			Assert.True(rewards.isMapRewardEarned(chest));
+			int before = lives.lives;
+			rewards.collectMapReward(chest);
+			UserGame.RunUntil(() => !rewards.CollectInProgress);
+
+			Assert.Equal(before + 1, lives.lives);
+			Assert.True(MapRewards.hasCollectedMapReward(chest));
+			Assert.Equal(1, MapRewards.getFirstUncollectedRewardIndex(2));
+		}
+	}
+}
