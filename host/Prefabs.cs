@@ -21,6 +21,7 @@ namespace Host
 			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); } },
 			{ "FriendFlixUser", g => g.AddComponent<zFriendFlixUser>() },
 			{ "CoinPurchaseProducts", g => g.AddComponent<CoinPurchaseProducts>() },
+			{ "Credits", g => g.AddComponent<zCrazyKitchenCredits>().m_Connectors = new List<zCrazyKitchenCredits.Connector>() },
 			// The title state: its splash, and the login panel it adds to the loading screen (the play button).
 			{ "pfr_title", g =>
 				{
@@ -116,6 +117,15 @@ namespace Host
 						hud.m_Powerups.Add(Child(go, "Powerup" + i).transform);
 					}
 					hud.m_PowerupPrefab = Resources.Load<GameObject>("Puzzle/UIPowerup");
+					CommandButton(go, "Quit", "cancel");	// the pause menu's quit: the round ends, back to the map
+					hud.m_Goals = new UIObjectiveHUD[0];
+					GameObject wave = Child(go, "WaveGoal");
+					wave.SetActive(false);
+					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
+					hud.m_WaveGoal.m_ObjectiveIcon = Child(wave, "Icon");
+					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
+					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
+					hud.m_WaveGoal.m_Text = Label(wave, "Count");
 				}
 			},
 			{ "Puzzle/UIPowerup", go => go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform },

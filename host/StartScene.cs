@@ -86,7 +86,7 @@ namespace Host
 
 			GameObject prefabber = new GameObject("StartupPrefabber");
 			Prefabber startupPrefabber = prefabber.AddComponent<Prefabber>();
-			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("InitialFlow") });
+			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("Credits"), Resources.Load<GameObject>("InitialFlow") });
 			BuildIfNotFinal buildIfNotFinal = prefabber.AddComponent<BuildIfNotFinal>();
 
 			GameObject start = new GameObject("GameStartup");

@@ -36,24 +36,20 @@ namespace Pets.Tests
 		// starting the game again on their device). Points the game at the shared server stand-in.
 		public static void Fresh(bool keepDevice = false)
 		{
-			if (keepDevice && Environment.GetEnvironmentVariable("ISO_OLD") == "1")
+			if (keepDevice && ZUserKeys.HasInstance())
 			{
-				GameSystems.Instance.Shutdown();
-				Singleton.DestroySingletons();
-				ZEventSystem.Shutdown();
-				StandIn.Reset();
-				Authentication.Logout();
-				return;
+				ZUserKeys.Save();	// the player's keys written, as the game does when the app quits (zFriendFlixUser)
 			}
 			GameSystems.Instance.Shutdown();
 			Singleton.DestroySingletons();
 			ZEventSystem.Shutdown();
+			ZProcessor.Shutdown();	// per-frame processes of the last test's objects (zCurrentUser.Update, timers)
 			DebugMenu.Shutdown();
 			StandIn.Reset();
 			Authentication.Logout();
 			ClearStatic(typeof(Authentication), "s_PendingCallbacks");	// the answer to an earlier test's sign-in
 			ClearStatic(typeof(Samite), "s_MainThreadActions");		// earlier tests' network answers
-			if (!keepDevice) ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
+			ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
 
 			Input.StandInReset();
 			EtceteraAndroid.StandInReset();

@@ -82,10 +82,9 @@ namespace Pets.Tests.Puzzle
 		public static PuzzleBoard Start(string levelGuid = "level-001")
 		{
 			PuzzleBoard board = new PuzzleBoard();
-			StandIn.Reset();
+			TestEngine.Fresh();	// with the ZProcessor, the Resources folder and a data folder of its own
 			Application.logMessageReceived += board.OnLog;
 			RegisterPrefabs();
-			new GameObject("ZProcessor").AddComponent<ZProcessor>();
 			new GameObject("Input").AddComponent<InputTracker>();
 			new GameObject("TestSetup").AddComponent<TestSetup>();
 			TestSetup.Get.m_SkipPresentations = true;

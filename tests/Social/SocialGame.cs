@@ -12,8 +12,7 @@ using UnityEngine;
 
 namespace Pets.Tests.Social
 {
-	// The social subsystems as GameStartup registers them, with what they depend on, started through the user tests'
-	// UserGame (GameStartup's own definitions, the start scene's MonoBehaviour subsystems, the game server stand-in).
+	// The social tests' base: after each test the game is stopped and logged out (SocialGame.Stop).
 	public abstract class SocialTest : IDisposable
 	{
 		public void Dispose()
@@ -22,6 +21,8 @@ namespace Pets.Tests.Social
 		}
 	}
 
+	// The social subsystems as GameStartup registers them, with what they depend on, started through the user tests'
+	// UserGame (GameStartup's own definitions, the start scene's MonoBehaviour subsystems, the game server stand-in).
 	internal static class SocialGame
 	{
 		public const string FriendId = "200000000000002";

@@ -149,7 +149,7 @@ namespace Pets.Tests.Start
 			Assert.Equal(new[] { eStates.title, eStates.restarttransition }, m_States);
 		}
 		[Fact]
-		public void ARoundOfLevelOneIsPlayedFromTypedLinesToItsEndAndBackToTheMap()
+		public void ARoundOfLevelOneIsPlayedFromTypedLinesToItsEnd()
 		{
 			List<PuzzleRoundOverEvent> roundsOver = new List<PuzzleRoundOverEvent>();
 			Start();
@@ -174,27 +174,54 @@ namespace Pets.Tests.Start
 			Assert.Equal(20, puzzle.movesEvent.movesLeft);
 			Assert.Equal(0, puzzle.progressEvent.score);
 
-			// Moves that match, as the player sees them on the board, until the moves run out.
-			for (int i = 0; i < 40 && puzzle.movesEvent.movesLeft > 0; i++)
+			// Moves that match, as the player sees them on the board, until the round is over.
+			for (int i = 0; i < 40 && !puzzle.roundOver; i++)
 			{
 				MatchThree.CBoardAnalyzer.CPotentialMatch move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
 				Assert.True(Program.Play(Drag(puzzle, move.m_crFrom, move.m_crTo)));
 				Assert.True(Program.Play("wait 200"));
 			}
-			Assert.Equal(0, puzzle.movesEvent.movesLeft);
+			Assert.True(puzzle.roundOver);
 			Assert.True(puzzle.progressEvent.score > 0);
 
-			// Out of moves: the offer of more is declined; the round is lost; Next goes back to the map.
-			WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/Quit");
-			Assert.True(Program.Play("press UIGlobal/DialogParent/OutOfMoves(Clone)/Quit"));
-			WaitForButton("UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next");
-			Assert.Equal(PuzzleProgressEvent.RoundResult.Loss, puzzle.progressEvent.m_RoundResult);
-			Assert.Single(roundsOver);
-			Assert.True(Program.Play("press UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next"));
-			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null && m_States.Last() == eStates.map);
+			// The round's end. Out of moves short of the goal: the offer of more is declined, the round is lost, and Next
+			// goes back to the map with a life spent. (A round won goes on into the win presentation, which the host's
+			// prefabs do not hold yet.)
+			if (!puzzle.progressEvent.goalAchieved)
+			{
+				Assert.Equal(0, puzzle.movesEvent.movesLeft);
+				WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/Quit");
+				Assert.True(Program.Play("press UIGlobal/DialogParent/OutOfMoves(Clone)/Quit"));
+				WaitForButton("UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next");
+				Assert.Equal(PuzzleProgressEvent.RoundResult.Loss, puzzle.progressEvent.m_RoundResult);
+				Assert.Single(roundsOver);
+				Assert.True(Program.Play("press UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next"));
+				RunUntil(() => GameObject.Find("pfr_map(Clone)") != null && m_States.Last() == eStates.map);
+				Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
+				Assert.Equal(lives - 1, SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives);
+			}
+		}
 
-			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
-			Assert.Equal(lives - 1, SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives);
+		[Fact]
+		public void TheStartSetsUpGooglePlayNotSignedInLoadsCreditsAndTakesTestSetupsStartState()
+		{
+			Start();
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			RunUntil(() => m_InitCompletes == 1 && m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
+
+			Assert.Equal(eStates.map, m_States[0]);
+			Assert.False(TestSetup.IsSimulating);
+			Assert.Equal(GameMetaPlatform.PlatformType.GooglePlay, GameMetaPlatform.instance.m_ePlatformType);
+			Assert.False(GameMetaPlatform.instance.IsLoggedIn);
+
+			// A credit (a customer-service gift) is kept with the player until it is accepted.
+			zCrazyKitchenCredits.Credit credit = new zCrazyKitchenCredits.Credit("Coins", 10, "Sorry!", "CustomerService");
+			zCrazyKitchenCredits.instance.AddCredit(credit);
+			Assert.True(zCrazyKitchenCredits.CanAcceptCredit(credit));
+			Assert.Contains("Coins|10|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
+			Assert.True(zCrazyKitchenCredits.CreditAccepted(credit));
+			Assert.False(zCrazyKitchenCredits.CanAcceptCredit(credit));
 		}
 
 		private static string Drag(global::Puzzle puzzle, CRPair from, CRPair to)

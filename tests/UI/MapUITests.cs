@@ -1,3 +1,7 @@
+using leash.core.subsystems;
+using leash.game;
+using leash.game.progress;
+using leash.game.puzzleflow;
 using leash.game.state;
 using leash.game.ui;
 using leash.game.usermanager;
@@ -23,6 +27,25 @@ namespace Pets.Tests.UI
 			Assert.Equal(eStates.puzzle, request.requestState);
 			Assert.Equal(eStates.map, request.fallback);
 			Assert.False(global.isModalDialogActive());
+		}
+
+		[Fact]
+		public void GoLevelSelectsTheLevelAndOpensItsPreRoundPopupOnceNoModalIsUp()
+		{
+			UIGlobal global = UIRig.Start(typeof(IGameManager), typeof(IPlayerProgress), typeof(IPlayerLives), typeof(IPuzzleFlowManager));
+			new GameObject("FriendFlix").AddComponent<zFriendFlixUser>();
+			UIManager map = new GameObject("Map").AddComponent<UIManager>();
+			LevelRuntime level = GameSystems.Get<IPlayerProgress>().GetFurthestUnlockedLevel();
+
+			map.GoLevel(level, false);
+			Assert.Same(level, GameSystems.Get<IGameManager>().SelectedLevelRuntime);
+			StandIn.RunFrames(1);
+			Assert.False(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PreRoundPopup));
+
+			global.wipeDoneCallback();
+			StandIn.RunFrames(1);
+			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PreRoundPopup));
+			Assert.Null(map.goLevelProcess);
 		}
 
 		[Fact]

@@ -24,7 +24,7 @@ namespace Pets.Tests.UI
 		public static UIGlobal Global { get; private set; }
 		public static GameObject DialogParent { get; private set; }
 
-		// A clean engine and player; the UI root, started before the subsystems as in the start scene; then GameStartup's
+		// A fresh engine and player; the UI root, started before the subsystems as in the start scene; then GameStartup's
 		// definitions of IUIGlobal and of the asked-for interfaces, with what they depend on.
 		public static UIGlobal Start(params Type[] interfaces)
 		{
@@ -78,15 +78,10 @@ namespace Pets.Tests.UI
 			return Global;
 		}
 
+		// A fresh engine, device and player, as the other suites start (TestEngine.Fresh, through the user suite's start).
 		public static void Reset()
 		{
-			GameSystems.Instance.Shutdown();
-			Singleton.DestroySingletons();
-			ZEventSystem.Shutdown();
-			DebugMenu.Shutdown();
 			Pets.Tests.User.UserGame.Reset();
-			EtceteraAndroid.StandInReset();
-			Input.StandInReset();
 			Raised.Clear();
 		}
 

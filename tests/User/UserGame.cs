@@ -34,6 +34,7 @@ namespace Pets.Tests.User
 			testSetup.AddComponent<TestSetup>();
 			UnityEngine.Object.DontDestroyOnLoad(testSetup);
 			Host.Prefabs.Register();
+			Host.Device.Install();	// the device answers the app's plug-in (its bundle version)
 			TestEngine.Server.AppConfigJson = File.ReadAllText(ResourcesFile("Config/remoteconfig.json"));
 		}
 

@@ -1,0 +1,91 @@
+using System;
+using System.Collections.Generic;
+using Facebook.Unity;
+using leash.core.facebook;
+using leash.game.facebook;
+using leash.game.progress;
+using UnityEngine;
+using leash.core.subsystems;
+using Xunit;
+
+namespace Pets.Tests.Social
+{
+	public class GiftingTests : SocialTest
+	{
+		private static IGiftManager Gifts
+		{
+			get { return GameSystems.Get<IGiftManager>(); }
+		}
+
+		// The message center dialog with its gift row template, opened as the game opens it (activated).
+		private static UIReceiveAppRequests OpenMessageCenter()
+		{
+			GameObject row = new GameObject("FriendGift");
+			row.SetActive(false);
+			row.AddComponent<UIFriendGift>();
+			GameObject dialog = new GameObject("UIReceiveAppRequests");
+			dialog.SetActive(false);
+			UIReceiveAppRequests center = dialog.AddComponent<UIReceiveAppRequests>();
+			center.friendGiftPrefab = row;
+			center.grid = new GameObject("Grid");
+			dialog.SetActive(true);
+			return center;
+		}
+
+		private static UIFriendGift Row(UIReceiveAppRequests center, bool isRequest)
+		{
+			foreach (UIFriendGift view in center.grid.GetComponentsInChildren<UIFriendGift>(true))
+			{
+				if (view.AppRequest.Data.IsRequest == isRequest)
+				{
+					return view;
+				}
+			}
+			return null;
+		}
+
+		[Fact]
+		public void AnsweringAFriendsAskStartsTheCooldownAndCollectingTheirGiftGivesALife()
+		{
+			SocialGame.Start();
+			IPlayerLives lives = GameSystems.Get<IPlayerLives>();
+			lives.LostLife();
+			int before = lives.lives;
+			FB.StandInReceiveRequest(SocialGame.FriendId, "Send me a life", "{\"life\":1,\"isrequest\":true}");
+			FB.StandInReceiveRequest(SocialGame.FriendId, "A life for you", "{\"life\":1,\"isrequest\":false}");
+			SocialGame.LogInWithFriend();
+			UIReceiveAppRequests center = OpenMessageCenter();
+
+			UIFriendGift ask = Row(center, true);
+			ask.FulfillButtonClicked();
+			SocialGame.RunUntil(() => ask.IsFulfilled);
+			UIFriendGift gift = Row(center, false);
+			gift.FulfillButtonClicked();
+			SocialGame.RunUntil(() => gift.IsFulfilled);
+
+			Assert.False(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+			Assert.InRange(Gifts.GetTimeUntilFriendCanBeGifted(SocialGame.FriendId).TotalHours, 23.9, 24.0);
+			Assert.Single(FB.StandInSentRequests);
+			Assert.Equal("{\"life\":1,\"isrequest\":false}", FB.StandInSentRequests[0].Data);
+			Assert.Equal(before + 1, lives.lives);
+			Assert.True(FB.StandInReceivedRequests.TrueForAll(r => r.Deleted));
+		}
+
+		[Fact]
+		public void TheGiftingCooldownIsKeptInThePlayersDataAndEndsAfterItsHours()
+		{
+			SocialGame.Start();
+			Assert.True(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+			Assert.Equal(TimeSpan.Zero, Gifts.GetTimeUntilFriendCanBeGifted(SocialGame.FriendId));
+
+			Gifts.SetLivesSentToFriend(SocialGame.FriendId);
+			SocialGame.Start(keepFacebookLogIn: true);
+			Assert.False(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+
+			string dayAgo = DateTime.UtcNow.AddHours(-25).ToString("yyyy-MM-ddTHH:mm:ssK");
+			zCurrentUser.instance.setString("ChallengeGiftedFriendsList", "{\"" + SocialGame.FriendId + "\":\"" + dayAgo + "\"}", UserDataStore.LocalAndServer);
+			SocialGame.Start(keepFacebookLogIn: true);
+			Assert.True(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+		}
+	}
+}
