@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using leash.core.localization.ui;
+using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
@@ -50,6 +51,11 @@ namespace Host
 					go.AddComponent<StageSet>();
 					global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
 					go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
+					CascadeFeedbackController feedback = go.AddComponent<CascadeFeedbackController>();
+					feedback.m_LowCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Low" };
+					feedback.m_MedCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Med" };
+					feedback.m_HighCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_High" };
+					feedback.m_BonusFeedback.feedbackMessageTextList = new List<string> { "#BonusMoves" };
 					go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
 					puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
 					puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
@@ -231,6 +237,30 @@ namespace Host
 					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
 					dialog.m_DialogType = UIDialogType.PostGameFail;
 					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
+				}
+			},
+			// The in-round feedback: a nice move, the bonus moves and the win, each gone when its clip ends.
+			{ UIDialogType.NiceMove, go =>
+				{
+					UINiceMove niceMove = go.AddComponent<UINiceMove>();
+					niceMove.m_Image = Child(go, "Image").AddComponent<Image>();
+					niceMove.m_MessageText = Label(go, "Message");
+				}
+			},
+			{ UIDialogType.BonusMoves, go =>
+				{
+					go.AddComponent<Animator>();
+					go.AddComponent<UIPetsUnleashedPopup>();
+					go.AddComponent<PopupClip>();
+				}
+			},
+			{ UIDialogType.LevelWin, go =>
+				{
+					go.AddComponent<Animator>();
+					UIWinPopup win = go.AddComponent<UIWinPopup>();
+					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
+					win.m_Objective = Child(go, "Objective").transform;
+					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>

@@ -99,7 +99,8 @@ namespace Pets.Tests.Start
 			Assert.True(Program.Play("press pfr_map(Clone)/Play"));
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
 			Assert.Null(GameObject.Find("pfr_map(Clone)"));
-			ZEventSystem.Raise(new GameRequestStateEvent(eStates.map, eStates.map));
+			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Quit"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
 
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
@@ -149,7 +150,7 @@ namespace Pets.Tests.Start
 			Assert.Equal(new[] { eStates.title, eStates.restarttransition }, m_States);
 		}
 		[Fact]
-		public void ARoundOfLevelOneIsPlayedFromTypedLinesToItsEnd()
+		public void ARoundOfLevelOneIsPlayedFromTypedLinesToItsEndAndBackToTheMap()
 		{
 			List<PuzzleRoundOverEvent> roundsOver = new List<PuzzleRoundOverEvent>();
 			Start();
@@ -184,22 +185,25 @@ namespace Pets.Tests.Start
 			Assert.True(puzzle.roundOver);
 			Assert.True(puzzle.progressEvent.score > 0);
 
-			// The round's end. Out of moves short of the goal: the offer of more is declined, the round is lost, and Next
-			// goes back to the map with a life spent. (A round won goes on into the win presentation, which the host's
-			// prefabs do not hold yet.)
+			// The round's end: the goal reached, the win presentation and the post-round popup; or, out of moves short of
+			// the goal, the offer of more declined and the round lost. Next goes back to the map; a life is spent on a loss.
+			string next = "UIGlobal/DialogParent/PostRoundPopup(Clone)/Next";
 			if (!puzzle.progressEvent.goalAchieved)
 			{
 				Assert.Equal(0, puzzle.movesEvent.movesLeft);
 				WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/Quit");
 				Assert.True(Program.Play("press UIGlobal/DialogParent/OutOfMoves(Clone)/Quit"));
-				WaitForButton("UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next");
-				Assert.Equal(PuzzleProgressEvent.RoundResult.Loss, puzzle.progressEvent.m_RoundResult);
-				Assert.Single(roundsOver);
-				Assert.True(Program.Play("press UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next"));
-				RunUntil(() => GameObject.Find("pfr_map(Clone)") != null && m_States.Last() == eStates.map);
-				Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
-				Assert.Equal(lives - 1, SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives);
+				next = "UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next";
 			}
+			WaitForButton(next);
+			Assert.Single(roundsOver);
+			bool bWon = puzzle.progressEvent.goalAchieved;
+			Assert.True(bWon || puzzle.progressEvent.m_RoundResult == PuzzleProgressEvent.RoundResult.Loss);
+			Assert.True(Program.Play("press " + next));
+			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null && m_States.Last() == eStates.map);
+
+			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
+			Assert.Equal(bWon ? lives : lives - 1, SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives);
 		}
 
 		[Fact]
