@@ -32,16 +32,19 @@ namespace Host
 			string appConfig = Path.Combine(StandIn.ResourcesPath, "Config", "remoteconfig.json");
 			if (File.Exists(appConfig))
 			{
-				// The app config the server hands out; its game config names the server's difficulty advice.
+				// The app config the server hands out; its game config names the server's difficulty advice and seed table.
 				JObject config = JObject.Parse(File.ReadAllText(appConfig));
 				JObject overrides = config["gameConfigOverrides"] as JObject ?? new JObject();
 				overrides["DDARequestEndpointURL"] = Server.BaseAddress + "/advice/{0}/{1}";
+				overrides["DDOfflineSeedEndpoint"] = Server.BaseAddress + "/dda/{0}/seed.txt";
 				config["gameConfigOverrides"] = overrides;
 				Server.AppConfigJson = config.ToString();
 			}
 			PointGameAt(Server);
 			Prefabs.Register();
 			Device.Install();
+			// Built with the start-up prefabs, once the game config (and its seed table address) is in.
+			StandIn.RegisterPrefab("DynamicDifficulty", g => g.AddComponent<DynamicDifficultyManager>());
 			StandIn.RegisterScene(kSceneName, Build);
 			StandIn.RegisterScene("RestartTransition", () => new GameObject("SceneLoader").AddComponent<SceneLoader>());
 		}
@@ -86,13 +89,12 @@ namespace Host
 
 			GameObject prefabber = new GameObject("StartupPrefabber");
 			Prefabber startupPrefabber = prefabber.AddComponent<Prefabber>();
-			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("Credits"), Resources.Load<GameObject>("InitialFlow") });
+			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("Credits"), Resources.Load<GameObject>("DynamicDifficulty"), Resources.Load<GameObject>("InitialFlow") });
 			BuildIfNotFinal buildIfNotFinal = prefabber.AddComponent<BuildIfNotFinal>();
 
 			GameObject start = new GameObject("GameStartup");
 			start.AddComponent<TestSetup>();
 			start.AddComponent<leash.core.lifecycle.LifeCycle>();
-			new GameObject("DynamicDifficulty").AddComponent<DynamicDifficultyManager>();
 			GameStartup startup = start.AddComponent<GameStartup>();
 			Set(startup, "m_MonobehaviorSubsystems", new[] { ui, user, swrve });
 			Set(startup, "m_StartupPrefabber", startupPrefabber);
