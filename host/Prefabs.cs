@@ -44,36 +44,16 @@ namespace Host
 					CommandButton(g, "Play", "play");
 				}
 			},
-			// The puzzle state (as the puzzle board's parts need it): the puzzle, its win flow and cameos, the pools
-			// and anchors it builds into, its scene and HUD.
+			// The puzzle state: its stage set, the puzzle board (PuzzleBoard below) and the cascade feedback.
 			{ "pfr_puzzle", go =>
 				{
 					go.AddComponent<StageSet>();
-					global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
-					go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
+					PuzzleBoard(go);
 					CascadeFeedbackController feedback = go.AddComponent<CascadeFeedbackController>();
 					feedback.m_LowCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Low" };
 					feedback.m_MedCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Med" };
 					feedback.m_HighCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_High" };
 					feedback.m_BonusFeedback.feedbackMessageTextList = new List<string> { "#BonusMoves" };
-					go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
-					puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
-					puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
-					puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
-					puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
-					puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
-					puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
-					puzzle.m_ScrollForObjectiveScript = Child(go, "Scroll").AddComponent<PuzzleScrollForObjective>();
-					puzzle.m_ScrollForObjectiveScript.enabled = false;
-					puzzle.m_BoardStencilContainer = Child(go, "Stencil");
-					puzzle.m_BoardStencilContainer.SetActive(false);
-					puzzle.m_BoardStencilTop = Child(puzzle.m_BoardStencilContainer, "Top");
-					puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
-					puzzle.m_UnoccludedLayerName = "Default";
-					puzzle.m_HintTime = 5f;
-					puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
-					puzzle.m_UI = new global::Puzzle.ui();
-					puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
 				}
 			},
 			{ "Puzzle/Pieces/P1", go => Piece(go, 1) },
@@ -297,6 +277,32 @@ namespace Host
 		}
 
 		// The start scene's UI root: UIGlobal, its popup parents, splash screen and the list of its dialogs.
+		// The puzzle and what its board needs: its win flow and cameos, the pools and anchors it builds into, its scene
+		// fallback and HUD. The puzzle tests build their board with it too.
+		public static void PuzzleBoard(GameObject go)
+		{
+			global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
+			go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
+			go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
+			puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
+			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
+			puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
+			puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
+			puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
+			puzzle.m_ScrollForObjectiveScript = Child(go, "Scroll").AddComponent<PuzzleScrollForObjective>();
+			puzzle.m_ScrollForObjectiveScript.enabled = false;
+			puzzle.m_BoardStencilContainer = Child(go, "Stencil");
+			puzzle.m_BoardStencilContainer.SetActive(false);
+			puzzle.m_BoardStencilTop = Child(puzzle.m_BoardStencilContainer, "Top");
+			puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
+			puzzle.m_UnoccludedLayerName = "Default";
+			puzzle.m_HintTime = 5f;
+			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
+			puzzle.m_UI = new global::Puzzle.ui();
+			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+		}
+
 		public static void BuildUIGlobal(GameObject go)
 		{
 			go.AddComponent<UIButtonZ>().m_ClickCommand = "backbutton";

@@ -234,29 +234,7 @@ namespace Pets.Tests.Puzzle
 				hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
 				hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
 			});
-			StandIn.RegisterPrefab("pfr_puzzle", go =>
-			{
-				global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
-				go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
-				go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
-				puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
-				puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
-				puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
-				puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
-				puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
-				puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
-				puzzle.m_ScrollForObjectiveScript = Child(go, "Scroll").AddComponent<PuzzleScrollForObjective>();
-				puzzle.m_ScrollForObjectiveScript.enabled = false;
-				puzzle.m_BoardStencilContainer = Child(go, "Stencil");
-				puzzle.m_BoardStencilContainer.SetActive(false);
-				puzzle.m_BoardStencilTop = Child(puzzle.m_BoardStencilContainer, "Top");
-				puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
-				puzzle.m_UnoccludedLayerName = "Default";
-				puzzle.m_HintTime = 5f;
-				puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
-				puzzle.m_UI = new global::Puzzle.ui();
-				puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
-			});
+			StandIn.RegisterPrefab("pfr_puzzle", Host.Prefabs.PuzzleBoard);
 		}
 
 		private static GameObject Child(GameObject parent, string name)
