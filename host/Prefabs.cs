@@ -19,9 +19,10 @@ namespace Host
 			{ "Main Camera", g => { g.tag = "MainCamera"; g.AddComponent<Camera>(); } },
 			// The start-up prefabber's list: the first flow, which requests the first state.
 			{ "InitialFlow", g => g.AddComponent<InitialFlow>() },
-			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); } },
+			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); g.AddComponent<GameAudioScript>(); } },
 			{ "FriendFlixUser", g => g.AddComponent<zFriendFlixUser>() },
 			{ "CoinPurchaseProducts", g => g.AddComponent<CoinPurchaseProducts>() },
+			{ "AdManager", g => g.AddComponent<zAdManager>() },
 			{ "Credits", g => g.AddComponent<zCrazyKitchenCredits>().m_Connectors = new List<zCrazyKitchenCredits.Connector>() },
 			// The title state: its splash, and the login panel it adds to the loading screen (the play button).
 			{ "pfr_title", g =>
@@ -36,12 +37,178 @@ namespace Host
 			},
 			{ "TitleReturnSplash", g => { } },
 			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
-			// The map state: its UI manager, and the pre-round popup's play button of the selected level.
+			// The map state: the saga map with its cameras and the prefabs it builds (its UI manager, the map HUD, the
+			// level nodes, Max, the gates and zone dividers); its zones come from MapZoneConfig (Map/<zone>).
 			{ "pfr_map", g =>
 				{
 					g.AddComponent<StageSet>();
-					g.AddComponent<UIManager>();
+					SagaMap map = g.AddComponent<SagaMap>();
+					map.m_PortraitCamera = Child(g, "Camera_portrait").AddComponent<Camera>();
+					map.m_PortraitUICamera = Child(g, "Camera_portrait_ui").AddComponent<Camera>();
+					map.m_LandscapeCamera = Child(g, "Camera_landscape").AddComponent<Camera>();
+					map.m_LandscapeUICamera = Child(g, "Camera_landscape_ui").AddComponent<Camera>();
+					map.m_PortraitCamera.transform.position = new Vector3(0, 0, -map.kDistanceFromCamera);
+					map.m_LandscapeCamera.transform.position = new Vector3(0, 0, -map.kDistanceFromCamera);
+					map.m_UIManagerPrefab = Resources.Load<GameObject>("Map/UIManager").GetComponent<UIManager>();
+					map.m_UnityMapHUD = Resources.Load<GameObject>("Map/MapHUD");
+					map.m_MapButton = Resources.Load<GameObject>("Map/MapNode");
+					map.m_MapButtonViral = Resources.Load<GameObject>("Map/MapNodeViral");
+					map.m_ChapterEndGate = Resources.Load<GameObject>("Map/ContentEndGate");
+					map.m_ContentEndGate = map.m_ChapterEndGate;
+					map.m_MaxPrefab = Resources.Load<GameObject>("Map/Max");
+					map.m_MaxRoot = Child(g, "MaxRoot").transform;
+					map.m_ZoneDividerPrefab = Resources.Load<GameObject>("Map/ZoneDivider");
+					map.m_FtueDialogPrefab = Resources.Load<GameObject>("Map/FtueDialog");
+					map.m_PortraitPrefab = Resources.Load<GameObject>("Map/Portrait");
+					map.m_RibbonMaterial = new Material((Shader)null);
+					map.m_RibbonSpacing = 0.5f;
+					map.m_RibbonWidth = 1f;
+					map.m_RibbonUVMultiplier = 1f;
+					map.m_ScreenPercentOfflimits = 0.1f;
+					// The host's shortcut (the puzzle tests' rig presses it): the "play" command of the selected level, as the
+					// pre-round popup's Play raises it.
 					CommandButton(g, "Play", "play");
+					GameObject rewards = Child(g, "MapRewards");
+					rewards.AddComponent<leash.game.MapRewardsData>();
+					rewards.AddComponent<MapRewards>();
+				}
+			},
+			{ "Map/UIManager", g =>
+				{
+					UIManager manager = g.AddComponent<UIManager>();
+					manager.m_TreasureChest = Resources.Load<GameObject>("Map/TreasureChest");
+				}
+			},
+			{ "Map/TreasureChest", g => { } },
+			{ "Map/Portrait", g => { } },
+			// The map HUD: its meters (the lives' hearts), the promo and upsell buttons it toggles, and the button that opens
+			// the chapters' meta map.
+			{ "Map/MapHUD", g =>
+				{
+					MapHud hud = g.AddComponent<MapHud>();
+					hud.m_NoAdAnchor = Child(g, "NoAdAnchor").transform;
+					hud.m_BelowAdAnchor = Child(g, "BelowAdAnchor").transform;
+					hud.m_TopElements = Child(hud.m_NoAdAnchor.gameObject, "TopElements").transform;
+					hud.m_LifeMeter = Child(hud.m_TopElements.gameObject, "Lives");
+					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
+					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
+					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
+					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
+					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
+					hud.m_TopElements.gameObject.AddComponent<HideForFetch>();	// the meters give way to the fetch game
+					hud.m_XpromoButton = Child(g, "Xpromo");
+					hud.m_UniversalPromos = Child(g, "Promos");
+					hud.m_UpsellButton = Child(g, "Upsell");
+					Child(g, "MetaMap").AddComponent<Button>();
+					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
+				}
+			},
+			// The meta map: a segment for each chapter the player can see; tapping one moves the map to its zone.
+			{ "Map/MetamapSegment", g =>
+				{
+					MetamapSegment segment = g.AddComponent<MetamapSegment>();
+					segment.m_ChapterName = Label(g, "Name");
+					segment.m_StarCount = Label(g, "Stars");
+					segment.m_Stars = segment.m_StarCount.gameObject;
+					segment.m_ChapterIcon = Child(g, "Icon").AddComponent<Image>();
+					segment.m_LockedChapterIcon = Child(g, "LockedIcon").AddComponent<Image>();
+					segment.m_Background = Child(g, "Background").AddComponent<Image>();
+					segment.m_GrayscaleBackground = Child(g, "GrayscaleBackground").AddComponent<Image>();
+					segment.m_Cityscape = Child(g, "Cityscape").AddComponent<RawImage>();
+					segment.m_Cityscape.texture = new Texture2D(1, 1);
+					segment.m_UnlockedLevels = Child(g, "UnlockedLevels");
+					segment.m_LockedLevels = Child(g, "LockedLevels");
+					segment.m_RightSpline = Child(g, "RightSpline");
+					segment.m_LeftSpline = Child(g, "LeftSpline");
+					segment.m_RightCircle = Child(g, "RightCircle");
+					segment.m_LeftCircle = Child(g, "LeftCircle");
+					segment.m_RightProgress = Child(g, "RightProgress");
+					segment.m_LeftProgress = Child(g, "LeftProgress");
+					segment.m_RightChapterNumber = Label(g, "RightNumber");
+					segment.m_LeftChapterNumber = Label(g, "LeftNumber");
+					segment.m_CurrentChapterStripe = Child(g, "CurrentStripe");
+					segment.m_CurrentChapterStripe.SetActive(false);
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, segment, "GoToChapter");
+				}
+			},
+			// A level's node: its button opens the level (MapNode wires it when it wakes).
+			{ "Map/MapNode", g => MapNodeButton(g) },
+			{ "Map/MapNodeViral", g => MapNodeButton(g).m_IsViralGate = true },
+			{ "Map/ContentEndGate", g => g.AddComponent<ContentEndGate>() },
+			{ "Map/ZoneDivider", g =>
+				{
+					ZoneDivider divider = g.AddComponent<ZoneDivider>();
+					divider.LeftStencil = Child(g, "Left").AddComponent<MeshRenderer>();
+					divider.LeftStencil.sharedMaterial = new Material((Shader)null);
+					divider.RightStencil = Child(g, "Right").AddComponent<MeshRenderer>();
+					divider.RightStencil.sharedMaterial = new Material((Shader)null);
+				}
+			},
+			{ "Map/FtueDialog", g =>
+				{
+					UISimpleDialog dialog = g.AddComponent<UISimpleDialog>();
+					dialog.m_TitleText = Label(g, "Title");
+					dialog.m_BodyText = Label(g, "Body");
+				}
+			},
+			// Max, the player's pet on the map.
+			{ "Map/Max", g =>
+				{
+					Relationship max = g.AddComponent<Relationship>();
+					max.m_Animator = g.AddComponent<Animator>();
+					max.m_SitCollider = Child(g, "Sit").AddComponent<BoxCollider>();
+					max.m_FetchCollider = Child(g, "Fetch").AddComponent<BoxCollider>();
+					max.m_FetchButtonTransform = Child(g, "FetchButton").transform;
+					max.m_FetchBallTransform = Child(g, "FetchBall").transform;
+					max.m_LevelsBeforeFetchEnables = 2;
+					max.m_FetchBallPrefab = Resources.Load<GameObject>("Map/FetchBall");
+					max.m_PickupBall = Resources.Load<GameObject>("Map/PickupBall");
+					max.m_FallbackBonus = new RewardItem(zFriendFlixUser.GiftTypes.Coins, 10);
+					// Petting him (strokes over where he sits) and the first scratch's reward.
+					Character_Pet_Listener pet = max.m_SitCollider.gameObject.AddComponent<Character_Pet_Listener>();
+					pet.m_Character = "max";
+					pet.m_HitBoxOutTimeAllowed = 0.5f;
+					max.m_ScratchRewardNames = new[] { "MapRewardLife1" };
+					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax[0] } };
+				}
+			},
+			// The fetch bonus: the ball Max brings (tapped, then thrown), and the prize he leaves (tapped to collect).
+			{ "Map/FetchBall", g =>
+				{
+					RewardBall ball = g.AddComponent<RewardBall>();
+					ball.m_Collider = g.AddComponent<BoxCollider>();
+					ball.m_NormalScale = 1f;
+					ball.m_DraggingScale = 1f;
+					ball.m_ThrowingScale = 1f;
+					ball.m_SmoothingFrames = 5;
+				}
+			},
+			{ "Map/PickupBall", g =>
+				{
+					PickupBall prize = g.AddComponent<PickupBall>();
+					prize.m_Sprite = g.AddComponent<SpriteRenderer>();
+					prize.m_Collider = g.AddComponent<BoxCollider>();
+				}
+			},
+			// The first chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
+			{ "Map/MapZone_DogParkSmall", g =>
+				{
+					MapZone zone = g.AddComponent<MapZone>();
+					zone.MinXExtent = -10f;
+					zone.MaxXExtent = 10f;
+					zone.OffsetTransform = Child(g, "Offset").transform;
+					zone.m_SplineStartPoint = Child(zone.OffsetTransform.gameObject, "Nodes").transform;
+					zone.m_SplinePoints = new Transform[3];
+					for (int i = 0; i < zone.m_SplinePoints.Length; i++)
+					{
+						zone.m_SplinePoints[i] = Child(zone.OffsetTransform.gameObject, "Spline" + i).transform;
+						zone.m_SplinePoints[i].localPosition = new Vector3(-8f + 8f * i, 0, 0);
+					}
+					zone.m_RelationshipLocations = Child(zone.OffsetTransform.gameObject, "MaxSpots").transform;
+					Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
+					Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
+					zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
 				}
 			},
 			// The puzzle state: its stage set, the puzzle board (PuzzleBoard below) and the cascade feedback.
@@ -82,6 +249,18 @@ namespace Host
 			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			{ "Puzzle/PieceDarken", go => { } },
+			// The level set's Norman vent (IceBlock1): its sprite, hits label, animator and the bird's target.
+			{ "Puzzle/Obstacles/IceBlock1", go =>
+				{
+					IceBlock vent = go.AddComponent<IceBlock>();
+					vent.m_NormanSpriteContainer = Child(go, "Sprite");
+					vent.m_NormanSpriteContainer.AddComponent<SpriteRenderer>();
+					vent.m_HitsLabel = Child(go, "Hits").AddComponent<TMPro.TextMeshProUGUI>();
+					vent.m_Animator = go.AddComponent<Animator>();
+					vent.m_BirdTarget = Child(go, "BirdTarget").transform;
+					vent.m_VentOpenFlag = "open";
+				}
+			},
 			{ "Puzzle/PuzzleScene", go =>
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
@@ -167,6 +346,13 @@ namespace Host
 				}
 			},
 			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
+			{ UIDialogType.IAPGiftBundleConfirm, go =>
+				{
+					UIIAPGiftConfirmation gifts = go.AddComponent<UIIAPGiftConfirmation>();
+					gifts.m_DialogType = UIDialogType.IAPGiftBundleConfirm;
+					gifts.m_RewardAnchor = Child(go, "Rewards").transform;
+				}
+			},
 			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
 			{ UIDialogType.Coppa, go =>
 				{
@@ -196,6 +382,43 @@ namespace Host
 				{
 					LoadingBar bar = go.AddComponent<LoadingBar>();
 					bar.m_Fill = Child(go, "Fill").AddComponent<Image>();
+				}
+			},
+			// The pre-round popup of the selected level (map): its stars, its goal's icon, and Play, which starts the puzzle.
+			{ UIDialogType.PreRoundPopup, go =>
+				{
+					UIPrePostGame popup = go.AddComponent<UIPrePostGame>();
+					popup.m_DialogType = UIDialogType.PreRoundPopup;
+					popup.m_StarsOff = new List<GameObject>();
+					popup.m_StarsOn = new List<GameObject>();
+					for (int i = 0; i < 3; i++)
+					{
+						popup.m_StarsOff.Add(Child(go, "StarOff" + i));
+						popup.m_StarsOn.Add(Child(go, "StarOn" + i));
+					}
+					popup.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+					popup.m_ObjectiveIcons = new[] { Child(go, "Objective").AddComponent<Image>() };
+					popup.m_scoreText = Label(go, "Score");
+					Child(go, "Play").AddComponent<Button>();
+					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+				}
+			},
+			// The map HUD's slide-out menu: its one tab, the chapters' meta map.
+			{ UIDialogType.SlideOutSagaMenu, go =>
+				{
+					Assets.Pets.Scripts.UI.SlideoutMenus menu = go.AddComponent<Assets.Pets.Scripts.UI.SlideoutMenus>();
+					menu.m_DialogType = UIDialogType.SlideOutSagaMenu;
+					menu.m_TabButtons = new List<Button> { Child(go, "MetaMapTab").AddComponent<Button>() };
+					menu.m_MetaMapTabIndex = 0;
+					menu.m_TabInstances = new List<GameObject> { null };
+					menu.m_PanelTransform = Child(go, "Panel").transform;
+					GameObject tab = new GameObject("Metamap", typeof(RectTransform));
+					Metamap metamap = tab.AddComponent<Metamap>();
+					metamap.m_MetamapSegmentPrefab = Resources.Load<GameObject>("Map/MetamapSegment");
+					metamap.m_ScrollPanel = Child(tab, "ScrollPanel");
+					metamap.m_ScrollRect = tab.AddComponent<ScrollRect>();
+					metamap.metaMapSegments = new List<MetamapSegment>();
+					menu.m_TabPrefabs = new List<GameObject> { tab };
 				}
 			},
 			// The round's end: out of moves (the offer of more, declined by Quit), the win and the loss (Next: to the map).
@@ -323,6 +546,14 @@ namespace Host
 				pairs.Add(new DialogAndTypePair { DialogType = type, DialogName = "Assets/Resources/UI/" + type + ".prefab" });
 			}
 			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
+		}
+
+		private static MapNode MapNodeButton(GameObject go)
+		{
+			MapNode node = go.AddComponent<MapNode>();
+			node.m_Button = go.AddComponent<Button>();
+			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
+			return node;
 		}
 
 		private static void Piece(GameObject go, int n)

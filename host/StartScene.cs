@@ -72,6 +72,7 @@ namespace Host
 			ConfigSettings.GameServerPort = address.Port;
 			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
 			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
+			ConfigSettings.LogglyUriFormat = server.BaseAddress + "/loggly/bulk/{0}/tag/{1}";
 			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
 		}
 
@@ -89,7 +90,7 @@ namespace Host
 
 			GameObject prefabber = new GameObject("StartupPrefabber");
 			Prefabber startupPrefabber = prefabber.AddComponent<Prefabber>();
-			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("Credits"), Resources.Load<GameObject>("DynamicDifficulty"), Resources.Load<GameObject>("InitialFlow") });
+			StartScene.Set(startupPrefabber, "m_Prefabs", new System.Collections.Generic.List<GameObject> { Resources.Load<GameObject>("Application"), Resources.Load<GameObject>("FriendFlixUser"), Resources.Load<GameObject>("CoinPurchaseProducts"), Resources.Load<GameObject>("Credits"), Resources.Load<GameObject>("DynamicDifficulty"), Resources.Load<GameObject>("AdManager"), Resources.Load<GameObject>("InitialFlow") });
 			BuildIfNotFinal buildIfNotFinal = prefabber.AddComponent<BuildIfNotFinal>();
 
 			GameObject start = new GameObject("GameStartup");

@@ -50,6 +50,8 @@ namespace Pets.Tests
 			ClearStatic(typeof(Authentication), "s_PendingCallbacks");	// the answer to an earlier test's sign-in
 			ClearStatic(typeof(Samite), "s_MainThreadActions");		// earlier tests' network answers
 			ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
+			typeof(InputTracker).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// the tracker a map's teardown made again during the reset
+			typeof(leash.core.config.ConfigAsset<leash.game.puzzle.MapZoneConfig>).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// its zones' asset references remember a load an earlier map left under way
 
 			Input.StandInReset();
 			EtceteraAndroid.StandInReset();
@@ -83,6 +85,7 @@ namespace Pets.Tests
 			ConfigSettings.GameServerPort = address.Port;
 			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
 			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
+			ConfigSettings.LogglyUriFormat = server.BaseAddress + "/loggly/bulk/{0}/tag/{1}";
 			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
 		}
 

@@ -1,7 +1,10 @@
 using System.Collections.Generic;
+using System.Linq;
 using Assets.Pets.Scripts;
 using leash.core.subsystems;
 using leash.game.localization;
+using Pets.Tests.Puzzle;
+using Pets.Tests.User;
 using UnityEngine;
 using WelmeRa;
 using Xunit;
@@ -142,6 +145,27 @@ namespace Pets.Tests.LocAudio
 			ZUserKeys.SetBool("EnableSfx", false);
 			ZEventSystem.Raise(new ToggleSfxEvent());
 			Assert.Equal(0f, AudioController.GetAudioSFXVolume());
+		}
+
+		[Fact]
+		public void TheStartedGamePlaysTheMapMusicThroughItsAudioManager()
+		{
+			// GameStartup's AudioManager, and GameAudioScript on the start-up prefabs, which starts the map's music.
+			UserGame.StartOnTheMap();
+
+			Assert.IsType<AudioManager>(GameSystems.Get<IAudioManager>());
+			Assert.Equal("mu_map", AudioController.GetCurrentMusic().audioID);
+		}
+
+		[Fact]
+		public void PiecesLandingAfterAMatchPlayTheDropSound()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			int nPlayed = AudioController.StandInPlayHistory.Count;
+
+			board.PlayAMatch();
+
+			Assert.Contains(AudioController.StandInPlayHistory.Skip(nPlayed), a => a.audioID == "sfx_puzzle_piece_drop");
 		}
 	}
 }

@@ -39,7 +39,9 @@ namespace Pets.Tests.LocAudio
 		[Fact]
 		public void LocalizedStringFillsItsTokenAndAMissingKeyShowsAsTheProcessorFormatsIt()
 		{
-			PetsLocalization localization = StartLocalization();
+			// The localization that GameStartup registers, in the game started on the map.
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			PetsLocalization localization = (PetsLocalization)GameSystems.Get<IPetsLocalization>();
 
 			Assert.Equal("en", localization.CurrentLanguageCode);
 			Assert.Equal("You got a free life!", PetsLocalization.Get("strings", "#UI_VideoAd_Rewarded", "a free life"));
@@ -90,7 +92,8 @@ namespace Pets.Tests.LocAudio
 		[Fact]
 		public void LocalizedLabelsShowTheirKeysStringAndReloadWhenTheLanguageChanges()
 		{
-			PetsLocalization localization = StartLocalization();
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			PetsLocalization localization = (PetsLocalization)GameSystems.Get<IPetsLocalization>();
 			GameObject go = new GameObject("QuitLabel");
 			go.SetActive(false);
 			TMPro_LocalizedLabel label = go.AddComponent<TMPro_LocalizedLabel>();

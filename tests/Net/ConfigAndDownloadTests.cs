@@ -1,9 +1,12 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Reflection;
 using GameServer;
 using leash.core.config;
 using leash.core.config.model;
 using leash.core.network;
+using leash.core.shutdown;
+using leash.core.assetbundles;
 using leash.game.assetbundlesystem;
 using UnityEngine;
 using Xunit;
@@ -114,6 +117,53 @@ namespace Pets.Tests.Net
 
 			Assert.True(raised);
 			Assert.Equal(1, cache.QueuedDownloadCount());
+		}
+
+		// The app's manifest names a start-up bundle that is not in yet: the bundle system fetches the dependency manifest
+		// and the bundle from the content server, announces it available, and loads its assets.
+		[Fact]
+		public void AssetBundleSystemDownloadsTheStartupBundlesOfItsManifestAndLoadsTheirAssets()
+		{
+			GameServerStandIn server = Pets.Tests.User.UserGame.Server;
+			Pets.Tests.User.UserGame.Reset();
+			ConfigSettings.DLCBundleVersion = null;
+			Directory.CreateDirectory(Application.streamingAssetsPath);
+			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "manifest.txt"), "android,10000000,10,0,False\nchapter1,10000000,40,0,False\n");
+			string bundles = "/dlc/" + AssetBundleSystem.ReleaseVersion + "/AssetBundles/android/";
+			server.PutFile(bundles + "android_10000000", "{\"assets\":[],\"dependencies\":{\"chapter1\":[]}}");
+			server.PutFile(bundles + "chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+
+			Assert.True(Pets.Tests.User.UserGame.Start(typeof(IAssetBundleSystem)));
+			IAssetBundleSystem system = Pets.Tests.User.UserGame.Get<IAssetBundleSystem>();
+			NetTestServer.RunUntil(() => system.IsBundleAvailable("chapter1"));
+			system.SetLoad("chapter1", true);
+
+			Assert.NotNull(system.Get("chapter1", "MapZoneConfig"));
+			Assert.Single(server.RequestsTo(bundles + "chapter1_10000000"));
+		}
+
+		// Content newer than the app's (the app config's DLC build) asks the app to restart, to take it in.
+		[Fact]
+		public void AssetBundleSystemAsksForARestartWhenTheAppConfigNamesNewerContent()
+		{
+			Pets.Tests.User.UserGame.Reset();
+			ConfigSettings.DLCBundleVersion = null;
+			try
+			{
+				Assert.True(Pets.Tests.User.UserGame.Start(typeof(IAssetBundleSystem)));
+				IShutdownHook hook = Pets.Tests.User.UserGame.Get<IShutdownHook>();
+				PropertyInfo restartRequested = hook.GetType().GetProperty("RestartRequested");
+				Assert.False((bool)restartRequested.GetValue(hook));
+
+				Pets.Tests.User.UserGame.EditAppConfig(c => c["dlcBuildID"] = "9.9.9");
+				GAEAppConfigService.Instance.ClearCache();
+				GAEAppConfigService.Instance.LoadFromServer(null);
+				NetTestServer.RunUntil(() => (bool)restartRequested.GetValue(hook));
+			}
+			finally
+			{
+				ConfigSettings.DLCBundleVersion = null;
+			}
 		}
 
 		[Fact]

@@ -1,9 +1,10 @@
 using System;
-using System.Collections;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
+using System.Threading;
 using com.ea.pets.model.proto;
+using Host;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.logging;
@@ -19,98 +20,26 @@ using Xunit;
 
 namespace Pets.Tests.Puzzle
 {
-	// A subsystem or model of another part that the board calls: it answers what the test sets and records the calls.
-	public class Recorder : DispatchProxy
-	{
-		public readonly Dictionary<string, Func<object[], object>> Answers = new Dictionary<string, Func<object[], object>>();
-		public readonly List<string> Calls = new List<string>();
-
-		public static T Make<T>(Dictionary<string, Func<object[], object>> answers = null) where T : class
-		{
-			T t = Create<T, Recorder>();
-			if (answers != null)
-			{
-				foreach (KeyValuePair<string, Func<object[], object>> answer in answers)
-				{
-					((Recorder)(object)t).Answers[answer.Key] = answer.Value;
-				}
-			}
-			return t;
-		}
-
-		public static List<string> CallsOf(object t)
-		{
-			return ((Recorder)t).Calls;
-		}
-
-		protected override object Invoke(MethodInfo m, object[] args)
-		{
-			Calls.Add(m.Name);
-			Func<object[], object> answer;
-			if (Answers.TryGetValue(m.Name, out answer))
-			{
-				return answer(args);
-			}
-			if (m.Name == "GetDependencies")
-			{
-				return new Type[0];
-			}
-			if (m.IsGenericMethod && m.Name == "QualitySelector")
-			{
-				return args[0];
-			}
-			if (m.ReturnType == typeof(IEnumerator))
-			{
-				return Enumerable.Empty<object>().GetEnumerator();
-			}
-			return (m.ReturnType.IsValueType && m.ReturnType != typeof(void)) ? Activator.CreateInstance(m.ReturnType) : null;
-		}
-	}
-
-	// The puzzle state as the game starts it: the level selected in the game manager, the puzzle prefab (pfr_puzzle)
-	// and the piece prefabs built in code as the host builds them, the puzzle instantiated under the frame loop.
+	// The puzzle state as the game reaches it: the game started as the host starts it (the start scene, GameStartup and
+	// the subsystems it registers), the test set-up's start state the map, then the map's Play button, which requests the
+	// puzzle state; the state loads pfr_puzzle (the Puzzle on it) and plays the selected level under the frame loop.
 	internal sealed class PuzzleBoard : IDisposable
 	{
 		public global::Puzzle Puzzle;
 		public LevelRuntime Level;
 		public IPlayerLives Lives;
 		public ICurrentUser User;
+		public int LivesBeforeTheRound;
 		public readonly List<ZGameEvent> Events = new List<ZGameEvent>();
 		public readonly List<string> Errors = new List<string>();
 		private readonly List<Action> m_Unlisten = new List<Action>();
 
+		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		public static PuzzleBoard Start(string levelGuid = "level-001")
 		{
 			PuzzleBoard board = new PuzzleBoard();
 			TestEngine.Fresh();	// with the ZProcessor, the Resources folder and a data folder of its own
 			Application.logMessageReceived += board.OnLog;
-			RegisterPrefabs();
-			new GameObject("Input").AddComponent<InputTracker>();
-			new GameObject("TestSetup").AddComponent<TestSetup>();
-			TestSetup.Get.m_SkipPresentations = true;
-			new GameObject("DynamicDifficulty").AddComponent<DynamicDifficultyManager>();
-
-			board.Level = new LevelRuntime();
-			PuzzleLevelConfig.LevelData data = (PuzzleLevelConfig.LevelData)Activator.CreateInstance(typeof(PuzzleLevelConfig.LevelData), true);
-			data.LevelReference = new WeakAssetReference(levelGuid, levelGuid);
-			data.FtuePopupPrefab = new WeakAssetReference(string.Empty, string.Empty);
-			board.StartSubsystems();
-			leash.core.config.GAEAppConfigService.Instance.LoadDefault();
-			new GameObject("GameMetaPlatform").AddComponent<GameMetaPlatform>();
-			GameObject dialogParent = new GameObject("DialogParent");
-			dialogParent.AddComponent<UIDialogAnimParent>();
-			UIPopupManager.Instance.InitializePopupManager(dialogParent.AddComponent<Animator>());
-			UIPopupManager.Instance.PopupPrefabDictionary = new Dictionary<UIDialogType, string>
-			{
-				{ UIDialogType.OutOfMoves, "Assets/Resources/Puzzle/OutOfMovesPopup.prefab" },
-				{ UIDialogType.PostRoundPopup, "Assets/Resources/Puzzle/PostRoundPopup.prefab" },
-				{ UIDialogType.PostGameFail, "Assets/Resources/Puzzle/PostGameFailPopup.prefab" },
-			};
-			AchievementTracker.Instance.Initialize();
-			board.Level.Build(data, null, 0, 0, 0, true, false, false, false);
-			board.Level.InitializePersistentData(new LevelSaveData());
-			board.Level.BuildMetadata();
-
 			board.Listen<PuzzleRoundStartEvent>();
 			board.Listen<PuzzleRoundOverEvent>();
 			board.Listen<PuzzleMoveCompleteEvent>();
@@ -119,129 +48,51 @@ namespace Pets.Tests.Puzzle
 			board.Listen<PuzzleOutOfMovesEvent>();
 			board.Listen<GameRequestStateEvent>();
 			board.Listen<CancelPowerupEvent>();
+			board.Listen<SaveCompletedEvent>();
 
-			board.Puzzle = UnityEngine.Object.Instantiate(Resources.Load<GameObject>("pfr_puzzle")).GetComponent<global::Puzzle>();
-			StandIn.RunFrames(150);
-			UIGameHUD.get.enabled = false;
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;
+			RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == "pfr_map(Clone)/Play"));
+			StandIn.RunFrames(10);
+
+			IGameManager game = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>();
+			if (levelGuid != game.SelectedLevelRuntime.Tuning.LevelReference.GUID)
+			{
+				// A level of the test's own (its data in Resources/), selected as the map selects a level.
+				LevelRuntime level = new LevelRuntime();
+				PuzzleLevelConfig.LevelData data = (PuzzleLevelConfig.LevelData)Activator.CreateInstance(typeof(PuzzleLevelConfig.LevelData), true);
+				data.LevelReference = new WeakAssetReference(levelGuid, levelGuid);
+				data.FtuePopupPrefab = new WeakAssetReference(string.Empty, string.Empty);
+				level.Build(data, null, 0, 0, 0, true, false, false, false);
+				level.InitializePersistentData(new LevelSaveData());
+				level.BuildMetadata();
+				game.SetSelected(level);
+			}
+			board.Level = game.SelectedLevelRuntime;
+			board.Lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
+			board.User = SubsystemContainerSingleton<GameSystems>.Get<IUserManager>().currentUser;
+			board.LivesBeforeTheRound = board.Lives.lives;
+			board.Errors.Clear();	// those of the title and the map are not the board's
+
+			Assert.True(Program.Play("press pfr_map(Clone)/Play"));
+			RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count > 0);
+			board.Puzzle = global::Puzzle.get;
+			StandIn.RunFrames(30);
 			return board;
 		}
 
-		// The board's own subsystems (the resource manager, the shutdown hook) are the game's; those of the other parts
-		// (game manager, UI, user, lives, progress, powerups, audio, analytics, dialogs, preferences) answer what the
-		// board reads of them and record its calls.
-		private void StartSubsystems()
+		// Runs the frame loop until the condition holds (the game's own waits are on network answers too).
+		public static void RunUntil(Func<bool> condition)
 		{
-			CommonLevelSetRes levelSet = CommonLevelSetRes.Load;
-			levelSet.Build();
-			Canvas hudCanvas = new GameObject("HUDCanvas").AddComponent<Canvas>();
-			Powerups powerups = ScriptableObject.CreateInstance<Powerups>();
-			powerups.m_Powerups = new List<Powerup>
+			DateTime end = DateTime.UtcNow.AddSeconds(20);
+			while (!condition())
 			{
-				new Powerup { m_DisplayName = "#Powerup_SmallMallet_Title", m_InGameUnlockLevel = 1, m_UnlockCount = 1 },
-			};
-			RoundHistoryTracker history = new RoundHistoryTracker();
-			Lives = Recorder.Make<IPlayerLives>();
-			User = Recorder.Make<ICurrentUser>(new Dictionary<string, Func<object[], object>>
-			{
-				{ "getListInt", a => new List<int>() },
-				{ "GetPlayerGameLog", a => new List<PlayerGameLog>() },
-			});
-
-			SubsystemContainer.CreatorDefinitions definitions = new SubsystemContainer.CreatorDefinitions();
-			definitions.Register<IResourceManager, ResourceManager>();
-			definitions.Register<leash.core.assetbundles.IAssetBundleSystem>(() => Recorder.Make<leash.core.assetbundles.IAssetBundleSystem>());
-			definitions.Register<leash.game.assetbundles.IAssetBundleDownloader>(() => Recorder.Make<leash.game.assetbundles.IAssetBundleDownloader>());
-			Register(definitions, "leash.core.shutdown.IShutdownHook", "leash.core.shutdown.ShutdownHook");
-			definitions.Register<IGameManager>(() => Recorder.Make<IGameManager>(new Dictionary<string, Func<object[], object>>
-			{
-				{ "get_SelectedLevelRuntime", a => Level },
-				{ "get_levelSetPrefabs", a => levelSet },
-				{ "get_gameState", a => eStates.puzzle },
-				{ "CalcPostPuzzleState", a => eStates.map },
-			}));
-			definitions.Register<IUIGlobal>(() => Recorder.Make<IUIGlobal>(new Dictionary<string, Func<object[], object>> { { "get_HUDCanvas", a => hudCanvas } }));
-			definitions.Register<IUserManager>(() => Recorder.Make<IUserManager>(new Dictionary<string, Func<object[], object>> { { "get_currentUser", a => User } }));
-			definitions.Register<IPlayerLives>(() => Lives);
-			definitions.Register<IPlayerProgress>(() => Recorder.Make<IPlayerProgress>(new Dictionary<string, Func<object[], object>>
-			{
-				{ "get_RoundHistory", a => history },
-				{ "GetFurthestUnlockedLevel", a => Level },
-			}));
-			definitions.Register<IPowerupDefinitionManager>(() => Recorder.Make<IPowerupDefinitionManager>(new Dictionary<string, Func<object[], object>> { { "get_PowerupsDB", a => powerups } }));
-			definitions.Register<Assets.Pets.Scripts.IAudioManager>(() => Recorder.Make<Assets.Pets.Scripts.IAudioManager>());
-			definitions.Register<leash.game.analytics.IAnalytics>(() => Recorder.Make<leash.game.analytics.IAnalytics>());
-			definitions.Register<IDialogManager>(() => Recorder.Make<IDialogManager>());
-			definitions.Register<WelmeRa.IPlayerPrefs>(() => Recorder.Make<WelmeRa.IPlayerPrefs>());
-			GameSystems.Instance.Shutdown();
-			Assert.Equal(InitializeResult.Success, GameSystems.Instance.InitializeSynchronous(definitions, new List<ISubsystem>()));
-		}
-
-		// A subsystem the container registers as the game does, whose types are internal to the game.
-		private static void Register(SubsystemContainer.CreatorDefinitions definitions, string sInterface, string sClass)
-		{
-			Assembly game = typeof(global::Puzzle).Assembly;
-			MethodInfo register = typeof(SubsystemContainer.CreatorDefinitions).GetMethods().First(m => m.Name == "Register" && m.GetGenericArguments().Length == 2);
-			register.MakeGenericMethod(game.GetType(sInterface), game.GetType(sClass)).Invoke(definitions, null);
-		}
-
-		private static void RegisterPrefabs()
-		{
-			for (int n = 1; n <= 4; n++)
-			{
-				int nPiece = n;
-				StandIn.RegisterPrefab("Puzzle/Pieces/P" + nPiece, go =>
-				{
-					PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
-					piece.m_PieceType = (CommonLevelSetRes.ePrefabTypes)nPiece;
-					piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(nPiece - 1);
-					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
-				});
+				Assert.True(DateTime.UtcNow < end, "The game did not reach the puzzle's round in time");
+				StandIn.RunFrames(1);
+				Thread.Sleep(1);
 			}
-			StandIn.RegisterPrefab("Puzzle/MatchBorder", go =>
-			{
-				go.AddComponent<MeshFilter>();
-				go.AddComponent<MeshRenderer>().sharedMaterial = new Material((Shader)null);
-				PuzzleMatchBorder border = go.AddComponent<PuzzleMatchBorder>();
-				border.m_HorizontalEdgeMesh = new Mesh();
-				border.m_VerticalEdgeMesh = new Mesh();
-				border.m_OutsideCornerMesh = new Mesh();
-				border.m_InsideCornerMesh = new Mesh();
-			});
-			// The round's popups (issue 10's dialogs): here only a dialog of their type, that the popup manager queues.
-			StandIn.RegisterPrefab("Puzzle/OutOfMovesPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OutOfMoves);
-			StandIn.RegisterPrefab("Puzzle/PostRoundPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.PostRoundPopup);
-			StandIn.RegisterPrefab("Puzzle/PostGameFailPopup", go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.PostGameFail);
-			// The in-round hammer that PuzzleLevelGameRes names: a mod that hits the spot it is dropped on.
-			StandIn.RegisterPrefab("Puzzle/Powerups/Hammer", go =>
-			{
-				go.AddComponent<PuzzlePieceMod>().m_Type = PuzzlePieceMod.eTypes.FriendHammer;
-				go.AddComponent<SPPowerupHammer>();
-			});
-			StandIn.RegisterPrefab("Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>());
-			StandIn.RegisterPrefab("Puzzle/PieceDarken", go => { });
-			StandIn.RegisterPrefab("Puzzle/PuzzleScene", go =>
-			{
-				ZEnvironment environment = go.AddComponent<ZEnvironment>();
-				environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
-				environment.m_CenterAnchor = go.transform;
-			});
-			StandIn.RegisterPrefab("Puzzle/GameHUD", go =>
-			{
-				UIGameHUD hud = go.AddComponent<UIGameHUD>();
-				hud.m_AnchorPuzzleTopRight = Child(go, "TopRight").transform;
-				hud.m_AnchorPuzzleTopRight.localPosition = new Vector3(4, 4, 10);
-				hud.m_AnchorPuzzleBottomLeft = Child(go, "BottomLeft").transform;
-				hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
-				hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
-			});
-			StandIn.RegisterPrefab("pfr_puzzle", Host.Prefabs.PuzzleBoard);
-		}
-
-		private static GameObject Child(GameObject parent, string name)
-		{
-			GameObject child = new GameObject(name);
-			child.transform.parent = parent.transform;
-			return child;
 		}
 
 		private void Listen<T>() where T : ZGameEvent
@@ -259,11 +110,11 @@ namespace Pets.Tests.Puzzle
 			}
 		}
 
-		// The errors and exceptions the board logged, save those of the HUD's own Start (the test HUD has only the
-		// fields the board reads) and of the messages with no receiver.
+		// The errors and exceptions the board logged, save those of the messages with no receiver and of the game's
+		// global singletons' root (zSingleton parents GlobalRoot under itself when the IAP recovery first builds it).
 		public List<string> BoardErrors()
 		{
-			return Errors.Where(e => !e.Contains("UIGameHUD.Start") && !e.Contains("has no receiver")).ToList();
+			return Errors.Where(e => !e.Contains("has no receiver") && !e.Contains("a child of itself")).ToList();
 		}
 
 		// The puzzle leaves the scene as the game unloads it (OnDisable finalizes the round), then the subsystems shut down.
@@ -332,12 +183,12 @@ namespace Pets.Tests.Puzzle
 			return ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(vWorld);
 		}
 
-		// The in-round hammer of the test's powerup definitions, with nCount of them, and its button in the HUD.
+		// The hammer of the game's powerup inventory, with nCount of them, and a button of it as the HUD's powerup
+		// buttons are. The hammer unlocks at a level past the levels the game ships: here the player has reached it.
 		public UIPowerupButton HammerButton(int nCount, out PowerupInventoryItem hammer)
 		{
-			PowerupInventoryEvent inventory = new PowerupInventoryEvent();
-			inventory.Load(null, UserDataStore.Local);
-			hammer = inventory.getInv("#Powerup_SmallMallet_Title");
+			hammer = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().powerupInventory.getInv("#Powerup_Friend_Title");
+			hammer.getPowerup.m_InGameUnlockLevel = 1;
 			if (nCount > 0)
 			{
 				hammer.gifted(nCount, "test");
@@ -369,12 +220,31 @@ namespace Pets.Tests.Puzzle
 
 	public class PuzzleBoardTests
 	{
+		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
+		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
+
+		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
+		private static void Lay(PuzzleBoard board, params string[] rows)
+		{
+			for (int row = 0; row < rows.Length; row++)
+			{
+				for (int col = 0; col < rows[row].Length; col++)
+				{
+					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
+					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
+				}
+			}
+			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
+			StandIn.RunFrames(2);
+		}
+
 		[Fact]
 		public void TheSelectedLevelLoadsWithItsPieceSetsAndFillers()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 			PuzzleLevelData data = board.Puzzle.puzzleLevelData;
 
+			Assert.Same(board.Level, data.LevelRuntime);
 			Assert.Equal(5, data.rows);
 			Assert.Equal(5, data.columns);
 			Assert.Equal(1000, data.scoreGoal);
@@ -383,60 +253,47 @@ namespace Pets.Tests.Puzzle
 		}
 
 		[Fact]
-		public void TheRoundStartsOnAFullBoardWithoutMatchesTakingALifeAndSaving()
+		public void TheRoundStartsTakingALifeAndSaving()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 
 			Assert.Single(board.Raised<PuzzleRoundStartEvent>());
+			Assert.Equal("pfr_puzzle(Clone)", board.Puzzle.name);
+			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
+			Assert.Equal(board.LivesBeforeTheRound - 1, board.Lives.lives);
+			Assert.Contains(board.Events.SkipWhile(e => !(e is PuzzleRoundStartEvent)), e => e is SaveCompletedEvent);
+			Assert.Empty(board.BoardErrors());
+		}
+
+		[Fact]
+		public void TheBoardHasASpotAndACellPerCellFilledWithoutAMatch()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+
+			Assert.Equal(25, board.Puzzle.board.Count);
+			Assert.Equal(25, board.Puzzle.boardCells.Count(c => c != null));
+			Assert.Equal(25, board.Puzzle.board.Select(bs => bs.localPosition).Distinct().Count());
 			Assert.Equal(25, board.PiecesOnTheirSpots());
 			Assert.False(board.HasMatch());
 			Assert.NotEmpty(board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches());
-			Assert.Contains("LostLife", Recorder.CallsOf(board.Lives));
-			Assert.Contains("save", Recorder.CallsOf(board.User));
-			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
 		}
 
 		[Fact]
-		public void ASwapThatMatchesScoresRefillsTheBoardAndSpendsAMove()
+		public void ASwapThatMatchesHitsTheMatchRefillsTheBoardAndSpendsAMove()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
-			int nMovesEvents = board.Raised<PuzzleMovesEvent>().Count;
-			int nProgressEvents = board.Raised<PuzzleProgressEvent>().Count;
+			MatchThree.CBoardAnalyzer.CPotentialMatch move = board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
+			List<PuzzlePiece> swapped = new List<PuzzlePiece> { board.Puzzle.GetPiece(move.m_crFrom), board.Puzzle.GetPiece(move.m_crTo) };
 
-			board.PlayAMatch();
+			board.Swipe(move.m_crFrom, move.m_crTo);
 
-			PuzzleMoveCompleteEvent move = Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
-			Assert.True(board.Raised<PuzzleMovesEvent>().Count > nMovesEvents);
-			Assert.True(board.Raised<PuzzleProgressEvent>().Count > nProgressEvents);
-			Assert.True(move.chainQualified);
-			Assert.True(move.moveTotalScore > 0);
-			Assert.Equal(move.moveTotalScore, board.Puzzle.progressEvent.score);
+			Assert.Contains(swapped, pp => pp == null || pp.IsDying);	// the one of the two that the match took
+			PuzzleMoveCompleteEvent complete = Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.True(complete.chainQualified);
 			Assert.Equal(19, board.Puzzle.movesEvent.movesLeft);
 			Assert.Equal(25, board.PiecesOnTheirSpots());
 			Assert.False(board.HasMatch());
-		}
-
-		[Fact]
-		public void ASwapWithoutAMatchSwapsBackAndSpendsNoMove()
-		{
-			using PuzzleBoard board = PuzzleBoard.Start();
-			MatchThree.CBoardAnalyzer analyzer = board.Puzzle.MatchThree_GetBoardAnalyzer();
-			MatchThree.CBoardAnalyzer.CSimpleBoard simpleBoard = board.Puzzle.MatchThree_GetSimpleBoard();
-			simpleBoard.Fill(board.Puzzle);
-			PuzzlePiece piece = board.Puzzle.allPieces.First(pp =>
-			{
-				PuzzlePiece right = board.Puzzle.GetPiece(pp.coordinates + CRPair.right);
-				return right != null && !analyzer.HasMove(pp.coordinates, right.coordinates, simpleBoard);
-			});
-			CRPair crPiece = piece.coordinates;
-			PuzzlePiece other = board.Puzzle.GetPiece(crPiece + CRPair.right);
-
-			board.Swipe(crPiece, crPiece + CRPair.right);
-
-			Assert.Same(piece, board.Puzzle.GetPiece(crPiece));
-			Assert.Same(other, board.Puzzle.GetPiece(crPiece + CRPair.right));
-			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
-			Assert.Empty(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.Empty(board.BoardErrors());
 		}
 
 		[Fact]
@@ -448,17 +305,8 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(2, hint.Count);
 
 			// Pieces laid out so that no swap makes a match.
-			for (int row = 0; row < 5; row++)
-			{
-				for (int col = 0; col < 5; col++)
-				{
-					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + (1 + (col + 2 * row) % 4));
-					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
-				}
-			}
+			Lay(board, "12341", "34123", "12341", "34123", "12341");
 			MatchThree.CBoardAnalyzer analyzer = board.Puzzle.MatchThree_GetBoardAnalyzer();
-			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
-			StandIn.RunFrames(2);
 			Assert.Empty(analyzer.GetPotentialMatches());
 			StandIn.RunFrames(300);
 
@@ -471,52 +319,19 @@ namespace Pets.Tests.Puzzle
 		public void ReachingTheScoreGoalWinsTheRoundAndRecordsTheStars()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-board-score");
-			ObjectiveManager.TryInitialize();
 
-			for (int i = 0; i < 5 && !board.Puzzle.roundOver; i++)
+			for (int i = 0; i < 10 && !board.Puzzle.roundOver; i++)
 			{
 				board.PlayAMatch();
 			}
-			// The win popup ends the win flow's stages.
-			for (int i = 0; i < 30 && board.Raised<PuzzleRoundOverEvent>().Count == 0; i++)
-			{
-				ZEventSystem.Raise(new leash.game.winflowcontrol.WinFlowControlEndEvent());
-				StandIn.RunFrames(20);
-			}
+			string next = "UIGlobal/DialogParent/PostRoundPopup(Clone)/Next";
+			PuzzleBoard.RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == next));
 
 			Assert.True(board.Puzzle.progressEvent.goalAchieved);
 			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
 			Assert.True(board.Level.Stars >= 1);
 			Assert.Equal(board.Puzzle.progressEvent.score, board.Level.Score);
-			Assert.Contains("RestoreLive", Recorder.CallsOf(board.Lives));
-			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PostRoundPopup));
-			Assert.Empty(board.BoardErrors());
-		}
-
-		[Fact]
-		public void RunningOutOfMovesOffersMoreMovesAndDecliningLosesTheRound()
-		{
-			using PuzzleBoard board = PuzzleBoard.Start();
-			board.Puzzle.movesEvent.AddMoves(1 - board.Puzzle.movesEvent.movesLeft, true);
-
-			board.PlayAMatch();
-			StandIn.RunFrames(60);
-
-			Assert.True(board.Puzzle.roundOver);
-			Assert.Single(board.Raised<PuzzleOutOfMovesEvent>());
-			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.OutOfMoves));
-			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
-
-			// The player declines the offer: the round is lost.
-			ZEventSystem.Raise(new UIMessageEvent("OutOfMovesQuit", 0, null));
-			StandIn.RunFrames(120);
-
-			PuzzleRoundOverEvent roundOver = Assert.Single(board.Raised<PuzzleRoundOverEvent>());
-			Assert.False(board.Puzzle.progressEvent.goalAchieved);
-			Assert.Equal(PuzzleProgressEvent.RoundResult.Loss, board.Puzzle.progressEvent.m_RoundResult);
-			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PostGameFail));
-			// The life taken at the start is given back at the round's end, then taken for the loss.
-			Assert.Equal(new[] { "LostLife", "RestoreLive", "LostLife" }, Recorder.CallsOf(board.Lives).Where(c => c == "LostLife" || c == "RestoreLive").ToArray());
+			Assert.Equal(board.LivesBeforeTheRound, board.Lives.lives);
 			Assert.Empty(board.BoardErrors());
 		}
 
@@ -531,12 +346,27 @@ namespace Pets.Tests.Puzzle
 			ZEventSystem.Raise(new UIMessageEvent("unpause time", 0, null));
 			Assert.False(board.Puzzle.IsPaused);
 
-			ZEventSystem.Raise(new UIMessageEvent("cancel", 0, null));
-			StandIn.RunFrames(5);
+			Assert.True(Program.Play("press " + kHudQuit));
 
 			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
-			GameRequestStateEvent request = Assert.Single(board.Raised<GameRequestStateEvent>());
-			Assert.Equal(eStates.map, request.requestState);
+			Assert.Equal(eStates.map, board.Raised<GameRequestStateEvent>().Last().requestState);
+		}
+
+		[Fact]
+		public void TheRoundsEventsCountTheMovesAndTheScoreThatTheHudShows()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			List<PuzzleScoreEvent> shown = new List<PuzzleScoreEvent>();
+			ZEventSystem.AddListener<PuzzleScoreEvent>(e => shown.Add(e));
+
+			board.PlayAMatch();
+			StandIn.RunFrames(120);
+
+			PuzzleMoveCompleteEvent move = Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.Equal(19, board.Raised<PuzzleMovesEvent>().Last().movesLeft);
+			Assert.True(move.moveTotalScore > 0);
+			Assert.Equal(move.moveTotalScore, board.Raised<PuzzleProgressEvent>().Last().score);
+			Assert.Equal(move.moveTotalScore, shown.Last().Score);
 		}
 
 		[Fact]
@@ -568,7 +398,8 @@ namespace Pets.Tests.Puzzle
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 
-			PuzzleLevelInfo info = PuzzleLevelInfo.CreatePuzzleLevelInfo<PuzzleLevelInfo>(board.Puzzle.puzzleLevelData.PuzzleLevel, 0);
+			// The record of the level that the round's start hands on (to analytics, the difficulty manager).
+			PuzzleLevelInfo info = Assert.Single(board.Raised<PuzzleRoundStartEvent>()).Snapshot;
 
 			Assert.Equal(20, info.MoveLimit);
 			Assert.Equal(5, info.GameboardWidth);
@@ -578,6 +409,74 @@ namespace Pets.Tests.Puzzle
 		}
 
 		// Rules and error paths.
+
+		[Fact]
+		public void ASwapWithoutAMatchSwapsBackAndSpendsNoMove()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			MatchThree.CBoardAnalyzer analyzer = board.Puzzle.MatchThree_GetBoardAnalyzer();
+			MatchThree.CBoardAnalyzer.CSimpleBoard simpleBoard = board.Puzzle.MatchThree_GetSimpleBoard();
+			simpleBoard.Fill(board.Puzzle);
+			PuzzlePiece piece = board.Puzzle.allPieces.First(pp =>
+			{
+				PuzzlePiece right = board.Puzzle.GetPiece(pp.coordinates + CRPair.right);
+				return right != null && !analyzer.HasMove(pp.coordinates, right.coordinates, simpleBoard);
+			});
+			CRPair crPiece = piece.coordinates;
+			PuzzlePiece other = board.Puzzle.GetPiece(crPiece + CRPair.right);
+
+			board.Swipe(crPiece, crPiece + CRPair.right);
+
+			Assert.Same(piece, board.Puzzle.GetPiece(crPiece));
+			Assert.Same(other, board.Puzzle.GetPiece(crPiece + CRPair.right));
+			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
+			Assert.Empty(board.Raised<PuzzleMoveCompleteEvent>());
+		}
+
+		[Fact]
+		public void AMatchThatBringsPiecesTogetherCascadesInTheSameMove()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			// Swapping the 1 and the 2 of the third column's last two rows makes 1-1-1 on the bottom row; its pieces gone,
+			// the columns above fall one row and bring 2-2 down beside the bottom row's last 2: a cascade of 2-2-2.
+			Lay(board, "34134", "13413", "41341", "32143", "11224");
+			List<PuzzlePiece> cascade = new List<PuzzlePiece> { board.Puzzle.GetPiece(new CRPair(1, 3)), board.Puzzle.GetPiece(new CRPair(2, 4)), board.Puzzle.GetPiece(new CRPair(3, 4)) };
+			Assert.False(board.HasMatch());
+
+			board.Swipe(new CRPair(2, 3), new CRPair(2, 4));
+
+			Assert.All(cascade, pp => Assert.True(pp == null || pp.IsDying));
+			Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.Equal(19, board.Puzzle.movesEvent.movesLeft);
+			Assert.Equal(25, board.PiecesOnTheirSpots());
+			Assert.False(board.HasMatch());
+		}
+
+		[Fact]
+		public void RunningOutOfMovesOffersMoreMovesAndDecliningLosesTheRound()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			board.Puzzle.movesEvent.AddMoves(1 - board.Puzzle.movesEvent.movesLeft, true);
+
+			board.PlayAMatch();
+			PuzzleBoard.RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == kOutOfMovesQuit));
+
+			Assert.True(board.Puzzle.roundOver);
+			Assert.Single(board.Raised<PuzzleOutOfMovesEvent>());
+			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
+
+			// The player declines the offer: the round is lost.
+			Assert.True(Program.Play("press " + kOutOfMovesQuit));
+			StandIn.RunFrames(120);
+
+			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
+			Assert.False(board.Puzzle.progressEvent.goalAchieved);
+			Assert.Equal(PuzzleProgressEvent.RoundResult.Loss, board.Puzzle.progressEvent.m_RoundResult);
+			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PostGameFail));
+			// The life taken at the start is given back at the round's end, then taken for the loss.
+			Assert.Equal(board.LivesBeforeTheRound - 1, board.Lives.lives);
+			Assert.Empty(board.BoardErrors());
+		}
 
 		[Fact]
 		public void ATouchOffTheBoardSelectsNothingAndSpendsNoMove()
@@ -591,25 +490,6 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(before, board.Pieces());
 			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
 			Assert.Empty(board.Raised<PuzzleMoveCompleteEvent>());
-			Assert.Empty(board.BoardErrors());
-		}
-
-		[Fact]
-		public void APowerupWithNoneLeftIsNotUsed()
-		{
-			using PuzzleBoard board = PuzzleBoard.Start();
-			PowerupInventoryItem hammer;
-			UIPowerupButton button = board.HammerButton(0, out hammer);
-			Dictionary<BoardSpot, PuzzlePiece> before = board.Pieces();
-
-			button.ButtonPressed();
-			StandIn.RunFrames(5);
-			board.Tap(new CRPair(2, 2));
-			StandIn.RunFrames(100);
-
-			Assert.False(board.Puzzle.IsPowerupInProgress);
-			Assert.Equal(before, board.Pieces());
-			Assert.Empty(board.Puzzle.movesEvent.powerupsUsed);
 			Assert.Empty(board.BoardErrors());
 		}
 

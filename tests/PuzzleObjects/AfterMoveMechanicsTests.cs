@@ -24,7 +24,18 @@ namespace Pets.Tests.PuzzleObjects
 				pc.m_ToIdleFlag = "idle";
 				pc.m_IdleAnimationFrequency = 5f;
 			});
-			CBoardAnalyzer.CPotentialMatch move = board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
+			CBoardAnalyzer.CPotentialMatch move = board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0 && Touched(m).Count < 5);
+			HashSet<int> touched = Touched(move);
+			int col = Enumerable.Range(0, 5).First(c => !touched.Contains(c));
+			climber = board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(new CRPair(col, 0)), Resources.Load<GameObject>("Puzzle/Pieces/Climber").GetComponent<PuzzlePiece>());
+			climber.GetComponent<PieceClimber>().SetupForPieceType(PuzzlePiece.eMatchingPieceType.none);
+			StandIn.RunFrames(30);
+			return move;
+		}
+
+		// The columns that the move's swap and matches touch.
+		private static HashSet<int> Touched(CBoardAnalyzer.CPotentialMatch move)
+		{
 			HashSet<int> touched = new HashSet<int> { move.m_crFrom.col, move.m_crTo.col };
 			foreach (CBoardAnalyzer.CMatchBlock block in move.m_pBlocks)
 			{
@@ -36,11 +47,7 @@ namespace Pets.Tests.PuzzleObjects
 					}
 				}
 			}
-			int col = Enumerable.Range(0, 5).First(c => !touched.Contains(c));
-			climber = board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(new CRPair(col, 0)), Resources.Load<GameObject>("Puzzle/Pieces/Climber").GetComponent<PuzzlePiece>());
-			climber.GetComponent<PieceClimber>().SetupForPieceType(PuzzlePiece.eMatchingPieceType.none);
-			StandIn.RunFrames(30);
-			return move;
+			return touched;
 		}
 
 		[Fact]

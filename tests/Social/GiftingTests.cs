@@ -71,6 +71,47 @@ namespace Pets.Tests.Social
 			Assert.True(FB.StandInReceivedRequests.TrueForAll(r => r.Deleted));
 		}
 
+		// A friend's avatar on the map opens their profile (UIMapFriendProfileButton, the map's friend profile popup):
+		// its send-gift button shows gifting on; pressed, it sends the friend a life, and shows the cooldown.
+		[Fact]
+		public void TheFriendProfilesGiftButtonSendsALifeAndShowsTheCooldown()
+		{
+			SocialGame.Start(typeof(leash.game.ui.IUIGlobal), typeof(leash.core.shutdown.IShutdownHook));
+			Pets.Tests.User.UserGame.StartAchievements();
+			SocialGame.LogInWithFriend();
+			StandIn.RegisterPrefab("UI/TestSendGiftButton", go =>
+			{
+				UISendGiftButton send = go.AddComponent<UISendGiftButton>();
+				send.m_giftingEnabled = Child(go, "Enabled");
+				send.m_giftingDisabled = Child(go, "Disabled");
+			});
+			StandIn.RegisterPrefab("UI/TestMapFriendProfile", go =>
+			{
+				UIMapFriendProfile profile = go.AddComponent<UIMapFriendProfile>();
+				profile.m_sendGiftButtonPrefab = Resources.Load<GameObject>("UI/TestSendGiftButton");
+				profile.m_sendGiftButtonRectTransform = Child(go, "GiftAnchor").AddComponent<RectTransform>();
+			});
+			UIManager map = new GameObject("Map").AddComponent<UIManager>();
+			map.m_mapFriendProfilePrefab = Resources.Load<GameObject>("UI/TestMapFriendProfile");
+			List<leash.core.facebook.User> friends = new List<leash.core.facebook.User>();
+			SocialGame.Facebook.GetFriends(friends);
+			UIMapFriendProfileButton avatar = new GameObject("FriendAvatar").AddComponent<UIMapFriendProfileButton>();
+			avatar.Setup(friends[0]);
+
+			avatar.OnClicked();
+			UISendGiftButton shown = UnityEngine.Object.FindObjectOfType<UISendGiftButton>();
+			Assert.True(shown.m_giftingEnabled.activeSelf);
+			shown.GiftPressed();
+			SocialGame.RunUntil(() => FB.StandInSentRequests.Count == 1 && FB.StandInSentRequests[0].Id != null);
+			StandIn.RunFrames(2);
+
+			Assert.Equal(new[] { SocialGame.FriendId }, FB.StandInSentRequests[0].To);
+			Assert.Equal("{\"life\":1,\"isrequest\":false}", FB.StandInSentRequests[0].Data);
+			Assert.False(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+			Assert.False(shown.m_giftingEnabled.activeSelf);
+			Assert.True(shown.m_giftingDisabled.activeSelf);
+		}
+
 		[Fact]
 		public void TheGiftingCooldownIsKeptInThePlayersDataAndEndsAfterItsHours()
 		{
@@ -86,6 +127,13 @@ namespace Pets.Tests.Social
 			zCurrentUser.instance.setString("ChallengeGiftedFriendsList", "{\"" + SocialGame.FriendId + "\":\"" + dayAgo + "\"}", UserDataStore.LocalAndServer);
 			SocialGame.Start(keepFacebookLogIn: true);
 			Assert.True(Gifts.CanSendLivesToFriend(SocialGame.FriendId));
+		}
+
+		private static GameObject Child(GameObject parent, string sName)
+		{
+			GameObject child = new GameObject(sName);
+			child.transform.SetParent(parent.transform, false);
+			return child;
 		}
 	}
 }

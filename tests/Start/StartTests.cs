@@ -62,6 +62,17 @@ namespace Pets.Tests.Start
 			Assert.True(Program.Play("wait 10"));
 		}
 
+		private const string kLevelOneNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+
+		// On the map: level 1's node (the first), then Play on its pre-round popup.
+		private void PlayLevelOne()
+		{
+			WaitForButton(kLevelOneNode);
+			Assert.True(Program.Play("press " + kLevelOneNode));
+			WaitForButton("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PreRoundPopup(Clone)/Play"));
+		}
+
 		private static bool SliderShows(string path)
 		{
 			return UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == path);
@@ -95,8 +106,7 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
-			WaitForButton("pfr_map(Clone)/Play");
-			Assert.True(Program.Play("press pfr_map(Clone)/Play"));
+			PlayLevelOne();
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
 			Assert.Null(GameObject.Find("pfr_map(Clone)"));
 			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
@@ -156,9 +166,9 @@ namespace Pets.Tests.Start
 			Start();
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
-			WaitForButton("pfr_map(Clone)/Play");
+			WaitForButton(kLevelOneNode);
 			int lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives;
-			Assert.True(Program.Play("press pfr_map(Clone)/Play"));
+			PlayLevelOne();
 			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null && global::Puzzle.get.movesEvent.movesLeft == 20);
 			Assert.True(Program.Play("wait 30"));
 			global::Puzzle puzzle = global::Puzzle.get;

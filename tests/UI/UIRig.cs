@@ -165,111 +165,10 @@ namespace Pets.Tests.UI
 			return subsystem;
 		}
 
-		public static void Set(object target, string sField, object value)
-		{
-			for (Type t = target.GetType(); t != null; t = t.BaseType)
-			{
-				FieldInfo field = t.GetField(sField, BindingFlags.Instance | BindingFlags.Public | BindingFlags.NonPublic | BindingFlags.DeclaredOnly);
-				if (field != null)
-				{
-					field.SetValue(target, value);
-					return;
-				}
-			}
-			throw new MissingFieldException(target.GetType().Name, sField);
-		}
+		public static void Set(object target, string sField, object value) => Host.StartScene.Set(target, sField, value);
 
-		// The prefabs of UIGlobal.m_AllUIPopupsAndScreens, by dialog type.
-		private static readonly Dictionary<UIDialogType, Action<GameObject>> Dialogs = new Dictionary<UIDialogType, Action<GameObject>>
-		{
-			{ UIDialogType.DebugHUD, go => { } },
-			{ UIDialogType.PromptNoNetwork, go => { } },
-			{ UIDialogType.PromptEnableCellular, go => { } },
-			{ UIDialogType.UpdateRequired, go => { } },
-			{ UIDialogType.OKPopup, go =>
-				{
-					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OKPopup;
-					UISystemDialog dialog = go.AddComponent<UISystemDialog>();
-					dialog.m_Title = Label(go, "Title");
-					dialog.m_Description = Label(go, "Description");
-					Child(go, "OK").AddComponent<Button>();
-				}
-			},
-			{ UIDialogType.SmallTwoButtonDialog, go =>
-				{
-					ScreenDialog dialog = go.AddComponent<ScreenDialog>();
-					dialog.m_DialogType = UIDialogType.SmallTwoButtonDialog;
-					dialog.m_DialogTitle = Label(go, "Title");
-					dialog.m_DialogText = Label(go, "Text");
-					dialog.m_DialogChoiceBox = Child(go, "Choices");
-					dialog.m_CancelButton = Child(go, "Cancel");
-					for (int i = 0; i < 2; i++)
-					{
-						GameObject button = Child(dialog.m_DialogChoiceBox, "Choice" + i);
-						button.AddComponent<Button>();
-						Label(button, "Label");
-					}
-				}
-			},
-			{ UIDialogType.ConfirmationDialog, go =>
-				{
-					UIConfirmationDialog dialog = go.AddComponent<UIConfirmationDialog>();
-					dialog.m_DialogType = UIDialogType.ConfirmationDialog;
-					dialog.m_Title = Label(go, "Title").gameObject;
-					dialog.m_Description = Label(go, "Description").gameObject;
-				}
-			},
-			{ UIDialogType.PleaseRateDialog, go =>
-				{
-					PleaseRate rate = go.AddComponent<PleaseRate>();
-					rate.m_DialogType = UIDialogType.PleaseRateDialog;
-					rate.m_Message = Child(go, "Message").AddComponent<InputField>();
-					rate.m_Email = Child(go, "Email").AddComponent<InputField>();
-				}
-			},
-			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
-			{ UIDialogType.IAPGiftBundleConfirm, go =>
-				{
-					UIIAPGiftConfirmation gifts = go.AddComponent<UIIAPGiftConfirmation>();
-					gifts.m_DialogType = UIDialogType.IAPGiftBundleConfirm;
-					gifts.m_RewardAnchor = Child(go, "Rewards").transform;
-				}
-			},
-			{ UIDialogType.PreRoundPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.PreRoundPopup },
-			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
-			{ UIDialogType.Coppa, go =>
-				{
-					UICoppaPopup coppa = go.AddComponent<UICoppaPopup>();
-					coppa.m_DialogType = UIDialogType.Coppa;
-					coppa.m_ButtonEnabled = Child(go, "Accept");
-					coppa.m_ButtonDisabled = Child(go, "AcceptDisabled");
-					coppa.m_ButtonAnimator = coppa.m_ButtonEnabled.AddComponent<Animator>();
-					coppa.m_AgeLabel = Label(go, "Age");
-				}
-			},
-			{ UIDialogType.ScreenWipe, go =>
-				{
-					LoadingScreen loading = go.AddComponent<LoadingScreen>();
-					loading.ChildRoot = Child(go, "ChildRoot");
-					UIScreenWipe wipe = Child(go, "Wipe").AddComponent<UIScreenWipe>();
-					wipe.m_FadeElement = Child(wipe.gameObject, "Fade").AddComponent<Image>();
-				}
-			},
-			{ UIDialogType.LoadingBar, go =>
-				{
-					LoadingBar bar = go.AddComponent<LoadingBar>();
-					bar.m_Fill = Child(go, "Fill").AddComponent<Image>();
-				}
-			},
-			{ UIDialogType.FTUEInstructions, go =>
-				{
-					UITutorialDialog tutorial = Child(go, "Tutorial").AddComponent<UITutorialDialog>();
-					tutorial.m_DefaultFTUEDisplay = new UITutorialDialog.FTUE_Display();
-					tutorial.m_DefaultFTUEDisplay.m_InstructionBubble = Child(tutorial.gameObject, "Bubble");
-					tutorial.m_DefaultFTUEDisplay.m_InstructionLabel = Label(tutorial.m_DefaultFTUEDisplay.m_InstructionBubble, "Label");
-				}
-			},
-		};
+		// The prefabs of UIGlobal.m_AllUIPopupsAndScreens, by dialog type: the host's.
+		private static Dictionary<UIDialogType, Action<GameObject>> Dialogs => Host.Prefabs.Dialogs;
 
 		private static void BuildRoot(GameObject go)
 		{
@@ -302,16 +201,8 @@ namespace Pets.Tests.UI
 			return parent;
 		}
 
-		private static GameObject Child(GameObject parent, string sName)
-		{
-			GameObject child = new GameObject(sName);
-			child.transform.SetParent(parent.transform, false);
-			return child;
-		}
+		private static GameObject Child(GameObject parent, string sName) => Host.Prefabs.Child(parent, sName);
 
-		private static TMPro_LocalizedLabel Label(GameObject parent, string sName)
-		{
-			return Child(parent, sName).AddComponent<TMPro_LocalizedLabel>();
-		}
+		private static TMPro_LocalizedLabel Label(GameObject parent, string sName) => Host.Prefabs.Label(parent, sName);
 	}
 }

@@ -4,6 +4,10 @@ using leash.core.subsystems;
 using leash.game;
 using leash.game.powerups;
 using leash.game.progress;
+using leash.game.puzzleflow;
+using leash.game.state;
+using leash.game.ui;
+using leash.core.shutdown;
 using Pets.Tests.UI;
 using UnityEngine;
 using UnityEngine.UI;
@@ -52,6 +56,60 @@ namespace Pets.Tests.UIScreens
 			Assert.False(button.transform.Find("usable").gameObject.activeSelf);
 			button.OnPregamePowerupButtonClick();
 			Assert.Empty(PreGamePowerupPanel.m_SelectedPowerups);
+		}
+
+		// The pre-round popup the map queues for the chosen level (UIPrePostGame on the PreRoundPopup prefab): it lights
+		// the stars the level was won with, shows its objective's icon and its target score (the first star's), and
+		// Play asks the game for the puzzle and closes the popups.
+		[Fact]
+		public void PreRoundPopupShowsTheLevelsStarsObjectiveAndTargetAndPlayStartsThePuzzle()
+		{
+			UIGlobal global = UIRig.Start(typeof(IGameManager), typeof(IPlayerProgress), typeof(IPlayerLives), typeof(IPuzzleFlowManager), typeof(IShutdownHook), typeof(IPlayerProgressPostDLCInitialization));
+			UIRig.Record<GameRequestStateEvent>();
+			GameSystems.Get<IGameManager>().powerupInventory.Load(null, UserDataStore.Local);
+			StandIn.RegisterPrefab("UI/PreRoundPopup", go =>
+			{
+				UIPrePostGame popup = go.AddComponent<UIPrePostGame>();
+				popup.m_DialogType = UIDialogType.PreRoundPopup;
+				popup.m_AnimatedButtons = new Animator[0];
+				popup.m_PostAnimActivate = new GameObject[0];
+				popup.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+				popup.m_StarsOff = new List<GameObject>();
+				popup.m_StarsOn = new List<GameObject>();
+				for (int i = 0; i < 3; i++)
+				{
+					popup.m_StarsOff.Add(Child(go, "StarOff" + i));
+					popup.m_StarsOn.Add(Child(go, "StarOn" + i));
+				}
+				popup.m_ObjectiveIcons = new[] { Child(go, "Objective0").AddComponent<Image>(), Child(go, "Objective1").AddComponent<Image>() };
+				UIConnector target = Child(go, "ScoreTarget").AddComponent<UIConnector>();
+				target.m_Component = target.gameObject.AddComponent<Text>();
+				target.m_ProcessType = UIConnector.eProcesses.ScoreTargetLabel;
+			});
+			new GameObject("FriendFlix").AddComponent<zFriendFlixUser>();
+			Pets.Tests.User.UserGame.App("AdManager");
+			UIManager map = new GameObject("Map").AddComponent<UIManager>();
+			LevelRuntime level = GameSystems.Get<IPlayerProgress>().GetFurthestUnlockedLevel();
+			level.Stars = 2;	// a level the player won with two stars
+
+			map.GoLevel(level, false);
+			global.wipeDoneCallback();
+			StandIn.RunFrames(3);
+
+			UIPrePostGame popup = UIRig.DialogParent.GetComponentInChildren<UIPrePostGame>();
+			Assert.Equal(UIPrePostFailCommon.eMode.pregame, popup.mode);
+			Assert.Equal(new[] { true, true, false }, popup.m_StarsOn.ConvertAll(star => star.activeSelf));
+			Assert.Equal(new[] { false, false, true }, popup.m_StarsOff.ConvertAll(star => star.activeSelf));
+			Assert.True(popup.m_ObjectiveIcons[0].gameObject.activeSelf);
+			Assert.False(popup.m_ObjectiveIcons[1].gameObject.activeSelf);
+			Assert.Equal(leash.game.localization.PetsLocalization.FormatNumber(level.Metadata.StarScores[0]), popup.transform.Find("ScoreTarget").GetComponent<Text>().text);
+
+			popup.PlayGame();
+			StandIn.RunFrames(1);
+			GameRequestStateEvent request = Assert.IsType<GameRequestStateEvent>(Assert.Single(UIRig.Raised));
+			Assert.Equal(eStates.puzzle, request.requestState);
+			Assert.True(popup == null);
+			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		private static GameObject Child(GameObject parent, string sName)

@@ -1,8 +1,11 @@
+using System.Linq;
+using Host;
 using leash.core.network;
 using leash.core.shutdown;
 using leash.core.swrve;
 using leash.game;
 using leash.game.progress;
+using leash.game.ui;
 using UnityEngine;
 using UnityEngine.UI;
 using Xunit;
@@ -52,6 +55,43 @@ namespace Pets.Tests.User
 
 			next.m_Button.onClick.Invoke();
 			Assert.Same(progress.GetLevelFromOverallIndex(1), game.SelectedLevelRuntime);
+		}
+
+		[Fact]
+		public void OnTheSagaMapTappingTheReachedLevelsNodeOpensItsPreRoundPopup()
+		{
+			SagaMap map = UserGame.StartOnTheMap();
+			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
+
+			// The zone's nodes, from the chapter's MapZoneConfig zone: level 1 to play, the others locked.
+			MapNode[] nodes = map.GetComponentsInChildren<MapNode>();
+			Assert.Equal(new[] { MapNode.eState.active, MapNode.eState.locked, MapNode.eState.locked }, nodes.Select(n => n.CurrentState));
+
+			nodes[1].m_Button.onClick.Invoke();
+			StandIn.RunFrames(10);
+			Assert.False(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PreRoundPopup));
+
+			nodes[0].m_Button.onClick.Invoke();
+			UserGame.RunUntil(() => UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PreRoundPopup));
+			Assert.Same(progress.GetLevelFromOverallIndex(0), UserGame.Get<IGameManager>().SelectedLevelRuntime);
+		}
+
+		[Fact]
+		public void TheMapHudsMetaMapListsTheChaptersAndTappingOneMovesTheMapToIt()
+		{
+			UserGame.StartOnTheMap(() => ZUserKeys.SetBool("HasSeenLevel1FTUE", true));	// past the first level's tutorial
+			int transitions = 0;
+			ZEventSystem.AddListener<SagaMap.SagaMapTransitionEvent>(e => transitions++);
+
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap"));
+			UserGame.RunUntil(() => Object.FindObjectOfType<Metamap>() != null && Object.FindObjectOfType<Metamap>().metaMapSegments.Count > 0);
+			Metamap metamap = Object.FindObjectOfType<Metamap>();
+
+			MetamapSegment chapter = Assert.Single(metamap.metaMapSegments);
+			Assert.Equal("0 / 9", chapter.m_StarCount.text);
+			chapter.GetComponent<Button>().onClick.Invoke();
+			UserGame.RunUntil(() => Object.FindObjectOfType<Metamap>() == null);
+			Assert.Equal(1, transitions);
 		}
 
 		[Fact]

@@ -38,6 +38,21 @@ namespace Pets.Tests.User
 			TestEngine.Server.AppConfigJson = File.ReadAllText(ResourcesFile("Config/remoteconfig.json"));
 		}
 
+		// The whole game started as the host starts it (a new player on a new device), straight on the saga map (the test
+		// set-up's start state), once its zone's nodes, Max and the map HUD are up. beforeMap runs once the start scene is up.
+		public static SagaMap StartOnTheMap(Action beforeMap = null)
+		{
+			TestEngine.Fresh();
+			Host.StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(Host.StartScene.kSceneName);
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = leash.game.state.eStates.map;
+			beforeMap?.Invoke();
+			RunUntil(() => SagaMap.Get != null && SagaMap.Get.HasLoadedSection() && Relationship.Instance != null && MapHud.Get != null);
+			StandIn.RunFrames(10);
+			return SagaMap.Get;
+		}
+
 		// Changes the app config that the game server stand-in serves.
 		public static void EditAppConfig(Action<Newtonsoft.Json.Linq.JObject> edit)
 		{

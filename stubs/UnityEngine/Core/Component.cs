@@ -176,6 +176,11 @@ namespace UnityEngine
 			m_GameObject.BroadcastMessage(methodName, parameter);
 		}
 
+		public void BroadcastMessage(string methodName, SendMessageOptions options)
+		{
+			m_GameObject.BroadcastMessage(methodName, options);
+		}
+
 		public void BroadcastMessage(string methodName, object parameter, SendMessageOptions options)
 		{
 			m_GameObject.BroadcastMessage(methodName, parameter, options);

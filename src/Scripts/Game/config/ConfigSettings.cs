@@ -21,6 +21,7 @@ namespace leash.core.config
 		public const int kDefaultGameServerPort = 443;
 		public const string kDefaultAdminServerUrl = "https://admin-dev.example";
 		public const string kDefaultParseServerUrl = "https://api.parse.com/1";
+		public const string kDefaultLogglyUriFormat = "http://logs-01.loggly.com/bulk/{0}/tag/{1}";
 		public const int kDefaultLoggingFlags = (int)( LogFlags.LogLevelError | LogFlags.LogLevelWarning | LogFlags.LogLevelInfo | LogFlags.LogUsePlatform );
 
 		private const string kConfigFolder = "Config/";
@@ -45,6 +46,7 @@ namespace leash.core.config
 			GameServerPort = kDefaultGameServerPort;
 			AdminServerUrl = kDefaultAdminServerUrl;
 			ParseServerUrl = kDefaultParseServerUrl;
+			LogglyUriFormat = kDefaultLogglyUriFormat;
 			AppName = kDefaultAppName;
 			LoggingFlags = kDefaultLoggingFlags;
 			AppInactivityLimit = 0;
@@ -101,6 +103,11 @@ namespace leash.core.config
 		/// Where the Parse REST API is served (cloud functions and queries).
 		/// </summary>
 		public static string ParseServerUrl { get; set; }
+
+		/// <summary>
+		/// Where the Loggly logger posts its logs ({0} the token, {1} the tag).
+		/// </summary>
+		public static string LogglyUriFormat { get; set; }
 
 		/// <summary>
 		/// Where the DLC asset bundles are served.

@@ -37,6 +37,7 @@ public static class DebugMenu
 		item.ValueType = DebugMenuItem.Type.Bool;
 		item.m_UpdateCallback = valueUpdatedCallback;
 		Register(item);
+		item.UpdateBoolValue(item.GetBool(), true);	// the caller's copy of the value starts as the item's
 	}
 
 	public static void AddInt(string sKey, int nDefaultValue, int nMinValue, int nMaxValue, DebugMenuDelegate<int> valueUpdatedCallback = null, bool bKeepExistingValue = false)

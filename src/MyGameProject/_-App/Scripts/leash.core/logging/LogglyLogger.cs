@@ -331,7 +331,7 @@ namespace leash.core.logging
             
             if (string.IsNullOrEmpty(m_Uri) || !m_Uri.Contains(Env))
             {
-                string uriFormat = Config.getValue("LogglyUriFormat", kUriFormat);
+                string uriFormat = Config.getValue("LogglyUriFormat", ConfigSettings.LogglyUriFormat);
                 m_Uri = string.Format(uriFormat, m_LogglyToken, Env);
             }
 
