@@ -65,9 +65,6 @@ namespace Host
 					map.m_RibbonWidth = 1f;
 					map.m_RibbonUVMultiplier = 1f;
 					map.m_ScreenPercentOfflimits = 0.1f;
-					// The host's shortcut (the puzzle tests' rig presses it): the "play" command of the selected level, as the
-					// pre-round popup's Play raises it.
-					CommandButton(g, "Play", "play");
 					GameObject rewards = Child(g, "MapRewards");
 					rewards.AddComponent<leash.game.MapRewardsData>();
 					rewards.AddComponent<MapRewards>();
@@ -248,6 +245,8 @@ namespace Host
 				}
 			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
+			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
+			{ "UI/Reward", go => go.AddComponent<UIDoober>().m_Icon = Child(go, "Icon").AddComponent<Image>() },
 			{ "Puzzle/PieceDarken", go => { } },
 			// The level set's Norman vent (IceBlock1): its sprite, hits label, animator and the bird's target.
 			{ "Puzzle/Obstacles/IceBlock1", go =>
@@ -293,7 +292,14 @@ namespace Host
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
 				}
 			},
-			{ "Puzzle/UIPowerup", go => go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform },
+			// A HUD powerup slot (UIGameHUD fills one per in-round powerup): its button's press is the powerup's.
+			{ "Puzzle/UIPowerup", go =>
+				{
+					go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform;
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, go.AddComponent<UIPowerupButton>(), "ButtonPressed");
+				}
+			},
 			{ "pfr_restarttransition", g => { g.AddComponent<StageSet>(); g.AddComponent<RestartState>(); } },
 		};
 
@@ -440,6 +446,15 @@ namespace Host
 					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
 					dialog.m_DialogType = UIDialogType.PostGameFail;
 					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
+				}
+			},
+			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
+			// its price and the doober of what it buys.
+			{ UIDialogType.PowerupConfirm, go =>
+				{
+					leash.game.ui.powerup.UIPowerupConfirmDialog offer = go.AddComponent<leash.game.ui.powerup.UIPowerupConfirmDialog>();
+					offer.m_DialogType = UIDialogType.PowerupConfirm;
+					StartScene.Set(offer, "m_DooberAnchor", Child(go, "Doober").transform);
 				}
 			},
 			// The in-round feedback: a nice move, the bonus moves and the win, each gone when its clip ends.

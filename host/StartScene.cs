@@ -83,6 +83,7 @@ namespace Host
 
 			GameObject ui = new GameObject("UIGlobal");
 			Prefabs.BuildUIGlobal(ui);
+			Set(ui.GetComponent<UIGlobal>(), "m_RewardPrefab", Resources.Load<GameObject>("UI/Reward"));
 			GameObject user = new GameObject("UserManager");
 			user.AddComponent<zUserManager>();
 			GameObject swrve = new GameObject("Swrve");

@@ -21,8 +21,9 @@ using Xunit;
 namespace Pets.Tests.Puzzle
 {
 	// The puzzle state as the game reaches it: the game started as the host starts it (the start scene, GameStartup and
-	// the subsystems it registers), the test set-up's start state the map, then the map's Play button, which requests the
-	// puzzle state; the state loads pfr_puzzle (the Puzzle on it) and plays the selected level under the frame loop.
+	// the subsystems it registers), the test set-up's start state the map, then level 1's node on the map and Play on its
+	// pre-round popup, which requests the puzzle state; the state loads pfr_puzzle (the Puzzle on it) and plays the
+	// selected level under the frame loop.
 	internal sealed class PuzzleBoard : IDisposable
 	{
 		public global::Puzzle Puzzle;
@@ -33,6 +34,7 @@ namespace Pets.Tests.Puzzle
 		public readonly List<ZGameEvent> Events = new List<ZGameEvent>();
 		public readonly List<string> Errors = new List<string>();
 		private readonly List<Action> m_Unlisten = new List<Action>();
+		private const string kPreRoundPlay = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		public static PuzzleBoard Start(string levelGuid = "level-001")
@@ -54,8 +56,11 @@ namespace Pets.Tests.Puzzle
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;
-			RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == "pfr_map(Clone)/Play"));
-			StandIn.RunFrames(10);
+			// Level 1's node on the map (the first), then Play on its pre-round popup.
+			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			WaitForButton(node);
+			Assert.True(Program.Play("press " + node));
+			WaitForButton(kPreRoundPlay);
 
 			IGameManager game = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>();
 			if (levelGuid != game.SelectedLevelRuntime.Tuning.LevelReference.GUID)
@@ -76,11 +81,18 @@ namespace Pets.Tests.Puzzle
 			board.LivesBeforeTheRound = board.Lives.lives;
 			board.Errors.Clear();	// those of the title and the map are not the board's
 
-			Assert.True(Program.Play("press pfr_map(Clone)/Play"));
+			Assert.True(Program.Play("press " + kPreRoundPlay));
 			RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count > 0);
 			board.Puzzle = global::Puzzle.get;
 			StandIn.RunFrames(30);
 			return board;
+		}
+
+		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
+		public static void WaitForButton(string path)
+		{
+			RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path));
+			StandIn.RunFrames(10);
 		}
 
 		// Runs the frame loop until the condition holds (the game's own waits are on network answers too).
@@ -183,19 +195,15 @@ namespace Pets.Tests.Puzzle
 			return ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(vWorld);
 		}
 
-		// The hammer of the game's powerup inventory, with nCount of them, and a button of it as the HUD's powerup
-		// buttons are. The hammer unlocks at a level past the levels the game ships: here the player has reached it.
+		// The hammer of the game's powerup inventory, given nCount of them, and its button on the HUD (UIGameHUD fills a
+		// slot per in-round powerup). The hammer unlocks at a level past the levels the game ships: here the player has
+		// reached it.
 		public UIPowerupButton HammerButton(int nCount, out PowerupInventoryItem hammer)
 		{
 			hammer = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().powerupInventory.getInv("#Powerup_Friend_Title");
 			hammer.getPowerup.m_InGameUnlockLevel = 1;
-			if (nCount > 0)
-			{
-				hammer.gifted(nCount, "test");
-			}
-			UIPowerupButton button = new GameObject("PowerupButton").AddComponent<UIPowerupButton>();
-			button.SetupForInventory(hammer);
-			return button;
+			hammer.gifted(nCount, "test");	// the inventory's change shows on the HUD
+			return UIGameHUD.get.PowerupMap[hammer.getID].GetComponent<UIPowerupButton>();
 		}
 
 		public Dictionary<BoardSpot, PuzzlePiece> Pieces()
@@ -222,6 +230,7 @@ namespace Pets.Tests.Puzzle
 	{
 		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
 		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
+		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
 
 		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
 		private static void Lay(PuzzleBoard board, params string[] rows)
@@ -374,12 +383,11 @@ namespace Pets.Tests.Puzzle
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 			PowerupInventoryItem hammer;
-			UIPowerupButton button = board.HammerButton(1, out hammer);
+			board.HammerButton(1, out hammer);
 			CRPair crTarget = new CRPair(2, 2);
 			PuzzlePiece target = board.Puzzle.GetPiece(crTarget);
 
-			button.ButtonPressed();
-			StandIn.RunFrames(5);
+			Assert.True(Program.Play("press " + kHammer));
 			Assert.True(board.Puzzle.IsPowerupInProgress);
 			board.Tap(crTarget);
 			StandIn.RunFrames(300);
@@ -502,14 +510,33 @@ namespace Pets.Tests.Puzzle
 			StandIn.RunFrames(60);
 			Assert.True(board.Puzzle.roundOver);
 			PowerupInventoryItem hammer;
-			UIPowerupButton button = board.HammerButton(1, out hammer);
+			board.HammerButton(1, out hammer);
 
-			button.ButtonPressed();
-			StandIn.RunFrames(5);
+			Assert.True(Program.Play("press " + kHammer));
 
 			Assert.Single(board.Raised<CancelPowerupEvent>());
 			Assert.False(board.Puzzle.IsPowerupInProgress);
 			Assert.Equal(1, hammer.available);
+			Assert.Empty(board.BoardErrors());
+		}
+
+		[Fact]
+		public void APowerupWithNoneLeftIsNotUsedAndItsOfferOpens()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			PowerupInventoryItem hammer;
+			board.HammerButton(0, out hammer);
+			Dictionary<BoardSpot, PuzzlePiece> before = board.Pieces();
+
+			Assert.True(Program.Play("press " + kHammer));
+			StandIn.RunFrames(30);
+			board.Tap(new CRPair(2, 2));
+			StandIn.RunFrames(60);
+
+			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.PowerupConfirm));
+			Assert.Equal(before, board.Pieces());
+			Assert.Equal(0, hammer.available);
+			Assert.Empty(board.Puzzle.movesEvent.powerupsUsed);
 			Assert.Empty(board.BoardErrors());
 		}
 	}
