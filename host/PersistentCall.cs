@@ -11,21 +11,32 @@ namespace Host
 	{
 		public Component m_Target;
 		public string m_Method;
+		public bool m_HasIntArgument;
+		public int m_IntArgument;
 
-		public static void Wire(GameObject go, Component target, string method)
+		public static PersistentCall Wire(GameObject go, Component target, string method)
 		{
 			PersistentCall call = go.AddComponent<PersistentCall>();
 			call.m_Target = target;
 			call.m_Method = method;
+			return call;
+		}
+
+		// A call with an int argument, as a serialized entry's int parameter.
+		public static void Wire(GameObject go, Component target, string method, int argument)
+		{
+			PersistentCall call = Wire(go, target, method);
+			call.m_HasIntArgument = true;
+			call.m_IntArgument = argument;
 		}
 
 		private void Awake()
 		{
-			MethodInfo method = m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method);
+			MethodInfo method = m_HasIntArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(int) }) : (m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method));
 			Button button = GetComponent<Button>();
 			if (button != null)
 			{
-				button.onClick.AddListener(() => method.Invoke(m_Target, null));
+				button.onClick.AddListener(() => method.Invoke(m_Target, m_HasIntArgument ? new object[] { m_IntArgument } : null));
 			}
 			Slider slider = GetComponent<Slider>();
 			if (slider != null)

@@ -19,7 +19,7 @@ namespace Host
 			{ "Main Camera", g => { g.tag = "MainCamera"; g.AddComponent<Camera>(); } },
 			// The start-up prefabber's list: the first flow, which requests the first state.
 			{ "InitialFlow", g => g.AddComponent<InitialFlow>() },
-			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); g.AddComponent<GameAudioScript>(); } },
+			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); g.AddComponent<GameAudioScript>(); g.AddComponent<zSocial>(); } },
 			{ "FriendFlixUser", g => g.AddComponent<zFriendFlixUser>() },
 			{ "CoinPurchaseProducts", g => g.AddComponent<CoinPurchaseProducts>() },
 			{ "AdManager", g => g.AddComponent<zAdManager>() },
@@ -224,6 +224,35 @@ namespace Host
 			{ "Puzzle/Pieces/P2", go => Piece(go, 2) },
 			{ "Puzzle/Pieces/P3", go => Piece(go, 3) },
 			{ "Puzzle/Pieces/P4", go => Piece(go, 4) },
+			// The level set's special pieces (a match of four, or a T, makes one): a piece of the match's color, and the mod that
+			// runs it (Puzzle/Mods/<mod type>). The parakeet's (the square's) is left out: it flies on animator state events.
+			{ "Puzzle/Pieces/P1_RowClear", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_RowClear) },
+			{ "Puzzle/Pieces/P1_ColumnClear", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_ColumnClear) },
+			{ "Puzzle/Pieces/P1_AreaBomb", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_AreaBomb) },
+			{ "Puzzle/Pieces/P2_RowClear", go => Piece(go, 2, CommonLevelSetRes.ePrefabTypes.P2_RowClear) },
+			{ "Puzzle/Pieces/P2_ColumnClear", go => Piece(go, 2, CommonLevelSetRes.ePrefabTypes.P2_ColumnClear) },
+			{ "Puzzle/Pieces/P2_AreaBomb", go => Piece(go, 2, CommonLevelSetRes.ePrefabTypes.P2_AreaBomb) },
+			{ "Puzzle/Pieces/P3_RowClear", go => Piece(go, 3, CommonLevelSetRes.ePrefabTypes.P3_RowClear) },
+			{ "Puzzle/Pieces/P3_ColumnClear", go => Piece(go, 3, CommonLevelSetRes.ePrefabTypes.P3_ColumnClear) },
+			{ "Puzzle/Pieces/P3_AreaBomb", go => Piece(go, 3, CommonLevelSetRes.ePrefabTypes.P3_AreaBomb) },
+			{ "Puzzle/Pieces/P4_RowClear", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_RowClear) },
+			{ "Puzzle/Pieces/P4_ColumnClear", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_ColumnClear) },
+			{ "Puzzle/Pieces/P4_AreaBomb", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_AreaBomb) },
+			{ "Puzzle/Mods/RowClear", go => Mod<SPLineClear>(go, PuzzlePieceMod.eTypes.RowClear) },
+			{ "Puzzle/Mods/ColumnClear", go => Mod<SPLineClear>(go, PuzzlePieceMod.eTypes.ColumnClear) },
+			{ "Puzzle/Mods/Bomb", go => Mod<SPAreaClear>(go, PuzzlePieceMod.eTypes.Bomb) },
+			// A match of five's color bomb: a piece of no color, which merges with the piece it is swapped with.
+			{ "Puzzle/Pieces/ColorBomb", go =>
+				{
+					PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
+					piece.m_PieceType = CommonLevelSetRes.ePrefabTypes.ColorBomb;
+					piece.m_MatchingPieceType = PuzzlePiece.eMatchingPieceType.none;
+					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.nonmatching;
+					go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.ColorBomb;
+				}
+			},
+			{ "Puzzle/Mods/ColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.ColorBomb) },
+			{ "Puzzle/Mods/DoubleColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.DoubleColorBomb) },	// two swapped together
 			{ "Puzzle/MatchBorder", go =>
 				{
 					go.AddComponent<MeshFilter>();
@@ -247,6 +276,22 @@ namespace Host
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
 			{ "UI/Reward", go => go.AddComponent<UIDoober>().m_Icon = Child(go, "Icon").AddComponent<Image>() },
+			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
+			// for each of its gifts, and Collect.
+			{ "UI/ChaseCollect", go =>
+				{
+					UIChaseCollectPopup collect = go.AddComponent<UIChaseCollectPopup>();
+					collect.m_TitleLabel = Label(go, "Title");
+					collect.m_Rewards = new GameObject[2];
+					for (int i = 0; i < collect.m_Rewards.Length; i++)
+					{
+						collect.m_Rewards[i] = Child(go, "Reward" + i);
+						collect.m_Rewards[i].AddComponent<Image>();
+						Label(collect.m_Rewards[i], "Count");
+					}
+					DialogButton(go, "Collect", collect, "OnCollectClicked");
+				}
+			},
 			{ "Puzzle/PieceDarken", go => { } },
 			// The level set's Norman vent (IceBlock1): its sprite, hits label, animator and the bird's target.
 			{ "Puzzle/Obstacles/IceBlock1", go =>
@@ -265,6 +310,15 @@ namespace Host
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
 					environment.m_CenterAnchor = go.transform;
+					// The level's pet (level 1's, Max): his animator, the puzzle character and his own reactions.
+					GameObject max = Child(go, "Max");
+					max.AddComponent<Animator>();
+					Puzzle_Character character = max.AddComponent<Puzzle_Character>();
+					character.m_Character = Puzzle_Character.Character.Max;
+					character.m_ObjectiveProgressInfo = new Puzzle_Character.ObjectiveProgressInfo();
+					character.m_SpecialCollectionPercentages = new float[0];
+					character.m_StartLevelMusic = string.Empty;
+					max.AddComponent<Puzzle_Character_Max>();
 				}
 			},
 			{ "Puzzle/GameHUD", go =>
@@ -275,6 +329,7 @@ namespace Host
 					hud.m_AnchorPuzzleBottomLeft = Child(go, "BottomLeft").transform;
 					hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
 					hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
+					hud.m_MovesBoughtFX = Child(go, "MovesBoughtFX");	// shown when moves are bought (the out-of-moves offer)
 					hud.m_Powerups = new List<Transform>();
 					for (int i = 0; i < 5; i++)
 					{
@@ -282,7 +337,20 @@ namespace Host
 					}
 					hud.m_PowerupPrefab = Resources.Load<GameObject>("Puzzle/UIPowerup");
 					CommandButton(go, "Quit", "cancel");	// the pause menu's quit: the round ends, back to the map
-					hud.m_Goals = new UIObjectiveHUD[0];
+					// The objectives' list (animated in at the round's start) and its goal slots (a slot an objective but the
+					// score's): an icon, a check mark and the count left.
+					hud.m_ObjectiveListAnimator = Child(go, "Goals").AddComponent<Animator>();
+					hud.m_Goals = new UIObjectiveHUD[3];
+					for (int i = 0; i < hud.m_Goals.Length; i++)
+					{
+						GameObject slot = Child(hud.m_ObjectiveListAnimator.gameObject, "Goal" + i);
+						slot.SetActive(false);
+						hud.m_Goals[i] = slot.AddComponent<UIObjectiveHUD>();
+						hud.m_Goals[i].m_ObjectiveIcon = Child(slot, "Icon");
+						hud.m_Goals[i].m_ObjectiveIcon.AddComponent<Image>();
+						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
+						hud.m_Goals[i].m_Text = Label(slot, "Count");
+					}
 					GameObject wave = Child(go, "WaveGoal");
 					wave.SetActive(false);
 					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
@@ -301,6 +369,8 @@ namespace Host
 				}
 			},
 			{ "pfr_restarttransition", g => { g.AddComponent<StageSet>(); g.AddComponent<RestartState>(); } },
+			// The sync state (a low-memory device on its way to the map): saves, then goes on to the stage's next state.
+			{ "pfr_Sync", g => { g.AddComponent<StageSet>().m_NextState = leash.game.state.eStates.map; g.AddComponent<global::Sync>(); } },
 		};
 
 		// The prefabs of UIGlobal.m_AllUIPopupsAndScreens, by dialog type (loaded from "UI/<type>").
@@ -332,6 +402,8 @@ namespace Host
 						GameObject button = Child(dialog.m_DialogChoiceBox, "Choice" + i);
 						button.AddComponent<Button>();
 						Label(button, "Label");
+						PersistentCall.Wire(button, dialog, "DoDialogChoice", i);	// the choice, then the dialog closed
+						PersistentCall.Wire(button, dialog, "CloseDialog");
 					}
 				}
 			},
@@ -390,6 +462,14 @@ namespace Host
 					bar.m_Fill = Child(go, "Fill").AddComponent<Image>();
 				}
 			},
+			// A credit given to the player (surfaced on the map): Claim closes it, which accepts the credit.
+			{ UIDialogType.CreditConfirm, go =>
+				{
+					UICreditConfirmation credit = go.AddComponent<UICreditConfirmation>();
+					credit.m_DialogType = UIDialogType.CreditConfirm;
+					DialogButton(go, "Claim", credit, "CloseDialog");
+				}
+			},
 			// The pre-round popup of the selected level (map): its stars, its goal's icon, and Play, which starts the puzzle.
 			{ UIDialogType.PreRoundPopup, go =>
 				{
@@ -407,6 +487,62 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+				}
+			},
+			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
+			// price in Cost); once open, on to the next chapter (Next).
+			{ UIDialogType.ViralPopup, go =>
+				{
+					ViralGatePopup gate = go.AddComponent<ViralGatePopup>();
+					gate.m_DialogType = UIDialogType.ViralPopup;
+					gate.m_TitleText = Label(go, "Title");
+					gate.m_IncompleteRoot = Child(go, "Incomplete");
+					gate.m_CompletedRoot = Child(go, "Completed");
+					gate.m_RemindMeObject = DialogButton(gate.m_IncompleteRoot, "RemindMe", gate, "RemindMeClicked");
+					gate.m_Checkmark = Child(gate.m_RemindMeObject, "Checkmark");
+					gate.m_CostToBypass = Label(gate.m_IncompleteRoot, "Cost").gameObject;
+					gate.m_PercentOffSticker = Child(gate.m_IncompleteRoot, "PercentOff");
+					Label(gate.m_PercentOffSticker, "Percent");
+					gate.m_BypassButton = DialogButton(gate.m_IncompleteRoot, "Bypass", gate, "BuyViralGatePass");
+					DialogButton(gate.m_IncompleteRoot, "Quest", gate, "StartNextQuest");
+					DialogButton(gate.m_CompletedRoot, "Next", gate, "GoToNextChapter");
+					DialogButton(go, "Close", gate, "CancelDialog");
+				}
+			},
+			// The chase event: a row (UIChaseMessage) for each of its three prizes (its level, its time left, or collected or
+			// expired), and the panel of a prize being collected.
+			{ UIDialogType.ChaseDialog, go =>
+				{
+					UIChaseDialog chase = go.AddComponent<UIChaseDialog>();
+					chase.m_DialogType = UIDialogType.ChaseDialog;
+					chase.m_ChaseObjects = new UIChaseMessage[3];
+					for (int i = 0; i < chase.m_ChaseObjects.Length; i++)
+					{
+						UIChaseMessage row = Child(go, "Prize" + i).AddComponent<UIChaseMessage>();
+						row.m_LevelLabel = Label(row.gameObject, "Level");
+						row.m_TimerLabel = Label(row.gameObject, "Timer");
+						row.m_CollectedRoot = Child(row.gameObject, "Collected");
+						row.m_ExpiredRoot = Child(row.gameObject, "Expired");
+						chase.m_ChaseObjects[i] = row;
+					}
+					chase.m_CollectPrefab = Resources.Load<GameObject>("UI/ChaseCollect");
+					chase.m_CollectRoot = Child(go, "CollectRoot").transform;
+					DialogButton(go, "Close", chase, "CloseDialog");
+				}
+			},
+			// The Facebook sign-in incentive (on a first link of the player's Facebook account): before sign-in, Login; after
+			// it, Collect (the reward is given on the link) or OK closes it.
+			{ UIDialogType.FacebookIncentive, go =>
+				{
+					UIFacebookIncentivizedPopup incentive = go.AddComponent<UIFacebookIncentivizedPopup>();
+					incentive.m_DialogType = UIDialogType.FacebookIncentive;
+					GameObject login = DialogButton(go, "Login", incentive, "LoginToFacebook");
+					GameObject collect = DialogButton(go, "Collect", incentive, "CollectIncentivizedLoginReward");
+					PersistentCall.Wire(collect, incentive, "CloseDialog");
+					incentive.m_PreLoginList = new List<GameObject> { login };
+					incentive.m_PostLoginList = new List<GameObject>();
+					StartScene.Set(incentive, "m_CollectRewardButton", collect);
+					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
 				}
 			},
 			// The map HUD's slide-out menu: its one tab, the chapters' meta map.
@@ -427,25 +563,60 @@ namespace Host
 					menu.m_TabPrefabs = new List<GameObject> { tab };
 				}
 			},
-			// The round's end: out of moves (the offer of more, declined by Quit), the win and the loss (Next: to the map).
+			// The round's end. Out of moves (UIOutOfMoves): the offer of more moves for coins (PlayOn), declined by Quit; a
+			// near miss first seen shows its FTUE instead, whose offer is free moves (FreeMoves), declined by NoThanks (a
+			// player under age).
 			{ UIDialogType.OutOfMoves, go =>
 				{
-					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OutOfMoves;
-					CommandButton(go, "Quit", "OutOfMovesQuit");
+					UIOutOfMoves offer = go.AddComponent<UIOutOfMoves>();
+					offer.m_DialogType = UIDialogType.OutOfMoves;
+					go.AddComponent<ScreenDimmerTrigger>();
+					offer.m_OutOfMoves = Child(go, "OutOfMoves");
+					offer.m_SoClose = Child(go, "SoClose");
+					offer.m_SoCloseText = Label(offer.m_SoClose, "Text");
+					offer.m_OutOfMovesMods = new GameObject[0];
+					offer.m_OfAgeSoCloseObjects = new GameObject[0];
+					offer.m_OutOfMovesFtuePrefab = Resources.Load<GameObject>("Map/FtueDialog");
+					offer.m_BuyMovesArrow = Child(go, "BuyMovesArrow");
+					offer.m_BuyMovesButton = DialogButton(go, "PlayOn", offer, "TryToBuyExtraMoves");
+					offer.m_FTUEBuyButton = DialogButton(go, "FreeMoves", offer, "GiveFreeMoves");
+					offer.m_EndGameButton = DialogButton(go, "Quit", offer, "OnClose");
+					offer.m_NoThanks = DialogButton(go, "NoThanks", offer, "OnClose");
 				}
 			},
+			// The won round (UIPrePostGame in its success mode): the score counted up, a star lit at each star score, and
+			// Next back to the map.
 			{ UIDialogType.PostRoundPopup, go =>
 				{
-					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
-					dialog.m_DialogType = UIDialogType.PostRoundPopup;
-					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
+					UIPrePostGame win = go.AddComponent<UIPrePostGame>();
+					win.m_DialogType = UIDialogType.PostRoundPopup;
+					win.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+					win.m_scoreText = Label(go, "Score");
+					win.m_StarsOff = new List<GameObject>();
+					win.m_StarsOn = new List<GameObject>();
+					for (int i = 0; i < 3; i++)
+					{
+						win.m_StarsOff.Add(Child(go, "StarOff" + i));
+						win.m_StarsOn.Add(Child(go, "StarOn" + i));
+					}
+					win.m_ExtraMovesIcon = Child(go, "ExtraMoves");
+					win.m_CarrotsIcon = Child(go, "Carrots");
+					DialogButton(go, "Next", win, "Next");
 				}
 			},
+			// The lost round (UIPostGameFail, which pauses the round while it shows): the level's loss character and line, the
+			// life lost; Retry plays the level again and closes it, Next closes it and goes back to the map.
 			{ UIDialogType.PostGameFail, go =>
 				{
-					UILeashDialog dialog = go.AddComponent<UILeashDialog>();
-					dialog.m_DialogType = UIDialogType.PostGameFail;
-					PersistentCall.Wire(CommandButton(go, "Next", "next").gameObject, dialog, "CloseDialog");
+					UIPostGameFail fail = go.AddComponent<UIPostGameFail>();
+					fail.m_DialogType = UIDialogType.PostGameFail;
+					fail.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+					fail.m_CharacterText = Child(go, "Line").AddComponent<TMPro.TextMeshProUGUI>();
+					fail.m_LostLifeText = Child(go, "LostLife");
+					fail.m_InfiniteLives = Child(go, "InfiniteLives");
+					fail.m_Powerups = Child(go, "Powerups");
+					PersistentCall.Wire(DialogButton(go, "Retry", fail, "Retry"), fail, "CloseDialog");	// closing it unpauses
+					DialogButton(go, "Next", fail, "CloseDialog");
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
@@ -487,6 +658,20 @@ namespace Host
 					tutorial.m_DefaultFTUEDisplay = new UITutorialDialog.FTUE_Display();
 					tutorial.m_DefaultFTUEDisplay.m_InstructionBubble = Child(tutorial.gameObject, "Bubble");
 					tutorial.m_DefaultFTUEDisplay.m_InstructionLabel = Label(tutorial.m_DefaultFTUEDisplay.m_InstructionBubble, "Label");
+				}
+			},
+			// UIGlobal's flight of a prop (the moves left's reward pieces): path points a and b, the prop under Object, a clip
+			// per animation type.
+			{ UIDialogType.AnimateToTarget, go =>
+				{
+					AnimationConnector connector = go.AddComponent<AnimationConnector>();
+					connector.m_Path = new[] { Child(go, "a").transform, Child(go, "b").transform };
+					connector.m_Object = Child(go, "Object").transform;
+					connector.m_Animation = go.AddComponent<Animation>();
+					foreach (AnimateToTargetEvent.eAnimType type in Enum.GetValues(typeof(AnimateToTargetEvent.eAnimType)))
+					{
+						connector.m_Animation.AddClip(new AnimationClip { name = type.ToString(), length = 0.5f }, type.ToString());
+					}
 				}
 			},
 		};
@@ -539,6 +724,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
 
 		public static void BuildUIGlobal(GameObject go)
@@ -571,12 +757,29 @@ namespace Host
 			return node;
 		}
 
-		private static void Piece(GameObject go, int n)
+		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{
 			PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
-			piece.m_PieceType = (CommonLevelSetRes.ePrefabTypes)n;
+			piece.m_PieceType = eType == CommonLevelSetRes.ePrefabTypes.Invalid ? (CommonLevelSetRes.ePrefabTypes)n : eType;
 			piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(n - 1);
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
+			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
+		}
+
+		// A special piece's mod: its type and the special piece that runs it.
+		private static void Mod<T>(GameObject go, PuzzlePieceMod.eTypes eType) where T : SpecialPiece
+		{
+			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
+			go.AddComponent<T>();
+		}
+
+		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.
+		private static GameObject DialogButton(GameObject parent, string name, Component dialog, string method)
+		{
+			GameObject go = Child(parent, name);
+			go.AddComponent<Button>();
+			PersistentCall.Wire(go, dialog, method);
+			return go;
 		}
 
 		// A button as the game's prefabs wire it: its click calls UIButtonZ.OnClick, which raises the command.

@@ -40,6 +40,8 @@ namespace Host
 				config["gameConfigOverrides"] = overrides;
 				Server.AppConfigJson = config.ToString();
 			}
+			// The game server's Orange Throne data: the levels of the shipped level config's event 1 (the first of each group).
+			Server.PutFile("/pets/ot/1", "[0, 0]");
 			PointGameAt(Server);
 			Prefabs.Register();
 			Device.Install();
@@ -74,6 +76,7 @@ namespace Host
 			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
 			ConfigSettings.LogglyUriFormat = server.BaseAddress + "/loggly/bulk/{0}/tag/{1}";
 			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+			leash.core.inbox.InboxService.gameInboxServerHost = server.BaseAddress + "/inbox";
 		}
 
 		private static void Build()

@@ -52,6 +52,8 @@ namespace Pets.Tests
 			ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
 			typeof(InputTracker).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// the tracker a map's teardown made again during the reset
 			typeof(leash.core.config.ConfigAsset<leash.game.puzzle.MapZoneConfig>).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// its zones' asset references remember a load an earlier map left under way
+			typeof(DynamicDifficultySeeds).GetField("s_OfflineSeedTable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// an earlier test's offline seed table would choose the puzzle's seed
+			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 
 			Input.StandInReset();
 			EtceteraAndroid.StandInReset();
@@ -78,15 +80,7 @@ namespace Pets.Tests
 		// The game's settings name the real servers; here they name the stand-in.
 		public static void PointGameAt(GameServerStandIn server)
 		{
-			Uri address = new Uri(server.BaseAddress);
-			ConfigSettings.ConfigCdnUrl = server.BaseAddress + "/cdn";
-			ConfigSettings.GameServerProtocol = address.Scheme;
-			ConfigSettings.GameServerHost = address.Host;
-			ConfigSettings.GameServerPort = address.Port;
-			ConfigSettings.AdminServerUrl = server.BaseAddress + "/admin";
-			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
-			ConfigSettings.LogglyUriFormat = server.BaseAddress + "/loggly/bulk/{0}/tag/{1}";
-			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+			Host.StartScene.PointGameAt(server);
 		}
 
 		// The repository's Resources folder (this file is tests/TestEngine.cs).

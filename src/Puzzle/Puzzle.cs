@@ -35,6 +35,7 @@ public partial class Puzzle : BaseBehaviour
 {
 	private void OnRoundStarted(PuzzleRoundStartEvent e)
 	{
+		m_IsPuzzleRoundInProgress = true;
 		IGameManager pGameManager = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>();
 		LevelRuntime pLevel = pGameManager.SelectedLevelRuntime;
 
@@ -73,6 +74,7 @@ public partial class Puzzle : BaseBehaviour
 
 	private void OnRoundOver(PuzzleRoundOverEvent e)
 	{ 
+		m_IsPuzzleRoundInProgress = false;
 		bool isCurrentLevel; 
 		bool needSave = false;
 		IGameManager pGameManager = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>();

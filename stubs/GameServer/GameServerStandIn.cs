@@ -5,7 +5,8 @@
 //   /rest/user/login                       POST  {"deviceId"} -> {"userId","sessionKey","country","identities":[]} (one user per device)
 //   /rest/user/{id}/gamestate              GET   the saved PlayerStateDTO (protobuf; empty when none)
 //                                          POST  a PlayerStateDTO with header last_hash: kept when the hash is the MD5 of the kept
-//                                                state (or none is kept); answers SetPlayerStateResponse {ChecksumOK, PlayerState}
+//                                                state (or none is kept), or the hash the last kept save was based on (the client
+//                                                keeps its hash across its own saves); answers SetPlayerStateResponse {ChecksumOK, PlayerState}
 //                                          DELETE forgets it
 //   /rest/leaderboard/scores               POST  PlayerScoresRequest -> PlayerScoresResponse: each asked-for user's saved scores and progress
 //   /parse/functions/{name}                POST  {"result": ParseResults[name] or null}
@@ -48,6 +49,7 @@ namespace GameServer
 			public string Id;
 			public string SessionKey;
 			public byte[] State;
+			public string BaseHash;	// the last_hash of the save that made State
 		}
 
 		public const string DefaultAppConfigJson = "{\"host\":\"127.0.0.1\",\"logLevel\":0}";
@@ -173,6 +175,7 @@ namespace GameServer
 					m_UsersById[userId] = user;
 				}
 				user.State = state;
+				user.BaseHash = null;
 			}
 		}
 
@@ -498,12 +501,14 @@ namespace GameServer
 					case "POST":
 						string lastHash;
 						request.Headers.TryGetValue("last_hash", out lastHash);
-						bool checksumOK = user.State == null || Md5(user.State) == (lastHash ?? "");
+						lastHash = lastHash ?? "";
+						bool checksumOK = user.State == null || Md5(user.State) == lastHash || user.BaseHash == lastHash;
 						MemoryStream response = new MemoryStream();
 						Proto.WriteVarintField(response, 1, checksumOK ? 1UL : 0UL);
 						if (checksumOK)
 						{
 							user.State = request.Body;
+							user.BaseHash = lastHash;
 						}
 						else
 						{

@@ -90,7 +90,7 @@ namespace Pets.Tests.LocAudio
 		}
 
 		[Fact]
-		public void LocalizedLabelsShowTheirKeysStringAndReloadWhenTheLanguageChanges()
+		public void LocalizedLabelsAndImagesShowTheirLanguageAndReloadWhenItChanges()
 		{
 			Pets.Tests.User.UserGame.StartOnTheMap();
 			PetsLocalization localization = (PetsLocalization)GameSystems.Get<IPetsLocalization>();
@@ -99,17 +99,26 @@ namespace Pets.Tests.LocAudio
 			TMPro_LocalizedLabel label = go.AddComponent<TMPro_LocalizedLabel>();
 			label.text = "#Quit";
 			ZText zText = new GameObject("RetryText").AddComponent<ZText>();
+			LocalizedImage logo = new GameObject("Logo").AddComponent<LocalizedImage>();
 
 			go.SetActive(true);
 			zText.text = "#Retry";
+			logo.SetLocalizedImage("Logo");
+			TMPro.TMP_FontAsset englishFont = label.font;
 
 			Assert.Equal("Quit", label.text);
 			Assert.Equal("Retry", zText.text);
+			Assert.Equal("Logo_en", logo.texture.name);
+			Assert.NotNull(englishFont);
 
 			Assert.True(localization.SetLanguage("es"));
+			logo.SetLocalizedImage(logo.ImageName);
 
 			Assert.Equal("es", localization.CurrentLanguageCode);
 			Assert.Equal("Salir", label.text);
+			Assert.Equal("Logo_es", logo.texture.name);
+			Assert.NotNull(label.font);
+			Assert.NotSame(englishFont, label.font);
 		}
 	}
 }

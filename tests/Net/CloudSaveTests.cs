@@ -1,11 +1,15 @@
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using com.ea.pets.model.proto;
 using GameServer;
+using Host;
 using leash.core.network;
 using leash.game.progress;
+using leash.game.state;
 using leash.game.usermanager;
 using Pets.Tests.User;
+using UnityEngine;
 using Xunit;
 
 namespace Pets.Tests.Net
@@ -55,6 +59,43 @@ namespace Pets.Tests.Net
 			Assert.Equal(new List<int> { 100, 5000 }, saved.LevelHighScores);
 			Assert.Equal(200, Assert.Single(saved.DialogManagerSaveData.DialogSaves).LastViewedTime);
 			Assert.Single(server.RequestsTo("/rest/user/" + userId).FindAll(r => r.Headers.ContainsKey("save_point") && r.Headers["save_point"] == "Checksum Failed, Post-merge"));
+		}
+
+		// A low-memory device leaving the title goes to the sync state on its way to the map: the Sync component saves the
+		// player's state to the server, then the game moves on to the next state (the map).
+		[Fact]
+		public void TheSyncStateSavesToTheServerThenGoesOnToTheMap()
+		{
+			List<eStates> states = new List<eStates>();
+			TestEngine.Fresh();
+			SystemInfo.systemMemorySize = 512;
+			try
+			{
+				ZEventSystem.AddListener<GameStateEvent>(e => states.Add(e.state));
+				StartScene.Prepare(StandIn.DataPath);
+				UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+				string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
+				string play = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play";
+				UserGame.RunUntil(() => Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(b => b.isActiveAndEnabled && Program.PathOf(b.transform) == coppa + "/AgeSlider"));
+				Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
+				Assert.True(Program.Play("press " + coppa + "/Accept"));
+				UserGame.RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == play));
+				Assert.True(Program.Play("wait 10"));
+				Assert.True(Program.Play("press " + play));
+				UserGame.RunUntil(() => states.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null && SyncSaves() > 0);
+			}
+			finally
+			{
+				SystemInfo.systemMemorySize = 2048;
+				typeof(zApplication).GetProperty("isLowMemoryDevice").SetValue(null, false);
+			}
+
+			Assert.Equal(new[] { eStates.title, eStates.Sync, eStates.map }, states);
+		}
+
+		private static int SyncSaves()
+		{
+			return Authentication.Session == null ? 0 : TestEngine.Server.RequestsTo("/rest/user/" + Authentication.Session.UserID).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == "Low-mem device sync state");
 		}
 	}
 }

@@ -45,6 +45,24 @@ namespace Pets.Tests.Net
 			Assert.Contains("1.0.3", File.ReadAllText(Path.Combine(Samite.PersistentDataPath, GAEAppConfigService.kFilename)));
 		}
 
+		// No config comes from the CDN: after its retries the service falls back to the config the app ships (no saved
+		// copy yet), which is applied and saved; the next time none comes, to that saved copy.
+		[Fact]
+		public void WhenNoConfigComesTheServiceFallsBackToTheShippedConfigThenToItsSavedCopy()
+		{
+			GameServerStandIn server = Begin();
+			GAEHelper.EnsureInstanceCreated();
+			GAEAppConfigService.Instance.ClearCache();
+			server.Fail("/cdn/", 500);	// forgotten by the next test's fresh start
+
+			GAEAppConfigService.Instance.LoadFromServer(null);
+			NetTestServer.RunUntil(() => GAEAppConfigService.Instance.CurrentSource == GAEHelper.Source.DEFAULT && GAEAppConfigService.Instance.HasPersistedStateOnFilesystem);
+			Assert.Equal(4, server.RequestsTo("/cdn/").Count);	// the first try and its 3 retries
+
+			GAEAppConfigService.Instance.LoadFromServer(null);
+			NetTestServer.RunUntil(() => GAEAppConfigService.Instance.CurrentSource == GAEHelper.Source.FILESYSTEM);
+		}
+
 		[Fact]
 		public void CreateUriBuildsEndpointAddressesOnTheGameServer()
 		{
@@ -140,6 +158,28 @@ namespace Pets.Tests.Net
 
 			Assert.NotNull(system.Get("chapter1", "MapZoneConfig"));
 			Assert.Single(server.RequestsTo(bundles + "chapter1_10000000"));
+		}
+
+		// The downloader that GameStartup registers holds the start (the loading bar on the wipe) until the start-up bundles
+		// of the manifest are in: when the container's start completes, they are available.
+		[Fact]
+		public void AssetBundleDownloaderHoldsTheStartUntilTheStartupBundlesAreIn()
+		{
+			GameServerStandIn server = Pets.Tests.User.UserGame.Server;
+			Pets.Tests.User.UserGame.Reset();
+			ConfigSettings.DLCBundleVersion = null;
+			Directory.CreateDirectory(Application.streamingAssetsPath);
+			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "manifest.txt"), "android,10000000,10,0,False\nchapter1,10000000,40,0,False\n");
+			string bundles = "/dlc/" + AssetBundleSystem.ReleaseVersion + "/AssetBundles/android/";
+			server.PutFile(bundles + "android_10000000", "{\"assets\":[],\"dependencies\":{\"chapter1\":[]}}");
+			server.PutFile(bundles + "chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+
+			Assert.True(Pets.Tests.User.UserGame.Start(typeof(leash.game.assetbundles.IAssetBundleDownloader)));
+			IAssetBundleSystem system = Pets.Tests.User.UserGame.Get<IAssetBundleSystem>();
+
+			Assert.True(system.IsBundleAvailable("chapter1"));
+			Assert.False(system.NeedsStartupDownloads);
+			Assert.NotNull(Object.FindObjectOfType<leash.game.ui.LoadingBar>());
 		}
 
 		// Content newer than the app's (the app config's DLC build) asks the app to restart, to take it in.

@@ -6,6 +6,7 @@ using com.ea.pets.model.proto;
 using GameServer;
 using leash.core.config;
 using leash.core.network;
+using leash.game.ui;
 using UnityEngine;
 using Xunit;
 
@@ -145,23 +146,34 @@ namespace Pets.Tests.Net
 			Assert.Equal(3, ((PlayerStateDTO)new com.ea.pets.model.Serializer().Deserialize(kept, null, typeof(PlayerStateDTO))).LastCompletedLevelIndex);
 		}
 
+		// In the started game, a 401 answer raises UserNotAuthenticated, which shows the Quit/Retry dialog; Retry restarts
+		// the game, which fetches the app config again (the server answering properly now).
 		[Fact]
-		public void A401AnswerRaisesUserNotAuthenticated()
+		public void A401AnswerRaisesUserNotAuthenticatedAndItsDialogsRetryFetchesTheConfigAgain()
 		{
-			GameServerStandIn server = Begin();
-			SignIn();
+			GameServerStandIn server = Pets.Tests.TestEngine.Server;
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			leash.game.systems.GameStartup first = leash.game.systems.GameStartup.Instance;
+			int configFetches = server.RequestsTo("/cdn/").Count;
 			server.Fail("/rest/user/", 401);
 			bool raised = false;
 			ZEventSystem.EventDelegate<UserNotAuthenticatedEvent> onRaised = e => raised = true;
 			ZEventSystem.AddListener(onRaised);
 
-			bool answered = false;
-			UserGamestate.LoadGamestate(s => answered = true);
-			NetTestServer.RunUntil(() => answered && raised);
-			server.Fail("/rest/user/", 0);
+			UserGamestate.LoadGamestate(s => { });
+			NetTestServer.RunUntil(() => raised && Object.FindObjectOfType<ScreenDialog>() != null);
 			ZEventSystem.RemoveListener(onRaised);
+			server.Fail("/rest/user/", 0);
+			ScreenDialog dialog = Object.FindObjectOfType<ScreenDialog>();
+			StandIn.RunFrames(30);
+			Assert.Equal(UIDialogType.SmallTwoButtonDialog, dialog.m_DialogType);
+			Assert.Equal(leash.game.localization.PetsLocalization.Get("strings", "#concPlayTitle"), dialog.m_DialogTitle.text);
+			Assert.True(dialog.m_DialogChoiceBox.transform.Find("Choice1").gameObject.activeSelf);
 
-			Assert.True(raised);
+			dialog.m_DialogChoiceBox.transform.Find("Choice1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();	// Retry
+			NetTestServer.RunUntil(() => leash.game.systems.GameStartup.Instance != null && leash.game.systems.GameStartup.Instance != first && leash.core.subsystems.GameSystems.Instance.IsInitialized);
+
+			Assert.True(server.RequestsTo("/cdn/").Count > configFetches);
 		}
 
 		[Fact]

@@ -464,6 +464,7 @@ namespace Pets.Tests.Puzzle
 		public void RunningOutOfMovesOffersMoreMovesAndDecliningLosesTheRound()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
+			zCurrentUser.instance.setBool("HasSeenBuyMovesFTUE", true, UserDataStore.LocalAndServer);	// else a near miss shows the offer's FTUE
 			board.Puzzle.movesEvent.AddMoves(1 - board.Puzzle.movesEvent.movesLeft, true);
 
 			board.PlayAMatch();

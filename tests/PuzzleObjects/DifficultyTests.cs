@@ -7,6 +7,7 @@ using leash.core.swrve;
 using leash.game;
 using leash.game.progress;
 using Newtonsoft.Json.Linq;
+using Pets.Tests.Puzzle;
 using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
@@ -65,19 +66,29 @@ namespace Pets.Tests.PuzzleObjects
 			UserGame.RunUntil(() => dda.IsSetupForPuzzleCompleted);
 		}
 
+		// The game started as the host starts it, with the advice server's answer; the player enters level 1 from its
+		// map node and its pre-round popup (the game manager sets the difficulty up as the puzzle state starts).
 		[Fact]
-		public void OnlineAdviceSetsTheSeedAndDifficultyOfThePuzzle()
+		public void EnteringALevelSeedsThePuzzleWithTheAdvicesSeedAndDifficulty()
 		{
-			DynamicDifficultyManager dda = StartDifficulty("{\"govId\":\"gov-7\",\"adviceParams\":{\"experimentVariant\":\"online_b\",\"modelOutput\":{\"seed\":77,\"tilefrag\":0.3}}}");
+			UserGame.StartOnTheMap(() => UserGame.Server.AdviceJson = "{\"govId\":\"gov-7\",\"adviceParams\":{\"experimentVariant\":\"online_b\",\"modelOutput\":{\"seed\":77,\"tilefrag\":0.3}}}");
+			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			string play = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
+			PuzzleBoard.WaitForButton(node);
+			Assert.True(Host.Program.Play("press " + node));
+			PuzzleBoard.WaitForButton(play);
+			bool started = false;
+			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => started = true);
+			Assert.True(Host.Program.Play("press " + play));
+			PuzzleBoard.RunUntil(() => started);
 
-			SetupForPuzzle(dda);
-
+			DynamicDifficultyManager dda = DynamicDifficultyManager.get;
 			Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Online, dda.GetSegmentGroup());
 			Assert.Equal(77, dda.GetTargetPuzzleSeed());
 			Assert.Equal(0.3f, dda.GetTargetPuzzleDifficulty(), 3);
 			Assert.Equal("gov-7", ZUserKeys.GetString("GovID", string.Empty));
 			GameServerStandIn.RecordedRequest request = Assert.Single(UserGame.Server.RequestsTo("/advice/"));
-			Assert.Equal("/advice/em/v3/platform/android/advice/DDA", request.Path);
+			Assert.Equal("/advice/android/DDA", request.Path);
 			Assert.Contains("\"current_level\":1", request.Text);
 		}
 

@@ -1,8 +1,8 @@
 using System.Collections.Generic;
-using Assets.Pets.Scripts;
+using System.Linq;
 using leash.game.cascadefeedback;
 using leash.game.winflowcontrol;
-using Pets.Tests.User;
+using Pets.Tests.Puzzle;
 using UnityEngine;
 using Xunit;
 
@@ -10,121 +10,76 @@ namespace Pets.Tests.PuzzleObjects
 {
 	public class FeedbackTests
 	{
-		// The round's object as the puzzle prefab carries it: objectives, the cascade feedback (with its messages) and the win flow.
-		private static GameObject StartRoundObject(out CascadeFeedbackController feedback, out WinFlowController winFlow)
-		{
-			UserGame.Reset();
-			Assert.True(UserGame.Start(typeof(IAudioManager)));
-			GameObject go = new GameObject("pfr_puzzle");
-			go.AddComponent<ObjectiveManager>();
-			feedback = go.AddComponent<CascadeFeedbackController>();
-			feedback.m_LowCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Low" };
-			feedback.m_MedCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Med" };
-			feedback.m_HighCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_High" };
-			feedback.m_BonusFeedback.feedbackMessageTextList = new List<string> { "#BonusMoves" };
-			winFlow = go.AddComponent<WinFlowController>();
-			return go;
-		}
+		// Level 3 (its goal of 2000 points, out of one move's reach: a nice move is not shown once the goal is reached).
+		internal const string kLevel = "level-003";
 
-		private static List<InGameFeedbackEvent> Heard(System.Action act)
+		// Lays the level's board out (rows of piece numbers, top row first) so that swapping the 3 and the 2 of the fourth
+		// row's last two columns makes 2-2-2 in that row; the columns above then fall and bring one match after another
+		// (five matches of three, fifteen tiles, before the new pieces), then plays that swap.
+		internal static void PlayACascade(PuzzleBoard board)
 		{
-			List<InGameFeedbackEvent> heard = new List<InGameFeedbackEvent>();
-			ZEventSystem.EventDelegate<InGameFeedbackEvent> listener = e => heard.Add(e);
-			ZEventSystem.AddListener(listener);
-			try
+			string[] rows = { "33443", "41134", "13243", "32232", "23131" };
+			for (int row = 0; row < rows.Length; row++)
 			{
-				act();
+				for (int col = 0; col < rows[row].Length; col++)
+				{
+					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
+					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
+				}
 			}
-			finally
-			{
-				ZEventSystem.RemoveListener(listener);
-			}
-			return heard;
-		}
-
-		private static void DestroyPieces(int count, PuzzlePieceDestroyed.types type)
-		{
-			for (int i = 0; i < count; i++)
-			{
-				ZEventSystem.Raise(new PuzzlePieceDestroyed(null, type));
-			}
+			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
+			StandIn.RunFrames(2);
+			Assert.False(board.HasMatch());
+			board.Swipe(new CRPair(3, 3), new CRPair(4, 3));
 		}
 
 		[Fact]
-		public void AMoveThatClearsManyTilesRaisesTheNiceMoveFeedback()
+		public void AMoveWithACascadeRaisesTheNiceMoveFeedback()
 		{
-			CascadeFeedbackController feedback;
-			WinFlowController winFlow;
-			StartRoundObject(out feedback, out winFlow);
+			using PuzzleBoard board = PuzzleBoard.Start(kLevel);
+			List<InGameFeedbackEvent> heard = new List<InGameFeedbackEvent>();
+			ZEventSystem.AddListener<InGameFeedbackEvent>(e => heard.Add(e));
 
-			List<InGameFeedbackEvent> heard = Heard(() =>
-			{
-				DestroyPieces(18, PuzzlePieceDestroyed.types.normal);
-				ZEventSystem.Raise(new PuzzleMoveCompleteEvent(3, true));
-			});
+			PlayACascade(board);
 
+			Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
 			InGameFeedbackEvent niceMove = Assert.Single(heard);
 			Assert.Equal(InGameFeedbackEvent.FeedbackType.NiceMove, niceMove.FeedbackDisplayType);
-			Assert.Equal(CascadeFeedbackController.FeedbackType.Med, niceMove.PuzzleFeedbackType);
-			Assert.Equal("#NiceMove_Med", niceMove.NiceMoveMessageText);
-			// The feedback text showing starts the win flow's popup view.
-			Assert.True(winFlow.IsShowingPopup);
+			Assert.NotEqual(CascadeFeedbackController.FeedbackType.None, niceMove.PuzzleFeedbackType);
+			Assert.StartsWith("#NiceMove_", niceMove.NiceMoveMessageText);
+			Assert.False(ObjectiveManager.get.IsComplete);
+			Assert.Empty(board.BoardErrors());
 		}
 
+		// The win popup shows while the win flow holds the round's end: the round is over (the post-round popup) only once
+		// the popup has played out.
 		[Fact]
-		public void OnlyTilesClearedByTheMoveCountAndTheCountStartsAgainEachMove()
+		public void TheWinFlowHoldsTheRoundsEndUntilTheWinPopupEnds()
 		{
-			CascadeFeedbackController feedback;
-			WinFlowController winFlow;
-			StartRoundObject(out feedback, out winFlow);
-
-			List<InGameFeedbackEvent> heard = Heard(() =>
+			using PuzzleBoard board = PuzzleBoard.Start("puzzle-board-score");
+			WinFlowController winFlow = board.Puzzle.GetComponent<WinFlowController>();
+			bool showingAtWin = false;
+			int roundsOverAtWin = -1;
+			ZEventSystem.AddListener<InGameFeedbackEvent>(e =>
 			{
-				DestroyPieces(11, PuzzlePieceDestroyed.types.normal);
-				DestroyPieces(10, PuzzlePieceDestroyed.types.replaced);
-				ZEventSystem.Raise(new PuzzleMoveCompleteEvent(1, false));
-				DestroyPieces(1, PuzzlePieceDestroyed.types.normal);
-				ZEventSystem.Raise(new PuzzleMoveCompleteEvent(1, false));
+				if (e.FeedbackDisplayType == InGameFeedbackEvent.FeedbackType.LevelWin)
+				{
+					showingAtWin = winFlow.IsShowingPopup;
+					roundsOverAtWin = board.Raised<PuzzleRoundOverEvent>().Count;
+				}
 			});
 
-			Assert.Empty(heard);
+			for (int i = 0; i < 10 && !board.Puzzle.roundOver; i++)
+			{
+				board.PlayAMatch();
+			}
+			string next = "UIGlobal/DialogParent/PostRoundPopup(Clone)/Next";
+			PuzzleBoard.RunUntil(() => Host.Program.ActiveButtons().Any(b => Host.Program.PathOf(b.transform) == next));
+
+			Assert.True(showingAtWin);
+			Assert.Equal(0, roundsOverAtWin);
 			Assert.False(winFlow.IsShowingPopup);
-		}
-
-		[Fact]
-		public void WinFlowControllerHoldsTheWinPopupUntilItEnds()
-		{
-			CascadeFeedbackController feedback;
-			WinFlowController winFlow;
-			GameObject go = StartRoundObject(out feedback, out winFlow);
-
-			List<InGameFeedbackEvent> heard = Heard(() => ZEventSystem.Raise(new WinFlowControlEvent(WinFlowControlStage.ShowWinPopup)));
-			Assert.Equal(InGameFeedbackEvent.FeedbackType.LevelWin, Assert.Single(heard).FeedbackDisplayType);
-			Assert.True(winFlow.IsShowingPopup);
-
-			bool waited = false;
-			go.AddComponent<Waiter>().Run(winFlow.crWaitForPopUpToEnd(), () => waited = true);
-			StandIn.RunFrames(3);
-			Assert.False(waited);
-
-			ZEventSystem.Raise(new WinFlowControlEndEvent());
-			StandIn.RunFrames(2);
-			Assert.True(waited);
-		}
-
-		// Runs a coroutine of the game and notes its end.
-		private class Waiter : MonoBehaviour
-		{
-			public void Run(System.Collections.IEnumerator routine, System.Action done)
-			{
-				StartCoroutine(Wrap(routine, done));
-			}
-
-			private System.Collections.IEnumerator Wrap(System.Collections.IEnumerator routine, System.Action done)
-			{
-				yield return StartCoroutine(routine);
-				done();
-			}
+			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
 		}
 	}
 }

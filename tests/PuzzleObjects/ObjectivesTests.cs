@@ -1,68 +1,41 @@
-using System;
-using System.Collections.Generic;
-using System.Linq;
-using leash.core.localization.ui;
 using Pets.Tests.Puzzle;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Pets.Tests.PuzzleObjects
 {
 	public class ObjectivesTests
 	{
-		// An objective's HUD item as the game HUD's prefab carries it: the icon, the count label and the check mark.
-		private static UIObjectiveHUD BuildObjectiveHUD()
-		{
-			GameObject go = new GameObject("ObjectiveHUD");
-			go.SetActive(false);
-			UIObjectiveHUD hud = go.AddComponent<UIObjectiveHUD>();
-			hud.m_ObjectiveIcon = new GameObject("Icon");
-			hud.m_ObjectiveIcon.AddComponent<Image>();
-			hud.m_ObjectiveIcon.transform.SetParent(go.transform);
-			hud.m_CheckMark = new GameObject("CheckMark");
-			hud.m_CheckMark.transform.SetParent(go.transform);
-			GameObject label = new GameObject("Count");
-			label.transform.SetParent(go.transform);
-			hud.m_Text = label.AddComponent<TMPro_LocalizedLabel>();
-			go.SetActive(true);
-			return hud;
-		}
-
 		[Fact]
-		public void TheRoundsObjectiveCountsTheScoreMadeAndTheHUDShowsWhatIsLeft()
+		public void AMoveThatCollectsForTheLevelsObjectiveLowersTheCountOnTheHudsGoal()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-board-score");
-			ObjectiveManager.TryInitialize();
+			// The collect level: set off two area clear pieces. The HUD shows the objective on its first goal slot.
+			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-collect");
 			ObjectiveManager objectives = ObjectiveManager.get;
-			Objective score = objectives.GetActiveObjectiveByIndex(0);
-			Assert.Equal(Objective.Types.Score, score.ObjectiveType);
-			UIObjectiveHUD hud = BuildObjectiveHUD();
-			hud.Setup(score);
-			Assert.Equal("300", hud.m_Text.text);
+			Objective bombs = objectives.GetActiveObjectiveByIndex(0);
+			Assert.Equal(Objective.Types.AreaBomb, bombs.ObjectiveType);
+			UIObjectiveHUD goal = UIGameHUD.get.m_Goals[0];
+			Assert.True(goal.gameObject.activeSelf);
+			Assert.False(UIGameHUD.get.m_Goals[1].gameObject.activeSelf);
+			Assert.Equal("2", goal.m_Text.text);
 
-			List<UIObjectiveHUD.ObjectiveUpdateHUDEvent> heard = new List<UIObjectiveHUD.ObjectiveUpdateHUDEvent>();
-			ZEventSystem.EventDelegate<UIObjectiveHUD.ObjectiveUpdateHUDEvent> listener = e => heard.Add(e);
-			ZEventSystem.AddListener(listener);
-			try
+			// An area clear piece that counts for the objective (its tracker) on e2; swapping d3 and e3 matches e2-e3-e4.
+			StandIn.RegisterPrefab("Puzzle/Mods/AreaBombObjective", go =>
 			{
-				board.PlayAMatch();
-			}
-			finally
-			{
-				ZEventSystem.RemoveListener(listener);
-			}
+				go.AddComponent<PuzzlePieceMod>().m_Type = PuzzlePieceMod.eTypes.Bomb;
+				go.AddComponent<SPAreaClear>();
+				go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.AreaBomb;
+			});
+			SpecialPiecesTests.Lay(board, "12341", "34123", "12341", "34113", "12341");
+			board.Puzzle.GetPiece(new CRPair(4, 2)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/AreaBombObjective"));
 
-			int made = board.Puzzle.progressEvent.score;
-			Assert.True(made > 0);
-			Assert.Equal(Math.Max(0, 300 - made), score.Remaining);
-			Assert.Equal(score.Remaining == 0, objectives.IsComplete);
-			Assert.Equal(objectives.IsComplete, board.Puzzle.progressEvent.objectivesComplete);
-			// The HUD hears the objective's count; the score objective shows its target (its resource info says so).
-			Assert.NotEmpty(heard);
-			Assert.All(heard, e => Assert.Equal(Objective.Types.Score, e.m_eType));
-			Assert.Equal(300, heard.Last().m_nDisplay);
-			Assert.Equal("300", hud.m_Text.text);
+			board.Swipe(new CRPair(3, 3), new CRPair(4, 3));
+			StandIn.RunFrames(60);
+
+			Assert.Equal(1, bombs.Remaining);
+			Assert.False(objectives.IsComplete);
+			Assert.False(board.Puzzle.progressEvent.objectivesComplete);
+			Assert.Equal("1", goal.m_Text.text);
 			Assert.Empty(board.BoardErrors());
 		}
 	}

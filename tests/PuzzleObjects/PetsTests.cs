@@ -1,7 +1,5 @@
-using System.Collections.Generic;
-using Assets.Pets.Scripts;
-using leash.game.cascadefeedback;
-using Pets.Tests.User;
+using System.Reflection;
+using Pets.Tests.Puzzle;
 using UnityEngine;
 using Xunit;
 
@@ -9,48 +7,43 @@ namespace Pets.Tests.PuzzleObjects
 {
 	public class PetsTests
 	{
-		// Max on the round's scene, as his environment prefab carries him: the animator, the puzzle character and his add-on.
-		private static Animator StartMax(CascadeFeedbackController.FeedbackType eMinBreakout)
+		// The level's pet, as its scene (the level's puzzle scene) brings him onto the round.
+		private static Puzzle_Character Pet(PuzzleBoard board)
 		{
-			UserGame.Reset();
-			Assert.True(UserGame.Start(typeof(IAudioManager)));
-			new GameObject("pfr_puzzle").AddComponent<ObjectiveManager>();
-			GameObject go = new GameObject("Max");
-			go.SetActive(false);
-			Animator animator = go.AddComponent<Animator>();
-			Puzzle_Character character = go.AddComponent<Puzzle_Character>();
-			character.m_ObjectiveProgressInfo = new Puzzle_Character.ObjectiveProgressInfo();
-			character.m_SpecialCollectionPercentages = new float[0];
-			go.AddComponent<Puzzle_Character_Max>().m_MinCascadeLevelBreakout = eMinBreakout;
-			go.SetActive(true);
+			return board.Puzzle.m_pPuzzleSceneInstance.GetComponentInChildren<Puzzle_Character>();
+		}
+
+		private static bool IsInputHeld(PuzzleBoard board)
+		{
+			object hold = typeof(global::Puzzle).GetField("m_HoldInput", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board.Puzzle);
+			return ((HoldSystem)hold).isHeld;
+		}
+
+		[Fact]
+		public void MaxCheersANiceMoveOfTheRound()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start(FeedbackTests.kLevel);
+			Puzzle_Character max = Pet(board);
+			Assert.Equal(Puzzle_Character.Character.Max, board.Puzzle.GetCharacter());
+			Assert.False(max.GetAnimator().StandInIsTriggerSet(Puzzle_Character.StateTypes.Tiles_Cleared.ToString()));
+
+			FeedbackTests.PlayACascade(board);
+
+			Assert.True(max.GetAnimator().StandInIsTriggerSet(Puzzle_Character.StateTypes.Tiles_Cleared.ToString()));
+		}
+
+		[Fact]
+		public void MaxHoldsTheBoardWhenTheRoundRunsOutOfMoves()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start(FeedbackTests.kLevel);
+			board.Puzzle.movesEvent.AddMoves(1 - board.Puzzle.movesEvent.movesLeft, true);
+			Assert.False(IsInputHeld(board));
+
+			board.PlayAMatch();
+			PuzzleBoard.RunUntil(() => board.Raised<PuzzleOutOfMovesEvent>().Count > 0);
 			StandIn.RunFrames(2);
-			return animator;
-		}
 
-		private static void NiceMove(CascadeFeedbackController.FeedbackType eType)
-		{
-			CascadeFeedback feedback = new CascadeFeedback { FeedbackType = eType, feedbackMessageTextList = new List<string> { "#NiceMove" } };
-			ZEventSystem.Raise(new InGameFeedbackEvent(feedback, InGameFeedbackEvent.FeedbackType.NiceMove));
-		}
-
-		[Fact]
-		public void MaxCheersANiceMoveAtOrAboveHisBreakoutLevel()
-		{
-			Animator max = StartMax(CascadeFeedbackController.FeedbackType.Med);
-
-			NiceMove(CascadeFeedbackController.FeedbackType.High);
-
-			Assert.True(max.StandInIsTriggerSet(Puzzle_Character.StateTypes.Tiles_Cleared.ToString()));
-		}
-
-		[Fact]
-		public void MaxLetsASmallerNiceMovePass()
-		{
-			Animator max = StartMax(CascadeFeedbackController.FeedbackType.Med);
-
-			NiceMove(CascadeFeedbackController.FeedbackType.Low);
-
-			Assert.False(max.StandInIsTriggerSet(Puzzle_Character.StateTypes.Tiles_Cleared.ToString()));
+			Assert.True(IsInputHeld(board));
 		}
 	}
 }

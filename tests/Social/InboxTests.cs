@@ -15,7 +15,6 @@ namespace Pets.Tests.Social
 			SocialGame.Start();
 			Authentication.Logout();
 			GameServerStandIn server = UserGame.Server;
-			InboxService.gameInboxServerHost = server.BaseAddress + "/inbox";
 			bool? signedIn = null;
 			Authentication.LoginUser(ok => signedIn = ok, false);
 			SocialGame.RunUntil(() => signedIn.HasValue);

@@ -2,10 +2,15 @@ using System;
 using System.Collections.Generic;
 using GameServer;
 using leash.core.network;
+using leash.core.subsystems;
 using leash.core.swrve;
+using leash.game;
 using leash.game.progress;
+using leash.game.ui;
 using Pets.Tests.User;
 using leash.core.socialservices;
+using UnityEngine;
+using UnityEngine.UI;
 using Xunit;
 
 namespace Pets.Tests.Social
@@ -44,6 +49,42 @@ namespace Pets.Tests.Social
 			Assert.Equal("5000", Authentication.Session.UserID);
 			Assert.Equal("5000", server.LinkedUserOf("facebook", Facebook.Unity.FB.StandInUserId));
 			Assert.True(Authentication.IsAccountLinked(facebook));
+		}
+
+		// The sign-in incentive's slide-out (UIFacebookIncentivizedSlideout, in the friends' leaderboard of a player who is
+		// not logged in): Login logs in to Facebook; the first link of the account shows the sign-in incentive
+		// (UIFacebookIncentivizedPopup), which gives the one-time reward (OneTimeRewardController): its coins through the
+		// game server, once; Collect closes it.
+		[Fact]
+		public void TheSlideoutsLoginLinksTheAccountAndItsIncentiveGivesTheSignInRewardOnce()
+		{
+			FacebookService facebook;
+			GameServerStandIn server = SignedInWithFacebook(out facebook, typeof(IUIGlobal), typeof(ICoroutineManager), typeof(IGameManager),
+				typeof(leash.core.iap.IIAPManager), UserGame.GameType("leash.core.time.ITimerManager"));
+			zCurrentUser.instance.setInt("COPPAAge", 30, UserDataStore.LocalAndServer);	// a player of age
+			UserGame.App("FriendFlixUser");	// the app's friend-facing user, who takes the coins
+
+			GameObject slideout = new GameObject("FacebookIncentivizedSlideout");
+			slideout.SetActive(false);	// as built from its prefab: its Login button wired when it wakes
+			slideout.AddComponent<Button>();
+			Host.PersistentCall.Wire(slideout, slideout.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook");
+			slideout.SetActive(true);
+
+			Assert.True(Host.Program.Play("press FacebookIncentivizedSlideout"));
+			SocialGame.RunUntil(() => SocialGame.Facebook.IsLoggedIn);
+			SocialGame.Update();	// as SyncManager does on log-in
+			SocialGame.RunUntil(() => zCurrentUser.instance.FacebookLoginRewardController.HasCollected);
+			StandIn.RunFrames(1);
+			UIFacebookIncentivizedPopup popup = UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>();
+			Assert.Equal(50, server.WalletBalance(Authentication.Session.UserID));
+			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.transform.Find("Collect"))));
+			SocialGame.RunUntil(() => popup == null);
+
+			bool? again = null;
+			GameSystems.Get<ICoroutineManager>().StartCoroutine(zCurrentUser.instance.FacebookLoginRewardController.TryGiveReward(r => again = r.Success));
+			SocialGame.RunUntil(() => again.HasValue);
+			Assert.False(again.Value);
+			Assert.Equal(50, server.WalletBalance(Authentication.Session.UserID));
 		}
 
 		[Fact]

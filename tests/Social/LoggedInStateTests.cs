@@ -35,6 +35,21 @@ namespace Pets.Tests.Social
 			Assert.Equal("#Connect", button.m_Label.LocalizedString.Key);
 		}
 
+		// zSocial, on the app's start-up prefab (Application): the rate prompt's "Fun game!" opens the store's review page
+		// through it.
+		[Fact]
+		public void TheRatePromptOpensTheStoresReviewPageThroughZSocial()
+		{
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			PleaseRate rate = leash.game.ui.UIPopupManager.Instance.CreateAndQueuePopup(leash.game.ui.UIDialogType.PleaseRateDialog).GetComponent<PleaseRate>();
+			int shown = EtceteraAndroid.StandInDialogs.Count;
+
+			rate.PleaseRateSure();
+
+			Assert.Equal("review", Assert.Single(EtceteraAndroid.StandInDialogs.GetRange(shown, EtceteraAndroid.StandInDialogs.Count - shown)).Kind);
+			Assert.True(zCurrentUser.instance.getBool("HasReviewedApp", false, UserDataStore.LocalAndServer));
+		}
+
 		[Fact]
 		public void AFriendsIconShowsTheDefaultUntilTheirPictureArrives()
 		{

@@ -24,9 +24,11 @@ namespace Pets.Tests.Start
 		private int m_InitCompletes;
 
 		// A new player on a new device starts the game as the host does.
-		private void Start(Action beforeStart = null)
+		private void Start(Action beforeStart = null, bool keepDevice = false)
 		{
-			TestEngine.Fresh();
+			TestEngine.Fresh(keepDevice);
+			m_States.Clear();
+			m_InitCompletes = 0;
 			ZEventSystem.AddListener<GameStateEvent>(e => m_States.Add(e.state));
 			ZEventSystem.AddListener<GameStartup.SubsystemInitComplete>(e => m_InitCompletes++);
 			StartScene.Prepare(StandIn.DataPath);
@@ -159,90 +161,124 @@ namespace Pets.Tests.Start
 			Assert.True(title == null);
 			Assert.Equal(new[] { eStates.title, eStates.restarttransition }, m_States);
 		}
+
+		// The README's example lines (host/level1.txt), played as the host's Main plays them: level 1 from the title to
+		// the round's end and back to the map, its result kept in the player's progress, a life held during
+		// the round as the game spends it; the tap off the board in the lines changes nothing.
 		[Fact]
-		public void ARoundOfLevelOneIsPlayedFromTypedLinesToItsEndAndBackToTheMap()
+		public void TheReadmesExampleLinesPlayLevelOneToItsEndAndBackToTheMap()
 		{
-			List<PuzzleRoundOverEvent> roundsOver = new List<PuzzleRoundOverEvent>();
 			Start();
-			EnterAge();
-			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
-			WaitForButton(kLevelOneNode);
-			int lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives;
-			PlayLevelOne();
-			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null && global::Puzzle.get.movesEvent.movesLeft == 20);
-			Assert.True(Program.Play("wait 30"));
-			global::Puzzle puzzle = global::Puzzle.get;
-			ZEventSystem.AddListener<PuzzleRoundOverEvent>(e => roundsOver.Add(e));
-
-			// Harmless mistakes change nothing: a tap off the board, a swap that makes no match.
-			Assert.True(Program.Play("tap 5 5"));
-			MatchThree.CBoardAnalyzer analyzer = puzzle.MatchThree_GetBoardAnalyzer();
-			MatchThree.CBoardAnalyzer.CSimpleBoard board = puzzle.MatchThree_GetSimpleBoard();
-			board.Fill(puzzle);
-			PuzzlePiece still = puzzle.allPieces.First(p => puzzle.GetPiece(p.coordinates + CRPair.right) != null && !analyzer.HasMove(p.coordinates, p.coordinates + CRPair.right, board));
-			Assert.True(Program.Play(Drag(puzzle, still.coordinates, still.coordinates + CRPair.right)));
-			Assert.True(Program.Play("wait 100"));
-			Assert.Equal(20, puzzle.movesEvent.movesLeft);
-			Assert.Equal(0, puzzle.progressEvent.score);
-
-			// Moves that match, as the player sees them on the board, until the round is over.
-			for (int i = 0; i < 40 && !puzzle.roundOver; i++)
+			StandIn.RunFrames(60);
+			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
+			int livesOnTheMap = -1;
+			int livesInTheRound = -1;
+			bool roundStarted = false;
+			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
-				MatchThree.CBoardAnalyzer.CPotentialMatch move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
-				Assert.True(Program.Play(Drag(puzzle, move.m_crFrom, move.m_crTo)));
-				Assert.True(Program.Play("wait 200"));
+				if (!m_States.Contains(eStates.puzzle))
+				{
+					livesOnTheMap = lives.lives;
+				}
+				// The game answers the server in real time: a line for a control waits until it shows (at once when on time).
+				string[] words = line.Split(' ');
+				if (words[0] == "press")
+				{
+					RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == line.Substring(6).Trim()));
+				}
+				else if (words[0] == "slide")
+				{
+					RunUntil(() => SliderShows(words[1]));
+				}
+				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
+				{
+					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers
+					StandIn.RunFrames(60);
+				}
+				bool tap = words[0] == "tap";
+				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
+				if (!Program.Play(line.Trim()))
+				{
+					break;
+				}
+				if (tap)
+				{
+					Assert.Equal(moves, global::Puzzle.get.movesEvent.movesLeft);
+					livesInTheRound = lives.lives;
+				}
 			}
-			Assert.True(puzzle.roundOver);
-			Assert.True(puzzle.progressEvent.score > 0);
 
-			// The round's end: the goal reached, the win presentation and the post-round popup; or, out of moves short of
-			// the goal, the offer of more declined and the round lost. Next goes back to the map; a life is spent on a loss.
-			string next = "UIGlobal/DialogParent/PostRoundPopup(Clone)/Next";
-			if (!puzzle.progressEvent.goalAchieved)
-			{
-				Assert.Equal(0, puzzle.movesEvent.movesLeft);
-				WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/Quit");
-				Assert.True(Program.Play("press UIGlobal/DialogParent/OutOfMoves(Clone)/Quit"));
-				next = "UIGlobal/StackedDialogParent/PostGameFail(Clone)/Next";
-			}
-			WaitForButton(next);
-			Assert.Single(roundsOver);
-			bool bWon = puzzle.progressEvent.goalAchieved;
-			Assert.True(bWon || puzzle.progressEvent.m_RoundResult == PuzzleProgressEvent.RoundResult.Loss);
-			Assert.True(Program.Play("press " + next));
-			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null && m_States.Last() == eStates.map);
-
+			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
-			Assert.Equal(bWon ? lives : lives - 1, SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>().lives);
+			Assert.Equal(livesOnTheMap - 1, livesInTheRound);
+			Assert.Equal(livesOnTheMap, lives.lives);	// the round won: the life given back
+			LevelRuntime level = SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(0);
+			Assert.True(level.Stars > 0 && level.Score > 0);
 		}
 
+		// Test set-up's credit: loaded with the player's credits, added to their saved data and surfaced at once; left
+		// unclaimed, it is loaded from the saved data on the next start and surfaced when the map (the test set-up's start
+		// state) is entered, in the credit dialog, whose Claim accepts it.
 		[Fact]
-		public void TheStartSetsUpGooglePlayNotSignedInLoadsCreditsAndTakesTestSetupsStartState()
+		public void TheStartSetsUpGooglePlayNotSignedInTakesTestSetupsStartStateAndSurfacesACreditOnTheMap()
 		{
+			string claim = "UIGlobal/DialogParent/CreditConfirm(Clone)/Claim";
+			// The test set-up's credit as its serialized list holds it (its fields, no constructor run).
+			zCrazyKitchenCredits.Credit given = (zCrazyKitchenCredits.Credit)System.Runtime.CompilerServices.RuntimeHelpers.GetUninitializedObject(typeof(zCrazyKitchenCredits.Credit));
+			given.item = "life";
+			given.quantity = 2;
+			given.message = "Sorry!";
+			given.source = "CustomerService";
+			given.itemId = given.promoName = string.Empty;
 			Start();
 			StandIn.RunFrames(1);
-			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
-			RunUntil(() => m_InitCompletes == 1 && m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
+			TestSetup.get.m_Credits = new List<zCrazyKitchenCredits.Credit> { given };
+			WaitForButton(claim);
+			Assert.Contains("life|2|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
 
-			Assert.Equal(eStates.map, m_States[0]);
+			Start(keepDevice: true);
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			RunUntil(() => m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
+			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits);
+			Assert.False(credit.IsBeingClaimed);
+			WaitForButton(claim);
+
+			Assert.Equal(new[] { eStates.map }, m_States);
+			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
+			Assert.True(credit.IsBeingClaimed);
 			Assert.False(TestSetup.IsSimulating);
 			Assert.Equal(GameMetaPlatform.PlatformType.GooglePlay, GameMetaPlatform.instance.m_ePlatformType);
 			Assert.False(GameMetaPlatform.instance.IsLoggedIn);
 
-			// A credit (a customer-service gift) is kept with the player until it is accepted.
-			zCrazyKitchenCredits.Credit credit = new zCrazyKitchenCredits.Credit("Coins", 10, "Sorry!", "CustomerService");
-			zCrazyKitchenCredits.instance.AddCredit(credit);
-			Assert.True(zCrazyKitchenCredits.CanAcceptCredit(credit));
-			Assert.Contains("Coins|10|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
-			Assert.True(zCrazyKitchenCredits.CreditAccepted(credit));
+			Assert.True(Program.Play("press " + claim));
 			Assert.False(zCrazyKitchenCredits.CanAcceptCredit(credit));
+			Assert.DoesNotContain("life|2|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
 		}
 
-		private static string Drag(global::Puzzle puzzle, CRPair from, CRPair to)
+		// Test set-up's simulation flag hands the round that the game starts to the AI: level 1, entered from the map, is
+		// played without input up to its goal.
+		[Fact]
+		public void TestSetupsSimulationFlagHandsTheRoundToTheAI()
 		{
-			Vector2 a = Program.ScreenOf(puzzle, from);
-			Vector2 b = Program.ScreenOf(puzzle, to);
-			return string.Format(System.Globalization.CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", a.x, a.y, b.x, b.y);
+			Start();
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;
+			TestSetup.SimSetup.m_SimulationType = TestSetup.SimulationType.OneShot;
+			PlayLevelOne();
+			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null);
+			global::Puzzle puzzle = global::Puzzle.get;
+			Assert.Equal(20, puzzle.movesEvent.movesLeft);
+
+			RunUntil(() => puzzle.progressEvent.goalAchieved);
+			Assert.True(puzzle.movesEvent.movesLeft < 20);
+			Assert.True(puzzle.progressEvent.score > 0);
+		}
+
+		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", relative));
 		}
 	}
 }

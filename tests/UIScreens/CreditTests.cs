@@ -14,32 +14,32 @@ namespace Pets.Tests.UIScreens
 	public class CreditTests
 	{
 		// The credit UI manager from GameStartup's container surfaces an unclaimed credit when the map is entered:
-		// the credit is marked being claimed and its confirmation dialog is queued.
+		// the credit is marked being claimed and its confirmation dialog (UICreditConfirmation) shows; its Claim button
+		// accepts the credit and gives the gift (two lives to a player who has lost some).
 		[Fact]
-		public void EnteringTheMapSurfacesAnUnclaimedCredit()
+		public void EnteringTheMapSurfacesAnUnclaimedCreditAndClaimGivesIt()
 		{
-			UIRig.Start(typeof(ICreditUIManager), typeof(IGameConfigManager), typeof(IShutdownHook), typeof(IGameManager), typeof(IPlayerProgress));
-			StandIn.RegisterPrefab("UI/TestCreditConfirm", go =>
-			{
-				UICreditConfirmation dialog = go.AddComponent<UICreditConfirmation>();
-				dialog.m_DialogType = UIDialogType.CreditConfirm;
-				dialog.m_AnimatedButtons = new Animator[0];
-				dialog.m_PostAnimActivate = new GameObject[0];
-			});
-			// The credit dialog's entry of UIGlobal's table (the UI rig's table has none).
-			System.Collections.Generic.Dictionary<UIDialogType, string> popups = (System.Collections.Generic.Dictionary<UIDialogType, string>)typeof(UIPopupManager)
-				.GetField("m_PopupReferences", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(UIPopupManager.Instance);
-			popups[UIDialogType.CreditConfirm] = "Assets/Resources/UI/TestCreditConfirm.prefab";
+			UIRig.Start(typeof(ICreditUIManager), typeof(IGameConfigManager), typeof(IShutdownHook), typeof(IGameManager), typeof(IPlayerProgress), typeof(IPlayerLives));
 			new GameObject("FriendFlix").AddComponent<zFriendFlixUser>();
 			zCrazyKitchenCredits credits = UserGame.Instance<zCrazyKitchenCredits>();
 			UserGame.RunUntil(() => credits.credits != null);
 			zCrazyKitchenCredits.Credit credit = new zCrazyKitchenCredits.Credit("life", 2, "A gift");
 			credits.credits.Add(credit);
+			IPlayerLives lives = GameSystems.Get<IPlayerLives>();
+			lives.LostLife();
+			lives.LostLife();
+			int before = lives.lives;
 
 			ZEventSystem.Raise(new EnterMapEvent());
-
 			Assert.True(credit.IsBeingClaimed);
-			Assert.True(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.CreditConfirm));
+			StandIn.RunFrames(1);
+			UICreditConfirmation dialog = UIRig.DialogParent.GetComponentInChildren<UICreditConfirmation>();
+			Assert.True(UIPopupManager.Instance.IsDialogTypeShowing(UIDialogType.CreditConfirm));
+
+			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(dialog.transform.Find("Claim"))));
+
+			Assert.Equal(before + 2, lives.lives);
+			Assert.DoesNotContain(credit, credits.credits);
 		}
 	}
 }

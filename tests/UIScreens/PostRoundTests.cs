@@ -1,9 +1,7 @@
-using System.Collections.Generic;
 using leash.game.state;
 using leash.game.ui;
 using Pets.Tests.Puzzle;
 using UnityEngine;
-using UnityEngine.UI;
 using Xunit;
 
 namespace Pets.Tests.UIScreens
@@ -17,19 +15,8 @@ namespace Pets.Tests.UIScreens
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start())
 			{
-				StandIn.RegisterPrefab("UI/TestPostGameFail", go =>
-				{
-					UIPostGameFail fail = go.AddComponent<UIPostGameFail>();
-					fail.m_DialogType = UIDialogType.PostGameFail;
-					fail.m_AnimatedButtons = new Animator[0];
-					fail.m_PostAnimActivate = new GameObject[0];
-					fail.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
-					fail.m_CharacterText = Child(go, "Line").AddComponent<TMPro.TextMeshProUGUI>();
-					fail.m_LostLifeText = Child(go, "LostLife");
-					fail.m_InfiniteLives = Child(go, "InfiniteLives");
-					fail.m_Powerups = Child(go, "Powerups");
-				});
-				UIPostGameFail screen = Object.Instantiate(Resources.Load<GameObject>("UI/TestPostGameFail")).GetComponent<UIPostGameFail>();
+				// The host's prefab of the screen (host/Prefabs.cs).
+				UIPostGameFail screen = Object.Instantiate(Resources.Load<GameObject>("UI/PostGameFail")).GetComponent<UIPostGameFail>();
 				StandIn.RunFrames(2);
 
 				Assert.True(screen.m_LostLifeText.activeSelf);
@@ -43,29 +30,13 @@ namespace Pets.Tests.UIScreens
 			}
 		}
 
-		// The won round's screen (UIPrePostGame on the PostRoundPopup prefab that the won round queues): it counts the
+		// The won round's screen (UIPrePostGame on the host's PostRoundPopup prefab, which the won round queues): it counts the
 		// score up to the round's, lighting a star at each star score reached, and Next sends the game back to the map.
 		[Fact]
 		public void WinScreenCountsTheScoreAndStarsAndNextReturnsToTheMap()
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start("puzzle-board-score"))
 			{
-				StandIn.RegisterPrefab("UI/PostRoundPopup", go =>
-				{
-					UIPrePostGame win = go.AddComponent<UIPrePostGame>();
-					win.m_DialogType = UIDialogType.PostRoundPopup;
-					win.m_AnimatedButtons = new Animator[0];
-					win.m_PostAnimActivate = new GameObject[0];
-					win.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
-					win.m_scoreText = Child(go, "Score").AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
-					win.m_StarsOff = new List<GameObject>();
-					win.m_StarsOn = new List<GameObject>();
-					for (int i = 0; i < 3; i++)
-					{
-						win.m_StarsOff.Add(Child(go, "StarOff" + i));
-						win.m_StarsOn.Add(Child(go, "StarOn" + i));
-					}
-				});
 				ObjectiveManager.TryInitialize();
 				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
 				{
@@ -93,13 +64,6 @@ namespace Pets.Tests.UIScreens
 				Assert.Contains(board.Raised<GameRequestStateEvent>(), e => e.requestState == eStates.map);
 				Assert.True(screen == null);
 			}
-		}
-
-		private static GameObject Child(GameObject parent, string sName)
-		{
-			GameObject child = new GameObject(sName);
-			child.transform.SetParent(parent.transform, false);
-			return child;
 		}
 	}
 }

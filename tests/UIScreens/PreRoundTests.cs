@@ -18,11 +18,16 @@ namespace Pets.Tests.UIScreens
 	public class PreRoundTests
 	{
 		// The pre-round powerup panel (its prefab: button slots and the button prefab) builds one button per pregame
-		// powerup of the game manager's inventory, shows its count and state, and hides the unused slots.
+		// powerup of the game manager's inventory, shows its count and state, and hides the unused slots. Locked below
+		// its unlock level; once reached, a player who has none buys it with coins through the powerup offer dialog.
 		[Fact]
-		public void PanelBuildsAButtonPerPregamePowerup()
+		public void PanelBuildsAButtonPerPregamePowerupAndOneWithNoneLeftIsBoughtWithCoins()
 		{
-			UIRig.Start(typeof(IGameManager), typeof(IPlayerProgress), typeof(IPowerupDefinitionManager));
+			Pets.Tests.Iap.IapGame.Start(null, null, typeof(IGameManager), typeof(IPlayerProgress), typeof(IPowerupDefinitionManager));
+			Pets.Tests.Iap.IapGame.Server.SetWalletBalance(Pets.Tests.Iap.IapGame.UserId, 100);
+			Pets.Tests.User.UserGame.App("CoinPurchaseProducts");
+			// UIGlobal's reward prefab as the host's start scene sets it (the offer shows the doober of what it buys).
+			UIRig.Set(Object.FindObjectOfType<UIGlobal>(), "m_RewardPrefab", Resources.Load<GameObject>("UI/Reward"));
 			// The inventory as the game manager loads it once the first config is in (no powerups saved yet).
 			GameSystems.Get<IGameManager>().powerupInventory.Load(null, UserDataStore.Local);
 			StandIn.RegisterPrefab("UI/TestPregameButton", go =>
@@ -56,6 +61,27 @@ namespace Pets.Tests.UIScreens
 			Assert.False(button.transform.Find("usable").gameObject.activeSelf);
 			button.OnPregamePowerupButtonClick();
 			Assert.Empty(PreGamePowerupPanel.m_SelectedPowerups);
+			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+
+			// Once unlocked (its unlock level lowered to the player's: the shipped chapter has three levels), the next
+			// pre-round panel offers it for coins: pressing it opens the offer, whose confirmation spends the coins and
+			// adds the product's three to the inventory.
+			PowerupInventoryItem lineclear = Assert.Single(GameSystems.Get<IGameManager>().powerupInventory.getInvList(true), item => item.getPowerup.m_DefaultPregamePowerup);
+			lineclear.getPowerup.m_PreGameUnlockLevel = 1;
+			Object.Destroy(panelObject);
+			panelObject = Object.Instantiate(Resources.Load<GameObject>("UI/TestPregamePanel"));
+			StandIn.RunFrames(2);
+			button = panelObject.GetComponentInChildren<PreGamePowerupButton>();
+			Assert.True(button.transform.Find("purchaseable").gameObject.activeSelf);
+			button.OnPregamePowerupButtonClick();
+			StandIn.RunFrames(1);
+			leash.game.ui.powerup.UIPowerupConfirmDialog offer = Object.FindObjectOfType<leash.game.ui.powerup.UIPowerupConfirmDialog>();
+			Assert.True(UIPopupManager.Instance.IsDialogTypeShowing(UIDialogType.PowerupConfirm));
+			offer.ConfirmBuyPowerup();
+			Pets.Tests.User.UserGame.RunUntil(() => lineclear.available == 3);
+
+			Assert.Equal(25, Pets.Tests.Iap.IapGame.Server.WalletBalance(Pets.Tests.Iap.IapGame.UserId));
+			Pets.Tests.User.UserGame.RunUntil(() => offer == null);
 		}
 
 		// The pre-round popup the map queues for the chosen level (UIPrePostGame on the PreRoundPopup prefab): it lights
@@ -92,8 +118,11 @@ namespace Pets.Tests.UIScreens
 			LevelRuntime level = GameSystems.Get<IPlayerProgress>().GetFurthestUnlockedLevel();
 			level.Stars = 2;	// a level the player won with two stars
 
+			// The way onto the map: the state change's screen wipe (in place of the start's splash), which the map's stage
+			// set dismisses once loaded; the popups wait for it to fade out under the frame loop.
+			ZEventSystem.Raise(new DisplayScreenWipe(() => ZEventSystem.Raise(new DismissScreenWipe()), false));
 			map.GoLevel(level, false);
-			global.wipeDoneCallback();
+			Pets.Tests.User.UserGame.RunUntil(() => !global.inWipe);
 			StandIn.RunFrames(3);
 
 			UIPrePostGame popup = UIRig.DialogParent.GetComponentInChildren<UIPrePostGame>();

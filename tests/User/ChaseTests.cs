@@ -3,6 +3,7 @@ using leash.core.network;
 using leash.core.swrve;
 using leash.game.chase;
 using leash.game.progress;
+using UnityEngine;
 using Xunit;
 
 namespace Pets.Tests.User
@@ -35,6 +36,12 @@ namespace Pets.Tests.User
 				Assert.Equal(i, chase.GetChaseInfo(i).LevelIndex);
 				Assert.Equal(ChaseObjectState.Active, chase.GetChaseInfo(i).State);
 			}
+			// Its dialog (UIChaseDialog) shows a row (UIChaseMessage) per prize with its time left; the player closes it.
+			StandIn.RunFrames(1);
+			UIChaseDialog started = Object.FindObjectOfType<UIChaseDialog>();
+			Assert.True(started.m_ChaseObjects[1].m_TimerLabel.gameObject.activeSelf);
+			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(started.transform.Find("Close"))));
+			UserGame.RunUntil(() => started == null);
 
 			// The second level's prize is a life: winning the level grants it.
 			int before = lives.lives;

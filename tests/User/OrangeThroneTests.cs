@@ -14,12 +14,11 @@ namespace Pets.Tests.User
 			UserGame.Server.PutFile("/pets/ot/1", "[0, 0]");
 			Assert.True(UserGame.Start(typeof(IOrangeThroneSystem), typeof(IPlayerProgressPostDLCInitialization), typeof(ISwrve), typeof(IGAEServiceSubsystem)));
 			IOrangeThroneSystem ot = UserGame.Get<IOrangeThroneSystem>();
-			Assert.False(ot.IsActive());	// no server time: the event waits for the game server
 
-			// The debug switch lifts the server requirement; the event in the level config is on now.
-			UserGame.DebugMenuItem("Orange Throne/Ignore Restrictions", true);
-			Assert.Equal(1L, ot.CurrentEventID);
+			// The game server's answers give the server's time and the app config: the event in the level config is on now.
 			UserGame.RunUntil(() => ot.EventLevels.Count == 2);
+			Assert.True(leash.core.time.TimeManager.Instance.HasServerTime);
+			Assert.Equal(1L, ot.CurrentEventID);
 			Assert.NotEmpty(UserGame.Server.RequestsTo("/pets/ot/1"));
 			Assert.Equal(2, ot.GetRewardTierCount());
 
@@ -50,7 +49,7 @@ namespace Pets.Tests.User
 			UserGame.Server.PutFile("/pets/ot/1", "[0, 0]");
 			Assert.True(UserGame.Start(typeof(IOrangeThroneSystem), typeof(IPlayerProgressPostDLCInitialization), typeof(ISwrve), typeof(IGAEServiceSubsystem)));
 			IOrangeThroneSystem ot = UserGame.Get<IOrangeThroneSystem>();
-			UserGame.DebugMenuItem("Orange Throne/Ignore Restrictions", true);
+			UserGame.RunUntil(() => ot.EventLevels.Count == 2);
 			ot.OnEventMapRequested();
 			ot.OnEventLevelComplete(3, false);
 

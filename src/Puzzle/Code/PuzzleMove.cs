@@ -243,7 +243,10 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 
 		if (goCombo != null)
 		{
+			// The old mod is destroyed at the frame's end: off the piece now, so that the combo's mod attaches
+			Transform tOldMod = ppKeep.specialPieceLogicMod.transform;
 			ppKeep.RemoveMod(ppKeep.specialPieceLogicType, true);
+			tOldMod.SetParent(null);
 			ppKeep.AttachSpecialPiece(goCombo);
 		}
 		else if (ppKeep.specialPieceLogicType == PuzzlePieceMod.eTypes.RadialAI)

@@ -5,6 +5,7 @@ using System.Net.Http.Headers;
 using System.Threading;
 using System.Threading.Tasks;
 using leash.core.logging;
+using leash.core.time;
 
 namespace leash.core.network
 {
@@ -110,6 +111,11 @@ namespace leash.core.network
 							foreach ( KeyValuePair<string, IEnumerable<string>> h in answer.Content.Headers )
 							{
 								headers[h.Key] = string.Join( ", ", h.Value );
+							}
+							if ( answer.Headers.Date.HasValue )
+							{
+								TimeSpan offset = answer.Headers.Date.Value.UtcDateTime - DateTime.UtcNow;
+								Samite.DispatchToMainThread( () => TimeManager.Instance.SetServerTime( offset ) );
 							}
 							int code = (int)answer.StatusCode;
 							string error = answer.IsSuccessStatusCode ? null : code + " " + answer.ReasonPhrase;

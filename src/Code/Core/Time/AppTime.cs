@@ -16,12 +16,12 @@ namespace leash.core.time
 		}
 
 		/// <summary>
-		/// The current time on the server's clock, in UTC. The server's time is not known
-		/// (TimeManager.HasServerTime), so it is the device's.
+		/// The current time on the server's clock, in UTC: the device's until the server's time is known
+		/// (TimeManager.HasServerTime).
 		/// </summary>
 		public static DateTime ServerNow
 		{
-			get { return Now; }
+			get { return Now + TimeManager.Instance.ServerOffset; }
 		}
 	}
 }

@@ -3,7 +3,7 @@ using System;
 namespace leash.core.time
 {
 	/// <summary>
-	/// The current time as numbers (Unix time), and whether the server's time is known.
+	/// The current time as numbers (Unix time), and the server's time once a server answer has told it.
 	/// </summary>
 	public class TimeManager : Singleton<TimeManager>
 	{
@@ -24,12 +24,27 @@ namespace leash.core.time
 		}
 
 		/// <summary>
-		/// Whether the server's time is known. No server of this game sends its time, so it is not,
-		/// and AppTime.ServerNow is the device's time.
+		/// Whether the server's time is known (a server answer has told it, see SetServerTime).
 		/// </summary>
-		public bool HasServerTime
+		public bool HasServerTime { get; private set; }
+
+		/// <summary>
+		/// The server's clock less the device's (zero until the server's time is known).
+		/// </summary>
+		public TimeSpan ServerOffset { get; private set; }
+
+		/// <summary>
+		/// Takes the server's clock from an answer of the server (the offset of its Date from the device's clock when it
+		/// came); the first raises ServerTimeInitializedEvent. Main thread.
+		/// </summary>
+		public void SetServerTime( TimeSpan offset )
 		{
-			get { return false; }
+			ServerOffset = offset;
+			if ( !HasServerTime )
+			{
+				HasServerTime = true;
+				ZEventSystem.Raise( new ServerTimeInitializedEvent() );
+			}
 		}
 	}
 }
