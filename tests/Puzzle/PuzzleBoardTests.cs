@@ -130,6 +130,21 @@ namespace Pets.Tests.Puzzle
 		}
 
 		// The puzzle leaves the scene as the game unloads it (OnDisable finalizes the round), then the subsystems shut down.
+		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
+		public void Lay(params string[] rows)
+		{
+			for (int row = 0; row < rows.Length; row++)
+			{
+				for (int col = 0; col < rows[row].Length; col++)
+				{
+					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
+					Puzzle.ReplacePiece(Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
+				}
+			}
+			Puzzle.StartCoroutine(Puzzle.MatchThree_crBuildPotentialMoves());
+			StandIn.RunFrames(2);
+		}
+
 		public void Dispose()
 		{
 			if (Puzzle != null)
@@ -232,16 +247,6 @@ namespace Pets.Tests.Puzzle
 		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
 		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
 
-		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
-		private static void Lay(PuzzleBoard board, params string[] rows)
-		{
-			for (int row = 0; row < rows.Length; row++)
-			{
-				for (int col = 0; col < rows[row].Length; col++)
-				{
-					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
-					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
-				}
 			}
 			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
 			StandIn.RunFrames(2);
@@ -314,7 +319,7 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(2, hint.Count);
 
 			// Pieces laid out so that no swap makes a match.
-			Lay(board, "12341", "34123", "12341", "34123", "12341");
+			board.Lay("12341", "34123", "12341", "34123", "12341");
 			MatchThree.CBoardAnalyzer analyzer = board.Puzzle.MatchThree_GetBoardAnalyzer();
 			Assert.Empty(analyzer.GetPotentialMatches());
 			StandIn.RunFrames(300);
@@ -447,7 +452,7 @@ namespace Pets.Tests.Puzzle
 			using PuzzleBoard board = PuzzleBoard.Start();
 			// Swapping the 1 and the 2 of the third column's last two rows makes 1-1-1 on the bottom row; its pieces gone,
 			// the columns above fall one row and bring 2-2 down beside the bottom row's last 2: a cascade of 2-2-2.
-			Lay(board, "34134", "13413", "41341", "32143", "11224");
+			board.Lay("34134", "13413", "41341", "32143", "11224");
 			List<PuzzlePiece> cascade = new List<PuzzlePiece> { board.Puzzle.GetPiece(new CRPair(1, 3)), board.Puzzle.GetPiece(new CRPair(2, 4)), board.Puzzle.GetPiece(new CRPair(3, 4)) };
 			Assert.False(board.HasMatch());
 

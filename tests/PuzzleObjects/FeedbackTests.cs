@@ -18,17 +18,7 @@ namespace Pets.Tests.PuzzleObjects
 		// (five matches of three, fifteen tiles, before the new pieces), then plays that swap.
 		internal static void PlayACascade(PuzzleBoard board)
 		{
-			string[] rows = { "33443", "41134", "13243", "32232", "23131" };
-			for (int row = 0; row < rows.Length; row++)
-			{
-				for (int col = 0; col < rows[row].Length; col++)
-				{
-					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
-					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
-				}
-			}
-			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
-			StandIn.RunFrames(2);
+			board.Lay("33443", "41134", "13243", "32232", "23131");
 			Assert.False(board.HasMatch());
 			board.Swipe(new CRPair(3, 3), new CRPair(4, 3));
 		}

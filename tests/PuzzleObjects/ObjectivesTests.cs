@@ -26,7 +26,7 @@ namespace Pets.Tests.PuzzleObjects
 				go.AddComponent<SPAreaClear>();
 				go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.AreaBomb;
 			});
-			SpecialPiecesTests.Lay(board, "12341", "34123", "12341", "34113", "12341");
+			board.Lay("12341", "34123", "12341", "34113", "12341");
 			board.Puzzle.GetPiece(new CRPair(4, 2)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/AreaBombObjective"));
 
 			board.Swipe(new CRPair(3, 3), new CRPair(4, 3));

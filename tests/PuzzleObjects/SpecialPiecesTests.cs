@@ -25,16 +25,6 @@ namespace Pets.Tests.PuzzleObjects
 			return Enumerable.Range(0, 5).Select(i => board.Puzzle.GetPiece(bRow ? new CRPair(i, n) : new CRPair(n, i))).ToList();
 		}
 
-		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
-		internal static void Lay(PuzzleBoard board, params string[] rows)
-		{
-			for (int row = 0; row < rows.Length; row++)
-			{
-				for (int col = 0; col < rows[row].Length; col++)
-				{
-					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
-					board.Puzzle.ReplacePiece(board.Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
-				}
 			}
 			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
 			StandIn.RunFrames(2);
@@ -62,7 +52,7 @@ namespace Pets.Tests.PuzzleObjects
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 			// Swapping c1 and c2 makes 1-1-1-1 on row 2: four in a row make a column clear of their color.
-			Lay(board, "34123", "23134", "11214", "34342", "12123");
+			board.Lay("34123", "23134", "11214", "34342", "12123");
 
 			List<ComboCreatedEvent> heard = Swipe<ComboCreatedEvent>(board, new CRPair(2, 1), new CRPair(2, 2));
 
@@ -81,7 +71,7 @@ namespace Pets.Tests.PuzzleObjects
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-collect");	// its goal is no score: the moves left stay
 			// Swapping c1 and c2 makes 1-1-1-1-1 on row 2: five in a row make a color bomb, of no color.
-			Lay(board, "34123", "23134", "11211", "34342", "12123");
+			board.Lay("34123", "23134", "11211", "34342", "12123");
 
 			List<ComboCreatedEvent> heard = Swipe<ComboCreatedEvent>(board, new CRPair(2, 1), new CRPair(2, 2));
 
@@ -146,7 +136,7 @@ namespace Pets.Tests.PuzzleObjects
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-collect");	// its goal is no score: the moves left stay
 			// Swapping d3 and e3 matches e2-e3-e4; e2 carries the area clear (radius 1: d1-e3, beyond the match).
-			Lay(board, "12341", "34123", "12341", "34113", "12341");
+			board.Lay("12341", "34123", "12341", "34113", "12341");
 			board.Puzzle.GetPiece(new CRPair(4, 2)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/Bomb"));
 			List<PuzzlePiece> around = new[] { 1, 2 }.Select(r => board.Puzzle.GetPiece(new CRPair(3, r))).ToList();
 			around.Add(board.Puzzle.GetPiece(new CRPair(4, 1)));
