@@ -92,6 +92,12 @@ namespace Host
 					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
 					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
 					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
+					// Where a reward's doober flies (MapHud.GetDooberTarget): its meter, or off screen.
+					hud.m_HeartDooberTarget = Child(hud.m_LifeMeter, "DooberTarget").transform;
+					hud.m_CoinDooberTarget = Child(hud.m_CoinMeter, "DooberTarget").transform;
+					hud.m_CarrotsDooberTarget = Child(hud.m_CarrotMeter, "DooberTarget").transform;
+					hud.m_MovesDooberTarget = Child(hud.m_MoveMeter, "DooberTarget").transform;
+					hud.m_OffscreenDooberTarget = Child(g, "OffscreenDooberTarget").transform;
 					hud.m_TopElements.gameObject.AddComponent<HideForFetch>();	// the meters give way to the fetch game
 					hud.m_XpromoButton = Child(g, "Xpromo");
 					hud.m_UniversalPromos = Child(g, "Promos");

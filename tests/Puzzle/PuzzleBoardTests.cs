@@ -129,7 +129,6 @@ namespace Pets.Tests.Puzzle
 			return Errors.Where(e => !e.Contains("has no receiver") && !e.Contains("a child of itself")).ToList();
 		}
 
-		// The puzzle leaves the scene as the game unloads it (OnDisable finalizes the round), then the subsystems shut down.
 		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
 		public void Lay(params string[] rows)
 		{
@@ -145,6 +144,7 @@ namespace Pets.Tests.Puzzle
 			StandIn.RunFrames(2);
 		}
 
+		// The puzzle leaves the scene as the game unloads it (OnDisable finalizes the round), then the subsystems shut down.
 		public void Dispose()
 		{
 			if (Puzzle != null)
@@ -246,11 +246,6 @@ namespace Pets.Tests.Puzzle
 		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
 		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
 		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
-
-			}
-			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
-			StandIn.RunFrames(2);
-		}
 
 		[Fact]
 		public void TheSelectedLevelLoadsWithItsPieceSetsAndFillers()

@@ -25,11 +25,6 @@ namespace Pets.Tests.PuzzleObjects
 			return Enumerable.Range(0, 5).Select(i => board.Puzzle.GetPiece(bRow ? new CRPair(i, n) : new CRPair(n, i))).ToList();
 		}
 
-			}
-			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
-			StandIn.RunFrames(2);
-		}
-
 		private static List<T> Swipe<T>(PuzzleBoard board, CRPair crFrom, CRPair crTo) where T : ZGameEvent
 		{
 			List<T> heard = new List<T>();

@@ -50,6 +50,25 @@ namespace Pets.Tests.Social
 			Assert.True(zCurrentUser.instance.getBool("HasReviewedApp", false, UserDataStore.LocalAndServer));
 		}
 
+		// UIDoober: a reward given on the map (as Max's scratch reward is given) flies its doober to its meter's target on
+		// the map HUD (MapHud.GetDooberTarget), and the doober is gone once it has arrived.
+		[Fact]
+		public void ARewardsDooberFliesToItsMeterOnTheMapHudAndIsGoneWhenItArrives()
+		{
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			AnimateToTargetCompleteEvent arrived = null;
+			ZEventSystem.EventDelegate<AnimateToTargetCompleteEvent> onArrived = e => arrived = e;
+			ZEventSystem.AddListener(onArrived);
+
+			zFriendFlixUser.GiveRewards(new[] { "MapRewardLife1" }, "Scratch Max Reward", false);
+			Pets.Tests.User.UserGame.RunUntil(() => arrived != null);
+			ZEventSystem.RemoveListener(onArrived);
+
+			Assert.Same(MapHud.Get.m_HeartDooberTarget, arrived.tEnd);
+			Assert.NotNull(arrived.prop.GetComponent<UIDoober>());
+			Pets.Tests.User.UserGame.RunUntil(() => arrived.prop == null);
+		}
+
 		[Fact]
 		public void AFriendsIconShowsTheDefaultUntilTheirPictureArrives()
 		{

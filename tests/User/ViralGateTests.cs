@@ -47,11 +47,56 @@ namespace Pets.Tests.User
 			Assert.Null(progress.GetCurrentActiveViralGateChapter());
 		}
 
-		// On the saga map, the gate's node after the chapter's last level (a returning player who won all three) opens
-		// its popup (ViralGatePopup), which starts the gate's timer and prices the bypass by the hours left; Bypass buys
+		// The gate's popup (ViralGatePopup) starts the gate's timer and prices the bypass by the hours left; Bypass buys
 		// the gate open with coins.
 		[Fact]
 		public void ThePopupOfAClosedGateSellsItsBypassForCoins()
+		{
+			ViralGatePopup popup = OpenTheClosedGatesPopup();
+			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
+			ChapterRuntime chapter = progress.Chapters[0];
+			UserGame.Server.SetWalletBalance(Authentication.Session.UserID, 200);
+			Assert.True(popup.m_IncompleteRoot.activeSelf);
+			Assert.Same(chapter, progress.GetCurrentActiveViralGateChapter());
+			Assert.Contains("120", popup.m_CostToBypass.GetComponent<leash.core.localization.ui.TMPro_LocalizedLabel>().text);
+
+			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.m_BypassButton.transform)));
+			UserGame.RunUntil(() => chapter.GatePassed);
+
+			Assert.Equal(80, UserGame.Server.WalletBalance(Authentication.Session.UserID));
+			Assert.Null(progress.GetCurrentActiveViralGateChapter());
+			UserGame.RunUntil(() => popup == null);
+		}
+
+		// ViralGatePopupChoice, a quest's choice on the gate's popup: choosing it selects that quest level of the chapter
+		// and opens its pre-round popup (UIManager.TryQuest), whose Play plays it. (No prefab of the host holds a choice:
+		// the test puts one on the popup.)
+		[Fact]
+		public void ChoosingAQuestOnTheGatesPopupPlaysThatQuestLevel()
+		{
+			ViralGatePopup popup = OpenTheClosedGatesPopup();
+			ChapterRuntime chapter = UserGame.Get<IPlayerProgress>().Chapters[0];
+			PuzzleRoundStartEvent round = null;
+			ZEventSystem.EventDelegate<PuzzleRoundStartEvent> onRound = e => round = e;
+			ZEventSystem.AddListener(onRound);
+			ViralGatePopupChoice choice = Host.Prefabs.Child(popup.m_IncompleteRoot, "Quest1").AddComponent<ViralGatePopupChoice>();
+			choice.m_CharacterImage = choice.gameObject.AddComponent<UnityEngine.UI.Image>();
+			choice.Initialize(chapter.LastLevel.OverallLevelIndex, 0, true);
+
+			choice.StartQuest();
+
+			UserGame.RunUntil(() => UIPopupManager.Instance.IsDialogTypeShowing(UIDialogType.PreRoundPopup));
+			UnityEngine.StandIn.RunFrames(10);
+			Assert.True(Host.Program.Play("press UIGlobal/StackedDialogParent/PreRoundPopup(Clone)/Play"));
+			UserGame.RunUntil(() => round != null);
+			ZEventSystem.RemoveListener(onRound);
+
+			Assert.Equal("Quest_001", round.puzzleLevel.name);	// the chapter's quest level (Levels/Quest_001)
+		}
+
+		// On the saga map, a returning player who won the chapter's three levels; what the gate's node does when tapped (the
+		// shipped map of one chapter ends at an end gate before it) opens the gate's popup.
+		private static ViralGatePopup OpenTheClosedGatesPopup()
 		{
 			UserGame.StartOnTheMap(() =>
 			{
@@ -65,25 +110,10 @@ namespace Pets.Tests.User
 				state.PlayerProgress.Chapters.Add(saved);
 				UserGame.SaveProfile(state);
 			});
-			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
-			ChapterRuntime chapter = progress.Chapters[0];
-			UserGame.Server.SetWalletBalance(Authentication.Session.UserID, 200);
-
-			// What the gate's node does when tapped (the shipped map of one chapter ends at an end gate before it).
-			UIManager.Get.GoLevel(chapter.LastLevel, true, true);
+			UIManager.Get.GoLevel(UserGame.Get<IPlayerProgress>().Chapters[0].LastLevel, true, true);
 			UserGame.RunUntil(() => UIPopupManager.Instance.IsDialogTypeShowing(UIDialogType.ViralPopup));
 			UnityEngine.StandIn.RunFrames(10);
-			ViralGatePopup popup = UnityEngine.Object.FindObjectOfType<ViralGatePopup>();
-			Assert.True(popup.m_IncompleteRoot.activeSelf);
-			Assert.Same(chapter, progress.GetCurrentActiveViralGateChapter());
-			Assert.Contains("120", popup.m_CostToBypass.GetComponent<leash.core.localization.ui.TMPro_LocalizedLabel>().text);
-
-			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.m_BypassButton.transform)));
-			UserGame.RunUntil(() => chapter.GatePassed);
-
-			Assert.Equal(80, UserGame.Server.WalletBalance(Authentication.Session.UserID));
-			Assert.Null(progress.GetCurrentActiveViralGateChapter());
-			UserGame.RunUntil(() => popup == null);
+			return UnityEngine.Object.FindObjectOfType<ViralGatePopup>();
 		}
 
 		[Fact]
