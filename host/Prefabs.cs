@@ -311,6 +311,19 @@ namespace Host
 					vent.m_VentOpenFlag = "open";
 				}
 			},
+			// A cell of a conveyor belt (PuzzleLevelGameRes.m_ConveyorBelts, one for each turn): its scrolling strip.
+			{ "Puzzle/Obstacles/ConveyorBelt", go =>
+				{
+					ConveyorBelt belt = go.AddComponent<ConveyorBelt>();
+					GameObject strip = Child(go, "Strip");
+					strip.AddComponent<MeshRenderer>().sharedMaterial = new Material();
+					belt.scrollingElement = strip.AddComponent<scrolling_uvs>();
+					belt.m_ScrollingUVs = new[] { belt.scrollingElement };
+					belt.m_Animations = new Animation[0];
+				}
+			},
+			// A transport's portal (PuzzleLevelGameRes.m_Portals, an in and an out for each colour): art alone.
+			{ "Puzzle/Obstacles/Portal", go => { } },
 			{ "Puzzle/PuzzleScene", go =>
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
