@@ -281,7 +281,13 @@ namespace Host
 			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
-			{ "UI/Reward", go => go.AddComponent<UIDoober>().m_Icon = Child(go, "Icon").AddComponent<Image>() },
+			{ "UI/Reward", go =>
+				{
+					UIDoober doober = go.AddComponent<UIDoober>();
+					doober.m_Icon = Child(go, "Icon").AddComponent<Image>();
+					doober.m_QuantityLabel = Label(go, "Quantity");
+				}
+			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>

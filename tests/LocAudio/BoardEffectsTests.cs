@@ -12,11 +12,6 @@ namespace Pets.Tests.LocAudio
 		public void AColorBombSwappedWithAPieceHitsEveryPieceOfThatPiecesColor()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
-			StandIn.RegisterPrefab("Puzzle/Mods/ColorBomb", go =>
-			{
-				go.AddComponent<PuzzlePieceMod>().m_Type = PuzzlePieceMod.eTypes.ColorBomb;
-				go.AddComponent<SPColorBomb>();
-			});
 			// A color bomb in the board's corner: its hit spreads over the whole board.
 			PuzzlePiece bomb = board.Puzzle.GetPiece(new CRPair(0, 0));
 			bomb.AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/ColorBomb"));

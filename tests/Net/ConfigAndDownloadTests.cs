@@ -137,19 +137,26 @@ namespace Pets.Tests.Net
 			Assert.Equal(1, cache.QueuedDownloadCount());
 		}
 
-		// The app's manifest names a start-up bundle that is not in yet: the bundle system fetches the dependency manifest
-		// and the bundle from the content server, announces it available, and loads its assets.
-		[Fact]
-		public void AssetBundleSystemDownloadsTheStartupBundlesOfItsManifestAndLoadsTheirAssets()
+		// A new device whose app manifest names a start-up bundle, chapter1, that is not in yet, and the content server that
+		// holds it and the dependency manifest; answers the bundles' folder on the server.
+		private static string ServeAStartupBundle()
 		{
-			GameServerStandIn server = Pets.Tests.User.UserGame.Server;
 			Pets.Tests.User.UserGame.Reset();
 			ConfigSettings.DLCBundleVersion = null;
 			Directory.CreateDirectory(Application.streamingAssetsPath);
 			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "manifest.txt"), "android,10000000,10,0,False\nchapter1,10000000,40,0,False\n");
 			string bundles = "/dlc/" + AssetBundleSystem.ReleaseVersion + "/AssetBundles/android/";
-			server.PutFile(bundles + "android_10000000", "{\"assets\":[],\"dependencies\":{\"chapter1\":[]}}");
-			server.PutFile(bundles + "chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+			Pets.Tests.User.UserGame.Server.PutFile(bundles + "android_10000000", "{\"assets\":[],\"dependencies\":{\"chapter1\":[]}}");
+			Pets.Tests.User.UserGame.Server.PutFile(bundles + "chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+			return bundles;
+		}
+
+		// The app's manifest names a start-up bundle that is not in yet: the bundle system fetches the dependency manifest
+		// and the bundle from the content server, announces it available, and loads its assets.
+		[Fact]
+		public void AssetBundleSystemDownloadsTheStartupBundlesOfItsManifestAndLoadsTheirAssets()
+		{
+			string bundles = ServeAStartupBundle();
 
 			Assert.True(Pets.Tests.User.UserGame.Start(typeof(IAssetBundleSystem)));
 			IAssetBundleSystem system = Pets.Tests.User.UserGame.Get<IAssetBundleSystem>();
@@ -157,7 +164,7 @@ namespace Pets.Tests.Net
 			system.SetLoad("chapter1", true);
 
 			Assert.NotNull(system.Get("chapter1", "MapZoneConfig"));
-			Assert.Single(server.RequestsTo(bundles + "chapter1_10000000"));
+			Assert.Single(Pets.Tests.User.UserGame.Server.RequestsTo(bundles + "chapter1_10000000"));
 		}
 
 		// The downloader that GameStartup registers holds the start (the loading bar on the wipe) until the start-up bundles
@@ -165,14 +172,7 @@ namespace Pets.Tests.Net
 		[Fact]
 		public void AssetBundleDownloaderHoldsTheStartUntilTheStartupBundlesAreIn()
 		{
-			GameServerStandIn server = Pets.Tests.User.UserGame.Server;
-			Pets.Tests.User.UserGame.Reset();
-			ConfigSettings.DLCBundleVersion = null;
-			Directory.CreateDirectory(Application.streamingAssetsPath);
-			File.WriteAllText(Path.Combine(Application.streamingAssetsPath, "manifest.txt"), "android,10000000,10,0,False\nchapter1,10000000,40,0,False\n");
-			string bundles = "/dlc/" + AssetBundleSystem.ReleaseVersion + "/AssetBundles/android/";
-			server.PutFile(bundles + "android_10000000", "{\"assets\":[],\"dependencies\":{\"chapter1\":[]}}");
-			server.PutFile(bundles + "chapter1_10000000", "{\"assets\":[\"Config/MapZoneConfig\"]}");
+			ServeAStartupBundle();
 
 			Assert.True(Pets.Tests.User.UserGame.Start(typeof(leash.game.assetbundles.IAssetBundleDownloader)));
 			IAssetBundleSystem system = Pets.Tests.User.UserGame.Get<IAssetBundleSystem>();

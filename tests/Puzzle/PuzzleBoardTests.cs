@@ -107,7 +107,8 @@ namespace Pets.Tests.Puzzle
 			}
 		}
 
-		private void Listen<T>() where T : ZGameEvent
+		// Records the events of type T from now on (Raised<T>), until the board is disposed.
+		public void Listen<T>() where T : ZGameEvent
 		{
 			ZEventSystem.EventDelegate<T> listener = e => Events.Add(e);
 			ZEventSystem.AddListener(listener);
@@ -129,15 +130,20 @@ namespace Pets.Tests.Puzzle
 			return Errors.Where(e => !e.Contains("has no receiver") && !e.Contains("a child of itself")).ToList();
 		}
 
-		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make.
+		// Lays the board out from rows of piece numbers (top row first): the pieces the level's fill would make, but for
+		// the spots a viper holds.
 		public void Lay(params string[] rows)
 		{
 			for (int row = 0; row < rows.Length; row++)
 			{
 				for (int col = 0; col < rows[row].Length; col++)
 				{
-					GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
-					Puzzle.ReplacePiece(Puzzle.GetBoardSpot(col, row), prefab.GetComponent<PuzzlePiece>());
+					BoardSpot bs = Puzzle.GetBoardSpot(col, row);
+					if (!bs.m_Viper)
+					{
+						GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
+						Puzzle.ReplacePiece(bs, prefab.GetComponent<PuzzlePiece>());
+					}
 				}
 			}
 			Puzzle.StartCoroutine(Puzzle.MatchThree_crBuildPotentialMoves());

@@ -27,19 +27,10 @@ namespace Pets.Tests.PuzzleObjects
 
 		private static List<T> Swipe<T>(PuzzleBoard board, CRPair crFrom, CRPair crTo) where T : ZGameEvent
 		{
-			List<T> heard = new List<T>();
-			ZEventSystem.EventDelegate<T> listener = e => heard.Add(e);
-			ZEventSystem.AddListener(listener);
-			try
-			{
-				board.Swipe(crFrom, crTo);
-				StandIn.RunFrames(300);
-			}
-			finally
-			{
-				ZEventSystem.RemoveListener(listener);
-			}
-			return heard;
+			board.Listen<T>();
+			board.Swipe(crFrom, crTo);
+			StandIn.RunFrames(300);
+			return board.Raised<T>();
 		}
 
 		[Fact]

@@ -11,25 +11,6 @@ namespace Pets.Tests.PuzzleObjects
 		// The viper's level (Board_Viper): a viper down the first column, head a2, body a3, tail a4; missed, it
 		// moves a spot; hit, it shrinks a spot.
 
-		// Lays the board out from rows of piece numbers (top row first), but for the spots the viper holds.
-		private static void Lay(PuzzleBoard board, params string[] rows)
-		{
-			for (int row = 0; row < rows.Length; row++)
-			{
-				for (int col = 0; col < rows[row].Length; col++)
-				{
-					BoardSpot bs = board.Puzzle.GetBoardSpot(col, row);
-					if (!bs.m_Viper)
-					{
-						GameObject prefab = Resources.Load<GameObject>("Puzzle/Pieces/P" + rows[row][col]);
-						board.Puzzle.ReplacePiece(bs, prefab.GetComponent<PuzzlePiece>());
-					}
-				}
-			}
-			board.Puzzle.StartCoroutine(board.Puzzle.MatchThree_crBuildPotentialMoves());
-			StandIn.RunFrames(2);
-		}
-
 		private static string[] Held(PuzzleBoard board)
 		{
 			return board.Puzzle.board.Where(bs => bs.m_Viper).Select(bs => bs.coordinates.print).ToArray();
@@ -38,19 +19,10 @@ namespace Pets.Tests.PuzzleObjects
 		// Plays the swap, with the viper's hits heard.
 		private static List<ViperManager.ViperHitEvent> Swipe(PuzzleBoard board, CRPair crFrom, CRPair crTo)
 		{
-			List<ViperManager.ViperHitEvent> hits = new List<ViperManager.ViperHitEvent>();
-			ZEventSystem.EventDelegate<ViperManager.ViperHitEvent> listener = e => hits.Add(e);
-			ZEventSystem.AddListener(listener);
-			try
-			{
-				board.Swipe(crFrom, crTo);
-				StandIn.RunFrames(60);
-			}
-			finally
-			{
-				ZEventSystem.RemoveListener(listener);
-			}
-			return hits;
+			board.Listen<ViperManager.ViperHitEvent>();
+			board.Swipe(crFrom, crTo);
+			StandIn.RunFrames(60);
+			return board.Raised<ViperManager.ViperHitEvent>();
 		}
 
 		[Fact]
@@ -59,7 +31,7 @@ namespace Pets.Tests.PuzzleObjects
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-viper");
 			Assert.Equal(new[] { "a2", "a3", "a4" }, Held(board));
 			// Swapping d3 and e3 matches e2-e3-e4, away from the viper.
-			Lay(board, "12341", "34123", "12341", "34113", "12341");
+			board.Lay("12341", "34123", "12341", "34113", "12341");
 
 			List<ViperManager.ViperHitEvent> hits = Swipe(board, new CRPair(3, 3), new CRPair(4, 3));
 
@@ -80,7 +52,7 @@ namespace Pets.Tests.PuzzleObjects
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-viper");
 			// Swapping d2 and d3 matches b3-c3-d3, beside the viper's body at a3.
-			Lay(board, "12341", "34123", "12341", "34413", "12341");
+			board.Lay("12341", "34123", "12341", "34413", "12341");
 
 			List<ViperManager.ViperHitEvent> hits = Swipe(board, new CRPair(3, 2), new CRPair(3, 3));
 

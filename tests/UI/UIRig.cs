@@ -29,12 +29,7 @@ namespace Pets.Tests.UI
 		public static UIGlobal Start(params Type[] interfaces)
 		{
 			Reset();
-			StandIn.RegisterPrefab("UI/Reward", go =>
-			{
-				UIDoober doober = go.AddComponent<UIDoober>();
-				doober.m_Icon = Child(go, "Icon").AddComponent<Image>();
-				doober.m_QuantityLabel = Label(go, "Quantity");
-			});
+			StandIn.RegisterPrefab("UI/Reward", Host.Prefabs.Table["UI/Reward"]);
 			StandIn.RegisterPrefab("UIRoot", BuildRoot);
 			foreach (KeyValuePair<UIDialogType, Action<GameObject>> dialog in Dialogs)
 			{

@@ -26,8 +26,6 @@ namespace Pets.Tests.UIScreens
 			Pets.Tests.Iap.IapGame.Start(null, null, typeof(IGameManager), typeof(IPlayerProgress), typeof(IPowerupDefinitionManager));
 			Pets.Tests.Iap.IapGame.Server.SetWalletBalance(Pets.Tests.Iap.IapGame.UserId, 100);
 			Pets.Tests.User.UserGame.App("CoinPurchaseProducts");
-			// UIGlobal's reward prefab as the host's start scene sets it (the offer shows the doober of what it buys).
-			UIRig.Set(Object.FindObjectOfType<UIGlobal>(), "m_RewardPrefab", Resources.Load<GameObject>("UI/Reward"));
 			// The inventory as the game manager loads it once the first config is in (no powerups saved yet).
 			GameSystems.Get<IGameManager>().powerupInventory.Load(null, UserDataStore.Local);
 			StandIn.RegisterPrefab("UI/TestPregameButton", go =>

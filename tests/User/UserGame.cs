@@ -239,15 +239,8 @@ namespace Pets.Tests.User
 			if (component == typeof(UIGlobal))
 			{
 				Host.Prefabs.BuildUIGlobal(go);
-				// A blank reward (doober) prefab: the map's and the chase's gifts fly one in.
-				FieldInfo reward = typeof(UIGlobal).GetField("m_RewardPrefab", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.Public);
-				if (reward.GetValue(go.GetComponent<UIGlobal>()) == null)
-				{
-					GameObject doober = new GameObject("Doober");
-					doober.SetActive(false);
-					UnityEngine.Object.DontDestroyOnLoad(doober);
-					reward.SetValue(go.GetComponent<UIGlobal>(), doober);
-				}
+				// The reward (doober) prefab, as the host's start scene sets it: the map's and the chase's gifts fly one in.
+				Host.StartScene.Set(go.GetComponent<UIGlobal>(), "m_RewardPrefab", Resources.Load<GameObject>("UI/Reward"));
 			}
 			else
 			{
