@@ -361,7 +361,9 @@ namespace Host
 						hud.m_Powerups.Add(Child(go, "Powerup" + i).transform);
 					}
 					hud.m_PowerupPrefab = Resources.Load<GameObject>("Puzzle/UIPowerup");
-					CommandButton(go, "Quit", "cancel");	// the pause menu's quit: the round ends, back to the map
+					// The pause button: the round paused under the pause menu.
+					Child(go, "Pause").AddComponent<Button>();
+					PersistentCall.Wire(go.transform.Find("Pause").gameObject, hud, "PauseGame");
 					// The objectives' list (animated in at the round's start) and its goal slots (a slot an objective but the
 					// score's): an icon, a check mark and the count left.
 					hud.m_ObjectiveListAnimator = Child(go, "Goals").AddComponent<Animator>();
@@ -642,6 +644,42 @@ namespace Host
 					fail.m_Powerups = Child(go, "Powerups");
 					PersistentCall.Wire(DialogButton(go, "Retry", fail, "Retry"), fail, "CloseDialog");	// closing it unpauses
 					DialogButton(go, "Next", fail, "CloseDialog");
+				}
+			},
+			// The pause menu (the round paused while it shows): Resume closes it; Quit asks to confirm (the quit confirm
+			// shows once it closes); its settings pane toggles music, sound and hints, and Retry gives the round up for the
+			// lost round's popup.
+			{ UIDialogType.PauseMenu, go =>
+				{
+					PauseMenu pause = go.AddComponent<PauseMenu>();
+					pause.m_DialogType = UIDialogType.PauseMenu;
+					DialogButton(go, "Resume", pause, "CloseDialog");
+					PersistentCall.Wire(DialogButton(go, "Quit", pause, "DoQuitConfirm"), pause, "CloseDialog");
+					UISettingsPane settings = Child(go, "Settings").AddComponent<UISettingsPane>();
+					settings.m_MusicImage = Child(CommandButton(settings.gameObject, "Music", "MusicControl").gameObject, "On");
+					settings.m_SfxImage = Child(CommandButton(settings.gameObject, "Sfx", "SFXControl").gameObject, "On");
+					settings.m_HintImage = Child(CommandButton(settings.gameObject, "Hints", "ShowHints").gameObject, "On");
+					settings.m_RetryButton = DialogButton(settings.gameObject, "Retry", pause, "DoQuitRetry");
+					PersistentCall.Wire(settings.m_RetryButton, pause, "CloseDialog");
+				}
+			},
+			// The quit's confirmation (the round paused while it shows): its title, the life the quit costs (or the unlimited
+			// lives', or the Orange Throne's loss); Quit ends the round, back to the map; Back closes it.
+			{ UIDialogType.PauseQuitConfirm, go =>
+				{
+					UIQuitConfirmScreen confirm = go.AddComponent<UIQuitConfirmScreen>();
+					confirm.m_DialogType = UIDialogType.PauseQuitConfirm;
+					confirm.m_TitleLabel = Label(go, "Title");
+					confirm.m_BackgroundDim = Child(go, "Dim");
+					confirm.m_HardLevelObject = Child(go, "HardLevel");
+					confirm.m_HardLevelObject.SetActive(false);
+					confirm.m_HeartRoot = Child(go, "Heart");
+					confirm.m_LostLifeText = Child(confirm.m_HeartRoot, "LostLife");
+					confirm.m_InfiniteLives = Child(confirm.m_HeartRoot, "InfiniteLives");
+					confirm.m_OrangeThroneRoot = Child(go, "OrangeThrone");
+					confirm.m_OrangeThroneRoot.SetActive(false);
+					PersistentCall.Wire(DialogButton(go, "Quit", confirm, "DoQuit"), confirm, "CloseDialog");
+					DialogButton(go, "Back", confirm, "CloseDialog");
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):

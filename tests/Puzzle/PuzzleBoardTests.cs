@@ -250,7 +250,9 @@ namespace Pets.Tests.Puzzle
 	public class PuzzleBoardTests
 	{
 		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
-		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
+		private const string kHudPause = "UIGlobal/HUDCanvas/GameHUD(Clone)/Pause";
+		private const string kPauseMenu = "UIGlobal/DialogParent/PauseMenu(Clone)";
+		private const string kQuitConfirm = "UIGlobal/DialogParent/PauseQuitConfirm(Clone)";
 		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
 
 		[Fact]
@@ -350,21 +352,47 @@ namespace Pets.Tests.Puzzle
 			Assert.Empty(board.BoardErrors());
 		}
 
+		// The HUD's pause button pauses the round under the pause menu, whose Resume lets it go on; paused again, Quit asks
+		// to confirm, and the confirm's Quit ends the round and goes back to the map.
 		[Fact]
-		public void PauseThenQuitEndsTheRoundAndReturnsToTheMap()
+		public void PauseResumeThenPauseAndQuitThroughTheConfirmEndsTheRound()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 
-			ZEventSystem.Raise(new UIMessageEvent("pause time", 0, null));
+			Assert.True(Program.Play("press " + kHudPause));
 			Assert.True(board.Puzzle.IsPaused);
 			Assert.Equal(0f, Time.timeScale);
-			ZEventSystem.Raise(new UIMessageEvent("unpause time", 0, null));
-			Assert.False(board.Puzzle.IsPaused);
+			Assert.True(Program.Play("press " + kPauseMenu + "/Resume"));
+			PuzzleBoard.RunUntil(() => !board.Puzzle.IsPaused);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
 
-			Assert.True(Program.Play("press " + kHudQuit));
+			Assert.True(Program.Play("press " + kHudPause));
+			Assert.True(Program.Play("press " + kPauseMenu + "/Quit"));
+			PuzzleBoard.WaitForButton(kQuitConfirm + "/Quit");
+			Assert.True(board.Puzzle.IsPaused);
+			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
+			Assert.True(Program.Play("press " + kQuitConfirm + "/Quit"));
 
 			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
 			Assert.Equal(eStates.map, board.Raised<GameRequestStateEvent>().Last().requestState);
+		}
+
+		// Retry from the pause menu's settings pane gives the round up for the lost round's popup, whose Retry plays the
+		// level again.
+		[Fact]
+		public void RetryFromThePauseMenuPlaysTheLevelAgain()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+
+			Assert.True(Program.Play("press " + kHudPause));
+			Assert.True(Program.Play("press " + kPauseMenu + "/Settings/Retry"));
+			string retry = "UIGlobal/DialogParent/PostGameFail(Clone)/Retry";
+			PuzzleBoard.WaitForButton(retry);
+			Assert.True(Program.Play("press " + retry));
+
+			PuzzleBoard.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == 2);
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
 		}
 
 		[Fact]

@@ -109,10 +109,15 @@ namespace Pets.Tests.Start
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
 			PlayLevelOne();
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
 			Assert.Null(GameObject.Find("pfr_map(Clone)"));
-			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
-			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Quit"));
+			RunUntil(() => introDone);	// the round can be paused once its intro is done
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
+			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
 
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
