@@ -378,6 +378,32 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
+					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
+					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
+					hud.m_StarMarkers = new UIMeterMarker[3];
+					for (int i = 0; i < hud.m_StarMarkers.Length; i++)
+					{
+						hud.m_StarMarkers[i] = Child(go, "StarMarker" + i).AddComponent<UIMeterMarker>();
+						hud.m_StarMarkers[i].m_FillingImage = Child(hud.m_StarMarkers[i].gameObject, "Fill").AddComponent<Image>();
+						hud.m_StarMarkers[i].m_ActivateVX = Child(hud.m_StarMarkers[i].gameObject, "Star");
+						hud.m_StarMarkers[i].m_ActivateVX.SetActive(false);
+					}
+					// An Orange Throne level's banked moves and carrots, shown in place of the powerups on its levels.
+					GameObject banked = Child(go, "BankedMoves");
+					banked.SetActive(false);
+					banked.AddComponent<UIHUDBankedMoves>().m_MovesLabel = Label(banked, "Moves");
+					GameObject carrots = Child(go, "Carrots");
+					carrots.SetActive(false);
+					UIHUDCarrots carrotMeter = carrots.AddComponent<UIHUDCarrots>();
+					carrotMeter.m_CarrotSlider = Child(carrots, "Slider");
+					carrotMeter.m_Fill = carrotMeter.m_CarrotSlider.AddComponent<Slider>();
+					carrotMeter.m_Label = Label(carrots, "Count");
+					carrotMeter.m_NextTier = Label(carrots, "NextTier");
+					carrots.AddComponent<Button>();
+					PersistentCall.Wire(carrots, carrotMeter, "OnCarrotsClicked");
+					hud.m_ShowForOrangeThroneLevel = new List<GameObject> { banked, carrots };
+					hud.m_HideForOrangeThroneLevel = new List<GameObject>(hud.m_Powerups.ConvertAll(t => t.gameObject));
 					GameObject wave = Child(go, "WaveGoal");
 					wave.SetActive(false);
 					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
@@ -385,6 +411,22 @@ namespace Host
 					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
 					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
+				}
+			},
+			// The HUD's score: it counts up to the round's score.
+			{ "Puzzle/ScoreObjective", go => (go.AddComponent<UIScoreObjectiveHUD>().m_CurrentScoreLabel = Child(go, "Score").AddComponent<TMPro.TextMeshProUGUI>()).text = "0" },
+			// The round's objective shown at its start (UIObjectiveBanner): the goal's text, gone after its time on screen.
+			{ "Puzzle/ObjectiveBanner", go =>
+				{
+					UIObjectiveBanner banner = go.AddComponent<UIObjectiveBanner>();
+					banner.m_Objective = Child(go, "Objective").transform;
+					banner.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
+					banner.m_TimeOnScreen = 2f;
+					UIConnector goal = Child(go, "Goal").AddComponent<UIConnector>();
+					goal.m_Component = goal.gameObject.AddComponent<Text>();
+					goal.m_ProcessType = UIConnector.eProcesses.LevelObjective;
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, banner, "ObjectiveClicked");
 				}
 			},
 			// A HUD powerup slot (UIGameHUD fills one per in-round powerup): its button's press is the powerup's.
@@ -787,6 +829,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_Objective = Resources.Load<GameObject>("Puzzle/ObjectiveBanner");
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
 

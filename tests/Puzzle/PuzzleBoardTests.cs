@@ -51,6 +51,7 @@ namespace Pets.Tests.Puzzle
 			board.Listen<GameRequestStateEvent>();
 			board.Listen<CancelPowerupEvent>();
 			board.Listen<SaveCompletedEvent>();
+			board.Listen<PuzzlePresentationEvent>();
 
 			StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
@@ -84,7 +85,7 @@ namespace Pets.Tests.Puzzle
 			Assert.True(Program.Play("press " + kPreRoundPlay));
 			RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count > 0);
 			board.Puzzle = global::Puzzle.get;
-			StandIn.RunFrames(30);
+			RunUntil(() => board.Raised<PuzzlePresentationEvent>().Any(e => e.type == PuzzlePresentationEvent.types.IntroComplete));	// the goal's banner gone, the board takes input
 			return board;
 		}
 
@@ -250,7 +251,8 @@ namespace Pets.Tests.Puzzle
 	public class PuzzleBoardTests
 	{
 		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
-		private const string kHudPause = "UIGlobal/HUDCanvas/GameHUD(Clone)/Pause";
+		private const string kHud = "UIGlobal/HUDCanvas/GameHUD(Clone)";
+		private const string kHudPause = kHud + "/Pause";
 		private const string kPauseMenu = "UIGlobal/DialogParent/PauseMenu(Clone)";
 		private const string kQuitConfirm = "UIGlobal/DialogParent/PauseQuitConfirm(Clone)";
 		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
@@ -410,6 +412,29 @@ namespace Pets.Tests.Puzzle
 			Assert.True(move.moveTotalScore > 0);
 			Assert.Equal(move.moveTotalScore, board.Raised<PuzzleProgressEvent>().Last().score);
 			Assert.Equal(move.moveTotalScore, shown.Last().Score);
+		}
+
+		// The HUD's labels: the level's moves and a score of 0 from the round's start, then the
+		// moves left and the round's score after each move.
+		[Fact]
+		public void TheHudShowsTheMovesAndScoreFromTheStartAndAfterEachMove()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start("level-003");	// a goal that two moves don't reach
+			TMPro.TextMeshProUGUI moves = GameObject.Find(kHud + "/Moves").GetComponent<TMPro.TextMeshProUGUI>();
+			TMPro.TextMeshProUGUI score = GameObject.Find(kHud + "/ScorePosition/ScoreObjective(Clone)/Score").GetComponent<TMPro.TextMeshProUGUI>();
+			Assert.Equal("18", moves.text);
+			Assert.Equal("0", score.text);
+
+			board.PlayAMatch();
+			StandIn.RunFrames(60);
+			Assert.Equal("17", moves.text);
+			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
+			int firstScore = board.Puzzle.progressEvent.score;
+			board.PlayAMatch();
+			StandIn.RunFrames(60);
+			Assert.Equal("16", moves.text);
+			Assert.True(board.Puzzle.progressEvent.score > firstScore);
+			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
 		}
 
 		[Fact]

@@ -113,6 +113,8 @@ namespace Pets.Tests.Start
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
 			Assert.Null(GameObject.Find("pfr_map(Clone)"));
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>() != null);	// the round's goal shown at its start
+			Assert.Equal("Score 1,000 points!", UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>().transform.Find("Goal").GetComponent<UnityEngine.UI.Text>().text);
 			RunUntil(() => introDone);	// the round can be paused once its intro is done
 			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
@@ -179,7 +181,7 @@ namespace Pets.Tests.Start
 			int livesOnTheMap = -1;
 			int livesInTheRound = -1;
 			bool roundStarted = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
 				if (!m_States.Contains(eStates.puzzle))
@@ -198,8 +200,7 @@ namespace Pets.Tests.Start
 				}
 				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers
-					StandIn.RunFrames(60);
+					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
