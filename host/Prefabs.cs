@@ -89,7 +89,11 @@ namespace Host
 					hud.m_LifeMeter = Child(hud.m_TopElements.gameObject, "Lives");
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
-					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
+					// The coin meter: the player's balance, and its button, which opens the coin store.
+					hud.m_CoinMeter = CommandButton(hud.m_TopElements.gameObject, "Coins", "showcoinstore").gameObject;
+					UIConnector balance = Child(hud.m_CoinMeter, "Balance").AddComponent<UIConnector>();
+					balance.m_Component = balance.gameObject.AddComponent<Text>();
+					balance.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
 					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
 					// Where a reward's doober flies (MapHud.GetDooberTarget): its meter, or off screen.
@@ -102,6 +106,8 @@ namespace Host
 					hud.m_XpromoButton = Child(g, "Xpromo");
 					hud.m_UniversalPromos = Child(g, "Promos");
 					hud.m_UpsellButton = Child(g, "Upsell");
+					hud.m_UpsellButton.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -288,6 +294,42 @@ namespace Host
 					doober.m_QuantityLabel = Label(go, "Quantity");
 				}
 			},
+			// The coin store's row of a coin pack: its title, coins and price, and its buy button.
+			{ "UI/CoinStoreRow", go =>
+				{
+					UICoinIAP row = go.AddComponent<UICoinIAP>();
+					StartScene.Set(row, "m_Title", Label(go, "Title"));
+					StartScene.Set(row, "m_Quantity", Label(go, "Quantity"));
+					StartScene.Set(row, "m_Price", Label(go, "Price"));
+					StartScene.Set(row, "m_Icon", Child(go, "Icon").AddComponent<Image>());
+					StartScene.Set(row, "m_PurchaseButton", DialogButton(go, "Buy", row, "BuyCoins").GetComponent<Button>());
+				}
+			},
+			// The coin store's starter pack: its title, price and contents (a slot each for its coins and powerups), and Buy.
+			{ "UI/StarterPack", go =>
+				{
+					leash.game.ui.iap.UIStarterPack pack = go.AddComponent<leash.game.ui.iap.UIStarterPack>();
+					StartScene.Set(pack, "m_Title", Label(go, "Title"));
+					StartScene.Set(pack, "m_PriceLabel", Label(go, "Price"));
+					StartScene.Set(pack, "m_ItemContainer", Child(go, "Items").transform);
+					StartScene.Set(pack, "m_ItemPrefab", Resources.Load<GameObject>("UI/StarterPackItem"));
+					DialogButton(go, "Buy", pack, "HandleBuyButtonClicked");
+				}
+			},
+			{ "UI/StarterPackItem", go =>
+				{
+					leash.game.ui.iap.UIStarterPackItem item = go.AddComponent<leash.game.ui.iap.UIStarterPackItem>();
+					StartScene.Set(item, "m_Image", go.AddComponent<Image>());
+					StartScene.Set(item, "m_Label", Label(go, "Count"));
+				}
+			},
+			{ "UI/UpsellItem", go =>
+				{
+					UIUpsellItem item = go.AddComponent<UIUpsellItem>();
+					item.m_Icon = go.AddComponent<Image>();
+					item.m_Label = Label(go, "Count");
+				}
+			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -457,6 +499,39 @@ namespace Host
 				}
 			},
 			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
+			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
+			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
+			// ads panel; Close.
+			{ UIDialogType.CoinStore, go => CoinStore(go, UIDialogType.CoinStore) },
+			{ UIDialogType.ContextualCoinStore, go => CoinStore(go, UIDialogType.ContextualCoinStore) },
+			// A purchase's result: its success or its failure (and why), closed by OK.
+			{ UIDialogType.PurchaseConfirmation, go =>
+				{
+					UIPurchaseConfirmDialog result = go.AddComponent<UIPurchaseConfirmDialog>();
+					result.m_DialogType = UIDialogType.PurchaseConfirmation;
+					result.m_SuccessRoot = Child(go, "Success");
+					result.m_FailureRoot = Child(go, "Failure");
+					result.m_FailureMessageLabel = Label(result.m_FailureRoot, "Message");
+					DialogButton(go, "OK", result, "CloseDialog");
+				}
+			},
+			// The map HUD's upsell: its offer's name, discount, time left and contents, and Purchase (sold) or Collect (free).
+			{ UIDialogType.UpsellDialog, go =>
+				{
+					UIUpsellDialog upsell = go.AddComponent<UIUpsellDialog>();
+					upsell.m_DialogType = UIDialogType.UpsellDialog;
+					upsell.m_PromotionNameLabel = Label(go, "Name");
+					upsell.m_DiscountObj = Child(go, "Discount");
+					upsell.m_DiscountLabel = Label(upsell.m_DiscountObj, "Label");
+					upsell.m_RemainingTimeLabel = Label(go, "Time");
+					upsell.m_ItemContainer = Child(go, "Items").transform;
+					upsell.m_ItemPrefab = Resources.Load<GameObject>("UI/UpsellItem");
+					upsell.m_PurchaseBtn = DialogButton(go, "Purchase", upsell, "PurchaseUpsell");
+					upsell.m_PriceLabel = Label(upsell.m_PurchaseBtn, "Price");
+					upsell.m_CollectBtn = DialogButton(go, "Collect", upsell, "CollectUpsell");
+					DialogButton(go, "Close", upsell, "CancelDialog");
+				}
+			},
 			{ UIDialogType.Coppa, go =>
 				{
 					UICoppaPopup coppa = go.AddComponent<UICoppaPopup>();
@@ -772,6 +847,25 @@ namespace Host
 				pairs.Add(new DialogAndTypePair { DialogType = type, DialogName = "Assets/Resources/UI/" + type + ".prefab" });
 			}
 			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
+		}
+
+		private static void CoinStore(GameObject go, UIDialogType type)
+		{
+			UICoinStore store = go.AddComponent<UICoinStore>();
+			store.m_DialogType = type;
+			store.m_ItemParent = Child(go, "Items");
+			store.m_ItemParent.AddComponent<VerticalLayoutGroup>();	// the store fills its rows to its scroll view's height
+			GameObject scroll = new GameObject("Scroll", typeof(RectTransform));
+			scroll.transform.SetParent(go.transform, false);
+			StartScene.Set(store, "m_ScrollRectParent", scroll.transform);
+			StartScene.Set(store, "m_StarterPackPrefab", Resources.Load<GameObject>("UI/StarterPack"));
+			store.m_IAPEntryPrefab = Resources.Load<GameObject>("UI/CoinStoreRow");
+			store.m_AdButtonPanel = Child(go, "AdButtons");
+			store.m_OfferwallButton = Child(store.m_AdButtonPanel, "OfferWall");
+			store.m_OfferwallButton.AddComponent<Button>();
+			PersistentCall.Wire(store.m_OfferwallButton, store.m_OfferwallButton.AddComponent<UIOfferWallButton>(), "ShowOfferWall");
+			store.m_AdRemovalPanel = Child(go, "AdRemoval");
+			DialogButton(go, "Close", store, "CancelDialog");
 		}
 
 		private static MapNode MapNodeButton(GameObject go)

@@ -1,4 +1,5 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
@@ -39,6 +40,7 @@ namespace Host
 				overrides["DDOfflineSeedEndpoint"] = Server.BaseAddress + "/dda/{0}/seed.txt";
 				config["gameConfigOverrides"] = overrides;
 				Server.AppConfigJson = config.ToString();
+				ListCatalogue(config);
 			}
 			// The game server's Orange Throne data: the levels of the shipped level config's event 1 (the first of each group).
 			Server.PutFile("/pets/ot/1", "[0, 0]");
@@ -49,6 +51,15 @@ namespace Host
 			StandIn.RegisterPrefab("DynamicDifficulty", g => g.AddComponent<DynamicDifficultyManager>());
 			StandIn.RegisterScene(kSceneName, Build);
 			StandIn.RegisterScene("RestartTransition", () => new GameObject("SceneLoader").AddComponent<SceneLoader>());
+		}
+
+		// The store's own listing (the billing stand-in's catalogue): each product the app config sells, at its price.
+		public static void ListCatalogue(JObject config)
+		{
+			foreach (JToken product in config["mtxProducts"] ?? new JArray())
+			{
+				NimbleBridge_MTX.StandInAddCatalogItem((string)product["google_id"], float.Parse((string)product["price"], CultureInfo.InvariantCulture), (bool)product["consumable"]);
+			}
 		}
 
 		// Starts the game as Unity does: loads the start scene (its objects wake and start on the next frames).

@@ -20,25 +20,14 @@ namespace Pets.Tests.Iap
 	public static class IapGame
 	{
 		public const string kCoinsSku = "com.ea.pets.coins100";
-		public const string kBigCoinsSku = "com.ea.pets.coins500";
+		public const string kBigCoinsSku = "com.ea.pets.coins550";
 		public const string kStarterPackSku = "com.ea.pets.starterpack";
-		public const string kPurchaseConfirmPrefab = "UI/Popups/PurchaseConfirm";
-		public const string kCoinStorePrefab = "UI/Popups/CoinStore";
-		public const string kCoinRowPrefab = "UI/CoinStoreRow";
 
-		// Coins for sale (100 for $0.99, 500 for $3.99), a starter pack for levels 1-10 (200 coins and 3 lives)
-		// and a product bought with coins (extra moves for 50 coins).
+		// The shipped app config's coins for sale (100 for $0.99, 550 for $4.99, ...) and starter pack for levels 1-10
+		// (200 coins and a powerup), a wallet that starts empty, and a product bought with coins (extra moves for 50 coins).
 		public const string kStore = @"{
-			""mtxProducts"": [
-				{ ""title"": ""#Coins_Small"", ""google_id"": ""com.ea.pets.coins100"", ""price"": ""0.99"", ""quantityBase"": 100,
-				  ""consumable"": true, ""displayInStore"": true, ""bundledGifts"": [] },
-				{ ""title"": ""#Coins_Big"", ""google_id"": ""com.ea.pets.coins500"", ""price"": ""3.99"", ""quantityBase"": 500,
-				  ""consumable"": true, ""displayInStore"": true, ""bundledGifts"": [] },
-				{ ""title"": ""#StarterPack"", ""google_id"": ""com.ea.pets.starterpack"", ""price"": ""1.99"", ""quantityBase"": 200,
-				  ""consumable"": true, ""displayInStore"": false, ""bundledGifts"": [ { ""giftType"": 1, ""quantity"": 3 } ] }
-			],
-			""purchaseProducts"": [ { ""id"": ""ExtraMoves"", ""cost"": 50, ""quantity"": 1, ""includedPowerUps"": [] } ],
-			""starterPacks"": [ { ""productGoogleId"": ""com.ea.pets.starterpack"", ""minLevel"": 1, ""maxLevel"": 10 } ]
+			""seededCurrency"": 0,
+			""purchaseProducts"": [ { ""id"": ""ExtraMoves"", ""cost"": 50, ""quantity"": 1, ""includedPowerUps"": [] } ]
 		}";
 
 		private static readonly string s_Device = SystemInfo.deviceUniqueIdentifier;
@@ -76,9 +65,7 @@ namespace Pets.Tests.Iap
 			});
 			NimbleBridge_StandIn.Reset();
 			Upsight.StandInReset();
-			NimbleBridge_MTX.StandInAddCatalogItem(kCoinsSku, 0.99f);
-			NimbleBridge_MTX.StandInAddCatalogItem(kBigCoinsSku, 3.99f);
-			NimbleBridge_MTX.StandInAddCatalogItem(kStarterPackSku, 1.99f);
+			Host.StartScene.ListCatalogue(JObject.Parse(Server.AppConfigJson));
 			Server.WalletUnavailable = false;
 
 			if (beforeStart != null)
@@ -103,32 +90,20 @@ namespace Pets.Tests.Iap
 			new GameObject("zAdManager").AddComponent<zAdManager>();
 			RunSeconds(0.5f);	// their start and its saves
 
-			// The popups of purchases as prefabs: the purchase dialog, and the coin store with its row, offer wall button
-			// and ads panel.
-			RegisterPopup(UIDialogType.PurchaseConfirmation, kPurchaseConfirmPrefab, go =>
-			{
-				UIPurchaseConfirmDialog dialog = go.AddComponent<UIPurchaseConfirmDialog>();
-				dialog.m_SuccessRoot = Child(go, "Success");
-				dialog.m_FailureRoot = Child(go, "Failure");
-			});
-			StandIn.RegisterPrefab(kCoinRowPrefab, go => go.AddComponent<UICoinIAP>());
-			Action<GameObject> coinStore = go =>
-			{
-				UICoinStore store = go.AddComponent<UICoinStore>();
-				store.m_ItemParent = Child(go, "Items");
-				store.m_IAPEntryPrefab = Resources.Load<GameObject>(kCoinRowPrefab);
-				store.m_OfferwallButton = Child(go, "OfferWall");
-				store.m_OfferwallButton.AddComponent<UIOfferWallButton>();
-				store.m_AdButtonPanel = Child(go, "AdButtons");
-			};
-			RegisterPopup(UIDialogType.CoinStore, kCoinStorePrefab, coinStore);
-			RegisterPopup(UIDialogType.ContextualCoinStore, kCoinStorePrefab, coinStore);
+			// The popups of purchases: the host's prefabs.
+			RegisterPopup(UIDialogType.PurchaseConfirmation);
+			RegisterPopup(UIDialogType.CoinStore);
+			RegisterPopup(UIDialogType.ContextualCoinStore);
 		}
 
-		// Builds the popup of the type as a prefab at the path (under Resources), added to UIGlobal's list of popups.
-		public static void RegisterPopup(UIDialogType type, string path, Action<GameObject> build)
+		// Adds the popup of the type to UIGlobal's list of popups: the host's prefab, or one built at the path (under Resources).
+		public static void RegisterPopup(UIDialogType type, string path = null, Action<GameObject> build = null)
 		{
-			StandIn.RegisterPrefab(path, build);
+			if (build != null)
+			{
+				StandIn.RegisterPrefab(path, build);
+			}
+			path = path ?? "UI/" + type;
 			FieldInfo field = typeof(UIPopupManager).GetField("m_PopupReferences", BindingFlags.Instance | BindingFlags.NonPublic);
 			Dictionary<UIDialogType, string> popups = (Dictionary<UIDialogType, string>)field.GetValue(UIPopupManager.Instance) ?? new Dictionary<UIDialogType, string>();
 			popups[type] = "Assets/Resources/" + path + ".prefab";

@@ -23,8 +23,8 @@ namespace Pets.Tests.Iap
 		public void AStarterPackIsOfferedAtItsLevelsUntilItIsBought()
 		{
 			// A second pack is for levels 20-30, beyond a new player.
-			IapGame.Start(config => ((JArray)config["starterPacks"]).Add(JObject.Parse("{ \"productGoogleId\": \"com.ea.pets.coins500\", \"minLevel\": 20, \"maxLevel\": 30 }")),
-				null, typeof(IStarterPackManager), typeof(IPlayerProgress));
+			IapGame.Start(config => ((JArray)config["starterPacks"]).Add(JObject.Parse("{ \"productGoogleId\": \"" + IapGame.kBigCoinsSku + "\", \"minLevel\": 20, \"maxLevel\": 30 }")),
+				null, typeof(IStarterPackManager), typeof(IPlayerProgress), typeof(leash.game.powerups.IPowerupDefinitionManager), typeof(leash.game.IGameManager));
 			IStarterPackManager packs = GameSystems.Get<IStarterPackManager>();
 			List<StarterPackDTO> offered = new List<StarterPackDTO>();
 			packs.GetAvailablePacks(offered);
@@ -91,42 +91,15 @@ namespace Pets.Tests.Iap
 			Assert.DoesNotContain(zCrazyKitchenCredits.instance.credits, c => c.itemId == "MapRewardCoin10");
 		}
 
-		// Opens the upsell popup as the map's HUD button does (MapHud.ShowUpsellPopup), with the dialog built as its prefab.
+		// Opens the upsell popup as the map's HUD button does (MapHud.ShowUpsellPopup), from the host's prefab.
 		private static UIUpsellDialog OpenUpsellDialog()
 		{
-			const string kPrefab = "UI/Popups/UpsellDialog";
-			StandIn.RegisterPrefab("UI/UpsellItem", go =>
-			{
-				UIUpsellItem item = go.AddComponent<UIUpsellItem>();
-				item.m_Icon = go.AddComponent<UnityEngine.UI.Image>();
-				item.m_Label = new GameObject("Label").AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
-				item.m_Label.transform.SetParent(go.transform, false);
-			});
-			IapGame.RegisterPopup(leash.game.ui.UIDialogType.UpsellDialog, kPrefab, go =>
-			{
-				UIUpsellDialog dialog = go.AddComponent<UIUpsellDialog>();
-				dialog.m_PromotionNameLabel = Label(go, "Name");
-				dialog.m_DiscountLabel = Label(go, "Discount");
-				dialog.m_RemainingTimeLabel = Label(go, "Time");
-				dialog.m_PriceLabel = Label(go, "Price");
-				dialog.m_ItemContainer = new GameObject("Items").transform;
-				dialog.m_ItemContainer.SetParent(go.transform, false);
-				dialog.m_ItemPrefab = Resources.Load<GameObject>("UI/UpsellItem");
-				dialog.m_CollectBtn = IapGame.Child(go, "Collect");
-				dialog.m_PurchaseBtn = IapGame.Child(go, "Purchase");
-				dialog.m_DiscountObj = IapGame.Child(go, "DiscountBadge");
-			});
-
+			IapGame.RegisterPopup(leash.game.ui.UIDialogType.UpsellDialog);
 			GameObject popup = leash.game.ui.UIPopupManager.Instance.CreateAndQueuePopup(leash.game.ui.UIDialogType.UpsellDialog);
 			UIUpsellDialog upsellDialog = popup.GetComponent<UIUpsellDialog>();
 			upsellDialog.Setup(GameSystems.Get<IUpsellManager>().GetActiveUpsell());
 			IapGame.RunUntil(() => popup.activeInHierarchy);
 			return upsellDialog;
-		}
-
-		private static leash.core.localization.ui.TMPro_LocalizedLabel Label(GameObject parent, string name)
-		{
-			return IapGame.Child(parent, name).AddComponent<leash.core.localization.ui.TMPro_LocalizedLabel>();
 		}
 
 		// An upsell (free, or sold as the product) running from yesterday to tomorrow for levels 1-10, lasting the given

@@ -24,11 +24,11 @@ namespace Pets.Tests.Iap
 
 			Assert.True(announced);
 
-			Assert.Equal(new[] { IapGame.kCoinsSku, IapGame.kStarterPackSku, IapGame.kBigCoinsSku }, IapGame.IAP.IAPProducts.ConvertAll(p => p.Identifier));
+			Assert.Equal(new[] { IapGame.kCoinsSku, IapGame.kStarterPackSku, "com.ea.pets.upsell.welcome", IapGame.kBigCoinsSku, "com.ea.pets.coins1200" }, IapGame.IAP.IAPProducts.ConvertAll(p => p.Identifier));
 			Assert.Equal(100, IapGame.IAP.GetIAPProduct(IapGame.kCoinsSku).Quantity);
 			string price;
 			Assert.True(IapGame.IAP.TryGetNimbleCatalogItemLocalPrice(IapGame.kBigCoinsSku, out price));
-			Assert.Equal("$3.99", price);
+			Assert.Equal("$4.99", price);
 		}
 
 		[Fact]

@@ -14,26 +14,6 @@ namespace Pets.Tests.Iap
 		}
 
 		[Fact]
-		public void TheCoinStoreOpensOnShowCoinStoreAndListsTheCoinsForSaleWithoutOffersOrBanner()
-		{
-			IapGame.Start();
-
-			ZEventSystem.Raise(new ShowCoinStoreEvent());
-			IapGame.RunUntil(() => UnityEngine.Object.FindObjectOfType<UICoinStore>() != null);
-			StandIn.RunFrames(1);
-
-			UICoinStore store = UnityEngine.Object.FindObjectOfType<UICoinStore>();
-			List<string> rows = new List<string>();
-			foreach (UICoinIAP row in store.m_ItemParent.GetComponentsInChildren<UICoinIAP>())
-			{
-				rows.Add(row.m_Product.Identifier);
-			}
-			Assert.Equal(new[] { IapGame.kCoinsSku, IapGame.kBigCoinsSku }, rows);
-			Assert.False(store.m_OfferwallButton.activeSelf);
-			Assert.False(zAdManager.instance.IsBannerAdShowing());
-		}
-
-		[Fact]
 		public void ARewardedVideoFillsNothingAndGivesNoReward()
 		{
 			IapGame.Start(null, null, typeof(IPlayerProgress), typeof(IPlayerLives));

@@ -76,7 +76,7 @@ namespace Pets.Tests.Social
 			SocialGame.RunUntil(() => zCurrentUser.instance.FacebookLoginRewardController.HasCollected);
 			StandIn.RunFrames(1);
 			UIFacebookIncentivizedPopup popup = UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>();
-			Assert.Equal(50, server.WalletBalance(Authentication.Session.UserID));
+			Assert.Equal(100 + 50, server.WalletBalance(Authentication.Session.UserID));	// the seeded coins and the reward's
 			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.transform.Find("Collect"))));
 			SocialGame.RunUntil(() => popup == null);
 
@@ -84,7 +84,7 @@ namespace Pets.Tests.Social
 			GameSystems.Get<ICoroutineManager>().StartCoroutine(zCurrentUser.instance.FacebookLoginRewardController.TryGiveReward(r => again = r.Success));
 			SocialGame.RunUntil(() => again.HasValue);
 			Assert.False(again.Value);
-			Assert.Equal(50, server.WalletBalance(Authentication.Session.UserID));
+			Assert.Equal(100 + 50, server.WalletBalance(Authentication.Session.UserID));
 		}
 
 		[Fact]

@@ -1,0 +1,41 @@
+using Host;
+using Xunit;
+
+namespace Pets.Tests.Store
+{
+	public class CoinStoreTests
+	{
+		private const string kStore = "UIGlobal/DialogParent/CoinStore(Clone)";
+		private const string kResult = "UIGlobal/StackedDialogParent/PurchaseConfirmation(Clone)";
+
+		// The coin meter opens the coin store: a row for each coin pack of the shipped catalogue at the store's price; a pack
+		// bought answers unpaid: the purchase's result shows its failure and the wallet keeps its coins.
+		[Fact]
+		public void TheCoinMeterOpensTheStoreOfTheCataloguesPacksAndAnUnpaidPurchaseShowsItsFailure()
+		{
+			StoreGame.ToTheMapAfterLevelOne();
+			string balance = StoreGame.Text(StoreGame.kCoinMeter + "/Balance");
+			long wallet = StartScene.Server.WalletBalance(Authentication.Session.UserID);
+
+			StoreGame.Press(StoreGame.kCoinMeter);
+			StoreGame.WaitForButton(kStore + "/Items/000/Buy");
+
+			Assert.Equal("A Pile of Coins", StoreGame.Text(kStore + "/Items/000/Title"));
+			// (The row puts its coins and price through the string table, which marks them as missing strings.)
+			Assert.Contains("100", StoreGame.Text(kStore + "/Items/000/Quantity"));
+			Assert.Contains("$0.99", StoreGame.Text(kStore + "/Items/000/Price"));
+			Assert.Contains("$4.99", StoreGame.Text(kStore + "/Items/002/Price"));
+			Assert.Contains("$9.99", StoreGame.Text(kStore + "/Items/003/Price"));
+
+			StoreGame.Press(kStore + "/Items/000/Buy");
+			StoreGame.WaitForButton(kResult + "/OK");
+
+			Assert.True(StoreGame.Shows(kResult + "/Failure"));
+			Assert.False(StoreGame.Shows(kResult + "/Success"));
+			Assert.Equal("Your purchase could not be completed.", StoreGame.Text(kResult + "/Failure/Message"));
+			Assert.Equal(wallet, StartScene.Server.WalletBalance(Authentication.Session.UserID));
+			Assert.Equal(balance, StoreGame.Text(StoreGame.kCoinMeter + "/Balance"));
+			Assert.Equal(100, wallet);	// the shipped config's seeded coins
+		}
+	}
+}

@@ -1,0 +1,94 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Host;
+using leash.core.localization.ui;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Store
+{
+	// The game as the host starts it for a new player on a new device, played by the host's input lines: the title, level 1
+	// (host/level1.txt) and back to the map, where the HUD takes presses once level 1's FTUE is over.
+	internal static class StoreGame
+	{
+		public const string kCoinMeter = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins";
+
+		public static void ToTheMapAfterLevelOne()
+		{
+			TestEngine.Fresh();
+			StartScene.Prepare(StandIn.DataPath);
+			bool roundStarted = false;
+			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
+			{
+				// The game answers the server in real time: a line waits for what it acts on.
+				string[] words = line.Split(' ');
+				if (words[0] == "press")
+				{
+					WaitForButton(line.Substring(6).Trim());
+				}
+				else if (words[0] == "slide")
+				{
+					RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == words[1]));
+				}
+				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
+				{
+					RunUntil(() => roundStarted);
+					StandIn.RunFrames(60);
+				}
+				if (!Program.Play(line.Trim()))
+				{
+					break;
+				}
+			}
+			WaitForButton(kCoinMeter);
+		}
+
+		// Presses the button once it shows.
+		public static void Press(string path)
+		{
+			WaitForButton(path);
+			Assert.True(Program.Play("press " + path));
+		}
+
+		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
+		public static void WaitForButton(string path)
+		{
+			RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path));
+			Assert.True(Program.Play("wait 10"));
+		}
+
+		public static bool Shows(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			return go != null && go.activeInHierarchy;
+		}
+
+		// The text of the label at the path.
+		public static string Text(string path)
+		{
+			GameObject go = GameObject.Find(path);
+			UnityEngine.UI.Text text = go.GetComponent<UnityEngine.UI.Text>();
+			return text != null ? text.text : go.GetComponent<TMPro_LocalizedLabel>().text;
+		}
+
+		public static void RunUntil(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(20);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
+				StandIn.RunFrames(1);
+				Thread.Sleep(1);
+			}
+		}
+
+		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
+		{
+			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", relative));
+		}
+	}
+}
