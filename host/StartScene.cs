@@ -4,7 +4,6 @@ using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
 using leash.core.config;
-using Newtonsoft.Json.Linq;
 using leash.core.swrve;
 using leash.game.systems;
 using leash.game.usermanager;
@@ -32,20 +31,16 @@ namespace Host
 			string appConfig = Path.Combine(StandIn.ResourcesPath, "Config", "remoteconfig.json");
 			if (File.Exists(appConfig))
 			{
-				// The app config the server hands out; its game config names the server's difficulty advice and seed table.
-				JObject config = JObject.Parse(File.ReadAllText(appConfig));
-				JObject overrides = config["gameConfigOverrides"] as JObject ?? new JObject();
-				overrides["DDARequestEndpointURL"] = Server.BaseAddress + "/advice/{0}/{1}";
-				overrides["DDOfflineSeedEndpoint"] = Server.BaseAddress + "/dda/{0}/seed.txt";
-				config["gameConfigOverrides"] = overrides;
-				Server.AppConfigJson = config.ToString();
+				Server.AppConfigJson = File.ReadAllText(appConfig);
 			}
+			// The seed table of the shipped levels, which the seed server serves and the advice server works from.
+			Server.PutFile("/dda/android/seed.txt", File.ReadAllText(Path.Combine(StandIn.ResourcesPath, "DDSeedTable.json")));
 			// The game server's Orange Throne data: the levels of the shipped level config's event 1 (the first of each group).
 			Server.PutFile("/pets/ot/1", "[0, 0]");
 			PointGameAt(Server);
 			Prefabs.Register();
 			Device.Install();
-			// Built with the start-up prefabs, once the game config (and its seed table address) is in.
+			// Built with the start-up prefabs, once the game config is in.
 			StandIn.RegisterPrefab("DynamicDifficulty", g => g.AddComponent<DynamicDifficultyManager>());
 			StandIn.RegisterScene(kSceneName, Build);
 			StandIn.RegisterScene("RestartTransition", () => new GameObject("SceneLoader").AddComponent<SceneLoader>());
@@ -76,6 +71,8 @@ namespace Host
 			ConfigSettings.ParseServerUrl = server.BaseAddress + "/parse";
 			ConfigSettings.LogglyUriFormat = server.BaseAddress + "/loggly/bulk/{0}/tag/{1}";
 			ConfigSettings.DLCBaseUrl = server.BaseAddress + "/dlc";
+			ConfigSettings.DDARequestEndpointURL = server.BaseAddress + "/advice/{0}/{1}";
+			ConfigSettings.DDOfflineSeedEndpoint = server.BaseAddress + "/dda/{0}/seed.txt";
 			leash.core.inbox.InboxService.gameInboxServerHost = server.BaseAddress + "/inbox";
 		}
 

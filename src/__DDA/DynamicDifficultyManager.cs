@@ -435,7 +435,7 @@ public class DynamicDifficultyManager : BaseBehaviour
         string body = GenerateDDARequestBody();
 
         // Retrieve the ddaAdvice API values.
-        string url = config.GetValue<string>("DDARequestEndpointURL", kDefaultDDAEndPointURL);
+        string url = config.GetValue<string>("DDARequestEndpointURL", leash.core.config.ConfigSettings.DDARequestEndpointURL);
         string adviceType = config.GetValue<string>("DDAAdviceType", kDefaultDDAAdviceType);
 
         string platform = "android";

@@ -3,7 +3,7 @@ namespace GameServer
 {
 	public partial class GameServerStandIn
 	{
-		/// <summary>Forgets what earlier tests set and sent (recorded requests, failures, files, app config, advice, Parse
+		/// <summary>Forgets what earlier tests set and sent (recorded requests, failures, files, app config, Parse
 		/// objects and answers, linked accounts, inbox); the players it knows stay, each on their own device.</summary>
 		public void Forget()
 		{
@@ -18,7 +18,6 @@ namespace GameServer
 			}
 			ParseResults.Clear();
 			AppConfigJson = DefaultAppConfigJson;
-			AdviceJson = null;
 			Country = "US";
 			WalletUnavailable = false;
 		}

@@ -12,7 +12,7 @@
 //   /parse/functions/{name}                POST  {"result": ParseResults[name] or null}
 //   /parse/classes/{class}[/{objectId}]    GET ?where={json} -> {"results":[objects whose keys equal where's]}; POST adds, PUT updates
 //   /loggly/bulk/{token}/tag/{tag}         POST  recorded, so the lines the game logged can be read back (RequestsTo)
-//   /advice/...                            POST  the difficulty advice (GameServerStandIn.Advice.cs)
+//   /advice/{platform}/{type}              POST  the difficulty advice, from the seed table at /dda/{platform}/seed.txt (GameServerStandIn.Advice.cs)
 //   anything else                          GET   a file put with PutFile, else 404
 // The /rest endpoints other than login need the headers user_id and session_key of a signed-in user (401 otherwise, 404 for an unknown user).
 // Fail(pathPrefix, status) makes the requests under a path answer that status, as a failing server would.

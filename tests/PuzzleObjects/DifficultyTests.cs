@@ -20,41 +20,15 @@ namespace Pets.Tests.PuzzleObjects
 		private const string kSeedTable = "{\"Level_001\":{\"aa_n_dffclty\":2,\"dffclty_0000\":[11],\"dffclty_0001\":[22]}}";
 
 		// The game's subsystems that the difficulty manager reads (the game manager with a level selected, the player's
-		// progress, lives and powerups), started the way GameStartup starts them, with the app config's game overrides.
-		private static LevelRuntime StartWithLevel(int overallLevelIndex, Action<JObject> gameConfig)
+		// progress, lives and powerups), started the way GameStartup starts them; then the scene's difficulty manager, with
+		// the seed server serving the test's table and the advice server failing.
+		private static DynamicDifficultyManager StartDifficultyWithoutAdvice()
 		{
 			UserGame.Reset();
-			UserGame.EditAppConfig(config =>
-			{
-				JObject overrides = config["gameConfigOverrides"] as JObject;
-				if (overrides == null)
-				{
-					overrides = new JObject();
-					config["gameConfigOverrides"] = overrides;
-				}
-				gameConfig(overrides);
-			});
-			Host.Device.Install();
 			Assert.True(UserGame.Start(typeof(IGameManager), typeof(IPlayerProgress), typeof(IPlayerProgressPostDLCInitialization), typeof(ISwrve), typeof(IGAEServiceSubsystem)));
-			LevelRuntime level = UserGame.Get<IPlayerProgress>().GetLevelFromOverallIndex(overallLevelIndex, true);
-			UserGame.Get<IGameManager>().SetSelected(level);
-			return level;
-		}
-
-		// The scene's difficulty manager, with the advice and seed servers of the app config pointed at the server stand-in.
-		private static DynamicDifficultyManager StartDifficulty(string advice)
-		{
-			string advicePath = "/advice/em/v3/platform/{0}/advice/{1}";
-			StartWithLevel(0, overrides =>
-			{
-				overrides["DDARequestEndpointURL"] = UserGame.Server.BaseAddress + advicePath;
-				overrides["DDOfflineSeedEndpoint"] = UserGame.Server.BaseAddress + "/dda/{0}/seed.txt";
-			});
+			UserGame.Get<IGameManager>().SetSelected(UserGame.Get<IPlayerProgress>().GetLevelFromOverallIndex(0, true));
 			UserGame.Server.PutFile("/dda/android/seed.txt", kSeedTable);
-			UserGame.Server.AdviceJson = advice;
-			// A fresh launch of the app: no seed table in memory yet.
-			typeof(DynamicDifficultySeeds).GetField("s_OfflineSeedTable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
-			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			UserGame.Server.Fail("/advice/", 404);
 			DynamicDifficultyManager dda = new GameObject("DynamicDifficulty").AddComponent<DynamicDifficultyManager>();
 			UserGame.RunUntil(() => File.Exists(Path.Combine(Application.persistentDataPath, "DDSeedTable")));
 			return dda;
@@ -66,13 +40,10 @@ namespace Pets.Tests.PuzzleObjects
 			UserGame.RunUntil(() => dda.IsSetupForPuzzleCompleted);
 		}
 
-		// The game started as the host starts it, with the advice server's answer; the player enters level 1 from its
-		// map node and its pre-round popup (the game manager sets the difficulty up as the puzzle state starts).
-		[Fact]
-		public void EnteringALevelSeedsThePuzzleWithTheAdvicesSeedAndDifficulty()
+		// The player enters a level from its map node and its pre-round popup (the game manager sets the difficulty up as
+		// the puzzle state starts).
+		private static void EnterLevel(string node)
 		{
-			UserGame.StartOnTheMap(() => UserGame.Server.AdviceJson = "{\"govId\":\"gov-7\",\"adviceParams\":{\"experimentVariant\":\"online_b\",\"modelOutput\":{\"seed\":77,\"tilefrag\":0.3}}}");
-			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 			string play = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
 			PuzzleBoard.WaitForButton(node);
 			Assert.True(Host.Program.Play("press " + node));
@@ -81,21 +52,42 @@ namespace Pets.Tests.PuzzleObjects
 			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => started = true);
 			Assert.True(Host.Program.Play("press " + play));
 			PuzzleBoard.RunUntil(() => started);
+		}
+
+		// The game started as the host starts it: the advice server works out each round's seed and difficulty from the
+		// level and the player's state that the game sends, and the shipped seed table's rows of that level (Level_001: four
+		// rows, the middle one first, seed 30 at 0.5; one row easier after the player gave the round up).
+		[Fact]
+		public void EachRoundTakesTheAdviceOfItsLevelsSeedTableRowsForThePlayersState()
+		{
+			UserGame.StartOnTheMap();
+			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			EnterLevel(node);
 
 			DynamicDifficultyManager dda = DynamicDifficultyManager.get;
 			Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Online, dda.GetSegmentGroup());
-			Assert.Equal(77, dda.GetTargetPuzzleSeed());
-			Assert.Equal(0.3f, dda.GetTargetPuzzleDifficulty(), 3);
-			Assert.Equal("gov-7", ZUserKeys.GetString("GovID", string.Empty));
+			Assert.Equal(30, dda.GetTargetPuzzleSeed());
+			Assert.Equal(0.5f, dda.GetTargetPuzzleDifficulty(), 3);
+			string govId = ZUserKeys.GetString("GovID", string.Empty);
+			Assert.NotEmpty(govId);
 			GameServerStandIn.RecordedRequest request = Assert.Single(UserGame.Server.RequestsTo("/advice/"));
 			Assert.Equal("/advice/android/DDA", request.Path);
-			Assert.Contains("\"current_level\":1", request.Text);
+			Assert.Contains("\"current_level_name\":\"Level_001\"", request.Text);
+
+			string quit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
+			PuzzleBoard.WaitForButton(quit);
+			Assert.True(Host.Program.Play("press " + quit));
+			EnterLevel(node);
+
+			Assert.Equal(47, dda.GetTargetPuzzleSeed());
+			Assert.Equal(0.25f, dda.GetTargetPuzzleDifficulty(), 3);
+			Assert.Contains("\"govId\":\"" + govId + "\"", UserGame.Server.RequestsTo("/advice/")[1].Text);
 		}
 
 		[Fact]
 		public void WithoutAdviceTheCachedOfflineSeedTableChoosesTheSeed()
 		{
-			DynamicDifficultyManager dda = StartDifficulty(null);
+			DynamicDifficultyManager dda = StartDifficultyWithoutAdvice();
 
 			SetupForPuzzle(dda);
 
@@ -103,17 +95,6 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Contains(dda.GetTargetPuzzleSeed(), new[] { 11, 22 });
 			Assert.Equal(0.5f, dda.GetTargetPuzzleDifficulty(), 3);
 			Assert.Equal(kSeedTable, File.ReadAllText(Path.Combine(Application.persistentDataPath, "DDSeedTable")));
-		}
-
-		[Fact]
-		public void AdviceThatCannotBeReadFallsBackToTheDefaultSegment()
-		{
-			DynamicDifficultyManager dda = StartDifficulty("{\"govId\":\"gov-8\",\"adviceParams\":{}}");
-
-			SetupForPuzzle(dda);
-
-			Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Offline, dda.GetSegmentGroup());
-			Assert.Contains(dda.GetTargetPuzzleSeed(), new[] { 11, 22 });
 		}
 	}
 }

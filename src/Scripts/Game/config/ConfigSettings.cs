@@ -22,6 +22,8 @@ namespace leash.core.config
 		public const string kDefaultAdminServerUrl = "https://admin-dev.example";
 		public const string kDefaultParseServerUrl = "https://api.parse.com/1";
 		public const string kDefaultLogglyUriFormat = "http://logs-01.loggly.com/bulk/{0}/tag/{1}";
+		public const string kDefaultDDARequestEndpointURL = "https://advice-api.example:443/em/v3/platform/{0}/advice/{1}";
+		public const string kDefaultDDOfflineSeedEndpoint = "http://assets.example/prm/em/dxp/pets/{0}/seed.txt";
 		public const int kDefaultLoggingFlags = (int)( LogFlags.LogLevelError | LogFlags.LogLevelWarning | LogFlags.LogLevelInfo | LogFlags.LogUsePlatform );
 
 		private const string kConfigFolder = "Config/";
@@ -47,6 +49,8 @@ namespace leash.core.config
 			AdminServerUrl = kDefaultAdminServerUrl;
 			ParseServerUrl = kDefaultParseServerUrl;
 			LogglyUriFormat = kDefaultLogglyUriFormat;
+			DDARequestEndpointURL = kDefaultDDARequestEndpointURL;
+			DDOfflineSeedEndpoint = kDefaultDDOfflineSeedEndpoint;
 			AppName = kDefaultAppName;
 			LoggingFlags = kDefaultLoggingFlags;
 			AppInactivityLimit = 0;
@@ -108,6 +112,16 @@ namespace leash.core.config
 		/// Where the Loggly logger posts its logs ({0} the token, {1} the tag).
 		/// </summary>
 		public static string LogglyUriFormat { get; set; }
+
+		/// <summary>
+		/// Where the difficulty advice is asked for ({0} the platform, {1} the advice type).
+		/// </summary>
+		public static string DDARequestEndpointURL { get; set; }
+
+		/// <summary>
+		/// Where the offline difficulty seed table is served ({0} the platform).
+		/// </summary>
+		public static string DDOfflineSeedEndpoint { get; set; }
 
 		/// <summary>
 		/// Where the DLC asset bundles are served.

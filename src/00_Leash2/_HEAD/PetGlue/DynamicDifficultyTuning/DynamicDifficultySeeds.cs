@@ -93,7 +93,7 @@ public class DynamicDifficultySeeds : BaseBehaviour
 
             Log.Info("Load Offline Seeds [Start] Loading DD", string.Empty);
 
-            string seedJSonLocation = Config.getValue("DDOfflineSeedEndpoint", kDefaultOfflineSeedEndpointURL);
+            string seedJSonLocation = Config.getValue("DDOfflineSeedEndpoint", leash.core.config.ConfigSettings.DDOfflineSeedEndpoint);
 
             string platform = "android";
 
