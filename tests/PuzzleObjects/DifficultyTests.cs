@@ -41,7 +41,7 @@ namespace Pets.Tests.PuzzleObjects
 		}
 
 		// The player enters a level from its map node and its pre-round popup (the game manager sets the difficulty up as
-		// the puzzle state starts).
+		// the puzzle state starts), until the round's intro is done.
 		private static void EnterLevel(string node)
 		{
 			string play = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
@@ -49,7 +49,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.True(Host.Program.Play("press " + node));
 			PuzzleBoard.WaitForButton(play);
 			bool started = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => started = true);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => started |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			Assert.True(Host.Program.Play("press " + play));
 			PuzzleBoard.RunUntil(() => started);
 		}
@@ -74,9 +74,10 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Equal("/advice/android/DDA", request.Path);
 			Assert.Contains("\"current_level_name\":\"Level_001\"", request.Text);
 
-			string quit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
-			PuzzleBoard.WaitForButton(quit);
-			Assert.True(Host.Program.Play("press " + quit));
+			Assert.True(Host.Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
+			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
+			PuzzleBoard.WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			EnterLevel(node);
 
 			Assert.Equal(47, dda.GetTargetPuzzleSeed());
