@@ -172,6 +172,7 @@ namespace Host
 					Character_Pet_Listener pet = max.m_SitCollider.gameObject.AddComponent<Character_Pet_Listener>();
 					pet.m_Character = "max";
 					pet.m_HitBoxOutTimeAllowed = 0.5f;
+					max.m_SitCollider.gameObject.AddComponent<Character_Touch_Listener>().m_Character = "max";	// a tap on him
 					max.m_ScratchRewardNames = new[] { "MapRewardLife1" };
 					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax[0] } };
 				}
@@ -280,6 +281,21 @@ namespace Host
 				}
 			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
+			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
+			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
+			{ "Puzzle/FX/PieceClear", go => go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() } },
+			{ "Puzzle/FX/PieceSelect", go =>
+				{
+					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
+					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			{ "Puzzle/FX/PiecePop", go =>
+				{
+					ParticlePop pop = go.AddComponent<ParticlePop>();
+					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
+				}
+			},
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
 			{ "UI/Reward", go =>
 				{
@@ -335,6 +351,10 @@ namespace Host
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
 					environment.m_CenterAnchor = go.transform;
+					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
+					GameObject backdrop = Child(go, "Backdrop");
+					backdrop.transform.localPosition = new Vector3(0, 0, 20);
+					backdrop.AddComponent<ScaleToFitCamera>().m_Camera = environment.m_SceneCamera;
 					// The level's pet (level 1's, Max): his animator, the puzzle character and his own reactions.
 					GameObject max = Child(go, "Max");
 					max.AddComponent<Animator>();
@@ -344,6 +364,10 @@ namespace Host
 					character.m_SpecialCollectionPercentages = new float[0];
 					character.m_StartLevelMusic = string.Empty;
 					max.AddComponent<Puzzle_Character_Max>();
+					// Where he stands, below the board, and his touch box: a tap on him.
+					max.transform.localPosition = new Vector3(0, -3, 10);
+					max.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
 			{ "Puzzle/GameHUD", go =>
@@ -749,6 +773,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_SelectPieceEffect = new PieceEffect { m_FX = Resources.Load<GameObject>("Puzzle/FX/PieceSelect"), m_FxAsChild = true };
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
 
@@ -782,12 +807,15 @@ namespace Host
 			return node;
 		}
 
+		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
+
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{
 			PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
 			piece.m_PieceType = eType == CommonLevelSetRes.ePrefabTypes.Invalid ? (CommonLevelSetRes.ePrefabTypes)n : eType;
 			piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(n - 1);
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
+			piece.m_FXColor = s_PieceFxColors[n - 1];	// its effects' tint
 			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
 		}
 

@@ -1,5 +1,7 @@
 using System.Collections.Generic;
+using System.Globalization;
 using System.Linq;
+using Host;
 using Pets.Tests.Puzzle;
 using UnityEngine;
 using Xunit;
@@ -8,6 +10,74 @@ namespace Pets.Tests.LocAudio
 {
 	public class BoardEffectsTests
 	{
+		// Two moves played on the host's lines: the selected piece (one a move) carries the selection's FX, each cleared piece the clear
+		// FX, both tinted to the piece's color, and the match's pop (one, built once) bursts in each cleared piece's color.
+		[Fact]
+		public void AMatchAndAPiecesSelectionBuildTheirEffectsAndTheMatchsPop()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			board.Listen<PieceSelectionEvent>();
+			Dictionary<int, List<string>> fxAtTheEnd = new Dictionary<int, List<string>>();	// by the piece's instance id
+			List<PuzzlePiece> cleared = new List<PuzzlePiece>();
+			List<Color32> pops = new List<Color32>();
+			ZEventSystem.EventDelegate<PuzzlePieceDestroyed> onDestroyed = e =>
+			{
+				fxAtTheEnd[e.pp.GetInstanceID()] = TintedFx(e.pp);
+				if (e.type == PuzzlePieceDestroyed.types.normal)	// not one replaced (by the special piece a match makes)
+				{
+					cleared.Add(e.pp);
+					ParticleSystem particles = board.Puzzle.GetComponentInChildren<ParticlePop>().m_ParticleSystems[0].m_System;
+					ParticleSystem.Particle[] emitted = new ParticleSystem.Particle[particles.particleCount];
+					particles.GetParticles(emitted);
+					pops.Add(emitted[emitted.Length - 1].startColor);
+				}
+			};
+			ZEventSystem.AddListener(onDestroyed);
+			for (int i = 0; i < 2; i++)
+			{
+				MatchThree.CBoardAnalyzer.CPotentialMatch move = board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
+				Vector2 from = board.ScreenOf(move.m_crFrom);
+				Vector2 to = board.ScreenOf(move.m_crTo);
+				Assert.True(Program.Play(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", from.x, from.y, to.x, to.y)));
+				Assert.True(Program.Play("wait 200"));
+			}
+			ZEventSystem.RemoveListener(onDestroyed);
+
+			List<PuzzlePiece> selected = board.Raised<PieceSelectionEvent>().Where(e => e.type == PieceSelectionEvent.EType.selected).Select(e => e.PuzzlePiece).Distinct().ToList();
+			Assert.Equal(2, selected.Count);
+			Assert.All(selected, pp => Assert.Contains("PieceSelect(Clone)", pp != null ? TintedFx(pp) : fxAtTheEnd[pp.GetInstanceID()]));
+			Assert.True(cleared.Count >= 6);
+			Assert.All(cleared, pp => Assert.Contains("PieceClear(Clone)", fxAtTheEnd[pp.GetInstanceID()]));
+			Assert.Single(board.Puzzle.GetComponentsInChildren<ParticlePop>());
+			Assert.Equal(cleared.Select(pp => (Color32)pp.m_FXColor), pops);
+			Assert.Empty(board.BoardErrors());
+		}
+
+		// The puzzle scene's backdrop (the host's Puzzle/PuzzleScene) spans its camera's view where it stands.
+		[Fact]
+		public void ThePuzzleScenesBackdropTakesItsCamerasWidth()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			Camera camera = ZEnvironment.get.m_SceneCamera;
+			Transform backdrop = ZEnvironment.get.GetComponentInChildren<ScaleToFitCamera>().transform;
+			float fDistance = Vector3.Distance(backdrop.position, camera.transform.position);
+
+			float fWidth = camera.ViewportToWorldPoint(new Vector3(1, 0.5f, fDistance)).x - camera.ViewportToWorldPoint(new Vector3(0, 0.5f, fDistance)).x;
+			Assert.Equal(fWidth, backdrop.localScale.x, 3);
+			Assert.Equal(fWidth, backdrop.localScale.y, 3);	// unlimited, its height follows its width
+		}
+
+		// The FX on the piece whose tint is the piece's FX color.
+		private static List<string> TintedFx(PuzzlePiece pp)
+		{
+			MaterialPropertyBlock block = new MaterialPropertyBlock();
+			return pp.GetComponentsInChildren<FxTintColor>(true).Where(fx =>
+			{
+				fx.m_Renderers[0].GetPropertyBlock(block);
+				return block.GetColor("_TintColor") == pp.m_FXColor;
+			}).Select(fx => fx.name).ToList();
+		}
+
 		[Fact]
 		public void AColorBombSwappedWithAPieceHitsEveryPieceOfThatPiecesColor()
 		{

@@ -1,4 +1,8 @@
+using System.Collections.Generic;
+using System.Globalization;
+using Host;
 using Pets.Tests.Puzzle;
+using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
 
@@ -6,29 +10,45 @@ namespace Pets.Tests.LocAudio
 {
 	public class CharacterTouchTests
 	{
+		// Max on the map (the host's Map/Max): a tap beside him raises nothing; a tap on him raises his touch and he is petted.
 		[Fact]
-		public void TappingACharacterOnThePuzzleSceneRaisesCharacterTouchEvent()
+		public void TappingMaxOnTheMapRaisesCharacterTouchEventAndHeIsPetted()
+		{
+			UserGame.StartOnTheMap();
+			Relationship max = Relationship.Instance;
+
+			List<string> touched = Taps(Camera.main, max.m_SitCollider.transform.position);
+
+			Assert.Equal(new[] { "max" }, touched);
+			Assert.True(max.m_Animator.GetBool("pet"));
+		}
+
+		// Max on the puzzle scene (the host's Puzzle/PuzzleScene), below the board: the same.
+		[Fact]
+		public void TappingMaxOnTheBoardRaisesCharacterTouchEvent()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
-			// A character standing over the board's corner spot, with its touch box.
-			GameObject character = new GameObject("Character");
-			Vector3 corner = board.Puzzle.transform.TransformPoint(board.Puzzle.GetBoardSpot(new CRPair(0, 0)).localPosition);
-			Vector3 next = board.Puzzle.transform.TransformPoint(board.Puzzle.GetBoardSpot(new CRPair(1, 1)).localPosition);
-			float spot = Mathf.Min(Mathf.Abs(next.x - corner.x), Mathf.Abs(next.y - corner.y)) * 0.5f;
-			character.transform.position = corner;
-			character.AddComponent<BoxCollider>().size = new Vector3(spot, spot, 50f);
-			character.AddComponent<Character_Touch_Listener>().m_Character = "Hank";
-			StandIn.RunFrames(1);
-			string touched = null;
-			ZEventSystem.EventDelegate<CharacterTouchEvent> onTouch = e => touched = e.Character;
+			Puzzle_Character max = ZEnvironment.get.GetComponentInChildren<Puzzle_Character>();
+
+			List<string> touched = Taps(ZEnvironment.get.m_SceneCamera, max.transform.position);
+
+			Assert.Equal(new[] { "max" }, touched);
+			Assert.Empty(board.BoardErrors());
+		}
+
+		// The characters touched by a tap beside the point (two units to its right), then a tap on it, on the host's lines.
+		private static List<string> Taps(Camera camera, Vector3 world)
+		{
+			List<string> touched = new List<string>();
+			ZEventSystem.EventDelegate<CharacterTouchEvent> onTouch = e => touched.Add(e.Character);
 			ZEventSystem.AddListener(onTouch);
-
-			board.Tap(new CRPair(4, 4));
-			Assert.Null(touched);
-			board.Tap(new CRPair(0, 0));
+			foreach (Vector3 point in new[] { world + Vector3.right * 2f, world })
+			{
+				Vector3 screen = camera.WorldToScreenPoint(point);
+				Assert.True(Program.Play(string.Format(CultureInfo.InvariantCulture, "tap {0:0} {1:0}", screen.x, screen.y)));
+			}
 			ZEventSystem.RemoveListener(onTouch);
-
-			Assert.Equal("Hank", touched);
+			return touched;
 		}
 	}
 }
