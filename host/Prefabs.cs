@@ -346,6 +346,27 @@ namespace Host
 					item.m_Label = Label(go, "Count");
 				}
 			},
+			// A pregame powerup's button on the pre-round popup: its icon and count, what shows in each of its states; a press
+			// chooses it (or takes it back), or offers it for coins when the player has none.
+			{ "UI/PreGamePowerupButton", go =>
+				{
+					PreGamePowerupButton button = go.AddComponent<PreGamePowerupButton>();
+					button.m_Sprite = Child(go, "Icon").AddComponent<Image>();
+					button.m_InventoryCount = Label(go, "Count");
+					button.m_Highlight = Child(go, "Highlight");
+					button.m_UnlockVFX = Child(go, "UnlockVFX");
+					button.m_UnlockVFX.SetActive(false);
+					button.m_ObjectsToEnable = new List<PreGamePowerupButton.EnableByState>();
+					foreach (PreGamePowerupButton.State state in new[] { PreGamePowerupButton.State.locked, PreGamePowerupButton.State.purchaseable, PreGamePowerupButton.State.usable, PreGamePowerupButton.State.selected })
+					{
+						GameObject shown = Child(go, state.ToString());
+						shown.SetActive(false);
+						button.m_ObjectsToEnable.Add(new PreGamePowerupButton.EnableByState { state = state, m_ToEnable = new List<GameObject> { shown } });
+					}
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
+				}
+			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -655,6 +676,10 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
+					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
+					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
+					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its

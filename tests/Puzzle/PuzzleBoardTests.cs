@@ -37,7 +37,8 @@ namespace Pets.Tests.Puzzle
 		private const string kPreRoundPlay = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
-		public static PuzzleBoard Start(string levelGuid = "level-001")
+		// onTheMap runs before the level's node is pressed, onThePopup before Play on its pre-round popup.
+		public static PuzzleBoard Start(string levelGuid = "level-001", Action onTheMap = null, Action onThePopup = null)
 		{
 			PuzzleBoard board = new PuzzleBoard();
 			TestEngine.Fresh();	// with the ZProcessor, the Resources folder and a data folder of its own
@@ -60,8 +61,10 @@ namespace Pets.Tests.Puzzle
 			// Level 1's node on the map (the first), then Play on its pre-round popup.
 			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 			WaitForButton(node);
+			onTheMap?.Invoke();
 			Assert.True(Program.Play("press " + node));
 			WaitForButton(kPreRoundPlay);
+			onThePopup?.Invoke();
 
 			IGameManager game = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>();
 			if (levelGuid != game.SelectedLevelRuntime.Tuning.LevelReference.GUID)
@@ -435,6 +438,36 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal("16", moves.text);
 			Assert.True(board.Puzzle.progressEvent.score > firstScore);
 			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
+		}
+
+		// Two pregame powerups the player has (their unlock level reached) chosen on the pre-round popup: each is spent and
+		// placed on the board as its special piece when the round starts; the third, not yet unlocked, shows locked.
+		[Fact]
+		public void TwoPregamePowerupsChosenOnThePreRoundPopupArePlacedOnTheBoard()
+		{
+			string slot = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Powerups/Slot{0}/PreGamePowerupButton(Clone)";
+			PowerupInventoryItem[] chosen = null;
+			using PuzzleBoard board = PuzzleBoard.Start(onTheMap: () =>
+			{
+				PowerupInventoryEvent inventory = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().powerupInventory;
+				chosen = new[] { inventory.getInv("#Powerup_Pregame_Lineclear"), inventory.getInv("#Powerup_Pregame_Bomb") };
+				foreach (PowerupInventoryItem item in chosen)
+				{
+					item.getPowerup.m_PreGameUnlockLevel = 1;
+					item.gifted(1, "test");
+				}
+			}, onThePopup: () =>
+			{
+				Assert.True(GameObject.Find(string.Format(slot, 2) + "/locked").activeSelf);
+				Assert.True(Program.Play("press " + string.Format(slot, 0)));
+				Assert.True(Program.Play("press " + string.Format(slot, 1)));
+				Assert.True(GameObject.Find(string.Format(slot, 1) + "/selected").activeSelf);
+			});
+
+			Assert.All(chosen, item => Assert.Equal(0, item.available));
+			List<string> types = board.Puzzle.allPieces.Select(p => p.m_PieceType.ToString()).ToList();
+			Assert.Single(types, t => t.EndsWith("_AreaBomb"));
+			Assert.Single(types, t => t.EndsWith("_RowClear") || t.EndsWith("_ColumnClear"));
 		}
 
 		[Fact]

@@ -50,9 +50,10 @@ namespace Pets.Tests.UIScreens
 			StandIn.RunFrames(2);
 
 			PreGamePowerupButton[] buttons = panelObject.GetComponentsInChildren<PreGamePowerupButton>(true);
-			PreGamePowerupButton button = Assert.Single(buttons);
-			Assert.True(panelObject.transform.Find("Slot0").gameObject.activeSelf);
-			Assert.False(panelObject.transform.Find("Slot1").gameObject.activeSelf);
+			Assert.Equal(3, buttons.Length);	// the line clear, the bomb and the colour bomb
+			PreGamePowerupButton button = buttons[0];
+			Assert.True(panelObject.transform.Find("Slot2").gameObject.activeSelf);
+			Assert.False(panelObject.transform.Find("Slot3").gameObject.activeSelf);
 			Assert.Equal("0", button.m_InventoryCount.text);
 			// The player (level 1) is below the pregame powerup's unlock level: the button shows it locked.
 			Assert.True(button.transform.Find("locked").gameObject.activeSelf);
@@ -64,7 +65,7 @@ namespace Pets.Tests.UIScreens
 			// Once unlocked (its unlock level lowered to the player's: the shipped chapter has three levels), the next
 			// pre-round panel offers it for coins: pressing it opens the offer, whose confirmation spends the coins and
 			// adds the product's three to the inventory.
-			PowerupInventoryItem lineclear = Assert.Single(GameSystems.Get<IGameManager>().powerupInventory.getInvList(true), item => item.getPowerup.m_DefaultPregamePowerup);
+			PowerupInventoryItem lineclear = GameSystems.Get<IGameManager>().powerupInventory.getInv("#Powerup_Pregame_Lineclear");
 			lineclear.getPowerup.m_PreGameUnlockLevel = 1;
 			Object.Destroy(panelObject);
 			panelObject = Object.Instantiate(Resources.Load<GameObject>("UI/TestPregamePanel"));
