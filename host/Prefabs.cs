@@ -5,6 +5,7 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -663,18 +664,16 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					go.AddComponent<UIPetsUnleashedPopup>();
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>
@@ -796,6 +795,16 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
+		}
+
+		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
+		private static AnimatorController InGamePopupController()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState play = controller.AddState("Play", 1f);
+			play.AddExitTimeTransition(controller.AddState("Done"));
+			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
+			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.

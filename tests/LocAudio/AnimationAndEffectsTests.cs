@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using leash.game.effects;
+using UnityEditor.Animations;
 using UnityEngine;
 using Xunit;
 
@@ -8,32 +9,39 @@ namespace Pets.Tests.LocAudio
 	public class AnimationAndEffectsTests
 	{
 		[Fact]
-		public void MecanimStateTrackerSetsItsBoolAndRaisesItsStateEvents()
+		public void MecanimStateTrackerSetsItsBoolAndRaisesItsStateEventsAsTheAnimatorEntersAndLeavesItsState()
 		{
 			LocalizationTests.ResetEngine();
-			Animator animator = new GameObject("Max").AddComponent<Animator>();
-			MecanimStateTracker tracker = ScriptableObject.CreateInstance<MecanimStateTracker>();
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState celebrate = controller.AddState("Celebrate", 0.5f);
+			idle.AddTransition(celebrate).AddCondition(AnimatorConditionMode.If, 0f, "celebrate");
+			celebrate.AddExitTimeTransition(idle);
+			MecanimStateTracker tracker = celebrate.AddStateMachineBehaviour<MecanimStateTracker>();
 			tracker.m_StatePath = "Base Layer.Celebrate";
 			tracker.m_TrackingName = "isCelebrating";
 			tracker.m_Type = MecanimTracker.TrackerTypes.Bool;
 			tracker.m_EnterEvent = MecanimTracker.StateEvents.PlaySFX;
 			tracker.m_EnterEventParam = "sfx_max_bark";
 			tracker.m_ExitEvent = MecanimTracker.StateEvents.AnimationFinish;
-			tracker.m_AutoTranitionToStateTrigger = new MecanimStateTracker.TimedAutoStateTrigger();
-			tracker.OnEnable();
+			Animator animator = new GameObject("Max").AddComponent<Animator>();
+			animator.runtimeAnimatorController = controller;
 			var raised = new List<MecanimTracker.MecanimStateEvent>();
 			ZEventSystem.EventDelegate<MecanimTracker.MecanimStateEvent> onState = e => raised.Add(e);
 			ZEventSystem.AddListener(onState);
 			try
 			{
-				animator.Play("Celebrate");
-				AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
-
-				tracker.OnStateEnter(animator, state, 0);
+				StandIn.RunFrames(2);
+				Assert.Empty(raised);
+				animator.SetTrigger("celebrate");
+				StandIn.RunFrames(1);
 				Assert.True(animator.GetBool("isCelebrating"));
+				Assert.Equal("Celebrate", animator.StandInState);
+				Assert.False(animator.StandInIsTriggerSet("celebrate"));
 
-				tracker.OnStateExit(animator, state, 0);
+				StandIn.RunFrames(16);	// the clip's end: back to Idle
 				Assert.False(animator.GetBool("isCelebrating"));
+				Assert.Equal("Idle", animator.StandInState);
 
 				Assert.Equal(2, raised.Count);
 				Assert.Equal(MecanimTracker.StateEvents.PlaySFX, raised[0].m_StateEvent);

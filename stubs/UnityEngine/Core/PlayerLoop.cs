@@ -412,6 +412,35 @@ namespace UnityEngine
 			return received;
 		}
 
+		// An animation event: its function called on each MonoBehaviour of the GameObject that has it, with the event's parameter
+		// of the type it takes; a coroutine function is started, as Unity does.
+		internal static bool SendAnimationEvent(GameObject go, AnimationEvent e)
+		{
+			bool received = false;
+			foreach (Component c in go.m_Components.ToArray())
+			{
+				MonoBehaviour mb = c as MonoBehaviour;
+				MethodInfo m = mb == null || mb.m_Destroyed ? null : FindMethod(mb.GetType(), e.functionName, 1);
+				if (m == null)
+				{
+					continue;
+				}
+				received = true;
+				object[] args = Array.Empty<object>();
+				if (m.GetParameters().Length == 1)
+				{
+					Type t = m.GetParameters()[0].ParameterType;
+					args = new object[] { t == typeof(string) ? e.stringParameter : t == typeof(float) ? e.floatParameter : t == typeof(int) ? (object)e.intParameter : e };
+				}
+				IEnumerator routine = Invoke(m, mb, args) as IEnumerator;
+				if (routine != null && !mb.m_Destroyed && mb.m_GameObject.activeInHierarchy)
+				{
+					Coroutines.Start(mb, routine, e.functionName);
+				}
+			}
+			return received;
+		}
+
 		private static object Invoke(MethodInfo m, object target, object[] args)
 		{
 			try
@@ -456,6 +485,7 @@ namespace UnityEngine
 				RunMessage("Update");
 				Invoker.Run();
 				Coroutines.Resume(Coroutines.Wait.NextFrame);
+				Animator.UpdateAll();
 				RunStarts();
 				RunMessage("LateUpdate");
 				Coroutines.Resume(Coroutines.Wait.EndOfFrame);
@@ -682,6 +712,7 @@ namespace UnityEngine
 			s_PendingDestroy.Clear();
 			Coroutines.Clear();
 			Invoker.Clear();
+			Animator.ResetAll();
 			s_BuildingAsset = 0;
 			s_ConstructingFor = null;
 			s_Deferred = null;

@@ -1,5 +1,5 @@
-// Stand-in for Unity's legacy UnityEngine.Animation, AnimationState and AnimationClip (keeps clips and play state; a clip plays for its
-// length in game time, a looping one until stopped; animates nothing).
+// Stand-in for Unity's legacy UnityEngine.Animation, AnimationState, AnimationClip and AnimationEvent (keeps clips and play state; a clip
+// plays for its length in game time, a looping one until stopped; animates nothing; a clip's events are sent by the Animator).
 using System;
 using System.Collections;
 using System.Collections.Generic;
@@ -8,8 +8,31 @@ namespace UnityEngine
 {
 	public class AnimationClip : Object
 	{
+		private List<AnimationEvent> m_Events = new List<AnimationEvent>();
+
 		public float length { get; set; }
 		public WrapMode wrapMode { get; set; }
+
+		public AnimationEvent[] events
+		{
+			get { return m_Events.ToArray(); }
+		}
+
+		public void AddEvent(AnimationEvent evt)
+		{
+			m_Events.Add(evt);
+			m_Events.Sort((a, b) => a.time.CompareTo(b.time));
+		}
+	}
+
+	// A function called by name on the animator's GameObject (as SendMessage does) when its clip reaches its time.
+	public class AnimationEvent
+	{
+		public string functionName = "";
+		public float time;
+		public string stringParameter = "";
+		public float floatParameter;
+		public int intParameter;
 	}
 
 	[Serializable]
