@@ -13,23 +13,32 @@ namespace Host
 	// plays the device, reading the player's input as lines (from a file named on the command line, else the terminal):
 	//   tap X Y              a touch at screen coordinates
 	//   drag X1 Y1 X2 Y2     a touch that moves from one point to another
-	//   press PATH           presses the active button at that GameObject path (as `buttons` lists it)
-	//   slide PATH VALUE     moves the active slider at that GameObject path to a value
-	//   buttons              lists the active buttons and sliders
+	//   press PATH [N]       presses the active button at that GameObject path (the N-th of those that share it, as
+	//                        `buttons` numbers them), running frames until it shows (a few seconds of real time at most)
+	//   slide PATH VALUE     moves the active slider at that GameObject path to a value, once it shows
+	//   buttons              lists the active buttons and sliders, and an open native alert with its buttons
+	//   alert N              presses the N-th button of the open native alert
+	//   texts                lists the active labels with the text they show
 	//   board                lists the puzzle's pieces (column, row, type) at their screen coordinates, the moves and score
 	//   wait N               runs N frames
-	//   away S               the app loses focus for S seconds (the device's home button) and comes back
+	//   back                 the phone's back button
+	//   away S               the app goes to the background for S seconds (the device's home button) and comes back
+	//   offline, online      turns the phone's network off and on
 	//   quit                 ends the game
 	public static class Program
 	{
 		private const int kFramesPerStep = 5;
+		private const double kControlWaitSeconds = 5;
+		private static int s_UrlsShown;
 
 		public static int Main(string[] args)
 		{
 			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
-			ZEventSystem.AddListener<GameStateEvent>(e => Console.WriteLine("[host] state: " + e.state));
+			// Added again each time the start scene is built: a restart's shutdown removes the game's listeners.
+			StartScene.StateListener = e => Console.WriteLine("[host] state: " + e.state);
+			Device.Language = Environment.GetEnvironmentVariable("PETS_LANGUAGE") ?? Device.Language;
+			Device.Country = Environment.GetEnvironmentVariable("PETS_COUNTRY") ?? Device.Country;
 			StartScene.Start(Path.Combine(Directory.GetCurrentDirectory(), "host-data"));
-			StandIn.RunFrames(60);
 
 			string line;
 			while ((line = input.ReadLine()) != null)
@@ -60,7 +69,19 @@ namespace Host
 					Touch(new Vector2(float.Parse(words[1]), float.Parse(words[2])), new Vector2(float.Parse(words[3]), float.Parse(words[4])));
 					break;
 				case "press":
-					Button button = ActiveButtons().FirstOrDefault(b => PathOf(b.transform) == line.Substring(6).Trim());
+					string path = line.Substring(6).Trim();
+					int index = 1;
+					int space = path.LastIndexOf(' ');
+					if (space > 0 && int.TryParse(path.Substring(space + 1), out index))
+					{
+						path = path.Substring(0, space);
+					}
+					else
+					{
+						index = 1;
+					}
+					Button button = null;
+					WaitFor(() => (button = ActiveButtons().Where(b => PathOf(b.transform) == path).Skip(index - 1).FirstOrDefault()) != null);
 					if (button == null)
 					{
 						Console.WriteLine("[host] no active button " + line.Substring(6).Trim());
@@ -70,7 +91,8 @@ namespace Host
 					StandIn.RunFrames(kFramesPerStep);
 					break;
 				case "slide":
-					Slider slider = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.isActiveAndEnabled && PathOf(s.transform) == words[1]);
+					Slider slider = null;
+					WaitFor(() => (slider = UnityEngine.Object.FindObjectsOfType<Slider>().FirstOrDefault(s => s.isActiveAndEnabled && PathOf(s.transform) == words[1])) != null);
 					if (slider == null)
 					{
 						Console.WriteLine("[host] no active slider " + words[1]);
@@ -80,14 +102,53 @@ namespace Host
 					StandIn.RunFrames(kFramesPerStep);
 					break;
 				case "buttons":
-					foreach (Button b in ActiveButtons())
+					List<string> paths = ActiveButtons().Select(b => PathOf(b.transform)).ToList();
+					for (int i = 0; i < paths.Count; i++)
 					{
-						Console.WriteLine("[host] button " + PathOf(b.transform));
+						int shared = paths.Count(p => p == paths[i]);
+						Console.WriteLine("[host] button " + paths[i] + (shared > 1 ? " " + (paths.Take(i).Count(p => p == paths[i]) + 1) : ""));
 					}
 					foreach (Slider s in UnityEngine.Object.FindObjectsOfType<Slider>().Where(s => s.isActiveAndEnabled))
 					{
 						Console.WriteLine("[host] slider " + PathOf(s.transform));
 					}
+					EtceteraAndroidStandInDialog alert = EtceteraAndroid.StandInOpenAlert;
+					if (alert != null)
+					{
+						Console.WriteLine("[host] alert \"" + alert.Title + "\": " + alert.Message + string.Concat(alert.Buttons.Select((b, i) => " [" + (i + 1) + "] " + b)));
+					}
+					break;
+				case "alert":
+					alert = EtceteraAndroid.StandInOpenAlert;
+					int number = int.Parse(words[1]);
+					if (alert == null || number < 1 || number > alert.Buttons.Count)
+					{
+						Console.WriteLine("[host] no alert button " + words[1]);
+						break;
+					}
+					EtceteraAndroid.StandInPressAlertButton(alert.Buttons[number - 1]);
+					StandIn.RunFrames(kFramesPerStep);
+					break;
+				case "texts":
+					foreach (Component label in UnityEngine.Object.FindObjectsOfType<Text>().Cast<Component>().Concat(UnityEngine.Object.FindObjectsOfType<TMPro.TextMeshProUGUI>()).Where(l => ((Behaviour)l).isActiveAndEnabled))
+					{
+						string text = label is Text ? ((Text)label).text : ((TMPro.TextMeshProUGUI)label).text;
+						if (!string.IsNullOrEmpty(text))
+						{
+							Console.WriteLine("[host] text " + PathOf(label.transform) + ": " + text.Replace("\n", " "));
+						}
+					}
+					break;
+				case "back":
+					Input.StandInKey(KeyCode.Escape, true);
+					StandIn.RunFrames(1);
+					Input.StandInKey(KeyCode.Escape, false);
+					StandIn.RunFrames(kFramesPerStep);
+					break;
+				case "offline":
+				case "online":
+					Device.SetOnline(words[0] == "online");
+					StandIn.RunFrames(kFramesPerStep);
 					break;
 				case "wait":
 					StandIn.RunFrames(int.Parse(words[1]));
@@ -97,7 +158,9 @@ namespace Host
 					break;
 				case "away":
 					StandIn.SetFocus(false);
+					StandIn.SetPaused(true);
 					System.Threading.Thread.Sleep((int)(float.Parse(words[1]) * 1000));
+					StandIn.SetPaused(false);
 					StandIn.SetFocus(true);
 					StandIn.RunFrames(kFramesPerStep);
 					break;
@@ -107,7 +170,23 @@ namespace Host
 					Console.WriteLine("[host] unknown line: " + line);
 					break;
 			}
+			// What the phone shows of a URL the game opens.
+			for (s_UrlsShown = Math.Min(s_UrlsShown, StandIn.OpenedUrls.Count); s_UrlsShown < StandIn.OpenedUrls.Count; s_UrlsShown++)
+			{
+				Console.WriteLine("[host] open url: " + StandIn.OpenedUrls[s_UrlsShown]);
+			}
 			return !StandIn.QuitRequested;
+		}
+
+		// Runs frames until the condition holds (the game answers the server in real time), for a few seconds at most.
+		private static void WaitFor(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(kControlWaitSeconds);
+			while (!condition() && DateTime.UtcNow < end)
+			{
+				StandIn.RunFrames(1);
+				System.Threading.Thread.Sleep(1);
+			}
 		}
 
 		// What the player sees of the board: each piece where it shows on the screen (through the scene camera).

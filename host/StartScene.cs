@@ -21,6 +21,9 @@ namespace Host
 
 		public static GameServerStandIn Server { get; private set; }
 
+		// The host's listener of the game's states, added each time the start scene is built.
+		public static ZEventSystem.EventDelegate<leash.game.state.GameStateEvent> StateListener;
+
 		public static void Prepare(string dataPath)
 		{
 			StandIn.DataPath = dataPath;
@@ -81,6 +84,10 @@ namespace Host
 
 		private static void Build()
 		{
+			if (StateListener != null)
+			{
+				ZEventSystem.AddListener(StateListener);
+			}
 			GameObject camera = new GameObject("StartupCamera");
 			Camera startupCamera = camera.AddComponent<Camera>();
 

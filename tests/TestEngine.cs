@@ -56,6 +56,9 @@ namespace Pets.Tests
 			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 
 			Input.StandInReset();
+			Host.StartScene.StateListener = null;	// an earlier test's listener of the host's start
+			Host.Device.SetOnline(true);	// the phone's network on, and every request through it from the first
+			Host.Device.Language = "en";
 			EtceteraAndroid.StandInReset();
 			NimbleBridge_StandIn.Reset();
 			Upsight.StandInReset();

@@ -96,6 +96,7 @@ namespace Pets.Tests.LocAudio
 			var focus = new List<bool>();
 			ZEventSystem.EventDelegate<AudioFocusEvent> onFocus = e => focus.Add(e.GainedFocus);
 			ZEventSystem.AddListener(onFocus);
+			Host.Device.AudioFocusGranted = false;	// another app holds the audio focus
 			try
 			{
 				// The device denies the focus request, so the music is muted.
@@ -118,6 +119,7 @@ namespace Pets.Tests.LocAudio
 			}
 			finally
 			{
+				Host.Device.AudioFocusGranted = true;
 				ZEventSystem.RemoveListener(onFocus);
 			}
 		}
@@ -155,6 +157,7 @@ namespace Pets.Tests.LocAudio
 
 			Assert.IsType<AudioManager>(GameSystems.Get<IAudioManager>());
 			Assert.Equal("mu_map", AudioController.GetCurrentMusic().audioID);
+			Assert.True(AudioController.GetAudioMusicVolume() > 0f);	// the phone granted the audio focus
 		}
 
 		[Fact]

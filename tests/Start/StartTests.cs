@@ -29,8 +29,8 @@ namespace Pets.Tests.Start
 			TestEngine.Fresh(keepDevice);
 			m_States.Clear();
 			m_InitCompletes = 0;
-			ZEventSystem.AddListener<GameStateEvent>(e => m_States.Add(e.state));
 			ZEventSystem.AddListener<GameStartup.SubsystemInitComplete>(e => m_InitCompletes++);
+			StartScene.StateListener = e => m_States.Add(e.state);	// as the host's Main listens, again after a restart
 			StartScene.Prepare(StandIn.DataPath);
 			beforeStart?.Invoke();
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
@@ -125,22 +125,124 @@ namespace Pets.Tests.Start
 			string blocker = null;
 			Start(() =>
 			{
+				Device.Language = "es";	// a phone set to Spanish
 				// A folder where the 2 MB test file would go: the write fails as on a full device.
 				blocker = Path.Combine(StandIn.DataPath, "persistent", "StorageTestFile.file");
 				Directory.CreateDirectory(blocker);
 			});
 			StandIn.RunFrames(5);
-			Assert.NotNull(EtceteraAndroid.StandInOpenAlert);
-			Assert.False(string.IsNullOrEmpty(EtceteraAndroid.StandInOpenAlert.Title));	// the built-in strings
 			Assert.Equal(0, m_InitCompletes);
 
-			Assert.True(EtceteraAndroid.StandInPressAlertButton(EtceteraAndroid.StandInOpenAlert.Buttons[0]));
-			StandIn.RunFrames(5);
+			// The player reads the alert (`buttons`), in the phone's language (the built-in strings), and presses its
+			// button (`alert 1`).
+			Assert.Contains("[host] alert \"Sin espacio\"", Printed("buttons"));
+			Assert.True(Program.Play("alert 1"));
 			Assert.NotNull(EtceteraAndroid.StandInOpenAlert);	// still short: the alert shows again
 
 			Directory.Delete(blocker);
-			Assert.True(EtceteraAndroid.StandInPressAlertButton(EtceteraAndroid.StandInOpenAlert.Buttons[0]));
+			Assert.True(Program.Play("alert 1"));
+			Assert.Null(EtceteraAndroid.StandInOpenAlert);
 			RunUntil(() => m_InitCompletes == 1 && TitleShows());
+		}
+
+		// A new player past the title's age gate, on the map.
+		private void ToTheMap()
+		{
+			Start();
+			EnterAge();
+			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
+		}
+
+		// What the host prints for a line.
+		private static string Printed(string line)
+		{
+			TextWriter console = Console.Out;
+			StringWriter printed = new StringWriter();
+			Console.SetOut(printed);
+			try
+			{
+				Assert.True(Program.Play(line));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return printed.ToString();
+		}
+
+		private static bool PreRoundPopupShows()
+		{
+			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;
+		}
+
+		// The phone's back button goes through UIGlobal's back handling: the open dialog is cancelled; with none open,
+		// the map's back button goes to the title.
+		[Fact]
+		public void TheBackButtonCancelsTheOpenDialogElseTheMapGoesBackToTheTitle()
+		{
+			ToTheMap();
+			Assert.True(Program.Play("press " + kLevelOneNode));
+			RunUntil(PreRoundPopupShows);
+			Assert.Contains("PreRoundPopup(Clone)/Score: 0", Printed("texts"));
+
+			Assert.True(Program.Play("back"));
+			RunUntil(() => !PreRoundPopupShows());
+			Assert.Equal(eStates.map, m_States.Last());
+
+			Assert.True(Program.Play("back"));
+			RunUntil(() => m_States.Last() == eStates.title);
+		}
+
+		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
+		// ActivateApp.
+		[Fact]
+		public void AwaySendsTheAppsPauseAndEachReturnActivatesTheApp()
+		{
+			ToTheMap();
+			List<bool> pauses = new List<bool>();
+			ZEventSystem.AddListener<ApplicationPauseEvent>(e => pauses.Add(e.pause));
+			int activations = Facebook.Unity.FB.StandInActivateAppCount;
+
+			Assert.True(Program.Play("away 0.1"));
+			Assert.True(Program.Play("away 0.1"));
+
+			Assert.Equal(new[] { true, false, true, false }, pauses);
+			Assert.Equal(activations + 2, Facebook.Unity.FB.StandInActivateAppCount);
+		}
+
+		// With the phone's network off from the start, no request reaches the server and the game runs on the config it
+		// ships; a save made while offline fails, and once the network is back the next one goes through.
+		[Fact]
+		public void OfflineTheGameRunsOnTheShippedConfigAndTheNextSaveGoesThroughOnceOnline()
+		{
+			Start(() => Assert.True(Program.Play("offline")));
+			try
+			{
+				RunUntil(() => m_InitCompletes == 1 && TitleShows());
+				StandIn.RunFrames(30);
+				Assert.Empty(TestEngine.Server.Requests);
+				Assert.Equal(NetworkReachability.NotReachable, Application.internetReachability);
+			}
+			finally
+			{
+				Assert.True(Program.Play("online"));
+			}
+
+			ToTheMap();
+			RunUntil(() => zCurrentUser.instance.isLoggedIn());
+			Func<int> saves = () => TestEngine.Server.RequestsTo("/rest/user/").Count(r => r.Method == "POST" && r.Path.EndsWith("/gamestate"));
+			RunUntil(() => saves() > 0);
+			Assert.True(Program.Play("offline"));
+			int before = saves();
+			PlayLevelOne();	// Play spends a life and saves
+			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
+			Assert.Equal(before, saves());
+
+			Assert.True(Program.Play("online"));
+			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Quit"));
+			RunUntil(() => saves() > before);
 		}
 
 		[Fact]
@@ -159,41 +261,51 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_States.Contains(eStates.restarttransition));
 			RunUntil(() => GameStartup.Instance != null && GameStartup.Instance != first && GameSystems.Instance.IsInitialized && TitleShows());
 			Assert.True(title == null);
-			Assert.Equal(new[] { eStates.title, eStates.restarttransition }, m_States);
+			RunUntil(() => m_States.Count == 3);	// the host's listener added again with the start scene
+			Assert.Equal(new[] { eStates.title, eStates.restarttransition, eStates.title }, m_States);
 		}
 
 		// The README's example lines (host/level1.txt), played as the host's Main plays them: level 1 from the title to
 		// the round's end and back to the map, its result kept in the player's progress, a life held during
 		// the round as the game spends it; the tap off the board in the lines changes nothing.
 		[Fact]
-		public void TheReadmesExampleLinesPlayLevelOneToItsEndAndBackToTheMap()
+		public void TheReadmesExampleLinesPlayLevelOneToItsEndAndBackToTheMapTwiceAndLevelTwosNodeIsPressed()
 		{
 			Start();
-			StandIn.RunFrames(60);
-			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
+			PlayReadmeLines();
+			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
+
+			// A second run on the same data folder: the title shows no age gate, its lines say so and the rest plays.
+			Start(keepDevice: true);
+			PlayReadmeLines();
+			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
+
+			// The second of the nodes that share a path is level 2's (unlocked by the first run's win).
+			Assert.True(Program.Play("press " + kLevelOneNode + " 2"));
+			RunUntil(PreRoundPopupShows);
+			Assert.Equal(1, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex);
+		}
+
+		private void PlayReadmeLines()
+		{
+			IPlayerLives lives = null;
 			int livesOnTheMap = -1;
 			int livesInTheRound = -1;
 			bool roundStarted = false;
 			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
 			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
-				if (!m_States.Contains(eStates.puzzle))
+				if (!m_States.Contains(eStates.puzzle) && m_InitCompletes == 1)
 				{
+					lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
 					livesOnTheMap = lives.lives;
 				}
-				// The game answers the server in real time: a line for a control waits until it shows (at once when on time).
+				// The game answers the server in real time: press and slide wait for their control; the first move waits
+				// for the round, which starts after the difficulty advice answers.
 				string[] words = line.Split(' ');
-				if (words[0] == "press")
+				if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == line.Substring(6).Trim()));
-				}
-				else if (words[0] == "slide")
-				{
-					RunUntil(() => SliderShows(words[1]));
-				}
-				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
-				{
-					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers
+					RunUntil(() => roundStarted);
 					StandIn.RunFrames(60);
 				}
 				bool tap = words[0] == "tap";
@@ -210,7 +322,6 @@ namespace Pets.Tests.Start
 			}
 
 			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
-			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
 			Assert.Equal(livesOnTheMap - 1, livesInTheRound);
 			Assert.Equal(livesOnTheMap, lives.lives);	// the round won: the life given back
 			LevelRuntime level = SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(0);
