@@ -51,6 +51,7 @@ namespace Pets.Tests.Puzzle
 			board.Listen<GameRequestStateEvent>();
 			board.Listen<CancelPowerupEvent>();
 			board.Listen<SaveCompletedEvent>();
+			board.Listen<PuzzlePresentationEvent>();
 
 			StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
@@ -84,7 +85,7 @@ namespace Pets.Tests.Puzzle
 			Assert.True(Program.Play("press " + kPreRoundPlay));
 			RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count > 0);
 			board.Puzzle = global::Puzzle.get;
-			StandIn.RunFrames(30);
+			RunUntil(() => board.Raised<PuzzlePresentationEvent>().Any(e => e.type == PuzzlePresentationEvent.types.IntroComplete));	// the goal's banner gone, the board takes input
 			return board;
 		}
 
@@ -250,7 +251,10 @@ namespace Pets.Tests.Puzzle
 	public class PuzzleBoardTests
 	{
 		private const string kOutOfMovesQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
-		private const string kHudQuit = "UIGlobal/HUDCanvas/GameHUD(Clone)/Quit";
+		private const string kHud = "UIGlobal/HUDCanvas/GameHUD(Clone)";
+		private const string kHudPause = kHud + "/Pause";
+		private const string kPauseMenu = "UIGlobal/DialogParent/PauseMenu(Clone)";
+		private const string kQuitConfirm = "UIGlobal/DialogParent/PauseQuitConfirm(Clone)";
 		private const string kHammer = "UIGlobal/HUDCanvas/GameHUD(Clone)/Powerup0/UIPowerup(Clone)";	// the HUD's first slot
 
 		[Fact]
@@ -350,21 +354,47 @@ namespace Pets.Tests.Puzzle
 			Assert.Empty(board.BoardErrors());
 		}
 
+		// The HUD's pause button pauses the round under the pause menu, whose Resume lets it go on; paused again, Quit asks
+		// to confirm, and the confirm's Quit ends the round and goes back to the map.
 		[Fact]
-		public void PauseThenQuitEndsTheRoundAndReturnsToTheMap()
+		public void PauseResumeThenPauseAndQuitThroughTheConfirmEndsTheRound()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 
-			ZEventSystem.Raise(new UIMessageEvent("pause time", 0, null));
+			Assert.True(Program.Play("press " + kHudPause));
 			Assert.True(board.Puzzle.IsPaused);
 			Assert.Equal(0f, Time.timeScale);
-			ZEventSystem.Raise(new UIMessageEvent("unpause time", 0, null));
-			Assert.False(board.Puzzle.IsPaused);
+			Assert.True(Program.Play("press " + kPauseMenu + "/Resume"));
+			PuzzleBoard.RunUntil(() => !board.Puzzle.IsPaused);
+			Assert.Equal(1f, Time.timeScale);
+			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
 
-			Assert.True(Program.Play("press " + kHudQuit));
+			Assert.True(Program.Play("press " + kHudPause));
+			Assert.True(Program.Play("press " + kPauseMenu + "/Quit"));
+			PuzzleBoard.WaitForButton(kQuitConfirm + "/Quit");
+			Assert.True(board.Puzzle.IsPaused);
+			Assert.Empty(board.Raised<PuzzleRoundOverEvent>());
+			Assert.True(Program.Play("press " + kQuitConfirm + "/Quit"));
 
 			Assert.Single(board.Raised<PuzzleRoundOverEvent>());
 			Assert.Equal(eStates.map, board.Raised<GameRequestStateEvent>().Last().requestState);
+		}
+
+		// Retry from the pause menu's settings pane gives the round up for the lost round's popup, whose Retry plays the
+		// level again.
+		[Fact]
+		public void RetryFromThePauseMenuPlaysTheLevelAgain()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+
+			Assert.True(Program.Play("press " + kHudPause));
+			Assert.True(Program.Play("press " + kPauseMenu + "/Settings/Retry"));
+			string retry = "UIGlobal/DialogParent/PostGameFail(Clone)/Retry";
+			PuzzleBoard.WaitForButton(retry);
+			Assert.True(Program.Play("press " + retry));
+
+			PuzzleBoard.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == 2);
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
 		}
 
 		[Fact]
@@ -382,6 +412,29 @@ namespace Pets.Tests.Puzzle
 			Assert.True(move.moveTotalScore > 0);
 			Assert.Equal(move.moveTotalScore, board.Raised<PuzzleProgressEvent>().Last().score);
 			Assert.Equal(move.moveTotalScore, shown.Last().Score);
+		}
+
+		// The HUD's labels: the level's moves and a score of 0 from the round's start, then the
+		// moves left and the round's score after each move.
+		[Fact]
+		public void TheHudShowsTheMovesAndScoreFromTheStartAndAfterEachMove()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start("level-003");	// a goal that two moves don't reach
+			TMPro.TextMeshProUGUI moves = GameObject.Find(kHud + "/Moves").GetComponent<TMPro.TextMeshProUGUI>();
+			TMPro.TextMeshProUGUI score = GameObject.Find(kHud + "/ScorePosition/ScoreObjective(Clone)/Score").GetComponent<TMPro.TextMeshProUGUI>();
+			Assert.Equal("18", moves.text);
+			Assert.Equal("0", score.text);
+
+			board.PlayAMatch();
+			StandIn.RunFrames(60);
+			Assert.Equal("17", moves.text);
+			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
+			int firstScore = board.Puzzle.progressEvent.score;
+			board.PlayAMatch();
+			StandIn.RunFrames(60);
+			Assert.Equal("16", moves.text);
+			Assert.True(board.Puzzle.progressEvent.score > firstScore);
+			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
 		}
 
 		[Fact]

@@ -109,10 +109,17 @@ namespace Pets.Tests.Start
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
 			PlayLevelOne();
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
 			Assert.Null(GameObject.Find("pfr_map(Clone)"));
-			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
-			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Quit"));
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>() != null);	// the round's goal shown at its start
+			Assert.Equal("Score 1,000 points!", UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>().transform.Find("Goal").GetComponent<UnityEngine.UI.Text>().text);
+			RunUntil(() => introDone);	// the round can be paused once its intro is done
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
+			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
 
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
@@ -240,8 +247,10 @@ namespace Pets.Tests.Start
 			Assert.Equal(before, saves());
 
 			Assert.True(Program.Play("online"));
-			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Quit");
-			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Quit"));
+			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
+			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			RunUntil(() => saves() > before);
 		}
 
@@ -292,7 +301,7 @@ namespace Pets.Tests.Start
 			int livesOnTheMap = -1;
 			int livesInTheRound = -1;
 			bool roundStarted = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
 				if (!m_States.Contains(eStates.puzzle) && m_InitCompletes == 1)
@@ -305,8 +314,7 @@ namespace Pets.Tests.Start
 				string[] words = line.Split(' ');
 				if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);
-					StandIn.RunFrames(60);
+					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
