@@ -368,6 +368,10 @@ namespace Host
 					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
 				}
 			},
+			// What the loading screen shows (DialogManager names them): the level's pet intro on the way into a round (the
+			// level's scene resources name it), and a tip on the way out of one (the dialog config's default tips).
+			{ "UI/Loading/Intro_Max", go => { Child(go, "Pet").AddComponent<Image>(); Label(go, "Text").text = "#PetIntro_Max"; } },
+			{ "UI/Loading/Tip_Moves", go => Label(go, "Text").text = "#Tip_Moves" },
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>

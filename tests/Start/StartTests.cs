@@ -109,6 +109,8 @@ namespace Pets.Tests.Start
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
 			PlayLevelOne();
+			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);	// the loading screen on the way in: the level's pet intro
+			Assert.Contains("Intro_Max(Clone)/Text: Meet Max!", Printed("texts"));
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
@@ -120,6 +122,8 @@ namespace Pets.Tests.Start
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
 			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
+			RunUntil(() => GameObject.Find("Tip_Moves(Clone)") != null);	// and on the way out: a tip
+			Assert.Contains("Tip_Moves(Clone)/Text: Tip: match four", Printed("texts"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
 
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);

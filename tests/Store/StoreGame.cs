@@ -20,7 +20,7 @@ namespace Pets.Tests.Store
 			TestEngine.Fresh();
 			StartScene.Prepare(StandIn.DataPath);
 			bool roundStarted = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
@@ -36,8 +36,7 @@ namespace Pets.Tests.Store
 				}
 				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);
-					StandIn.RunFrames(60);
+					RunUntil(() => roundStarted);	// the round's intro (its goal's banner) is over
 				}
 				if (!Program.Play(line.Trim()))
 				{
