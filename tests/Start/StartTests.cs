@@ -182,6 +182,23 @@ namespace Pets.Tests.Start
 			return printed.ToString();
 		}
 
+		// Level 1's FTUE steps (its level data) for a new player: the tutorial dialog shows its instruction over the board,
+		// and the player's first touch closes it.
+		[Fact]
+		public void TheTutorialDialogShowsOnLevelOneForANewPlayerAndATouchClosesIt()
+		{
+			ToTheMap();
+			PlayLevelOne();
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null && UnityEngine.Object.FindObjectOfType<UITutorialDialog>().m_DefaultFTUEDisplay.m_InstructionLabel.text.Length > 20);
+			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", Printed("texts"));
+
+			Assert.True(Program.Play("wait 10"));	// the player reads it, then touches the screen
+			Assert.True(Program.Play("tap 5 5"));
+			Assert.True(Program.Play("wait 15"));	// well before the step's own delay
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UITutorialDialog>());
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
+		}
+
 		private static bool PreRoundPopupShows()
 		{
 			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;
