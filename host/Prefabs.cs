@@ -287,6 +287,16 @@ namespace Host
 					go.AddComponent<SPPowerupHammer>();
 				}
 			},
+			// The in-game powerups' cameo (Puzzle/Cameos/<powerup>, CharacterCameoController plays it on the touched spot): Max,
+			// whose clip's events hit the spot (the cameo's trigger) and end the cameo.
+			{ "Puzzle/Cameos/Max", go =>
+				{
+					go.AddComponent<leash.game.characterCameo.CharacterCameoAnimation>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Cameo", 1.5f).AddEvent(0.5f, "SendCameoTriggerEvent").AddEvent(1.5f, "SendCameoCompleteEvent");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
+				}
+			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
 			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
@@ -295,6 +305,16 @@ namespace Host
 				{
 					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
 					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
+			{ "Puzzle/FX/BombBoardEffect", go =>
+				{
+					go.AddComponent<BoardEffect>().m_Rows = new List<BoardEffect.TransformRow>();
+					go.AddComponent<CameraShakeEventRaiser>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
 				}
 			},
 			{ "Puzzle/FX/PiecePop", go =>
@@ -393,6 +413,14 @@ namespace Host
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					// The camera shakes on CameraShakeEvent: its animator's shake, from any state, then back to still.
+					AnimatorController shake = new AnimatorController();
+					AnimatorState still = shake.AddState("Still", 1f, true);
+					AnimatorState shaking = shake.AddState("Shake", 0.5f);
+					shake.AddAnyStateTransition(shaking).AddCondition(AnimatorConditionMode.If, 0, "shake");
+					shaking.AddExitTimeTransition(still);
+					environment.m_SceneCamera.gameObject.AddComponent<Animator>().runtimeAnimatorController = shake;
+					environment.m_SceneCamera.gameObject.AddComponent<CameraShake>();
 					environment.m_CenterAnchor = go.transform;
 					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
 					GameObject backdrop = Child(go, "Backdrop");
@@ -909,7 +937,12 @@ namespace Host
 		{
 			global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
 			go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
-			go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			leash.game.characterCameo.CharacterCameoController cameos = go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			cameos.m_CameoPowerupData = new List<leash.game.characterCameo.CharacterCameoPowerupData>
+			{
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/Hammer"),
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/RowColumn"),
+			};
 			puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
 			puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
 			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;

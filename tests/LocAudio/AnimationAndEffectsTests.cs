@@ -169,32 +169,5 @@ namespace Pets.Tests.LocAudio
 			built.GetComponent<Renderer>().GetPropertyBlock(block);
 			Assert.Equal(Color.blue, block.GetColor("_TintColor"));
 		}
-
-		[Fact]
-		public void CameraShakesOnItsEventAndScaleToFitCameraFillsTheView()
-		{
-			LocalizationTests.ResetEngine();
-			GameObject cameraObject = new GameObject("Camera");
-			Animator cameraAnimator = cameraObject.AddComponent<Animator>();
-			cameraObject.AddComponent<CameraShake>();
-			Camera camera = cameraObject.AddComponent<Camera>();
-			camera.fieldOfView = 90f;
-			camera.aspect = 2f;
-
-			new GameObject("Raiser").AddComponent<CameraShakeEventRaiser>().RaiseCameraShakeEvent(0.75f);
-			Assert.True(cameraAnimator.StandInIsTriggerSet("shake"));
-
-			GameObject backdrop = new GameObject("Backdrop");
-			backdrop.transform.position = new Vector3(0f, 0f, 10f);
-			backdrop.SetActive(false);
-			ScaleToFitCamera fit = backdrop.AddComponent<ScaleToFitCamera>();
-			fit.m_Camera = camera;
-			backdrop.SetActive(true);
-			StandIn.RunFrames(1);
-
-			// 90 degrees at 10 units: 20 high, 40 wide; the height follows the width unless limited.
-			Assert.Equal(40f, backdrop.transform.localScale.x, 3);
-			Assert.Equal(40f, backdrop.transform.localScale.y, 3);
-		}
 	}
 }

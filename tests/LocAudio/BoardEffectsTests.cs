@@ -53,6 +53,28 @@ namespace Pets.Tests.LocAudio
 			Assert.Empty(board.BoardErrors());
 		}
 
+		// An area bomb hit in a match (a drag on the host's lines) plays its trigger's board effect (the host's), whose clip
+		// shakes the puzzle scene's camera and then ends the effect.
+		[Fact]
+		public void AnAreaBombsBoardEffectShakesThePuzzlesCamera()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-collect");
+			// Swapping d3 and e3 matches e2-e3-e4; e2 carries the area clear.
+			board.Lay("12341", "34123", "12341", "34113", "12341");
+			board.Puzzle.GetPiece(new CRPair(4, 2)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/Bomb"));
+			Animator camera = ZEnvironment.get.m_SceneCamera.GetComponent<Animator>();
+			Vector2 from = board.ScreenOf(new CRPair(3, 3));
+			Vector2 to = board.ScreenOf(new CRPair(4, 3));
+			Assert.Equal("Still", camera.StandInState);
+
+			Assert.True(Program.Play(string.Format(CultureInfo.InvariantCulture, "drag {0:0} {1:0} {2:0} {3:0}", from.x, from.y, to.x, to.y)));
+			PuzzleBoard.RunUntil(() => camera.StandInState == "Shake");
+			Assert.NotNull(Object.FindObjectOfType<BoardEffect>());
+			PuzzleBoard.RunUntil(() => camera.StandInState == "Still" && Object.FindObjectOfType<BoardEffect>() == null);
+
+			Assert.Empty(board.BoardErrors());
+		}
+
 		// The puzzle scene's backdrop (the host's Puzzle/PuzzleScene) spans its camera's view where it stands.
 		[Fact]
 		public void ThePuzzleScenesBackdropTakesItsCamerasWidth()

@@ -50,14 +50,13 @@ namespace Pets.Tests.UIScreens
 				}
 				Assert.True(board.Puzzle.progressEvent.goalAchieved);
 
-				// UIGlobal's frame shows the popup; its star and score presentation runs.
-				StandIn.RunFrames(150);
-				UIPrePostGame screen = Object.FindObjectOfType<UIPrePostGame>();
-				Assert.Equal(UIPrePostFailCommon.eMode.success, screen.mode);
+				// UIGlobal's frame shows the popup; its star and score presentation runs up to the round's.
 				int stars = (int)board.Puzzle.progressEvent.starLevel;
 				Assert.InRange(stars, 1, 3);
-				Assert.Equal(stars, screen.m_StarsOn.FindAll(star => star.activeSelf).Count);
-				Assert.Equal(leash.game.localization.PetsLocalization.FormatNumber(board.Puzzle.progressEvent.score), screen.m_scoreText.text);
+				UIPrePostGame screen = null;
+				PuzzleBoard.RunUntil(() => (screen = Object.FindObjectOfType<UIPrePostGame>()) != null && stars == screen.m_StarsOn.FindAll(star => star.activeSelf).Count
+					&& leash.game.localization.PetsLocalization.FormatNumber(board.Puzzle.progressEvent.score) == screen.m_scoreText.text);
+				Assert.Equal(UIPrePostFailCommon.eMode.success, screen.mode);
 
 				screen.Next();
 				StandIn.RunFrames(30);
