@@ -36,7 +36,21 @@ namespace Host
 				}
 			},
 			{ "TitleReturnSplash", g => { } },
-			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
+			// The title's login panel: Play, and Facebook (UITitleScreen, shown while logged out to a player of age); its
+			// Connected mark shows once logged in.
+			{ "TitleLoginNew", g =>
+				{
+					CommandButton(g, "Play", "play");
+					UITitleScreen title = g.AddComponent<UITitleScreen>();
+					title.m_FacebookButton = Child(g, "Facebook");
+					title.m_FacebookButton.AddComponent<Button>();
+					PersistentCall.Wire(title.m_FacebookButton, title, "FacebookLoginClicked");
+					title.m_StateDependentObjects = new List<UILoggedInObjects.LoggedInStateDependentObject>
+					{
+						StateDependent(Child(g, "Connected"), UILoggedInObjects.LoggedInState.LoggedInConnected, UILoggedInObjects.LoggedInState.LoggedInNotConnected),
+					};
+				}
+			},
 			// The map state: the saga map with its cameras and the prefabs it builds (its UI manager, the map HUD, the
 			// level nodes, Max, the gates and zone dividers); its zones come from MapZoneConfig (Map/<zone>).
 			{ "pfr_map", g =>
@@ -86,7 +100,7 @@ namespace Host
 					hud.m_NoAdAnchor = Child(g, "NoAdAnchor").transform;
 					hud.m_BelowAdAnchor = Child(g, "BelowAdAnchor").transform;
 					hud.m_TopElements = Child(hud.m_NoAdAnchor.gameObject, "TopElements").transform;
-					hud.m_LifeMeter = Child(hud.m_TopElements.gameObject, "Lives");
+					hud.m_LifeMeter = CommandButton(hud.m_TopElements.gameObject, "Lives", "heartsclicked").gameObject;	// opens the lives popup
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
 					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
@@ -288,6 +302,43 @@ namespace Host
 					doober.m_QuantityLabel = Label(go, "Quantity");
 				}
 			},
+			// A row of the friends' leaderboard: rank, name and level; a friend's row has the life gift's button (Send, or
+			// Cooldown with the time left until the friend can be gifted again).
+			{ "UI/FriendsLeaderboardEntry", go =>
+				{
+					FriendsLeaderboardEntry entry = go.AddComponent<FriendsLeaderboardEntry>();
+					entry.m_NameLabel = Label(go, "Name");
+					entry.m_RankLabel = Label(go, "Rank");
+					entry.m_LevelLabel = Label(go, "Level", "#LevelParameter");
+					entry.m_SelfRoot = Child(go, "Self");
+					entry.m_FriendRoot = Child(go, "Friend");
+					entry.m_GiftComponent = Child(entry.m_FriendRoot, "Gift").AddComponent<UISendGiftButton>();
+					entry.m_GiftComponent.m_giftingEnabled = DialogButton(entry.m_GiftComponent.gameObject, "Send", entry.m_GiftComponent, "GiftPressed");
+					entry.m_GiftComponent.m_giftingDisabled = DialogButton(entry.m_GiftComponent.gameObject, "Cooldown", entry.m_GiftComponent, "CooldownPressed");
+					entry.m_GiftComponent.m_cooldownTime = Label(entry.m_GiftComponent.m_giftingDisabled, "Time");
+				}
+			},
+			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
+			{ "UI/LeaderboardDivider", go => { } },
+			{ "UI/HowToPlayEntry", go =>
+				{
+					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
+					entry.m_Title = Label(go, "Title");
+					entry.m_Content = Label(go, "Content");
+				}
+			},
+			// A network's connect button in the settings: connects, or disconnects once connected.
+			{ "UI/NetworkToggleButton", go =>
+				{
+					NetworkToggleButton button = go.AddComponent<NetworkToggleButton>();
+					button.m_Label = Label(go, "Label");
+					button.m_Image = go.AddComponent<Image>();
+					button.m_ConnectString = "#Connect";
+					button.m_DisconnectString = "#Disconnect";
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "ButtonClicked");
+				}
+			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -448,7 +499,55 @@ namespace Host
 					rate.m_Email = Child(go, "Email").AddComponent<InputField>();
 				}
 			},
-			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
+			// The settings' help centre (How to Play) and info (About, the usage sharing switch), each closed by Close.
+			{ UIDialogType.HelpCenter, go =>
+				{
+					UIHelpCenter help = go.AddComponent<UIHelpCenter>();
+					help.m_DialogType = UIDialogType.HelpCenter;
+					DialogButton(go, "HowToPlay", help, "HowToPlay");
+					DialogButton(go, "Close", help, "CloseDialog");
+				}
+			},
+			{ UIDialogType.HowToPlay, go =>
+				{
+					HowToPlayBuilder howTo = go.AddComponent<HowToPlayBuilder>();
+					howTo.m_DialogType = UIDialogType.HowToPlay;
+					GameObject entries = new GameObject("Entries", typeof(RectTransform));
+					entries.transform.SetParent(go.transform, false);
+					howTo.m_Parent = (RectTransform)entries.transform;
+					howTo.m_EntryPrefab = Resources.Load<GameObject>("UI/HowToPlayEntry");
+					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo> { new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" } };
+					DialogButton(go, "Close", howTo, "CloseDialog");
+				}
+			},
+			{ UIDialogType.InfoAbout, go =>
+				{
+					UIInfoAbout info = go.AddComponent<UIInfoAbout>();
+					info.m_DialogType = UIDialogType.InfoAbout;
+					info.EnableUsageSharingKey = "#EnableUsageSharing";
+					info.DisableUsageSharingKey = "#DisableUsageSharing";
+					info.m_UsageSharingLabel = Label(DialogButton(go, "UsageSharing", info, "DisableUsageSharing"), "Label");
+					DialogButton(go, "About", info, "About");
+					DialogButton(go, "Close", info, "CloseDialog");
+				}
+			},
+			{ UIDialogType.About, go =>
+				{
+					UILeashDialog about = go.AddComponent<UILeashDialog>();
+					about.m_DialogType = UIDialogType.About;
+					DialogButton(go, "Close", about, "CloseDialog");
+				}
+			},
+			{ UIDialogType.DisableUsageSharing, go =>
+				{
+					UIDisableUsageSharing sharing = go.AddComponent<UIDisableUsageSharing>();
+					sharing.m_DialogType = UIDialogType.DisableUsageSharing;
+					sharing.EnableLabels = Label(go, "Enable").gameObject;
+					sharing.DisableLabels = Label(go, "Disable").gameObject;
+					DialogButton(go, "Toggle", sharing, "ToggleTelemetry");
+					DialogButton(go, "Cancel", sharing, "Cancel");
+				}
+			},
 			{ UIDialogType.IAPGiftBundleConfirm, go =>
 				{
 					UIIAPGiftConfirmation gifts = go.AddComponent<UIIAPGiftConfirmation>();
@@ -456,7 +555,29 @@ namespace Host
 					gifts.m_RewardAnchor = Child(go, "Rewards").transform;
 				}
 			},
-			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
+			// The lives popup (the map HUD's hearts; out of lives): the next life's timer, Refill for coins, Facebook's connect
+			// (logged out), Ask friends (logged in; once asked, Cooldown says when it can ask again) and Close.
+			{ UIDialogType.NoMoreLivesPopup, go =>
+				{
+					UINoMoreLivesPopupNew lives = go.AddComponent<UINoMoreLivesPopupNew>();
+					lives.m_DialogType = UIDialogType.NoMoreLivesPopup;
+					UITimer timer = Child(go, "Timer").AddComponent<UITimer>();
+					timer.minutes = Child(timer.gameObject, "Minutes");
+					timer.minutes.AddComponent<Text>();
+					timer.seconds = Child(timer.gameObject, "Seconds");
+					timer.seconds.AddComponent<Text>();
+					StartScene.Set(lives, "m_HeartTimer", timer);
+					StartScene.Set(lives, "m_GetLivesTitle", Label(go, "Title"));
+					StartScene.Set(lives, "m_GetLivesText", "#Get_More_Lives");
+					StartScene.Set(lives, "m_RefillButton", DialogButton(go, "Refill", lives, "BuyRefill"));
+					StartScene.Set(lives, "m_FacebookConnectButton", DialogButton(go, "Facebook", lives, "OnFacebookConnectButtonClicked"));
+					UICooldownButtonController ask = Child(go, "AskFriends").AddComponent<UICooldownButtonController>();
+					StartScene.Set(ask, "m_ObjectForReadyState", DialogButton(ask.gameObject, "Ask", lives, "AskFriends"));
+					StartScene.Set(ask, "m_ObjectForCooldownState", DialogButton(ask.gameObject, "Cooldown", ask, "ShowCooldownDialog"));
+					StartScene.Set(lives, "m_AskFriendsButton", ask);
+					DialogButton(go, "Close", lives, "OnCancelClicked");
+				}
+			},
 			{ UIDialogType.Coppa, go =>
 				{
 					UICoppaPopup coppa = go.AddComponent<UICoppaPopup>();
@@ -570,14 +691,23 @@ namespace Host
 					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
 				}
 			},
-			// The map HUD's slide-out menu: its one tab, the chapters' meta map.
+			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each
+			// tab button showing its panel.
 			{ UIDialogType.SlideOutSagaMenu, go =>
 				{
 					Assets.Pets.Scripts.UI.SlideoutMenus menu = go.AddComponent<Assets.Pets.Scripts.UI.SlideoutMenus>();
 					menu.m_DialogType = UIDialogType.SlideOutSagaMenu;
-					menu.m_TabButtons = new List<Button> { Child(go, "MetaMapTab").AddComponent<Button>() };
+					menu.m_TabButtons = new List<Button>();
+					foreach (string name in new[] { "MetaMapTab", "LeaderboardTab", "SettingsTab" })
+					{
+						GameObject button = Child(go, name);
+						menu.m_TabButtons.Add(button.AddComponent<Button>());
+						PersistentCall.Wire(button, menu, "OnTabClicked", menu.m_TabButtons.Count - 1);
+					}
 					menu.m_MetaMapTabIndex = 0;
-					menu.m_TabInstances = new List<GameObject> { null };
+					menu.m_LeaderboardTabIndex = 1;
+					menu.m_SettingTabIndex = 2;
+					menu.m_TabInstances = new List<GameObject> { null, null, null };
 					menu.m_PanelTransform = Child(go, "Panel").transform;
 					GameObject tab = new GameObject("Metamap", typeof(RectTransform));
 					Metamap metamap = tab.AddComponent<Metamap>();
@@ -585,7 +715,7 @@ namespace Host
 					metamap.m_ScrollPanel = Child(tab, "ScrollPanel");
 					metamap.m_ScrollRect = tab.AddComponent<ScrollRect>();
 					metamap.metaMapSegments = new List<MetamapSegment>();
-					menu.m_TabPrefabs = new List<GameObject> { tab };
+					menu.m_TabPrefabs = new List<GameObject> { tab, LeaderboardTab(), SettingsTab() };
 				}
 			},
 			// The round's end. Out of moves (UIOutOfMoves): the offer of more moves for coins (PlayOn), declined by Quit; a
@@ -774,6 +904,50 @@ namespace Host
 			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
 		}
 
+		// The slide-out menu's leaderboard: a row for the player and each friend (by level), the sign-in incentive's row
+		// while logged out, and the invites (Facebook, SMS, e-mail).
+		private static GameObject LeaderboardTab()
+		{
+			GameObject tab = new GameObject("Leaderboard", typeof(RectTransform));
+			FriendsLeaderboard leaderboard = tab.AddComponent<FriendsLeaderboard>();
+			leaderboard.FriendEntryPrefab = Resources.Load<GameObject>("UI/FriendsLeaderboardEntry");
+			leaderboard.FacebookIncentivizedPrfab = Resources.Load<GameObject>("UI/FacebookIncentivizedSlideout");
+			leaderboard.DividerPrefab = Resources.Load<GameObject>("UI/LeaderboardDivider");
+			leaderboard.EntriesParent = Child(tab, "Entries");
+			leaderboard.ScrollArea = tab.AddComponent<ScrollRect>();
+			leaderboard.InvitesTab = Child(tab, "Invites");
+			DialogButton(leaderboard.InvitesTab, "Facebook", leaderboard, "OnFacebookInviteClicked");
+			leaderboard.SMSButton = DialogButton(leaderboard.InvitesTab, "SMS", leaderboard, "OnInviteSMSClicked");
+			leaderboard.EmailButton = DialogButton(leaderboard.InvitesTab, "Email", leaderboard, "OnInviteEMailClicked");
+			return tab;
+		}
+
+		// The slide-out menu's settings: the networks' connect buttons (Facebook's), achievements, music and effects
+		// switches, the help centre and the game's info.
+		private static GameObject SettingsTab()
+		{
+			GameObject tab = new GameObject("Settings", typeof(RectTransform));
+			Settings settings = tab.AddComponent<Settings>();
+			settings.m_NetworkRoot = Child(tab, "Networks");
+			NetworkToggleButonsBuilder networks = settings.m_NetworkRoot.AddComponent<NetworkToggleButonsBuilder>();
+			networks.m_Parent = settings.m_NetworkRoot.transform;
+			networks.m_ButtonPrefab = Resources.Load<GameObject>("UI/NetworkToggleButton");
+			networks.m_Networks = new List<NetworkToggleButonsBuilder.NetworkButtonInfo> { new NetworkToggleButonsBuilder.NetworkButtonInfo { m_Color = Color.white, m_ToggleOnClick = settings.m_NetworkRoot.AddComponent<FacebookConnectToggle>() } };
+			settings.m_AchievementButton = DialogButton(tab, "Achievements", settings, "AchievementsClicked");
+			SoundSettings sound = Child(tab, "Sound").AddComponent<SoundSettings>();
+			sound.m_MusicCheckmark = Child(DialogButton(sound.gameObject, "Music", sound, "ToggleMusic"), "Checkmark");
+			sound.m_SFXCheckmark = Child(DialogButton(sound.gameObject, "SFX", sound, "ToggleSFX"), "Checkmark");
+			CommandButton(tab, "HelpCenter", "help center");
+			CommandButton(tab, "InfoAbout", "info about");
+			return tab;
+		}
+
+		// A logged-in-state dependent object (UILoggedInObjects): shown in the given states.
+		private static UILoggedInObjects.LoggedInStateDependentObject StateDependent(GameObject go, params UILoggedInObjects.LoggedInState[] states)
+		{
+			return new UILoggedInObjects.LoggedInStateDependentObject { m_GameObject = go, m_OnStates = new List<UILoggedInObjects.LoggedInState>(states), m_ConfigStates = new List<UILoggedInObjects.ConfigSet>() };
+		}
+
 		private static MapNode MapNodeButton(GameObject go)
 		{
 			MapNode node = go.AddComponent<MapNode>();
@@ -834,9 +1008,15 @@ namespace Host
 			return child;
 		}
 
-		public static TMPro_LocalizedLabel Label(GameObject parent, string name)
+		// A label; with a key, the string it shows (its parameters set by the game).
+		public static TMPro_LocalizedLabel Label(GameObject parent, string name, string key = null)
 		{
-			return Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			TMPro_LocalizedLabel label = Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			if (key != null)
+			{
+				StartScene.Set(label, "m_Key", key);
+			}
+			return label;
 		}
 	}
 }

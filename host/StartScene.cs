@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
+using com.ea.pets.model.proto;
 using GameServer;
 using leash.core.config;
 using Newtonsoft.Json.Linq;
@@ -20,6 +21,9 @@ namespace Host
 		public const string kSceneName = "pets";
 
 		public static GameServerStandIn Server { get; private set; }
+
+		// The Facebook friends of the host's player.
+		public static readonly string[] kFriendIds = { "200000000000002", "200000000000003" };
 
 		public static void Prepare(string dataPath)
 		{
@@ -43,12 +47,38 @@ namespace Host
 			// The game server's Orange Throne data: the levels of the shipped level config's event 1 (the first of each group).
 			Server.PutFile("/pets/ot/1", "[0, 0]");
 			PointGameAt(Server);
+			if (Facebook.Unity.FB.StandInFriends.Count == 0)
+			{
+				// The player's Facebook account, as a real one: two friends, one who sent a life and one who asks for one.
+				Facebook.Unity.FB.StandInFriends.Add(new Facebook.Unity.FB.StandInFriend { Id = kFriendIds[0], FirstName = "Fern", LastName = "Friend" });
+				Facebook.Unity.FB.StandInFriends.Add(new Facebook.Unity.FB.StandInFriend { Id = kFriendIds[1], FirstName = "Gus", LastName = "Pal" });
+				Facebook.Unity.FB.StandInReceiveRequest(kFriendIds[0], "A life for you", "{\"life\":1,\"isrequest\":false}");
+				Facebook.Unity.FB.StandInReceiveRequest(kFriendIds[1], "Send me a life", "{\"life\":1,\"isrequest\":true}");
+			}
+			// The friends' games on the game server: Fern has played three levels, Gus one (the leaderboard's levels).
+			Server.PutState(kFriendIds[0], FriendState(900, 1200, 700));
+			Server.PutState(kFriendIds[1], FriendState(800));
 			Prefabs.Register();
 			Device.Install();
 			// Built with the start-up prefabs, once the game config (and its seed table address) is in.
 			StandIn.RegisterPrefab("DynamicDifficulty", g => g.AddComponent<DynamicDifficultyManager>());
 			StandIn.RegisterScene(kSceneName, Build);
 			StandIn.RegisterScene("RestartTransition", () => new GameObject("SceneLoader").AddComponent<SceneLoader>());
+		}
+
+		// A saved game state whose first levels have the given scores.
+		private static byte[] FriendState(params int[] scores)
+		{
+			ChapterSaveData chapter = new ChapterSaveData();
+			foreach (int score in scores)
+			{
+				chapter.Levels.Add(new LevelSaveData { Scores = score });
+			}
+			PlayerStateDTO state = new PlayerStateDTO { PlayerProgress = new PlayerProgressSaveData() };
+			state.PlayerProgress.Chapters.Add(chapter);
+			MemoryStream bytes = new MemoryStream();
+			new com.ea.pets.model.Serializer().Serialize(bytes, state);
+			return bytes.ToArray();
 		}
 
 		// Starts the game as Unity does: loads the start scene (its objects wake and start on the next frames).
