@@ -19,6 +19,10 @@ namespace Pets.Tests.Social
 		{
 			TestEngine.Fresh(keepDevice);
 			StartScene.Prepare(StandIn.DataPath);
+			// The difficulty advice waits as long as a busy test machine needs (else level 1's board is another one).
+			Newtonsoft.Json.Linq.JObject config = Newtonsoft.Json.Linq.JObject.Parse(StartScene.Server.AppConfigJson);
+			config["gameConfigOverrides"]["DDARequestTimeout"] = 60;
+			StartScene.Server.AppConfigJson = config.ToString();
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 		}
 
@@ -60,11 +64,11 @@ namespace Pets.Tests.Social
 		{
 			Press(kTitle + "Facebook");
 			Press("UIGlobal/AboveLoadingScreenParent/FacebookIncentive(Clone)/Collect");
-			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null);
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null && StartScene.Server.WalletBalance(Authentication.Session.UserID) == 50);
 		}
 
-		// A new player of the given age (logged in to Facebook on the title, if asked) plays level 1 from the title (host/level1.txt) and is back on the map, where the
-		// HUD answers once level 1's first-time guidance is over.
+		// A new player of the given age (logged in to Facebook on the title, if asked) plays level 1 from the title
+		// (host/level1.txt) and is back on the map, where the HUD answers once level 1 is won.
 		private static void PlayLevelOne(int age, bool facebook = false)
 		{
 			Start();
