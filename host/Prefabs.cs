@@ -103,7 +103,11 @@ namespace Host
 					hud.m_LifeMeter = CommandButton(hud.m_TopElements.gameObject, "Lives", "heartsclicked").gameObject;	// opens the lives popup
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
-					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
+					// The coin meter: the player's balance, and its button, which opens the coin store.
+					hud.m_CoinMeter = CommandButton(hud.m_TopElements.gameObject, "Coins", "showcoinstore").gameObject;
+					UIConnector balance = Child(hud.m_CoinMeter, "Balance").AddComponent<UIConnector>();
+					balance.m_Component = balance.gameObject.AddComponent<Text>();
+					balance.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
 					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
 					// Where a reward's doober flies (MapHud.GetDooberTarget): its meter, or off screen.
@@ -116,6 +120,8 @@ namespace Host
 					hud.m_XpromoButton = Child(g, "Xpromo");
 					hud.m_UniversalPromos = Child(g, "Promos");
 					hud.m_UpsellButton = Child(g, "Upsell");
+					hud.m_UpsellButton.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -186,6 +192,7 @@ namespace Host
 					Character_Pet_Listener pet = max.m_SitCollider.gameObject.AddComponent<Character_Pet_Listener>();
 					pet.m_Character = "max";
 					pet.m_HitBoxOutTimeAllowed = 0.5f;
+					max.m_SitCollider.gameObject.AddComponent<Character_Touch_Listener>().m_Character = "max";	// a tap on him
 					max.m_ScratchRewardNames = new[] { "MapRewardLife1" };
 					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax[0] } };
 				}
@@ -294,6 +301,21 @@ namespace Host
 				}
 			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
+			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
+			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
+			{ "Puzzle/FX/PieceClear", go => go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() } },
+			{ "Puzzle/FX/PieceSelect", go =>
+				{
+					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
+					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			{ "Puzzle/FX/PiecePop", go =>
+				{
+					ParticlePop pop = go.AddComponent<ParticlePop>();
+					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
+				}
+			},
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
 			{ "UI/Reward", go =>
 				{
@@ -337,6 +359,42 @@ namespace Host
 					button.m_DisconnectString = "#Disconnect";
 					go.AddComponent<Button>();
 					PersistentCall.Wire(go, button, "ButtonClicked");
+				}
+			},
+			// The coin store's row of a coin pack: its title, coins and price, and its buy button.
+			{ "UI/CoinStoreRow", go =>
+				{
+					UICoinIAP row = go.AddComponent<UICoinIAP>();
+					StartScene.Set(row, "m_Title", Label(go, "Title"));
+					StartScene.Set(row, "m_Quantity", Label(go, "Quantity"));
+					StartScene.Set(row, "m_Price", Label(go, "Price"));
+					StartScene.Set(row, "m_Icon", Child(go, "Icon").AddComponent<Image>());
+					StartScene.Set(row, "m_PurchaseButton", DialogButton(go, "Buy", row, "BuyCoins").GetComponent<Button>());
+				}
+			},
+			// The coin store's starter pack: its title, price and contents (a slot each for its coins and powerups), and Buy.
+			{ "UI/StarterPack", go =>
+				{
+					leash.game.ui.iap.UIStarterPack pack = go.AddComponent<leash.game.ui.iap.UIStarterPack>();
+					StartScene.Set(pack, "m_Title", Label(go, "Title"));
+					StartScene.Set(pack, "m_PriceLabel", Label(go, "Price"));
+					StartScene.Set(pack, "m_ItemContainer", Child(go, "Items").transform);
+					StartScene.Set(pack, "m_ItemPrefab", Resources.Load<GameObject>("UI/StarterPackItem"));
+					DialogButton(go, "Buy", pack, "HandleBuyButtonClicked");
+				}
+			},
+			{ "UI/StarterPackItem", go =>
+				{
+					leash.game.ui.iap.UIStarterPackItem item = go.AddComponent<leash.game.ui.iap.UIStarterPackItem>();
+					StartScene.Set(item, "m_Image", go.AddComponent<Image>());
+					StartScene.Set(item, "m_Label", Label(go, "Count"));
+				}
+			},
+			{ "UI/UpsellItem", go =>
+				{
+					UIUpsellItem item = go.AddComponent<UIUpsellItem>();
+					item.m_Icon = go.AddComponent<Image>();
+					item.m_Label = Label(go, "Count");
 				}
 			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
@@ -386,6 +444,10 @@ namespace Host
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
 					environment.m_CenterAnchor = go.transform;
+					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
+					GameObject backdrop = Child(go, "Backdrop");
+					backdrop.transform.localPosition = new Vector3(0, 0, 20);
+					backdrop.AddComponent<ScaleToFitCamera>().m_Camera = environment.m_SceneCamera;
 					// The level's pet (level 1's, Max): his animator, the puzzle character and his own reactions.
 					GameObject max = Child(go, "Max");
 					max.AddComponent<Animator>();
@@ -395,6 +457,10 @@ namespace Host
 					character.m_SpecialCollectionPercentages = new float[0];
 					character.m_StartLevelMusic = string.Empty;
 					max.AddComponent<Puzzle_Character_Max>();
+					// Where he stands, below the board, and his touch box: a tap on him.
+					max.transform.localPosition = new Vector3(0, -3, 10);
+					max.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
 			{ "Puzzle/GameHUD", go =>
@@ -578,6 +644,39 @@ namespace Host
 					StartScene.Set(ask, "m_ObjectForCooldownState", DialogButton(ask.gameObject, "Cooldown", ask, "ShowCooldownDialog"));
 					StartScene.Set(lives, "m_AskFriendsButton", ask);
 					DialogButton(go, "Close", lives, "OnCancelClicked");
+				}
+			},
+			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
+			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
+			// ads panel; Close.
+			{ UIDialogType.CoinStore, go => CoinStore(go, UIDialogType.CoinStore) },
+			{ UIDialogType.ContextualCoinStore, go => CoinStore(go, UIDialogType.ContextualCoinStore) },
+			// A purchase's result: its success or its failure (and why), closed by OK.
+			{ UIDialogType.PurchaseConfirmation, go =>
+				{
+					UIPurchaseConfirmDialog result = go.AddComponent<UIPurchaseConfirmDialog>();
+					result.m_DialogType = UIDialogType.PurchaseConfirmation;
+					result.m_SuccessRoot = Child(go, "Success");
+					result.m_FailureRoot = Child(go, "Failure");
+					result.m_FailureMessageLabel = Label(result.m_FailureRoot, "Message");
+					DialogButton(go, "OK", result, "CloseDialog");
+				}
+			},
+			// The map HUD's upsell: its offer's name, discount, time left and contents, and Purchase (sold) or Collect (free).
+			{ UIDialogType.UpsellDialog, go =>
+				{
+					UIUpsellDialog upsell = go.AddComponent<UIUpsellDialog>();
+					upsell.m_DialogType = UIDialogType.UpsellDialog;
+					upsell.m_PromotionNameLabel = Label(go, "Name");
+					upsell.m_DiscountObj = Child(go, "Discount");
+					upsell.m_DiscountLabel = Label(upsell.m_DiscountObj, "Label");
+					upsell.m_RemainingTimeLabel = Label(go, "Time");
+					upsell.m_ItemContainer = Child(go, "Items").transform;
+					upsell.m_ItemPrefab = Resources.Load<GameObject>("UI/UpsellItem");
+					upsell.m_PurchaseBtn = DialogButton(go, "Purchase", upsell, "PurchaseUpsell");
+					upsell.m_PriceLabel = Label(upsell.m_PurchaseBtn, "Price");
+					upsell.m_CollectBtn = DialogButton(go, "Collect", upsell, "CollectUpsell");
+					DialogButton(go, "Close", upsell, "CancelDialog");
 				}
 			},
 			{ UIDialogType.Coppa, go =>
@@ -917,6 +1016,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_SelectPieceEffect = new PieceEffect { m_FX = Resources.Load<GameObject>("Puzzle/FX/PieceSelect"), m_FxAsChild = true };
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
 
@@ -986,6 +1086,25 @@ namespace Host
 			return new UILoggedInObjects.LoggedInStateDependentObject { m_GameObject = go, m_OnStates = new List<UILoggedInObjects.LoggedInState>(states), m_ConfigStates = new List<UILoggedInObjects.ConfigSet>() };
 		}
 
+		private static void CoinStore(GameObject go, UIDialogType type)
+		{
+			UICoinStore store = go.AddComponent<UICoinStore>();
+			store.m_DialogType = type;
+			store.m_ItemParent = Child(go, "Items");
+			store.m_ItemParent.AddComponent<VerticalLayoutGroup>();	// the store fills its rows to its scroll view's height
+			GameObject scroll = new GameObject("Scroll", typeof(RectTransform));
+			scroll.transform.SetParent(go.transform, false);
+			StartScene.Set(store, "m_ScrollRectParent", scroll.transform);
+			StartScene.Set(store, "m_StarterPackPrefab", Resources.Load<GameObject>("UI/StarterPack"));
+			store.m_IAPEntryPrefab = Resources.Load<GameObject>("UI/CoinStoreRow");
+			store.m_AdButtonPanel = Child(go, "AdButtons");
+			store.m_OfferwallButton = Child(store.m_AdButtonPanel, "OfferWall");
+			store.m_OfferwallButton.AddComponent<Button>();
+			PersistentCall.Wire(store.m_OfferwallButton, store.m_OfferwallButton.AddComponent<UIOfferWallButton>(), "ShowOfferWall");
+			store.m_AdRemovalPanel = Child(go, "AdRemoval");
+			DialogButton(go, "Close", store, "CancelDialog");
+		}
+
 		private static MapNode MapNodeButton(GameObject go)
 		{
 			MapNode node = go.AddComponent<MapNode>();
@@ -994,12 +1113,15 @@ namespace Host
 			return node;
 		}
 
+		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
+
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{
 			PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
 			piece.m_PieceType = eType == CommonLevelSetRes.ePrefabTypes.Invalid ? (CommonLevelSetRes.ePrefabTypes)n : eType;
 			piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(n - 1);
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
+			piece.m_FXColor = s_PieceFxColors[n - 1];	// its effects' tint
 			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
 		}
 

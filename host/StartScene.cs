@@ -1,10 +1,12 @@
 using System;
+using System.Globalization;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using com.ea.pets.model.proto;
 using GameServer;
 using leash.core.config;
+using Newtonsoft.Json.Linq;
 using leash.core.swrve;
 using leash.game.systems;
 using leash.game.usermanager;
@@ -36,6 +38,7 @@ namespace Host
 			if (File.Exists(appConfig))
 			{
 				Server.AppConfigJson = File.ReadAllText(appConfig);
+				ListCatalogue(JObject.Parse(Server.AppConfigJson));
 			}
 			// The seed table of the shipped levels, which the seed server serves and the advice server works from.
 			Server.PutFile("/dda/android/seed.txt", File.ReadAllText(Path.Combine(StandIn.ResourcesPath, "DDSeedTable.json")));
@@ -74,6 +77,15 @@ namespace Host
 			MemoryStream bytes = new MemoryStream();
 			new com.ea.pets.model.Serializer().Serialize(bytes, state);
 			return bytes.ToArray();
+		}
+
+		// The store's own listing (the billing stand-in's catalogue): each product the app config sells, at its price.
+		public static void ListCatalogue(JObject config)
+		{
+			foreach (JToken product in config["mtxProducts"] ?? new JArray())
+			{
+				NimbleBridge_MTX.StandInAddCatalogItem((string)product["google_id"], float.Parse((string)product["price"], CultureInfo.InvariantCulture), (bool)product["consumable"]);
+			}
 		}
 
 		// Starts the game as Unity does: loads the start scene (its objects wake and start on the next frames).
