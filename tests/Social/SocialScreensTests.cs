@@ -13,6 +13,7 @@ namespace Pets.Tests.Social
 	// table, its Facebook account with two friends), played by the host's input lines.
 	public class SocialScreensTests
 	{
+		private const long kSeededCoins = 100;	// a new player's coins (the app config's seededCurrency)
 		private const string kTitle = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/";
 
 		private static void Start(bool keepDevice = false)
@@ -64,7 +65,8 @@ namespace Pets.Tests.Social
 		{
 			Press(kTitle + "Facebook");
 			Press("UIGlobal/AboveLoadingScreenParent/FacebookIncentive(Clone)/Collect");
-			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null && StartScene.Server.WalletBalance(Authentication.Session.UserID) == 50);
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null);
+			RunUntil(() => StartScene.Server.WalletBalance(Authentication.Session.UserID) == kSeededCoins + 50);
 		}
 
 		// A new player of the given age (logged in to Facebook on the title, if asked) plays level 1 from the title
@@ -72,8 +74,8 @@ namespace Pets.Tests.Social
 		private static void PlayLevelOne(int age, bool facebook = false)
 		{
 			Start();
-			bool roundStarted = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			foreach (string line in File.ReadLines(Path.Combine(StandIn.ResourcesPath, "..", "host", "level1.txt")))
 			{
 				string[] words = line.Split(' ');
@@ -91,10 +93,9 @@ namespace Pets.Tests.Social
 				}
 				else if (words[0] == "tap" || words[0] == "drag" || words[0] == "wait")
 				{
-					if (words[0] != "wait" && !roundStarted)
+					if (words[0] != "wait")
 					{
-						RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers
-						StandIn.RunFrames(60);
+						RunUntil(() => introDone);	// the puzzle loads after the difficulty advice answers; moves wait for its intro
 					}
 					Assert.True(Program.Play(line));
 				}
@@ -181,7 +182,6 @@ namespace Pets.Tests.Social
 
 			Assert.True(FB.IsLoggedIn);
 			Assert.Equal(Authentication.Session.UserID, StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId));
-			Assert.Equal(50, StartScene.Server.WalletBalance(Authentication.Session.UserID));
 			Assert.False(Shows(kTitle + "Facebook"));
 			Assert.True(GameObject.Find(kTitle + "Connected").activeInHierarchy);
 		}
