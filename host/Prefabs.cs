@@ -5,6 +5,7 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -397,6 +398,27 @@ namespace Host
 					item.m_Label = Label(go, "Count");
 				}
 			},
+			// A pregame powerup's button on the pre-round popup: its icon and count, what shows in each of its states; a press
+			// chooses it (or takes it back), or offers it for coins when the player has none.
+			{ "UI/PreGamePowerupButton", go =>
+				{
+					PreGamePowerupButton button = go.AddComponent<PreGamePowerupButton>();
+					button.m_Sprite = Child(go, "Icon").AddComponent<Image>();
+					button.m_InventoryCount = Label(go, "Count");
+					button.m_Highlight = Child(go, "Highlight");
+					button.m_UnlockVFX = Child(go, "UnlockVFX");
+					button.m_UnlockVFX.SetActive(false);
+					button.m_ObjectsToEnable = new List<PreGamePowerupButton.EnableByState>();
+					foreach (PreGamePowerupButton.State state in new[] { PreGamePowerupButton.State.locked, PreGamePowerupButton.State.purchaseable, PreGamePowerupButton.State.usable, PreGamePowerupButton.State.selected })
+					{
+						GameObject shown = Child(go, state.ToString());
+						shown.SetActive(false);
+						button.m_ObjectsToEnable.Add(new PreGamePowerupButton.EnableByState { state = state, m_ToEnable = new List<GameObject> { shown } });
+					}
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
+				}
+			},
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -495,6 +517,32 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
+					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
+					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
+					hud.m_StarMarkers = new UIMeterMarker[3];
+					for (int i = 0; i < hud.m_StarMarkers.Length; i++)
+					{
+						hud.m_StarMarkers[i] = Child(go, "StarMarker" + i).AddComponent<UIMeterMarker>();
+						hud.m_StarMarkers[i].m_FillingImage = Child(hud.m_StarMarkers[i].gameObject, "Fill").AddComponent<Image>();
+						hud.m_StarMarkers[i].m_ActivateVX = Child(hud.m_StarMarkers[i].gameObject, "Star");
+						hud.m_StarMarkers[i].m_ActivateVX.SetActive(false);
+					}
+					// An Orange Throne level's banked moves and carrots, shown in place of the powerups on its levels.
+					GameObject banked = Child(go, "BankedMoves");
+					banked.SetActive(false);
+					banked.AddComponent<UIHUDBankedMoves>().m_MovesLabel = Label(banked, "Moves");
+					GameObject carrots = Child(go, "Carrots");
+					carrots.SetActive(false);
+					UIHUDCarrots carrotMeter = carrots.AddComponent<UIHUDCarrots>();
+					carrotMeter.m_CarrotSlider = Child(carrots, "Slider");
+					carrotMeter.m_Fill = carrotMeter.m_CarrotSlider.AddComponent<Slider>();
+					carrotMeter.m_Label = Label(carrots, "Count");
+					carrotMeter.m_NextTier = Label(carrots, "NextTier");
+					carrots.AddComponent<Button>();
+					PersistentCall.Wire(carrots, carrotMeter, "OnCarrotsClicked");
+					hud.m_ShowForOrangeThroneLevel = new List<GameObject> { banked, carrots };
+					hud.m_HideForOrangeThroneLevel = new List<GameObject>(hud.m_Powerups.ConvertAll(t => t.gameObject));
 					GameObject wave = Child(go, "WaveGoal");
 					wave.SetActive(false);
 					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
@@ -502,6 +550,22 @@ namespace Host
 					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
 					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
+				}
+			},
+			// The HUD's score: it counts up to the round's score.
+			{ "Puzzle/ScoreObjective", go => (go.AddComponent<UIScoreObjectiveHUD>().m_CurrentScoreLabel = Child(go, "Score").AddComponent<TMPro.TextMeshProUGUI>()).text = "0" },
+			// The round's objective shown at its start (UIObjectiveBanner): the goal's text, gone after its time on screen.
+			{ "Puzzle/ObjectiveBanner", go =>
+				{
+					UIObjectiveBanner banner = go.AddComponent<UIObjectiveBanner>();
+					banner.m_Objective = Child(go, "Objective").transform;
+					banner.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
+					banner.m_TimeOnScreen = 2f;
+					UIConnector goal = Child(go, "Goal").AddComponent<UIConnector>();
+					goal.m_Component = goal.gameObject.AddComponent<Text>();
+					goal.m_ProcessType = UIConnector.eProcesses.LevelObjective;
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, banner, "ObjectiveClicked");
 				}
 			},
 			// A HUD powerup slot (UIGameHUD fills one per in-round powerup): its button's press is the powerup's.
@@ -734,6 +798,10 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
+					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
+					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
+					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
@@ -930,18 +998,16 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					go.AddComponent<UIPetsUnleashedPopup>();
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>
@@ -1016,6 +1082,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_Objective = Resources.Load<GameObject>("Puzzle/ObjectiveBanner");
 			puzzle.m_UI.m_SelectPieceEffect = new PieceEffect { m_FX = Resources.Load<GameObject>("Puzzle/FX/PieceSelect"), m_FxAsChild = true };
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
@@ -1130,6 +1197,16 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
+		}
+
+		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
+		private static AnimatorController InGamePopupController()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState play = controller.AddState("Play", 1f);
+			play.AddExitTimeTransition(controller.AddState("Done"));
+			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
+			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.

@@ -26,6 +26,9 @@ namespace Host
 		// The Facebook friends of the host's player.
 		public static readonly string[] kFriendIds = { "200000000000002", "200000000000003" };
 
+		// The host's listener of the game's states, added each time the start scene is built.
+		public static ZEventSystem.EventDelegate<leash.game.state.GameStateEvent> StateListener;
+
 		public static void Prepare(string dataPath)
 		{
 			StandIn.DataPath = dataPath;
@@ -120,6 +123,10 @@ namespace Host
 
 		private static void Build()
 		{
+			if (StateListener != null)
+			{
+				ZEventSystem.AddListener(StateListener);
+			}
 			GameObject camera = new GameObject("StartupCamera");
 			Camera startupCamera = camera.AddComponent<Camera>();
 
