@@ -26,7 +26,9 @@ namespace Host
 
 		public static int Main(string[] args)
 		{
-			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+			// The lines come from FILE if one is named first; the options after it (-startuplevel N, -simulate, ...) are
+			// the process's arguments, which the game's TestSetup reads.
+			TextReader input = args.Length > 0 && !args[0].StartsWith("-") ? new StreamReader(args[0]) : Console.In;
 			ZEventSystem.AddListener<GameStateEvent>(e => Console.WriteLine("[host] state: " + e.state));
 			StartScene.Start(Path.Combine(Directory.GetCurrentDirectory(), "host-data"));
 			StandIn.RunFrames(60);

@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
@@ -39,6 +40,10 @@ namespace Pets.Tests
 			if (keepDevice && ZUserKeys.HasInstance())
 			{
 				ZUserKeys.Save();	// the player's keys written, as the game does when the app quits (zFriendFlixUser)
+			}
+			if (s_CommandLine != null)
+			{
+				s_ArgsField.SetValue(null, s_CommandLine);
 			}
 			GameSystems.Instance.Shutdown();
 			Singleton.DestroySingletons();
@@ -88,6 +93,18 @@ namespace Pets.Tests
 		{
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "Resources"));
 		}
+
+		// The process started with these arguments after its file (`dotnet run --project host -- FILE ARGS`), as the game
+		// reads them (Environment.GetCommandLineArgs, in TestSetup); Fresh gives the test process its own back.
+		public static void CommandLine(params string[] args)
+		{
+			string[] own = Environment.GetCommandLineArgs();
+			s_CommandLine = s_CommandLine ?? own;
+			s_ArgsField.SetValue(null, new[] { own[0] }.Concat(args).ToArray());
+		}
+
+		private static readonly FieldInfo s_ArgsField = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic);
+		private static string[] s_CommandLine;
 
 		private static void SetStatic(Type type, string property, object value)
 		{

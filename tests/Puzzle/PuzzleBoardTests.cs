@@ -350,6 +350,23 @@ namespace Pets.Tests.Puzzle
 			Assert.Empty(board.BoardErrors());
 		}
 
+		// Level 1's round is over as soon as the move whose cascades reach its goal is resolved, not on a later move.
+		[Fact]
+		public void TheRoundEndsOnTheMoveThatReachesTheGoal()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			while (board.Puzzle.progressEvent.score < board.Puzzle.progressEvent.scoreGoal)
+			{
+				Assert.False(board.Puzzle.roundOver);
+				board.PlayAMatch();
+				PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+			}
+
+			Assert.True(board.Puzzle.roundOver);
+			Assert.True(board.Puzzle.progressEvent.goalAchieved);
+		}
+
 		[Fact]
 		public void PauseThenQuitEndsTheRoundAndReturnsToTheMap()
 		{

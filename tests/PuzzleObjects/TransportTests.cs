@@ -12,7 +12,9 @@ namespace Pets.Tests.PuzzleObjects
 		public void AfterAMoveTheConveyorBeltCarriesItsPiecesOneCellAlongItsLoop()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-conveyor");
-			StandIn.RunFrames(90);	// the round's start ends with a FinishMove of its own, which steps the belt too
+			board.Listen<ConveyorBeltEvent>();
+			StandIn.RunFrames(90);	// the round's start ends with a FinishMove of its own, which leaves the belt still
+			Assert.Empty(board.Raised<ConveyorBeltEvent>());
 			// The belt loops a3 -> b3 -> b4 -> a4 -> a3; the move is at the top, far from it (c0 with c1 makes 1 1 1).
 			board.Lay(
 				"24311",
@@ -25,19 +27,9 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.All(board.Puzzle.board.Where(bs => belt.Contains(bs.coordinates.print)), bs => Assert.True(bs.isConveyorBelt));
 			Assert.Equal(4, board.Puzzle.GetComponentsInChildren<ConveyorBelt>().Length);
 
-			List<bool> moving = new List<bool>();
-			ZEventSystem.EventDelegate<ConveyorBeltEvent> listener = e => moving.Add(e.moving);
-			ZEventSystem.AddListener(listener);
-			try
-			{
-				board.Swipe(new CRPair("c0"), new CRPair("c1"));
-			}
-			finally
-			{
-				ZEventSystem.RemoveListener(listener);
-			}
+			board.Swipe(new CRPair("c0"), new CRPair("c1"));
 
-			Assert.Equal(new[] { true, false }, moving.ToArray());
+			Assert.Equal(new[] { true, false }, board.Raised<ConveyorBeltEvent>().Select(e => e.moving).ToArray());
 			for (int i = 0; i < belt.Length; i++)
 			{
 				PuzzlePiece piece = before[i];
@@ -52,7 +44,7 @@ namespace Pets.Tests.PuzzleObjects
 		}
 
 		[Fact]
-		public void WhatTheConveyorBeltBringsTogetherIsMatchedBeforeTheNextMove()
+		public void WhatTheConveyorBeltBringsTogetherIsMatchedAndRefilledBeforeTheNextMove()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-conveyor");
 			StandIn.RunFrames(90);	// as above
@@ -69,6 +61,9 @@ namespace Pets.Tests.PuzzleObjects
 
 			Assert.DoesNotContain(board.Puzzle.board, bs => three.Contains(bs.puzzlePiece));
 			Assert.False(board.HasMatch());
+			// Each cell knows the spot the belt brought it, and the fill left none of them empty.
+			Assert.All(board.Puzzle.board, bs => Assert.Same(bs, bs.boardCell.boardSpot));
+			Assert.Equal(25, board.PiecesOnTheirSpots());
 			Assert.Empty(board.BoardErrors());
 		}
 

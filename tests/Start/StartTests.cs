@@ -36,9 +36,9 @@ namespace Pets.Tests.Start
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 		}
 
-		private void RunUntil(Func<bool> condition)
+		private void RunUntil(Func<bool> condition, int seconds = 20)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!condition())
 			{
 				Assert.True(DateTime.UtcNow < end, "The condition did not come true; roots: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.name)) + "; states: " + string.Join(", ", m_States) + "; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))) + "; all: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Select(b => Program.PathOf(b.transform) + b.isActiveAndEnabled)));
@@ -257,23 +257,25 @@ namespace Pets.Tests.Start
 			Assert.DoesNotContain("life|2|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
 		}
 
-		// Test set-up's simulation flag hands the round that the game starts to the AI: level 1, entered from the map, is
-		// played without input up to its goal.
+		// The process's -simulate hands the rounds to the AI from the start, over the levels -simlevelstart and -simlevelend
+		// name: it wins level 1 and level 2 (each round over, its popup closed) and the game goes on to the next round.
 		[Fact]
-		public void TestSetupsSimulationFlagHandsTheRoundToTheAI()
+		public void WithSimulateTheAIWinsTheLevelsItIsGivenAndTheGameGoesOn()
 		{
-			Start();
-			StandIn.RunFrames(1);
-			TestSetup.get.m_StartupStageIndex = eStates.map;
-			TestSetup.SimSetup.m_SimulationType = TestSetup.SimulationType.OneShot;
-			PlayLevelOne();
-			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null);
-			global::Puzzle puzzle = global::Puzzle.get;
-			Assert.Equal(20, puzzle.movesEvent.movesLeft);
+			List<string> won = new List<string>();
+			int rounds = 0;
+			Start(() =>
+			{
+				TestEngine.CommandLine("-simulate", "-simlevelstart", "1", "-simlevelend", "2", "-simspeed", "5");
+				ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => rounds++);
+				ZEventSystem.AddListener<PuzzleRoundOverEvent>(e => won.Add((SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex + 1) + (e.puzzle.progressEvent.goalAchieved ? " won" : " lost")));
+			});
 
-			RunUntil(() => puzzle.progressEvent.goalAchieved);
-			Assert.True(puzzle.movesEvent.movesLeft < 20);
-			Assert.True(puzzle.progressEvent.score > 0);
+			RunUntil(() => won.Contains("1 won") && won.Contains("2 won") && rounds > won.Count, 120);
+
+			Assert.True(TestSetup.IsSimulating);
+			Assert.DoesNotContain(won, r => r.EndsWith("lost"));
+			Assert.Equal(eStates.puzzle, m_States.First());
 		}
 
 		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")

@@ -360,6 +360,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 		{
 			TryFinishRound(GetRoundResult());
 		}
+		if (roundOver)
+		{
+			// Input stays held while the round is over (ResumeRound releases it)
+			HoldInput(m_GameHold);
+		}
 	}
 
 	/// <summary>
@@ -542,11 +547,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 	}
 
 	/// <summary>
-	/// Before the next move: the conveyor belts move one cell along; what they bring together is resolved.
+	/// Before the next move (not at the round's start): the conveyor belts move one cell along; what they bring together is resolved.
 	/// </summary>
 	private IEnumerator crConveyorBelt(PuzzlePreEnableNextMoveCheckEvent ppe)
 	{
-		if (m_ConveyorBelts == null || m_ConveyorBelts.Count == 0 || roundOver)
+		if (m_ConveyorBelts == null || m_ConveyorBelts.Count == 0 || roundOver || m_IgnoreSpecialPieceEffectsOnLevelLoad)
 		{
 			yield break;
 		}

@@ -7,6 +7,7 @@ public class InitialFlow : MonoBehaviour
     {
         AnalyticsService.LogEvent_GameLoadFunnel(Time.realtimeSinceStartup, "Load Start");
         
+        TestSetup.ApplyStartupLevel();
         eStates lastState = TestSetup.get.m_StartupStageIndex;
         ZEventSystem.Raise( new GameRequestStateEvent( lastState, eStates.title ) );
     }

@@ -156,6 +156,7 @@ public partial class Puzzle : BaseBehaviour
     {
         board[cr.col + (cr.row * cols)] = bs;
         bs.SetCoordinates(cr);
+        bs.boardCell.boardSpot = bs;
     }
 
     /// <summary>

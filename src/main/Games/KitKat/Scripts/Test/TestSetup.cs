@@ -219,7 +219,7 @@ public class TestSetup : MonoBehaviour
 		}
 	}
 	
-	void ApplyStartupLevel()
+	public static void ApplyStartupLevel()
 	{
 		int index = Get.m_StartupPuzzleLevel;
 		if(index > 0)
@@ -237,6 +237,7 @@ public class TestSetup : MonoBehaviour
 	void OnEnable()
 	{
 		TestSetup.Get = new TestData();
+		ApplyCommandLineArguments(System.Environment.GetCommandLineArgs());
 
 		DebugMenu.AddBool("Levels/Test Chapters", Get.m_TestChapters, delegate(bool value) 
                 {
