@@ -601,7 +601,7 @@ public partial class Puzzle : BaseBehaviour
     }
 
     /// <summary>
-    /// Given a block, check to see if any of its special pieces is currently playing
+    /// Given a block, check to see if any of its special pieces is currently playing (or set off, to play after the hits)
     /// </summary>
     private bool MatchThree_AreSpecialPiecesInMatchActive(CBoardAnalyzer.CMatchBlock pBlock)
     {
@@ -609,7 +609,7 @@ public partial class Puzzle : BaseBehaviour
 
         foreach (BoardSpot spot in matchPieces)
         {
-            if (spot.puzzlePiece && spot.puzzlePiece.specialPiece && spot.puzzlePiece.specialPiece.isPlaying)
+            if (spot.puzzlePiece && ((spot.puzzlePiece.specialPiece && spot.puzzlePiece.specialPiece.isPlaying) || (spot.puzzlePiece.specialPieceLogicMod && spot.puzzlePiece.specialPieceLogicMod.triggered)))
             {
                 return true;
             }

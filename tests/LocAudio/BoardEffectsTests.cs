@@ -23,7 +23,8 @@ namespace Pets.Tests.LocAudio
 			ZEventSystem.EventDelegate<PuzzlePieceDestroyed> onDestroyed = e =>
 			{
 				fxAtTheEnd[e.pp.GetInstanceID()] = TintedFx(e.pp);
-				if (e.type == PuzzlePieceDestroyed.types.normal)	// not one replaced (by the special piece a match makes)
+				// A plain piece cleared (not one replaced by the special piece a match makes, nor a special piece that went off)
+				if (e.type == PuzzlePieceDestroyed.types.normal && e.pp.m_PieceType <= CommonLevelSetRes.ePrefabTypes.P4)
 				{
 					cleared.Add(e.pp);
 					ParticleSystem particles = board.Puzzle.GetComponentInChildren<ParticlePop>().m_ParticleSystems[0].m_System;

@@ -509,7 +509,8 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 		for (int nFrame = 0; nFrame < kMaxHitMatchFrames; nFrame++)
 		{
 			MatchThree_TryHitSpots(isCascading ? null : SwapInfo);
-			if (!m_bMatchesDestected)
+			// Matches that hold a special piece still to go off wait for it (it goes off after the hits)
+			if (!m_bMatchesDestected || m_pTryHitSpotsMatchBlocks.TrueForAll(MatchThree_AreSpecialPiecesInMatchActive))
 			{
 				break;
 			}
