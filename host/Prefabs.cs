@@ -5,6 +5,7 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -286,6 +287,16 @@ namespace Host
 					go.AddComponent<SPPowerupHammer>();
 				}
 			},
+			// The in-game powerups' cameo (Puzzle/Cameos/<powerup>, CharacterCameoController plays it on the touched spot): Max,
+			// whose clip's events hit the spot (the cameo's trigger) and end the cameo.
+			{ "Puzzle/Cameos/Max", go =>
+				{
+					go.AddComponent<leash.game.characterCameo.CharacterCameoAnimation>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Cameo", 1.5f).AddEvent(0.5f, "SendCameoTriggerEvent").AddEvent(1.5f, "SendCameoCompleteEvent");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
+				}
+			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
 			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
@@ -294,6 +305,16 @@ namespace Host
 				{
 					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
 					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
+			{ "Puzzle/FX/BombBoardEffect", go =>
+				{
+					go.AddComponent<BoardEffect>().m_Rows = new List<BoardEffect.TransformRow>();
+					go.AddComponent<CameraShakeEventRaiser>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
 				}
 			},
 			{ "Puzzle/FX/PiecePop", go =>
@@ -346,6 +367,31 @@ namespace Host
 					item.m_Label = Label(go, "Count");
 				}
 			},
+			// A pregame powerup's button on the pre-round popup: its icon and count, what shows in each of its states; a press
+			// chooses it (or takes it back), or offers it for coins when the player has none.
+			{ "UI/PreGamePowerupButton", go =>
+				{
+					PreGamePowerupButton button = go.AddComponent<PreGamePowerupButton>();
+					button.m_Sprite = Child(go, "Icon").AddComponent<Image>();
+					button.m_InventoryCount = Label(go, "Count");
+					button.m_Highlight = Child(go, "Highlight");
+					button.m_UnlockVFX = Child(go, "UnlockVFX");
+					button.m_UnlockVFX.SetActive(false);
+					button.m_ObjectsToEnable = new List<PreGamePowerupButton.EnableByState>();
+					foreach (PreGamePowerupButton.State state in new[] { PreGamePowerupButton.State.locked, PreGamePowerupButton.State.purchaseable, PreGamePowerupButton.State.usable, PreGamePowerupButton.State.selected })
+					{
+						GameObject shown = Child(go, state.ToString());
+						shown.SetActive(false);
+						button.m_ObjectsToEnable.Add(new PreGamePowerupButton.EnableByState { state = state, m_ToEnable = new List<GameObject> { shown } });
+					}
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
+				}
+			},
+			// What the loading screen shows (DialogManager names them): the level's pet intro on the way into a round (the
+			// level's scene resources name it), and a tip on the way out of one (the dialog config's default tips).
+			{ "UI/Loading/Intro_Max", go => { Child(go, "Pet").AddComponent<Image>(); Label(go, "Text").text = "#PetIntro_Max"; } },
+			{ "UI/Loading/Tip_Moves", go => Label(go, "Text").text = "#Tip_Moves" },
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -392,6 +438,14 @@ namespace Host
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					// The camera shakes on CameraShakeEvent: its animator's shake, from any state, then back to still.
+					AnimatorController shake = new AnimatorController();
+					AnimatorState still = shake.AddState("Still", 1f, true);
+					AnimatorState shaking = shake.AddState("Shake", 0.5f);
+					shake.AddAnyStateTransition(shaking).AddCondition(AnimatorConditionMode.If, 0, "shake");
+					shaking.AddExitTimeTransition(still);
+					environment.m_SceneCamera.gameObject.AddComponent<Animator>().runtimeAnimatorController = shake;
+					environment.m_SceneCamera.gameObject.AddComponent<CameraShake>();
 					environment.m_CenterAnchor = go.transform;
 					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
 					GameObject backdrop = Child(go, "Backdrop");
@@ -444,6 +498,32 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
+					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
+					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
+					hud.m_StarMarkers = new UIMeterMarker[3];
+					for (int i = 0; i < hud.m_StarMarkers.Length; i++)
+					{
+						hud.m_StarMarkers[i] = Child(go, "StarMarker" + i).AddComponent<UIMeterMarker>();
+						hud.m_StarMarkers[i].m_FillingImage = Child(hud.m_StarMarkers[i].gameObject, "Fill").AddComponent<Image>();
+						hud.m_StarMarkers[i].m_ActivateVX = Child(hud.m_StarMarkers[i].gameObject, "Star");
+						hud.m_StarMarkers[i].m_ActivateVX.SetActive(false);
+					}
+					// An Orange Throne level's banked moves and carrots, shown in place of the powerups on its levels.
+					GameObject banked = Child(go, "BankedMoves");
+					banked.SetActive(false);
+					banked.AddComponent<UIHUDBankedMoves>().m_MovesLabel = Label(banked, "Moves");
+					GameObject carrots = Child(go, "Carrots");
+					carrots.SetActive(false);
+					UIHUDCarrots carrotMeter = carrots.AddComponent<UIHUDCarrots>();
+					carrotMeter.m_CarrotSlider = Child(carrots, "Slider");
+					carrotMeter.m_Fill = carrotMeter.m_CarrotSlider.AddComponent<Slider>();
+					carrotMeter.m_Label = Label(carrots, "Count");
+					carrotMeter.m_NextTier = Label(carrots, "NextTier");
+					carrots.AddComponent<Button>();
+					PersistentCall.Wire(carrots, carrotMeter, "OnCarrotsClicked");
+					hud.m_ShowForOrangeThroneLevel = new List<GameObject> { banked, carrots };
+					hud.m_HideForOrangeThroneLevel = new List<GameObject>(hud.m_Powerups.ConvertAll(t => t.gameObject));
 					GameObject wave = Child(go, "WaveGoal");
 					wave.SetActive(false);
 					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
@@ -451,6 +531,22 @@ namespace Host
 					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
 					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
+				}
+			},
+			// The HUD's score: it counts up to the round's score.
+			{ "Puzzle/ScoreObjective", go => (go.AddComponent<UIScoreObjectiveHUD>().m_CurrentScoreLabel = Child(go, "Score").AddComponent<TMPro.TextMeshProUGUI>()).text = "0" },
+			// The round's objective shown at its start (UIObjectiveBanner): the goal's text, gone after its time on screen.
+			{ "Puzzle/ObjectiveBanner", go =>
+				{
+					UIObjectiveBanner banner = go.AddComponent<UIObjectiveBanner>();
+					banner.m_Objective = Child(go, "Objective").transform;
+					banner.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
+					banner.m_TimeOnScreen = 2f;
+					UIConnector goal = Child(go, "Goal").AddComponent<UIConnector>();
+					goal.m_Component = goal.gameObject.AddComponent<Text>();
+					goal.m_ProcessType = UIConnector.eProcesses.LevelObjective;
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, banner, "ObjectiveClicked");
 				}
 			},
 			// A HUD powerup slot (UIGameHUD fills one per in-round powerup): its button's press is the powerup's.
@@ -613,6 +709,10 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
+					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
+					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
+					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
@@ -800,18 +900,16 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					go.AddComponent<UIPetsUnleashedPopup>();
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>
@@ -868,7 +966,12 @@ namespace Host
 		{
 			global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
 			go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
-			go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			leash.game.characterCameo.CharacterCameoController cameos = go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			cameos.m_CameoPowerupData = new List<leash.game.characterCameo.CharacterCameoPowerupData>
+			{
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/Hammer"),
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/RowColumn"),
+			};
 			puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
 			puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
 			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
@@ -886,6 +989,7 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_Objective = Resources.Load<GameObject>("Puzzle/ObjectiveBanner");
 			puzzle.m_UI.m_SelectPieceEffect = new PieceEffect { m_FX = Resources.Load<GameObject>("Puzzle/FX/PieceSelect"), m_FxAsChild = true };
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
@@ -956,6 +1060,16 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
+		}
+
+		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
+		private static AnimatorController InGamePopupController()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState play = controller.AddState("Play", 1f);
+			play.AddExitTimeTransition(controller.AddState("Done"));
+			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
+			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.
