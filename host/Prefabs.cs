@@ -159,7 +159,16 @@ namespace Host
 			// A level's node: its button opens the level (MapNode wires it when it wakes).
 			{ "Map/MapNode", g => MapNodeButton(g) },
 			{ "Map/MapNodeViral", g => MapNodeButton(g).m_IsViralGate = true },
-			{ "Map/ContentEndGate", g => g.AddComponent<ContentEndGate>() },
+			// The end of the shipped levels on the map: a press says more are coming (the OK popup).
+			{ "Map/ContentEndGate", g =>
+				{
+					ContentEndGate gate = g.AddComponent<ContentEndGate>();
+					gate.TitleKey = "#ComingSoon_Title";
+					gate.DescriptionKey = "#ComingSoon_Desc";
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, gate, "OnClick");
+				}
+			},
 			{ "Map/ZoneDivider", g =>
 				{
 					ZoneDivider divider = g.AddComponent<ZoneDivider>();
@@ -617,16 +626,57 @@ namespace Host
 		public static readonly Dictionary<UIDialogType, Action<GameObject>> Dialogs = new Dictionary<UIDialogType, Action<GameObject>>
 		{
 			{ UIDialogType.DebugHUD, go => { } },
-			{ UIDialogType.PromptNoNetwork, go => { } },
-			{ UIDialogType.PromptEnableCellular, go => { } },
-			{ UIDialogType.UpdateRequired, go => { } },
+			// No network (UIGlobal shows it when a download needs the network): Retry tries again, Cancel gives up; on a
+			// carrier's network not yet allowed, Enable allows it.
+			{ UIDialogType.PromptNoNetwork, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					Label(go, "Description").text = "#UI_ConnectionRequiredDesc";
+					DialogButton(go, "Retry", prompt, "OnRetry");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
+			{ UIDialogType.PromptEnableCellular, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					DialogButton(go, "Enable", prompt, "OnEnableCellular");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
+			// The app's update (forced, or suggested with Later): Update goes to the app store.
+			{ UIDialogType.UpdateRequired, go =>
+				{
+					UIAppUpdate update = go.AddComponent<UIAppUpdate>();
+					update.m_TitleText = Label(go, "Title");
+					update.m_UpdateText = Label(go, "Text");
+					update.m_NonIncentivizedObject = Child(go, "NonIncentivized");
+					update.m_ForceUpdate = Child(go, "Forced");
+					CommandButton(update.m_ForceUpdate, "Update", "appupdatepopup_confirm");
+					update.m_SuggestUpdate = Child(go, "Suggested");
+					CommandButton(update.m_SuggestUpdate, "Update", "appupdatepopup_confirm");
+					CommandButton(update.m_SuggestUpdate, "Later", "appupdatepopup_later");
+					update.m_cancelButton = Child(go, "Cancel");
+				}
+			},
+			// A file the game needs is missing, or a save failed: Close.
+			{ UIDialogType.FilesMissing, go => DialogButton(go, "Close", go.AddComponent<UIMissingFiles>(), "Close") },
+			{ UIDialogType.FileSaveFailed, go =>
+				{
+					Label(go, "Title").text = "#Save_Game_Problem_Title";
+					Label(go, "Description").text = "#Save_Game_Problem_Desc";
+					DialogButton(go, "Close", go.AddComponent<UIFileSaveFailed>(), "Close");
+				}
+			},
 			{ UIDialogType.OKPopup, go =>
 				{
-					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OKPopup;
+					UILeashDialog popup = go.AddComponent<UILeashDialog>();
+					popup.m_DialogType = UIDialogType.OKPopup;
 					UISystemDialog dialog = go.AddComponent<UISystemDialog>();
 					dialog.m_Title = Label(go, "Title");
 					dialog.m_Description = Label(go, "Description");
-					Child(go, "OK").AddComponent<Button>();
+					DialogButton(go, "OK", popup, "CloseDialog");
 				}
 			},
 			{ UIDialogType.SmallTwoButtonDialog, go =>
@@ -789,6 +839,7 @@ namespace Host
 					PersistentCall.Wire(age.gameObject, coppa, "OnSliderChange");
 					coppa.m_ButtonAnimator = coppa.m_ButtonEnabled.AddComponent<Animator>();
 					coppa.m_AgeLabel = Label(go, "Age");
+					coppa.m_AgeLabel.text = "#String_Parameter";	// its key: the age slid to
 				}
 			},
 			{ UIDialogType.ScreenWipe, go =>
@@ -810,6 +861,15 @@ namespace Host
 				{
 					UICreditConfirmation credit = go.AddComponent<UICreditConfirmation>();
 					credit.m_DialogType = UIDialogType.CreditConfirm;
+					// Its title (a key of the gift's type), the credit's message, the amount and where the gift's doober sits.
+					credit.m_Title = Label(go, "Title").gameObject;
+					credit.m_Description = Child(go, "Description");
+					credit.m_Description.AddComponent<Text>();
+					credit.m_AmountParent = Child(go, "Amount");
+					credit.m_AmountLabel = Child(credit.m_AmountParent, "Label");
+					credit.m_AmountLabel.AddComponent<Text>();
+					credit.m_RewardAnchor = Child(go, "Reward").transform;
+					credit.m_NoQuantityRewardAnchor = Child(go, "RewardNoQuantity").transform;
 					DialogButton(go, "Claim", credit, "CloseDialog");
 				}
 			},

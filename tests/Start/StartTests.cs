@@ -53,6 +53,7 @@ namespace Pets.Tests.Start
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
 			RunUntil(() => TitleShows() && SliderShows(coppa + "/AgeSlider"));
 			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
+			Assert.Contains(coppa + "/Age: 12", Printed("texts"));	// the age label shows the age slid to
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
 			Assert.False(SliderShows(coppa + "/AgeSlider"));
 		}
@@ -197,6 +198,23 @@ namespace Pets.Tests.Start
 			Assert.True(Program.Play("wait 15"));	// well before the step's own delay
 			Assert.Null(UnityEngine.Object.FindObjectOfType<UITutorialDialog>());
 			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
+		}
+
+		// The map's end of the shipped levels opens the OK popup with its texts, whose OK closes it.
+		[Fact]
+		public void TheOkPopupOfTheContentsEndShowsItsTextsAndItsOkClosesIt()
+		{
+			string gate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/ContentEndGate(Clone)";
+			string ok = "UIGlobal/DialogParent/OKPopup(Clone)";
+			ToTheMap();
+			WaitForButton(gate);
+			Assert.True(Program.Play("press " + gate));
+			WaitForButton(ok + "/OK");
+			Assert.Contains(ok + "/Title: More Levels Coming Soon", Printed("texts"));
+
+			Assert.True(Program.Play("press " + ok + "/OK"));
+			RunUntil(() => GameObject.Find(ok) == null);
+			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		private static bool PreRoundPopupShows()
@@ -388,6 +406,10 @@ namespace Pets.Tests.Start
 			Assert.Equal(new[] { eStates.map }, m_States);
 			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
 			Assert.True(credit.IsBeingClaimed);
+			string texts = Printed("texts");
+			Assert.Contains("CreditConfirm(Clone)/Title: Lives!", texts);
+			Assert.Contains("CreditConfirm(Clone)/Description: Sorry!", texts);
+			Assert.Contains("CreditConfirm(Clone)/Amount/Label: 2", texts);
 			Assert.False(TestSetup.IsSimulating);
 			Assert.Equal(GameMetaPlatform.PlatformType.GooglePlay, GameMetaPlatform.instance.m_ePlatformType);
 			Assert.False(GameMetaPlatform.instance.IsLoggedIn);
