@@ -316,6 +316,10 @@ namespace Pets.Tests.Start
 				{
 					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
+				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
+				{
+					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
+				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
 				if (!Program.Play(line.Trim()))
