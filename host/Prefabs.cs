@@ -37,7 +37,21 @@ namespace Host
 				}
 			},
 			{ "TitleReturnSplash", g => { } },
-			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
+			// The title's login panel: Play, and Facebook (UITitleScreen, shown while logged out to a player of age); its
+			// Connected mark shows once logged in.
+			{ "TitleLoginNew", g =>
+				{
+					CommandButton(g, "Play", "play");
+					UITitleScreen title = g.AddComponent<UITitleScreen>();
+					title.m_FacebookButton = Child(g, "Facebook");
+					title.m_FacebookButton.AddComponent<Button>();
+					PersistentCall.Wire(title.m_FacebookButton, title, "FacebookLoginClicked");
+					title.m_StateDependentObjects = new List<UILoggedInObjects.LoggedInStateDependentObject>
+					{
+						StateDependent(Child(g, "Connected"), UILoggedInObjects.LoggedInState.LoggedInConnected, UILoggedInObjects.LoggedInState.LoggedInNotConnected),
+					};
+				}
+			},
 			// The map state: the saga map with its cameras and the prefabs it builds (its UI manager, the map HUD, the
 			// level nodes, Max, the gates and zone dividers); its zones come from MapZoneConfig (Map/<zone>).
 			{ "pfr_map", g =>
@@ -87,7 +101,7 @@ namespace Host
 					hud.m_NoAdAnchor = Child(g, "NoAdAnchor").transform;
 					hud.m_BelowAdAnchor = Child(g, "BelowAdAnchor").transform;
 					hud.m_TopElements = Child(hud.m_NoAdAnchor.gameObject, "TopElements").transform;
-					hud.m_LifeMeter = Child(hud.m_TopElements.gameObject, "Lives");
+					hud.m_LifeMeter = CommandButton(hud.m_TopElements.gameObject, "Lives", "heartsclicked").gameObject;	// opens the lives popup
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
 					// The coin meter: the player's balance, and its button, which opens the coin store.
@@ -287,6 +301,16 @@ namespace Host
 					go.AddComponent<SPPowerupHammer>();
 				}
 			},
+			// The in-game powerups' cameo (Puzzle/Cameos/<powerup>, CharacterCameoController plays it on the touched spot): Max,
+			// whose clip's events hit the spot (the cameo's trigger) and end the cameo.
+			{ "Puzzle/Cameos/Max", go =>
+				{
+					go.AddComponent<leash.game.characterCameo.CharacterCameoAnimation>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Cameo", 1.5f).AddEvent(0.5f, "SendCameoTriggerEvent").AddEvent(1.5f, "SendCameoCompleteEvent");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
+				}
+			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
 			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
 			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
@@ -295,6 +319,16 @@ namespace Host
 				{
 					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
 					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
+			{ "Puzzle/FX/BombBoardEffect", go =>
+				{
+					go.AddComponent<BoardEffect>().m_Rows = new List<BoardEffect.TransformRow>();
+					go.AddComponent<CameraShakeEventRaiser>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
 				}
 			},
 			{ "Puzzle/FX/PiecePop", go =>
@@ -309,6 +343,43 @@ namespace Host
 					UIDoober doober = go.AddComponent<UIDoober>();
 					doober.m_Icon = Child(go, "Icon").AddComponent<Image>();
 					doober.m_QuantityLabel = Label(go, "Quantity");
+				}
+			},
+			// A row of the friends' leaderboard: rank, name and level; a friend's row has the life gift's button (Send, or
+			// Cooldown with the time left until the friend can be gifted again).
+			{ "UI/FriendsLeaderboardEntry", go =>
+				{
+					FriendsLeaderboardEntry entry = go.AddComponent<FriendsLeaderboardEntry>();
+					entry.m_NameLabel = Label(go, "Name");
+					entry.m_RankLabel = Label(go, "Rank");
+					entry.m_LevelLabel = Label(go, "Level", "#LevelParameter");
+					entry.m_SelfRoot = Child(go, "Self");
+					entry.m_FriendRoot = Child(go, "Friend");
+					entry.m_GiftComponent = Child(entry.m_FriendRoot, "Gift").AddComponent<UISendGiftButton>();
+					entry.m_GiftComponent.m_giftingEnabled = DialogButton(entry.m_GiftComponent.gameObject, "Send", entry.m_GiftComponent, "GiftPressed");
+					entry.m_GiftComponent.m_giftingDisabled = DialogButton(entry.m_GiftComponent.gameObject, "Cooldown", entry.m_GiftComponent, "CooldownPressed");
+					entry.m_GiftComponent.m_cooldownTime = Label(entry.m_GiftComponent.m_giftingDisabled, "Time");
+				}
+			},
+			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
+			{ "UI/LeaderboardDivider", go => { } },
+			{ "UI/HowToPlayEntry", go =>
+				{
+					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
+					entry.m_Title = Label(go, "Title");
+					entry.m_Content = Label(go, "Content");
+				}
+			},
+			// A network's connect button in the settings: connects, or disconnects once connected.
+			{ "UI/NetworkToggleButton", go =>
+				{
+					NetworkToggleButton button = go.AddComponent<NetworkToggleButton>();
+					button.m_Label = Label(go, "Label");
+					button.m_Image = go.AddComponent<Image>();
+					button.m_ConnectString = "#Connect";
+					button.m_DisconnectString = "#Disconnect";
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "ButtonClicked");
 				}
 			},
 			// The coin store's row of a coin pack: its title, coins and price, and its buy button.
@@ -347,6 +418,31 @@ namespace Host
 					item.m_Label = Label(go, "Count");
 				}
 			},
+			// A pregame powerup's button on the pre-round popup: its icon and count, what shows in each of its states; a press
+			// chooses it (or takes it back), or offers it for coins when the player has none.
+			{ "UI/PreGamePowerupButton", go =>
+				{
+					PreGamePowerupButton button = go.AddComponent<PreGamePowerupButton>();
+					button.m_Sprite = Child(go, "Icon").AddComponent<Image>();
+					button.m_InventoryCount = Label(go, "Count");
+					button.m_Highlight = Child(go, "Highlight");
+					button.m_UnlockVFX = Child(go, "UnlockVFX");
+					button.m_UnlockVFX.SetActive(false);
+					button.m_ObjectsToEnable = new List<PreGamePowerupButton.EnableByState>();
+					foreach (PreGamePowerupButton.State state in new[] { PreGamePowerupButton.State.locked, PreGamePowerupButton.State.purchaseable, PreGamePowerupButton.State.usable, PreGamePowerupButton.State.selected })
+					{
+						GameObject shown = Child(go, state.ToString());
+						shown.SetActive(false);
+						button.m_ObjectsToEnable.Add(new PreGamePowerupButton.EnableByState { state = state, m_ToEnable = new List<GameObject> { shown } });
+					}
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
+				}
+			},
+			// What the loading screen shows (DialogManager names them): the level's pet intro on the way into a round (the
+			// level's scene resources name it), and a tip on the way out of one (the dialog config's default tips).
+			{ "UI/Loading/Intro_Max", go => { Child(go, "Pet").AddComponent<Image>(); Label(go, "Text").text = "#PetIntro_Max"; } },
+			{ "UI/Loading/Tip_Moves", go => Label(go, "Text").text = "#Tip_Moves" },
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -393,6 +489,14 @@ namespace Host
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					// The camera shakes on CameraShakeEvent: its animator's shake, from any state, then back to still.
+					AnimatorController shake = new AnimatorController();
+					AnimatorState still = shake.AddState("Still", 1f, true);
+					AnimatorState shaking = shake.AddState("Shake", 0.5f);
+					shake.AddAnyStateTransition(shaking).AddCondition(AnimatorConditionMode.If, 0, "shake");
+					shaking.AddExitTimeTransition(still);
+					environment.m_SceneCamera.gameObject.AddComponent<Animator>().runtimeAnimatorController = shake;
+					environment.m_SceneCamera.gameObject.AddComponent<CameraShake>();
 					environment.m_CenterAnchor = go.transform;
 					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
 					GameObject backdrop = Child(go, "Backdrop");
@@ -559,7 +663,55 @@ namespace Host
 					rate.m_Email = Child(go, "Email").AddComponent<InputField>();
 				}
 			},
-			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
+			// The settings' help centre (How to Play) and info (About, the usage sharing switch), each closed by Close.
+			{ UIDialogType.HelpCenter, go =>
+				{
+					UIHelpCenter help = go.AddComponent<UIHelpCenter>();
+					help.m_DialogType = UIDialogType.HelpCenter;
+					DialogButton(go, "HowToPlay", help, "HowToPlay");
+					DialogButton(go, "Close", help, "CloseDialog");
+				}
+			},
+			{ UIDialogType.HowToPlay, go =>
+				{
+					HowToPlayBuilder howTo = go.AddComponent<HowToPlayBuilder>();
+					howTo.m_DialogType = UIDialogType.HowToPlay;
+					GameObject entries = new GameObject("Entries", typeof(RectTransform));
+					entries.transform.SetParent(go.transform, false);
+					howTo.m_Parent = (RectTransform)entries.transform;
+					howTo.m_EntryPrefab = Resources.Load<GameObject>("UI/HowToPlayEntry");
+					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo> { new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" } };
+					DialogButton(go, "Close", howTo, "CloseDialog");
+				}
+			},
+			{ UIDialogType.InfoAbout, go =>
+				{
+					UIInfoAbout info = go.AddComponent<UIInfoAbout>();
+					info.m_DialogType = UIDialogType.InfoAbout;
+					info.EnableUsageSharingKey = "#EnableUsageSharing";
+					info.DisableUsageSharingKey = "#DisableUsageSharing";
+					info.m_UsageSharingLabel = Label(DialogButton(go, "UsageSharing", info, "DisableUsageSharing"), "Label");
+					DialogButton(go, "About", info, "About");
+					DialogButton(go, "Close", info, "CloseDialog");
+				}
+			},
+			{ UIDialogType.About, go =>
+				{
+					UILeashDialog about = go.AddComponent<UILeashDialog>();
+					about.m_DialogType = UIDialogType.About;
+					DialogButton(go, "Close", about, "CloseDialog");
+				}
+			},
+			{ UIDialogType.DisableUsageSharing, go =>
+				{
+					UIDisableUsageSharing sharing = go.AddComponent<UIDisableUsageSharing>();
+					sharing.m_DialogType = UIDialogType.DisableUsageSharing;
+					sharing.EnableLabels = Label(go, "Enable").gameObject;
+					sharing.DisableLabels = Label(go, "Disable").gameObject;
+					DialogButton(go, "Toggle", sharing, "ToggleTelemetry");
+					DialogButton(go, "Cancel", sharing, "Cancel");
+				}
+			},
 			{ UIDialogType.IAPGiftBundleConfirm, go =>
 				{
 					UIIAPGiftConfirmation gifts = go.AddComponent<UIIAPGiftConfirmation>();
@@ -567,7 +719,29 @@ namespace Host
 					gifts.m_RewardAnchor = Child(go, "Rewards").transform;
 				}
 			},
-			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
+			// The lives popup (the map HUD's hearts; out of lives): the next life's timer, Refill for coins, Facebook's connect
+			// (logged out), Ask friends (logged in; once asked, Cooldown says when it can ask again) and Close.
+			{ UIDialogType.NoMoreLivesPopup, go =>
+				{
+					UINoMoreLivesPopupNew lives = go.AddComponent<UINoMoreLivesPopupNew>();
+					lives.m_DialogType = UIDialogType.NoMoreLivesPopup;
+					UITimer timer = Child(go, "Timer").AddComponent<UITimer>();
+					timer.minutes = Child(timer.gameObject, "Minutes");
+					timer.minutes.AddComponent<Text>();
+					timer.seconds = Child(timer.gameObject, "Seconds");
+					timer.seconds.AddComponent<Text>();
+					StartScene.Set(lives, "m_HeartTimer", timer);
+					StartScene.Set(lives, "m_GetLivesTitle", Label(go, "Title"));
+					StartScene.Set(lives, "m_GetLivesText", "#Get_More_Lives");
+					StartScene.Set(lives, "m_RefillButton", DialogButton(go, "Refill", lives, "BuyRefill"));
+					StartScene.Set(lives, "m_FacebookConnectButton", DialogButton(go, "Facebook", lives, "OnFacebookConnectButtonClicked"));
+					UICooldownButtonController ask = Child(go, "AskFriends").AddComponent<UICooldownButtonController>();
+					StartScene.Set(ask, "m_ObjectForReadyState", DialogButton(ask.gameObject, "Ask", lives, "AskFriends"));
+					StartScene.Set(ask, "m_ObjectForCooldownState", DialogButton(ask.gameObject, "Cooldown", ask, "ShowCooldownDialog"));
+					StartScene.Set(lives, "m_AskFriendsButton", ask);
+					DialogButton(go, "Close", lives, "OnCancelClicked");
+				}
+			},
 			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
 			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
 			// ads panel; Close.
@@ -656,6 +830,10 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
+					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
+					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
+					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
@@ -714,14 +892,23 @@ namespace Host
 					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
 				}
 			},
-			// The map HUD's slide-out menu: its one tab, the chapters' meta map.
+			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each
+			// tab button showing its panel.
 			{ UIDialogType.SlideOutSagaMenu, go =>
 				{
 					Assets.Pets.Scripts.UI.SlideoutMenus menu = go.AddComponent<Assets.Pets.Scripts.UI.SlideoutMenus>();
 					menu.m_DialogType = UIDialogType.SlideOutSagaMenu;
-					menu.m_TabButtons = new List<Button> { Child(go, "MetaMapTab").AddComponent<Button>() };
+					menu.m_TabButtons = new List<Button>();
+					foreach (string name in new[] { "MetaMapTab", "LeaderboardTab", "SettingsTab" })
+					{
+						GameObject button = Child(go, name);
+						menu.m_TabButtons.Add(button.AddComponent<Button>());
+						PersistentCall.Wire(button, menu, "OnTabClicked", menu.m_TabButtons.Count - 1);
+					}
 					menu.m_MetaMapTabIndex = 0;
-					menu.m_TabInstances = new List<GameObject> { null };
+					menu.m_LeaderboardTabIndex = 1;
+					menu.m_SettingTabIndex = 2;
+					menu.m_TabInstances = new List<GameObject> { null, null, null };
 					menu.m_PanelTransform = Child(go, "Panel").transform;
 					GameObject tab = new GameObject("Metamap", typeof(RectTransform));
 					Metamap metamap = tab.AddComponent<Metamap>();
@@ -729,7 +916,7 @@ namespace Host
 					metamap.m_ScrollPanel = Child(tab, "ScrollPanel");
 					metamap.m_ScrollRect = tab.AddComponent<ScrollRect>();
 					metamap.metaMapSegments = new List<MetamapSegment>();
-					menu.m_TabPrefabs = new List<GameObject> { tab };
+					menu.m_TabPrefabs = new List<GameObject> { tab, LeaderboardTab(), SettingsTab() };
 				}
 			},
 			// The round's end. Out of moves (UIOutOfMoves): the offer of more moves for coins (PlayOn), declined by Quit; a
@@ -909,7 +1096,12 @@ namespace Host
 		{
 			global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
 			go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
-			go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			leash.game.characterCameo.CharacterCameoController cameos = go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			cameos.m_CameoPowerupData = new List<leash.game.characterCameo.CharacterCameoPowerupData>
+			{
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/Hammer"),
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/RowColumn"),
+			};
 			puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
 			puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
 			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
@@ -952,6 +1144,50 @@ namespace Host
 				pairs.Add(new DialogAndTypePair { DialogType = type, DialogName = "Assets/Resources/UI/" + type + ".prefab" });
 			}
 			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
+		}
+
+		// The slide-out menu's leaderboard: a row for the player and each friend (by level), the sign-in incentive's row
+		// while logged out, and the invites (Facebook, SMS, e-mail).
+		private static GameObject LeaderboardTab()
+		{
+			GameObject tab = new GameObject("Leaderboard", typeof(RectTransform));
+			FriendsLeaderboard leaderboard = tab.AddComponent<FriendsLeaderboard>();
+			leaderboard.FriendEntryPrefab = Resources.Load<GameObject>("UI/FriendsLeaderboardEntry");
+			leaderboard.FacebookIncentivizedPrfab = Resources.Load<GameObject>("UI/FacebookIncentivizedSlideout");
+			leaderboard.DividerPrefab = Resources.Load<GameObject>("UI/LeaderboardDivider");
+			leaderboard.EntriesParent = Child(tab, "Entries");
+			leaderboard.ScrollArea = tab.AddComponent<ScrollRect>();
+			leaderboard.InvitesTab = Child(tab, "Invites");
+			DialogButton(leaderboard.InvitesTab, "Facebook", leaderboard, "OnFacebookInviteClicked");
+			leaderboard.SMSButton = DialogButton(leaderboard.InvitesTab, "SMS", leaderboard, "OnInviteSMSClicked");
+			leaderboard.EmailButton = DialogButton(leaderboard.InvitesTab, "Email", leaderboard, "OnInviteEMailClicked");
+			return tab;
+		}
+
+		// The slide-out menu's settings: the networks' connect buttons (Facebook's), achievements, music and effects
+		// switches, the help centre and the game's info.
+		private static GameObject SettingsTab()
+		{
+			GameObject tab = new GameObject("Settings", typeof(RectTransform));
+			Settings settings = tab.AddComponent<Settings>();
+			settings.m_NetworkRoot = Child(tab, "Networks");
+			NetworkToggleButonsBuilder networks = settings.m_NetworkRoot.AddComponent<NetworkToggleButonsBuilder>();
+			networks.m_Parent = settings.m_NetworkRoot.transform;
+			networks.m_ButtonPrefab = Resources.Load<GameObject>("UI/NetworkToggleButton");
+			networks.m_Networks = new List<NetworkToggleButonsBuilder.NetworkButtonInfo> { new NetworkToggleButonsBuilder.NetworkButtonInfo { m_Color = Color.white, m_ToggleOnClick = settings.m_NetworkRoot.AddComponent<FacebookConnectToggle>() } };
+			settings.m_AchievementButton = DialogButton(tab, "Achievements", settings, "AchievementsClicked");
+			SoundSettings sound = Child(tab, "Sound").AddComponent<SoundSettings>();
+			sound.m_MusicCheckmark = Child(DialogButton(sound.gameObject, "Music", sound, "ToggleMusic"), "Checkmark");
+			sound.m_SFXCheckmark = Child(DialogButton(sound.gameObject, "SFX", sound, "ToggleSFX"), "Checkmark");
+			CommandButton(tab, "HelpCenter", "help center");
+			CommandButton(tab, "InfoAbout", "info about");
+			return tab;
+		}
+
+		// A logged-in-state dependent object (UILoggedInObjects): shown in the given states.
+		private static UILoggedInObjects.LoggedInStateDependentObject StateDependent(GameObject go, params UILoggedInObjects.LoggedInState[] states)
+		{
+			return new UILoggedInObjects.LoggedInStateDependentObject { m_GameObject = go, m_OnStates = new List<UILoggedInObjects.LoggedInState>(states), m_ConfigStates = new List<UILoggedInObjects.ConfigSet>() };
 		}
 
 		private static void CoinStore(GameObject go, UIDialogType type)
@@ -1046,9 +1282,15 @@ namespace Host
 			return child;
 		}
 
-		public static TMPro_LocalizedLabel Label(GameObject parent, string name)
+		// A label; with a key, the string it shows (its parameters set by the game).
+		public static TMPro_LocalizedLabel Label(GameObject parent, string name, string key = null)
 		{
-			return Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			TMPro_LocalizedLabel label = Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			if (key != null)
+			{
+				StartScene.Set(label, "m_Key", key);
+			}
+			return label;
 		}
 	}
 }
