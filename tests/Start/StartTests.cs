@@ -157,9 +157,9 @@ namespace Pets.Tests.Start
 		}
 
 		// A new player past the title's age gate, on the map.
-		private void ToTheMap()
+		private void ToTheMap(Action beforeStart = null)
 		{
-			Start();
+			Start(beforeStart);
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
@@ -203,6 +203,16 @@ namespace Pets.Tests.Start
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => m_States.Last() == eStates.title);
+		}
+
+		// A phone set to Spanish: the game loads the Spanish table, and the labels show its texts.
+		[Fact]
+		public void APhoneSetToSpanishShowsTheSpanishTexts()
+		{
+			ToTheMap(() => Device.Language = "es");
+			PlayLevelOne();
+			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);
+			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", Printed("texts"));
 		}
 
 		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
@@ -322,6 +332,7 @@ namespace Pets.Tests.Start
 				}
 				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
 				{
+					WaitForButton(line.Substring(6));
 					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
 				}
 				bool tap = words[0] == "tap";
