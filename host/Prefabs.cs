@@ -928,6 +928,7 @@ namespace Host
 			store.m_OfferwallButton.AddComponent<Button>();
 			PersistentCall.Wire(store.m_OfferwallButton, store.m_OfferwallButton.AddComponent<UIOfferWallButton>(), "ShowOfferWall");
 			store.m_AdRemovalPanel = Child(go, "AdRemoval");
+			store.m_AdsLabel = Child(go, "AdsLabel").AddComponent<Text>();	// the deal of a coin bonus
 			DialogButton(go, "Close", store, "CancelDialog");
 		}
 

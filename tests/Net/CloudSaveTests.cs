@@ -82,6 +82,8 @@ namespace Pets.Tests.Net
 				UserGame.RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == play));
 				Assert.True(Program.Play("wait 10"));
 				Assert.True(Program.Play("press " + play));
+				Puzzle.PuzzleBoard.WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+				Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 				UserGame.RunUntil(() => states.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null && SyncSaves() > 0);
 			}
 			finally

@@ -35,6 +35,7 @@ namespace Pets.Tests.Puzzle
 		public readonly List<string> Errors = new List<string>();
 		private readonly List<Action> m_Unlisten = new List<Action>();
 		private const string kPreRoundPlay = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
+		public const string kClaim = "UIGlobal/DialogParent/CreditConfirm(Clone)/Claim";
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		public static PuzzleBoard Start(string levelGuid = "level-001")
@@ -56,7 +57,10 @@ namespace Pets.Tests.Puzzle
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;
-			// Level 1's node on the map (the first), then Play on its pre-round popup.
+			// The shipped login promotion's credit, given on the first map visit, claimed; then level 1's node on the map (the
+			// first), and Play on its pre-round popup.
+			WaitForButton(kClaim);
+			Assert.True(Program.Play("press " + kClaim));
 			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 			WaitForButton(node);
 			Assert.True(Program.Play("press " + node));

@@ -105,6 +105,8 @@ namespace Pets.Tests.Start
 			Start();
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
@@ -245,6 +247,7 @@ namespace Pets.Tests.Start
 			Start(keepDevice: true);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			ZEventSystem.AddListener<GameStateEvent>(e => Pets.Tests.Store.StoreGame.HadTheLoginPromotion());	// (the test's credit the only one)
 			RunUntil(() => m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits);
 			Assert.False(credit.IsBeingClaimed);
@@ -271,6 +274,8 @@ namespace Pets.Tests.Start
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;
 			TestSetup.SimSetup.m_SimulationType = TestSetup.SimulationType.OneShot;
+			WaitForButton(Pets.Tests.Puzzle.PuzzleBoard.kClaim);	// the login promotion's credit, on the first map visit
+			Assert.True(Program.Play("press " + Pets.Tests.Puzzle.PuzzleBoard.kClaim));
 			PlayLevelOne();
 			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null);
 			global::Puzzle puzzle = global::Puzzle.get;

@@ -13,13 +13,15 @@ namespace Pets.Tests.Store
 		[Fact]
 		public void TheCoinMeterOpensTheStoreOfTheCataloguesPacksAndAnUnpaidPurchaseShowsItsFailure()
 		{
-			StoreGame.ToTheMapAfterLevelOne();
+			StoreGame.ToTheMap();
 			string balance = StoreGame.Text(StoreGame.kCoinMeter + "/Balance");
 			long wallet = StartScene.Server.WalletBalance(Authentication.Session.UserID);
 
 			StoreGame.Press(StoreGame.kCoinMeter);
 			StoreGame.WaitForButton(kStore + "/Items/000/Buy");
 
+			// The login promotion's reward, claimed on the way to the first map visit: the store's day of bonus coins.
+			Assert.Equal("50% more coins on every pack for 24 hours!", StoreGame.Text(kStore + "/AdsLabel"));
 			Assert.Equal("A Pile of Coins", StoreGame.Text(kStore + "/Items/000/Title"));
 			// (The row puts its coins and price through the string table, which marks them as missing strings.)
 			Assert.Contains("100", StoreGame.Text(kStore + "/Items/000/Quantity"));

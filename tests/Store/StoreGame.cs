@@ -15,7 +15,7 @@ namespace Pets.Tests.Store
 	{
 		public const string kCoinMeter = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins";
 
-		public static void ToTheMapAfterLevelOne()
+		public static void ToTheMap()
 		{
 			TestEngine.Fresh();
 			StartScene.Prepare(StandIn.DataPath);
@@ -45,6 +45,13 @@ namespace Pets.Tests.Store
 				}
 			}
 			WaitForButton(kCoinMeter);
+		}
+
+		// A player who has had the shipped login promotion: its receipt kept on the device (as a player without a
+		// cloud save keeps it), so that it is not given again.
+		public static void HadTheLoginPromotion()
+		{
+			zCurrentUser.instance.setString("LocalLoginPromoReceipts", "[{\"Name\":\"WelcomeBonus\",\"Reward\":\"IAPCoinBonus24hours\",\"Quantity\":50,\"AcceptTime\":\"2020-01-01T00:00:00Z\",\"PromoExpireTime\":\"2100-01-01T00:00:00Z\"}]", UserDataStore.Local);
 		}
 
 		// Presses the button once it shows.

@@ -31,6 +31,8 @@ namespace Pets.Tests.UI
 			coppa.OnAccept();
 			UIRig.EndParentAnimation(false, "AboveLoadingScreenParent");
 
+			// A player who has had the login promotion's coins (its receipt kept on the device): Play goes straight on.
+			Pets.Tests.Store.StoreGame.HadTheLoginPromotion();
 			ZEventSystem.Raise(new UIMessageEvent("play"));
 			Assert.Equal(eStates.map, Assert.IsType<GameRequestStateEvent>(Assert.Single(UIRig.Raised)).requestState);
 		}

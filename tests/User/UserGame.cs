@@ -49,7 +49,11 @@ namespace Pets.Tests.User
 			TestSetup.get.m_StartupStageIndex = leash.game.state.eStates.map;
 			beforeMap?.Invoke();
 			RunUntil(() => SagaMap.Get != null && SagaMap.Get.HasLoadedSection() && Relationship.Instance != null && MapHud.Get != null);
+			// The shipped login promotion's credit, given on the first map visit, claimed, and its coins' doober gone.
+			Puzzle.PuzzleBoard.WaitForButton(Puzzle.PuzzleBoard.kClaim);
+			Host.Program.Play("press " + Puzzle.PuzzleBoard.kClaim);
 			StandIn.RunFrames(10);
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIDoober>() == null);
 			return SagaMap.Get;
 		}
 
