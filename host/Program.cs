@@ -33,7 +33,9 @@ namespace Host
 
 		public static int Main(string[] args)
 		{
-			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
+			// The lines come from FILE if one is named first; the options after it (-startuplevel N, -simulate, ...) are
+			// the process's arguments, which the game's TestSetup reads.
+			TextReader input = args.Length > 0 && !args[0].StartsWith("-") ? new StreamReader(args[0]) : Console.In;
 			// Added again each time the start scene is built: a restart's shutdown removes the game's listeners.
 			StartScene.StateListener = e => Console.WriteLine("[host] state: " + e.state);
 			Device.Language = Environment.GetEnvironmentVariable("PETS_LANGUAGE") ?? Device.Language;
