@@ -159,9 +159,9 @@ namespace Pets.Tests.Start
 		}
 
 		// A new player past the title's age gate and the login promotion's credit, on the map.
-		private void ToTheMap()
+		private void ToTheMap(Action beforeStart = null)
 		{
-			Start();
+			Start(beforeStart);
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
 			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
@@ -186,6 +186,23 @@ namespace Pets.Tests.Start
 			return printed.ToString();
 		}
 
+		// Level 1's FTUE steps (its level data) for a new player: the tutorial dialog shows its instruction over the board,
+		// and the player's first touch closes it.
+		[Fact]
+		public void TheTutorialDialogShowsOnLevelOneForANewPlayerAndATouchClosesIt()
+		{
+			ToTheMap();
+			PlayLevelOne();
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null && UnityEngine.Object.FindObjectOfType<UITutorialDialog>().m_DefaultFTUEDisplay.m_InstructionLabel.text.Length > 20);
+			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", Printed("texts"));
+
+			Assert.True(Program.Play("wait 10"));	// the player reads it, then touches the screen
+			Assert.True(Program.Play("tap 5 5"));
+			Assert.True(Program.Play("wait 15"));	// well before the step's own delay
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UITutorialDialog>());
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
+		}
+
 		private static bool PreRoundPopupShows()
 		{
 			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;
@@ -207,6 +224,16 @@ namespace Pets.Tests.Start
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => m_States.Last() == eStates.title);
+		}
+
+		// A phone set to Spanish: the game loads the Spanish table, and the labels show its texts.
+		[Fact]
+		public void APhoneSetToSpanishShowsTheSpanishTexts()
+		{
+			ToTheMap(() => Device.Language = "es");
+			PlayLevelOne();
+			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);
+			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", Printed("texts"));
 		}
 
 		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
@@ -323,6 +350,11 @@ namespace Pets.Tests.Start
 				if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
 					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
+				}
+				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
+				{
+					WaitForButton(line.Substring(6));
+					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
 				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
