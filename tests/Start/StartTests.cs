@@ -106,6 +106,8 @@ namespace Pets.Tests.Start
 			Start();
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
@@ -157,12 +159,14 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_InitCompletes == 1 && TitleShows());
 		}
 
-		// A new player past the title's age gate, on the map.
+		// A new player past the title's age gate and the login promotion's credit, on the map.
 		private void ToTheMap(Action beforeStart = null)
 		{
 			Start(beforeStart);
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 		}
 
@@ -413,6 +417,7 @@ namespace Pets.Tests.Start
 			Start(keepDevice: true);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			ZEventSystem.AddListener<GameStateEvent>(e => Pets.Tests.Store.StoreGame.HadTheLoginPromotion());	// (the test's credit the only one)
 			RunUntil(() => m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits);
 			Assert.False(credit.IsBeingClaimed);
