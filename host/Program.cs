@@ -28,6 +28,7 @@ namespace Host
 		{
 			TextReader input = args.Length > 0 ? new StreamReader(args[0]) : Console.In;
 			ZEventSystem.AddListener<GameStateEvent>(e => Console.WriteLine("[host] state: " + e.state));
+			StartScene.ServerFolder = Environment.GetEnvironmentVariable("PETS_SERVER_FOLDER");
 			StartScene.Start(Path.Combine(Directory.GetCurrentDirectory(), "host-data"));
 			StandIn.RunFrames(60);
 

@@ -20,14 +20,26 @@ namespace Host
 
 		public static GameServerStandIn Server { get; private set; }
 
+		// Where the server stand-in keeps its users, saved states and linked accounts between runs (null: a folder
+		// "host-server" beside the data folder).
+		public static string ServerFolder { get; set; }
+
 		public static void Prepare(string dataPath)
 		{
 			StandIn.DataPath = dataPath;
 			StandIn.ResourcesPath = RepositoryResources();
 			if (Server == null)
 			{
-				Server = GameServerStandIn.Start();
+				Server = GameServerStandIn.Start(ServerFolder ?? Path.Combine(Path.GetDirectoryName(dataPath), "host-server"));
 			}
+			// The phone's id: made on the data folder's first run and kept there, so that a new data folder is a new phone.
+			string deviceId = Path.Combine(dataPath, "device-id");
+			if (!File.Exists(deviceId))
+			{
+				Directory.CreateDirectory(dataPath);
+				File.WriteAllText(deviceId, Guid.NewGuid().ToString("N"));
+			}
+			SystemInfo.deviceUniqueIdentifier = File.ReadAllText(deviceId);
 			string appConfig = Path.Combine(StandIn.ResourcesPath, "Config", "remoteconfig.json");
 			if (File.Exists(appConfig))
 			{

@@ -16,6 +16,7 @@ namespace Pets.Tests
 	internal static class TestEngine
 	{
 		private static GameServerStandIn s_Server;
+		private static readonly string s_ServerFolder = Path.Combine(Path.GetTempPath(), "pets-tests", "server-" + Guid.NewGuid().ToString("N"));
 
 		// The one game server stand-in of the test run.
 		public static GameServerStandIn Server
@@ -24,7 +25,7 @@ namespace Pets.Tests
 			{
 				if (s_Server == null)
 				{
-					s_Server = GameServerStandIn.Start();
+					s_Server = GameServerStandIn.Start(s_ServerFolder);
 				}
 				return s_Server;
 			}

@@ -56,7 +56,7 @@ namespace Pets.Tests.PuzzleObjects
 
 		// The game started as the host starts it: the advice server works out each round's seed and difficulty from the
 		// level and the player's state that the game sends, and the shipped seed table's rows of that level (Level_001: four
-		// rows, the middle one first, seed 30 at 0.5; one row easier after the player gave the round up).
+		// rows of seed 30, the middle one first, at 0.5; one row easier, 0.25, after the player gave the round up).
 		[Fact]
 		public void EachRoundTakesTheAdviceOfItsLevelsSeedTableRowsForThePlayersState()
 		{
@@ -80,7 +80,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			EnterLevel(node);
 
-			Assert.Equal(47, dda.GetTargetPuzzleSeed());
+			Assert.Equal(30, dda.GetTargetPuzzleSeed());
 			Assert.Equal(0.25f, dda.GetTargetPuzzleDifficulty(), 3);
 			Assert.Contains("\"govId\":\"" + govId + "\"", UserGame.Server.RequestsTo("/advice/")[1].Text);
 		}

@@ -222,6 +222,37 @@ namespace Pets.Tests.Start
 			Assert.True(level.Stars > 0 && level.Score > 0);
 		}
 
+		// The server keeps what it knows in its folder: a second run on the same data folder (the same phone), after the
+		// server too has started again, signs in as the same user and loads the state that the first run saved (the game
+		// counts its sessions in it).
+		[Fact]
+		public void ASecondRunOnTheSameDataFolderLoadsTheFirstRunsStateFromTheServer()
+		{
+			Start();
+			RunUntil(() => zCurrentUser.instance != null && zCurrentUser.instance.getInt("NumGameSessions", 0, UserDataStore.LocalAndServer) == 1);	// signed in, its state loaded
+			string user = Authentication.Session.UserID;
+			EnterAge();
+			int saves = TestEngine.Server.RequestsTo("/rest/user/" + user + "/gamestate").Count(r => r.Method == "POST");
+			WaitForButton("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			RunUntil(() => m_States.LastOrDefault() == eStates.map && TestEngine.Server.RequestsTo("/rest/user/" + user + "/gamestate").Count(r => r.Method == "POST") > saves);
+
+			TestEngine.Server.Restart();	// as in the host's next run
+			Start(keepDevice: true);
+			WaitForButton("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+			RunUntil(() => SliderShows("UIGlobal/AboveLoadingScreenParent/Coppa(Clone)/AgeSlider") || !SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>().VisiblePopupManager.IsAnyDialogQueuedOrShowing());
+			if (SliderShows("UIGlobal/AboveLoadingScreenParent/Coppa(Clone)/AgeSlider"))
+			{
+				EnterAge();	// the age gate asks again (the age is not in the saved state)
+			}
+			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			RunUntil(() => m_States.LastOrDefault() == eStates.map && zCurrentUser.instance.getInt("NumGameSessions", 0, UserDataStore.LocalAndServer) > 1);
+
+			Assert.Equal(user, Authentication.Session.UserID);
+			Assert.Equal(2, zCurrentUser.instance.getInt("NumGameSessions", 0, UserDataStore.LocalAndServer));
+			Assert.Contains(TestEngine.Server.RequestsTo("/rest/user/" + user + "/gamestate"), r => r.Method == "GET");
+		}
+
 		// Test set-up's credit: loaded with the player's credits, added to their saved data and surfaced at once; left
 		// unclaimed, it is loaded from the saved data on the next start and surfaced when the map (the test set-up's start
 		// state) is entered, in the credit dialog, whose Claim accepts it.
