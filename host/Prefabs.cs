@@ -5,6 +5,7 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -36,7 +37,21 @@ namespace Host
 				}
 			},
 			{ "TitleReturnSplash", g => { } },
-			{ "TitleLoginNew", g => CommandButton(g, "Play", "play") },
+			// The title's login panel: Play, and Facebook (UITitleScreen, shown while logged out to a player of age); its
+			// Connected mark shows once logged in.
+			{ "TitleLoginNew", g =>
+				{
+					CommandButton(g, "Play", "play");
+					UITitleScreen title = g.AddComponent<UITitleScreen>();
+					title.m_FacebookButton = Child(g, "Facebook");
+					title.m_FacebookButton.AddComponent<Button>();
+					PersistentCall.Wire(title.m_FacebookButton, title, "FacebookLoginClicked");
+					title.m_StateDependentObjects = new List<UILoggedInObjects.LoggedInStateDependentObject>
+					{
+						StateDependent(Child(g, "Connected"), UILoggedInObjects.LoggedInState.LoggedInConnected, UILoggedInObjects.LoggedInState.LoggedInNotConnected),
+					};
+				}
+			},
 			// The map state: the saga map with its cameras and the prefabs it builds (its UI manager, the map HUD, the
 			// level nodes, Max, the gates and zone dividers); its zones come from MapZoneConfig (Map/<zone>).
 			{ "pfr_map", g =>
@@ -86,10 +101,14 @@ namespace Host
 					hud.m_NoAdAnchor = Child(g, "NoAdAnchor").transform;
 					hud.m_BelowAdAnchor = Child(g, "BelowAdAnchor").transform;
 					hud.m_TopElements = Child(hud.m_NoAdAnchor.gameObject, "TopElements").transform;
-					hud.m_LifeMeter = Child(hud.m_TopElements.gameObject, "Lives");
+					hud.m_LifeMeter = CommandButton(hud.m_TopElements.gameObject, "Lives", "heartsclicked").gameObject;	// opens the lives popup
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
-					hud.m_CoinMeter = Child(hud.m_TopElements.gameObject, "Coins");
+					// The coin meter: the player's balance, and its button, which opens the coin store.
+					hud.m_CoinMeter = CommandButton(hud.m_TopElements.gameObject, "Coins", "showcoinstore").gameObject;
+					UIConnector balance = Child(hud.m_CoinMeter, "Balance").AddComponent<UIConnector>();
+					balance.m_Component = balance.gameObject.AddComponent<Text>();
+					balance.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
 					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
 					// Where a reward's doober flies (MapHud.GetDooberTarget): its meter, or off screen.
@@ -102,6 +121,8 @@ namespace Host
 					hud.m_XpromoButton = Child(g, "Xpromo");
 					hud.m_UniversalPromos = Child(g, "Promos");
 					hud.m_UpsellButton = Child(g, "Upsell");
+					hud.m_UpsellButton.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -172,6 +193,7 @@ namespace Host
 					Character_Pet_Listener pet = max.m_SitCollider.gameObject.AddComponent<Character_Pet_Listener>();
 					pet.m_Character = "max";
 					pet.m_HitBoxOutTimeAllowed = 0.5f;
+					max.m_SitCollider.gameObject.AddComponent<Character_Touch_Listener>().m_Character = "max";	// a tap on him
 					max.m_ScratchRewardNames = new[] { "MapRewardLife1" };
 					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax[0] } };
 				}
@@ -279,7 +301,42 @@ namespace Host
 					go.AddComponent<SPPowerupHammer>();
 				}
 			},
+			// The in-game powerups' cameo (Puzzle/Cameos/<powerup>, CharacterCameoController plays it on the touched spot): Max,
+			// whose clip's events hit the spot (the cameo's trigger) and end the cameo.
+			{ "Puzzle/Cameos/Max", go =>
+				{
+					go.AddComponent<leash.game.characterCameo.CharacterCameoAnimation>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Cameo", 1.5f).AddEvent(0.5f, "SendCameoTriggerEvent").AddEvent(1.5f, "SendCameoCompleteEvent");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
+				}
+			},
 			{ "Puzzle/UIScorePop", go => go.AddComponent<UIScorePop>() },
+			// The piece effects' art: a cleared piece's FX and a selected piece's (tinted to the piece's FX color, the selection's
+			// gone after a moment), and the pop of a cleared piece (ParticlePopManager bursts its particles in the piece's color).
+			{ "Puzzle/FX/PieceClear", go => go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() } },
+			{ "Puzzle/FX/PieceSelect", go =>
+				{
+					go.AddComponent<FxTintColor>().m_Renderers = new Renderer[] { go.AddComponent<MeshRenderer>() };
+					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
+				}
+			},
+			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
+			{ "Puzzle/FX/BombBoardEffect", go =>
+				{
+					go.AddComponent<BoardEffect>().m_Rows = new List<BoardEffect.TransformRow>();
+					go.AddComponent<CameraShakeEventRaiser>();
+					AnimatorController controller = new AnimatorController();
+					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
+					go.AddComponent<Animator>().runtimeAnimatorController = controller;
+				}
+			},
+			{ "Puzzle/FX/PiecePop", go =>
+				{
+					ParticlePop pop = go.AddComponent<ParticlePop>();
+					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
+				}
+			},
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
 			{ "UI/Reward", go =>
 				{
@@ -288,6 +345,104 @@ namespace Host
 					doober.m_QuantityLabel = Label(go, "Quantity");
 				}
 			},
+			// A row of the friends' leaderboard: rank, name and level; a friend's row has the life gift's button (Send, or
+			// Cooldown with the time left until the friend can be gifted again).
+			{ "UI/FriendsLeaderboardEntry", go =>
+				{
+					FriendsLeaderboardEntry entry = go.AddComponent<FriendsLeaderboardEntry>();
+					entry.m_NameLabel = Label(go, "Name");
+					entry.m_RankLabel = Label(go, "Rank");
+					entry.m_LevelLabel = Label(go, "Level", "#LevelParameter");
+					entry.m_SelfRoot = Child(go, "Self");
+					entry.m_FriendRoot = Child(go, "Friend");
+					entry.m_GiftComponent = Child(entry.m_FriendRoot, "Gift").AddComponent<UISendGiftButton>();
+					entry.m_GiftComponent.m_giftingEnabled = DialogButton(entry.m_GiftComponent.gameObject, "Send", entry.m_GiftComponent, "GiftPressed");
+					entry.m_GiftComponent.m_giftingDisabled = DialogButton(entry.m_GiftComponent.gameObject, "Cooldown", entry.m_GiftComponent, "CooldownPressed");
+					entry.m_GiftComponent.m_cooldownTime = Label(entry.m_GiftComponent.m_giftingDisabled, "Time");
+				}
+			},
+			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
+			{ "UI/LeaderboardDivider", go => { } },
+			{ "UI/HowToPlayEntry", go =>
+				{
+					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
+					entry.m_Title = Label(go, "Title");
+					entry.m_Content = Label(go, "Content");
+				}
+			},
+			// A network's connect button in the settings: connects, or disconnects once connected.
+			{ "UI/NetworkToggleButton", go =>
+				{
+					NetworkToggleButton button = go.AddComponent<NetworkToggleButton>();
+					button.m_Label = Label(go, "Label");
+					button.m_Image = go.AddComponent<Image>();
+					button.m_ConnectString = "#Connect";
+					button.m_DisconnectString = "#Disconnect";
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "ButtonClicked");
+				}
+			},
+			// The coin store's row of a coin pack: its title, coins and price, and its buy button.
+			{ "UI/CoinStoreRow", go =>
+				{
+					UICoinIAP row = go.AddComponent<UICoinIAP>();
+					StartScene.Set(row, "m_Title", Label(go, "Title"));
+					StartScene.Set(row, "m_Quantity", Label(go, "Quantity"));
+					StartScene.Set(row, "m_Price", Label(go, "Price"));
+					StartScene.Set(row, "m_Icon", Child(go, "Icon").AddComponent<Image>());
+					StartScene.Set(row, "m_PurchaseButton", DialogButton(go, "Buy", row, "BuyCoins").GetComponent<Button>());
+				}
+			},
+			// The coin store's starter pack: its title, price and contents (a slot each for its coins and powerups), and Buy.
+			{ "UI/StarterPack", go =>
+				{
+					leash.game.ui.iap.UIStarterPack pack = go.AddComponent<leash.game.ui.iap.UIStarterPack>();
+					StartScene.Set(pack, "m_Title", Label(go, "Title"));
+					StartScene.Set(pack, "m_PriceLabel", Label(go, "Price"));
+					StartScene.Set(pack, "m_ItemContainer", Child(go, "Items").transform);
+					StartScene.Set(pack, "m_ItemPrefab", Resources.Load<GameObject>("UI/StarterPackItem"));
+					DialogButton(go, "Buy", pack, "HandleBuyButtonClicked");
+				}
+			},
+			{ "UI/StarterPackItem", go =>
+				{
+					leash.game.ui.iap.UIStarterPackItem item = go.AddComponent<leash.game.ui.iap.UIStarterPackItem>();
+					StartScene.Set(item, "m_Image", go.AddComponent<Image>());
+					StartScene.Set(item, "m_Label", Label(go, "Count"));
+				}
+			},
+			{ "UI/UpsellItem", go =>
+				{
+					UIUpsellItem item = go.AddComponent<UIUpsellItem>();
+					item.m_Icon = go.AddComponent<Image>();
+					item.m_Label = Label(go, "Count");
+				}
+			},
+			// A pregame powerup's button on the pre-round popup: its icon and count, what shows in each of its states; a press
+			// chooses it (or takes it back), or offers it for coins when the player has none.
+			{ "UI/PreGamePowerupButton", go =>
+				{
+					PreGamePowerupButton button = go.AddComponent<PreGamePowerupButton>();
+					button.m_Sprite = Child(go, "Icon").AddComponent<Image>();
+					button.m_InventoryCount = Label(go, "Count");
+					button.m_Highlight = Child(go, "Highlight");
+					button.m_UnlockVFX = Child(go, "UnlockVFX");
+					button.m_UnlockVFX.SetActive(false);
+					button.m_ObjectsToEnable = new List<PreGamePowerupButton.EnableByState>();
+					foreach (PreGamePowerupButton.State state in new[] { PreGamePowerupButton.State.locked, PreGamePowerupButton.State.purchaseable, PreGamePowerupButton.State.usable, PreGamePowerupButton.State.selected })
+					{
+						GameObject shown = Child(go, state.ToString());
+						shown.SetActive(false);
+						button.m_ObjectsToEnable.Add(new PreGamePowerupButton.EnableByState { state = state, m_ToEnable = new List<GameObject> { shown } });
+					}
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, button, "OnPregamePowerupButtonClick");
+				}
+			},
+			// What the loading screen shows (DialogManager names them): the level's pet intro on the way into a round (the
+			// level's scene resources name it), and a tip on the way out of one (the dialog config's default tips).
+			{ "UI/Loading/Intro_Max", go => { Child(go, "Pet").AddComponent<Image>(); Label(go, "Text").text = "#PetIntro_Max"; } },
+			{ "UI/Loading/Tip_Moves", go => Label(go, "Text").text = "#Tip_Moves" },
 			// The chase's prize panel (UIChaseDialog builds it in its collect root): the prize's title, a slot (icon and count)
 			// for each of its gifts, and Collect.
 			{ "UI/ChaseCollect", go =>
@@ -334,7 +489,19 @@ namespace Host
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					// The camera shakes on CameraShakeEvent: its animator's shake, from any state, then back to still.
+					AnimatorController shake = new AnimatorController();
+					AnimatorState still = shake.AddState("Still", 1f, true);
+					AnimatorState shaking = shake.AddState("Shake", 0.5f);
+					shake.AddAnyStateTransition(shaking).AddCondition(AnimatorConditionMode.If, 0, "shake");
+					shaking.AddExitTimeTransition(still);
+					environment.m_SceneCamera.gameObject.AddComponent<Animator>().runtimeAnimatorController = shake;
+					environment.m_SceneCamera.gameObject.AddComponent<CameraShake>();
 					environment.m_CenterAnchor = go.transform;
+					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
+					GameObject backdrop = Child(go, "Backdrop");
+					backdrop.transform.localPosition = new Vector3(0, 0, 20);
+					backdrop.AddComponent<ScaleToFitCamera>().m_Camera = environment.m_SceneCamera;
 					// The level's pet (level 1's, Max): his animator, the puzzle character and his own reactions.
 					GameObject max = Child(go, "Max");
 					max.AddComponent<Animator>();
@@ -344,6 +511,10 @@ namespace Host
 					character.m_SpecialCollectionPercentages = new float[0];
 					character.m_StartLevelMusic = string.Empty;
 					max.AddComponent<Puzzle_Character_Max>();
+					// Where he stands, below the board, and his touch box: a tap on him.
+					max.transform.localPosition = new Vector3(0, -3, 10);
+					max.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
 			{ "Puzzle/GameHUD", go =>
@@ -378,6 +549,32 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
+					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
+					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
+					hud.m_StarMarkers = new UIMeterMarker[3];
+					for (int i = 0; i < hud.m_StarMarkers.Length; i++)
+					{
+						hud.m_StarMarkers[i] = Child(go, "StarMarker" + i).AddComponent<UIMeterMarker>();
+						hud.m_StarMarkers[i].m_FillingImage = Child(hud.m_StarMarkers[i].gameObject, "Fill").AddComponent<Image>();
+						hud.m_StarMarkers[i].m_ActivateVX = Child(hud.m_StarMarkers[i].gameObject, "Star");
+						hud.m_StarMarkers[i].m_ActivateVX.SetActive(false);
+					}
+					// An Orange Throne level's banked moves and carrots, shown in place of the powerups on its levels.
+					GameObject banked = Child(go, "BankedMoves");
+					banked.SetActive(false);
+					banked.AddComponent<UIHUDBankedMoves>().m_MovesLabel = Label(banked, "Moves");
+					GameObject carrots = Child(go, "Carrots");
+					carrots.SetActive(false);
+					UIHUDCarrots carrotMeter = carrots.AddComponent<UIHUDCarrots>();
+					carrotMeter.m_CarrotSlider = Child(carrots, "Slider");
+					carrotMeter.m_Fill = carrotMeter.m_CarrotSlider.AddComponent<Slider>();
+					carrotMeter.m_Label = Label(carrots, "Count");
+					carrotMeter.m_NextTier = Label(carrots, "NextTier");
+					carrots.AddComponent<Button>();
+					PersistentCall.Wire(carrots, carrotMeter, "OnCarrotsClicked");
+					hud.m_ShowForOrangeThroneLevel = new List<GameObject> { banked, carrots };
+					hud.m_HideForOrangeThroneLevel = new List<GameObject>(hud.m_Powerups.ConvertAll(t => t.gameObject));
 					GameObject wave = Child(go, "WaveGoal");
 					wave.SetActive(false);
 					hud.m_WaveGoal = wave.AddComponent<UIObjectiveHUD>();
@@ -385,6 +582,22 @@ namespace Host
 					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
 					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
+				}
+			},
+			// The HUD's score: it counts up to the round's score.
+			{ "Puzzle/ScoreObjective", go => (go.AddComponent<UIScoreObjectiveHUD>().m_CurrentScoreLabel = Child(go, "Score").AddComponent<TMPro.TextMeshProUGUI>()).text = "0" },
+			// The round's objective shown at its start (UIObjectiveBanner): the goal's text, gone after its time on screen.
+			{ "Puzzle/ObjectiveBanner", go =>
+				{
+					UIObjectiveBanner banner = go.AddComponent<UIObjectiveBanner>();
+					banner.m_Objective = Child(go, "Objective").transform;
+					banner.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
+					banner.m_TimeOnScreen = 2f;
+					UIConnector goal = Child(go, "Goal").AddComponent<UIConnector>();
+					goal.m_Component = goal.gameObject.AddComponent<Text>();
+					goal.m_ProcessType = UIConnector.eProcesses.LevelObjective;
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, banner, "ObjectiveClicked");
 				}
 			},
 			// A HUD powerup slot (UIGameHUD fills one per in-round powerup): its button's press is the powerup's.
@@ -450,7 +663,55 @@ namespace Host
 					rate.m_Email = Child(go, "Email").AddComponent<InputField>();
 				}
 			},
-			{ UIDialogType.HelpCenter, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.HelpCenter },
+			// The settings' help centre (How to Play) and info (About, the usage sharing switch), each closed by Close.
+			{ UIDialogType.HelpCenter, go =>
+				{
+					UIHelpCenter help = go.AddComponent<UIHelpCenter>();
+					help.m_DialogType = UIDialogType.HelpCenter;
+					DialogButton(go, "HowToPlay", help, "HowToPlay");
+					DialogButton(go, "Close", help, "CloseDialog");
+				}
+			},
+			{ UIDialogType.HowToPlay, go =>
+				{
+					HowToPlayBuilder howTo = go.AddComponent<HowToPlayBuilder>();
+					howTo.m_DialogType = UIDialogType.HowToPlay;
+					GameObject entries = new GameObject("Entries", typeof(RectTransform));
+					entries.transform.SetParent(go.transform, false);
+					howTo.m_Parent = (RectTransform)entries.transform;
+					howTo.m_EntryPrefab = Resources.Load<GameObject>("UI/HowToPlayEntry");
+					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo> { new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" } };
+					DialogButton(go, "Close", howTo, "CloseDialog");
+				}
+			},
+			{ UIDialogType.InfoAbout, go =>
+				{
+					UIInfoAbout info = go.AddComponent<UIInfoAbout>();
+					info.m_DialogType = UIDialogType.InfoAbout;
+					info.EnableUsageSharingKey = "#EnableUsageSharing";
+					info.DisableUsageSharingKey = "#DisableUsageSharing";
+					info.m_UsageSharingLabel = Label(DialogButton(go, "UsageSharing", info, "DisableUsageSharing"), "Label");
+					DialogButton(go, "About", info, "About");
+					DialogButton(go, "Close", info, "CloseDialog");
+				}
+			},
+			{ UIDialogType.About, go =>
+				{
+					UILeashDialog about = go.AddComponent<UILeashDialog>();
+					about.m_DialogType = UIDialogType.About;
+					DialogButton(go, "Close", about, "CloseDialog");
+				}
+			},
+			{ UIDialogType.DisableUsageSharing, go =>
+				{
+					UIDisableUsageSharing sharing = go.AddComponent<UIDisableUsageSharing>();
+					sharing.m_DialogType = UIDialogType.DisableUsageSharing;
+					sharing.EnableLabels = Label(go, "Enable").gameObject;
+					sharing.DisableLabels = Label(go, "Disable").gameObject;
+					DialogButton(go, "Toggle", sharing, "ToggleTelemetry");
+					DialogButton(go, "Cancel", sharing, "Cancel");
+				}
+			},
 			{ UIDialogType.IAPGiftBundleConfirm, go =>
 				{
 					UIIAPGiftConfirmation gifts = go.AddComponent<UIIAPGiftConfirmation>();
@@ -458,7 +719,62 @@ namespace Host
 					gifts.m_RewardAnchor = Child(go, "Rewards").transform;
 				}
 			},
-			{ UIDialogType.NoMoreLivesPopup, go => go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.NoMoreLivesPopup },
+			// The lives popup (the map HUD's hearts; out of lives): the next life's timer, Refill for coins, Facebook's connect
+			// (logged out), Ask friends (logged in; once asked, Cooldown says when it can ask again) and Close.
+			{ UIDialogType.NoMoreLivesPopup, go =>
+				{
+					UINoMoreLivesPopupNew lives = go.AddComponent<UINoMoreLivesPopupNew>();
+					lives.m_DialogType = UIDialogType.NoMoreLivesPopup;
+					UITimer timer = Child(go, "Timer").AddComponent<UITimer>();
+					timer.minutes = Child(timer.gameObject, "Minutes");
+					timer.minutes.AddComponent<Text>();
+					timer.seconds = Child(timer.gameObject, "Seconds");
+					timer.seconds.AddComponent<Text>();
+					StartScene.Set(lives, "m_HeartTimer", timer);
+					StartScene.Set(lives, "m_GetLivesTitle", Label(go, "Title"));
+					StartScene.Set(lives, "m_GetLivesText", "#Get_More_Lives");
+					StartScene.Set(lives, "m_RefillButton", DialogButton(go, "Refill", lives, "BuyRefill"));
+					StartScene.Set(lives, "m_FacebookConnectButton", DialogButton(go, "Facebook", lives, "OnFacebookConnectButtonClicked"));
+					UICooldownButtonController ask = Child(go, "AskFriends").AddComponent<UICooldownButtonController>();
+					StartScene.Set(ask, "m_ObjectForReadyState", DialogButton(ask.gameObject, "Ask", lives, "AskFriends"));
+					StartScene.Set(ask, "m_ObjectForCooldownState", DialogButton(ask.gameObject, "Cooldown", ask, "ShowCooldownDialog"));
+					StartScene.Set(lives, "m_AskFriendsButton", ask);
+					DialogButton(go, "Close", lives, "OnCancelClicked");
+				}
+			},
+			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
+			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
+			// ads panel; Close.
+			{ UIDialogType.CoinStore, go => CoinStore(go, UIDialogType.CoinStore) },
+			{ UIDialogType.ContextualCoinStore, go => CoinStore(go, UIDialogType.ContextualCoinStore) },
+			// A purchase's result: its success or its failure (and why), closed by OK.
+			{ UIDialogType.PurchaseConfirmation, go =>
+				{
+					UIPurchaseConfirmDialog result = go.AddComponent<UIPurchaseConfirmDialog>();
+					result.m_DialogType = UIDialogType.PurchaseConfirmation;
+					result.m_SuccessRoot = Child(go, "Success");
+					result.m_FailureRoot = Child(go, "Failure");
+					result.m_FailureMessageLabel = Label(result.m_FailureRoot, "Message");
+					DialogButton(go, "OK", result, "CloseDialog");
+				}
+			},
+			// The map HUD's upsell: its offer's name, discount, time left and contents, and Purchase (sold) or Collect (free).
+			{ UIDialogType.UpsellDialog, go =>
+				{
+					UIUpsellDialog upsell = go.AddComponent<UIUpsellDialog>();
+					upsell.m_DialogType = UIDialogType.UpsellDialog;
+					upsell.m_PromotionNameLabel = Label(go, "Name");
+					upsell.m_DiscountObj = Child(go, "Discount");
+					upsell.m_DiscountLabel = Label(upsell.m_DiscountObj, "Label");
+					upsell.m_RemainingTimeLabel = Label(go, "Time");
+					upsell.m_ItemContainer = Child(go, "Items").transform;
+					upsell.m_ItemPrefab = Resources.Load<GameObject>("UI/UpsellItem");
+					upsell.m_PurchaseBtn = DialogButton(go, "Purchase", upsell, "PurchaseUpsell");
+					upsell.m_PriceLabel = Label(upsell.m_PurchaseBtn, "Price");
+					upsell.m_CollectBtn = DialogButton(go, "Collect", upsell, "CollectUpsell");
+					DialogButton(go, "Close", upsell, "CancelDialog");
+				}
+			},
 			{ UIDialogType.Coppa, go =>
 				{
 					UICoppaPopup coppa = go.AddComponent<UICoppaPopup>();
@@ -514,6 +830,10 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
+					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
+					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
+					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
@@ -572,14 +892,23 @@ namespace Host
 					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
 				}
 			},
-			// The map HUD's slide-out menu: its one tab, the chapters' meta map.
+			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each
+			// tab button showing its panel.
 			{ UIDialogType.SlideOutSagaMenu, go =>
 				{
 					Assets.Pets.Scripts.UI.SlideoutMenus menu = go.AddComponent<Assets.Pets.Scripts.UI.SlideoutMenus>();
 					menu.m_DialogType = UIDialogType.SlideOutSagaMenu;
-					menu.m_TabButtons = new List<Button> { Child(go, "MetaMapTab").AddComponent<Button>() };
+					menu.m_TabButtons = new List<Button>();
+					foreach (string name in new[] { "MetaMapTab", "LeaderboardTab", "SettingsTab" })
+					{
+						GameObject button = Child(go, name);
+						menu.m_TabButtons.Add(button.AddComponent<Button>());
+						PersistentCall.Wire(button, menu, "OnTabClicked", menu.m_TabButtons.Count - 1);
+					}
 					menu.m_MetaMapTabIndex = 0;
-					menu.m_TabInstances = new List<GameObject> { null };
+					menu.m_LeaderboardTabIndex = 1;
+					menu.m_SettingTabIndex = 2;
+					menu.m_TabInstances = new List<GameObject> { null, null, null };
 					menu.m_PanelTransform = Child(go, "Panel").transform;
 					GameObject tab = new GameObject("Metamap", typeof(RectTransform));
 					Metamap metamap = tab.AddComponent<Metamap>();
@@ -587,7 +916,7 @@ namespace Host
 					metamap.m_ScrollPanel = Child(tab, "ScrollPanel");
 					metamap.m_ScrollRect = tab.AddComponent<ScrollRect>();
 					metamap.metaMapSegments = new List<MetamapSegment>();
-					menu.m_TabPrefabs = new List<GameObject> { tab };
+					menu.m_TabPrefabs = new List<GameObject> { tab, LeaderboardTab(), SettingsTab() };
 				}
 			},
 			// The round's end. Out of moves (UIOutOfMoves): the offer of more moves for coins (PlayOn), declined by Quit; a
@@ -701,18 +1030,16 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					go.AddComponent<UIPetsUnleashedPopup>();
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>();
+					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
-					go.AddComponent<PopupClip>();
 				}
 			},
 			{ UIDialogType.FTUEInstructions, go =>
@@ -769,7 +1096,12 @@ namespace Host
 		{
 			global::Puzzle puzzle = go.AddComponent<global::Puzzle>();
 			go.AddComponent<leash.game.winflowcontrol.WinFlowController>();
-			go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			leash.game.characterCameo.CharacterCameoController cameos = go.AddComponent<leash.game.characterCameo.CharacterCameoController>();
+			cameos.m_CameoPowerupData = new List<leash.game.characterCameo.CharacterCameoPowerupData>
+			{
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/Hammer"),
+				Resources.Load<leash.game.characterCameo.CharacterCameoPowerupData>("Puzzle/Cameos/RowColumn"),
+			};
 			puzzle.m_gameObjectManager = go.AddComponent<GameObjectPools>();
 			puzzle.m_ObjectManagerObjects = Child(go, "Objects").transform;
 			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
@@ -787,6 +1119,8 @@ namespace Host
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
+			puzzle.m_UI.m_Objective = Resources.Load<GameObject>("Puzzle/ObjectiveBanner");
+			puzzle.m_UI.m_SelectPieceEffect = new PieceEffect { m_FX = Resources.Load<GameObject>("Puzzle/FX/PieceSelect"), m_FxAsChild = true };
 			puzzle.m_MovesLeftRewardMarker = Child(go, "MovesLeftRewardMarker").transform;	// where the moves left's reward pieces fly from
 		}
 
@@ -812,6 +1146,69 @@ namespace Host
 			StartScene.Set(global, "m_AllUIPopupsAndScreens", pairs.ToArray());
 		}
 
+		// The slide-out menu's leaderboard: a row for the player and each friend (by level), the sign-in incentive's row
+		// while logged out, and the invites (Facebook, SMS, e-mail).
+		private static GameObject LeaderboardTab()
+		{
+			GameObject tab = new GameObject("Leaderboard", typeof(RectTransform));
+			FriendsLeaderboard leaderboard = tab.AddComponent<FriendsLeaderboard>();
+			leaderboard.FriendEntryPrefab = Resources.Load<GameObject>("UI/FriendsLeaderboardEntry");
+			leaderboard.FacebookIncentivizedPrfab = Resources.Load<GameObject>("UI/FacebookIncentivizedSlideout");
+			leaderboard.DividerPrefab = Resources.Load<GameObject>("UI/LeaderboardDivider");
+			leaderboard.EntriesParent = Child(tab, "Entries");
+			leaderboard.ScrollArea = tab.AddComponent<ScrollRect>();
+			leaderboard.InvitesTab = Child(tab, "Invites");
+			DialogButton(leaderboard.InvitesTab, "Facebook", leaderboard, "OnFacebookInviteClicked");
+			leaderboard.SMSButton = DialogButton(leaderboard.InvitesTab, "SMS", leaderboard, "OnInviteSMSClicked");
+			leaderboard.EmailButton = DialogButton(leaderboard.InvitesTab, "Email", leaderboard, "OnInviteEMailClicked");
+			return tab;
+		}
+
+		// The slide-out menu's settings: the networks' connect buttons (Facebook's), achievements, music and effects
+		// switches, the help centre and the game's info.
+		private static GameObject SettingsTab()
+		{
+			GameObject tab = new GameObject("Settings", typeof(RectTransform));
+			Settings settings = tab.AddComponent<Settings>();
+			settings.m_NetworkRoot = Child(tab, "Networks");
+			NetworkToggleButonsBuilder networks = settings.m_NetworkRoot.AddComponent<NetworkToggleButonsBuilder>();
+			networks.m_Parent = settings.m_NetworkRoot.transform;
+			networks.m_ButtonPrefab = Resources.Load<GameObject>("UI/NetworkToggleButton");
+			networks.m_Networks = new List<NetworkToggleButonsBuilder.NetworkButtonInfo> { new NetworkToggleButonsBuilder.NetworkButtonInfo { m_Color = Color.white, m_ToggleOnClick = settings.m_NetworkRoot.AddComponent<FacebookConnectToggle>() } };
+			settings.m_AchievementButton = DialogButton(tab, "Achievements", settings, "AchievementsClicked");
+			SoundSettings sound = Child(tab, "Sound").AddComponent<SoundSettings>();
+			sound.m_MusicCheckmark = Child(DialogButton(sound.gameObject, "Music", sound, "ToggleMusic"), "Checkmark");
+			sound.m_SFXCheckmark = Child(DialogButton(sound.gameObject, "SFX", sound, "ToggleSFX"), "Checkmark");
+			CommandButton(tab, "HelpCenter", "help center");
+			CommandButton(tab, "InfoAbout", "info about");
+			return tab;
+		}
+
+		// A logged-in-state dependent object (UILoggedInObjects): shown in the given states.
+		private static UILoggedInObjects.LoggedInStateDependentObject StateDependent(GameObject go, params UILoggedInObjects.LoggedInState[] states)
+		{
+			return new UILoggedInObjects.LoggedInStateDependentObject { m_GameObject = go, m_OnStates = new List<UILoggedInObjects.LoggedInState>(states), m_ConfigStates = new List<UILoggedInObjects.ConfigSet>() };
+		}
+
+		private static void CoinStore(GameObject go, UIDialogType type)
+		{
+			UICoinStore store = go.AddComponent<UICoinStore>();
+			store.m_DialogType = type;
+			store.m_ItemParent = Child(go, "Items");
+			store.m_ItemParent.AddComponent<VerticalLayoutGroup>();	// the store fills its rows to its scroll view's height
+			GameObject scroll = new GameObject("Scroll", typeof(RectTransform));
+			scroll.transform.SetParent(go.transform, false);
+			StartScene.Set(store, "m_ScrollRectParent", scroll.transform);
+			StartScene.Set(store, "m_StarterPackPrefab", Resources.Load<GameObject>("UI/StarterPack"));
+			store.m_IAPEntryPrefab = Resources.Load<GameObject>("UI/CoinStoreRow");
+			store.m_AdButtonPanel = Child(go, "AdButtons");
+			store.m_OfferwallButton = Child(store.m_AdButtonPanel, "OfferWall");
+			store.m_OfferwallButton.AddComponent<Button>();
+			PersistentCall.Wire(store.m_OfferwallButton, store.m_OfferwallButton.AddComponent<UIOfferWallButton>(), "ShowOfferWall");
+			store.m_AdRemovalPanel = Child(go, "AdRemoval");
+			DialogButton(go, "Close", store, "CancelDialog");
+		}
+
 		private static MapNode MapNodeButton(GameObject go)
 		{
 			MapNode node = go.AddComponent<MapNode>();
@@ -820,12 +1217,15 @@ namespace Host
 			return node;
 		}
 
+		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
+
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{
 			PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
 			piece.m_PieceType = eType == CommonLevelSetRes.ePrefabTypes.Invalid ? (CommonLevelSetRes.ePrefabTypes)n : eType;
 			piece.m_MatchingPieceType = (PuzzlePiece.eMatchingPieceType)(n - 1);
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
+			piece.m_FXColor = s_PieceFxColors[n - 1];	// its effects' tint
 			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
 		}
 
@@ -834,6 +1234,16 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
+		}
+
+		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
+		private static AnimatorController InGamePopupController()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState play = controller.AddState("Play", 1f);
+			play.AddExitTimeTransition(controller.AddState("Done"));
+			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
+			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.
@@ -872,9 +1282,15 @@ namespace Host
 			return child;
 		}
 
-		public static TMPro_LocalizedLabel Label(GameObject parent, string name)
+		// A label; with a key, the string it shows (its parameters set by the game).
+		public static TMPro_LocalizedLabel Label(GameObject parent, string name, string key = null)
 		{
-			return Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			TMPro_LocalizedLabel label = Child(parent, name).AddComponent<TMPro_LocalizedLabel>();
+			if (key != null)
+			{
+				StartScene.Set(label, "m_Key", key);
+			}
+			return label;
 		}
 	}
 }

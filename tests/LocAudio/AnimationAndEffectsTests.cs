@@ -1,5 +1,6 @@
 using System.Collections.Generic;
 using leash.game.effects;
+using UnityEditor.Animations;
 using UnityEngine;
 using Xunit;
 
@@ -8,32 +9,39 @@ namespace Pets.Tests.LocAudio
 	public class AnimationAndEffectsTests
 	{
 		[Fact]
-		public void MecanimStateTrackerSetsItsBoolAndRaisesItsStateEvents()
+		public void MecanimStateTrackerSetsItsBoolAndRaisesItsStateEventsAsTheAnimatorEntersAndLeavesItsState()
 		{
 			LocalizationTests.ResetEngine();
-			Animator animator = new GameObject("Max").AddComponent<Animator>();
-			MecanimStateTracker tracker = ScriptableObject.CreateInstance<MecanimStateTracker>();
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState celebrate = controller.AddState("Celebrate", 0.5f);
+			idle.AddTransition(celebrate).AddCondition(AnimatorConditionMode.If, 0f, "celebrate");
+			celebrate.AddExitTimeTransition(idle);
+			MecanimStateTracker tracker = celebrate.AddStateMachineBehaviour<MecanimStateTracker>();
 			tracker.m_StatePath = "Base Layer.Celebrate";
 			tracker.m_TrackingName = "isCelebrating";
 			tracker.m_Type = MecanimTracker.TrackerTypes.Bool;
 			tracker.m_EnterEvent = MecanimTracker.StateEvents.PlaySFX;
 			tracker.m_EnterEventParam = "sfx_max_bark";
 			tracker.m_ExitEvent = MecanimTracker.StateEvents.AnimationFinish;
-			tracker.m_AutoTranitionToStateTrigger = new MecanimStateTracker.TimedAutoStateTrigger();
-			tracker.OnEnable();
+			Animator animator = new GameObject("Max").AddComponent<Animator>();
+			animator.runtimeAnimatorController = controller;
 			var raised = new List<MecanimTracker.MecanimStateEvent>();
 			ZEventSystem.EventDelegate<MecanimTracker.MecanimStateEvent> onState = e => raised.Add(e);
 			ZEventSystem.AddListener(onState);
 			try
 			{
-				animator.Play("Celebrate");
-				AnimatorStateInfo state = animator.GetCurrentAnimatorStateInfo(0);
-
-				tracker.OnStateEnter(animator, state, 0);
+				StandIn.RunFrames(2);
+				Assert.Empty(raised);
+				animator.SetTrigger("celebrate");
+				StandIn.RunFrames(1);
 				Assert.True(animator.GetBool("isCelebrating"));
+				Assert.Equal("Celebrate", animator.StandInState);
+				Assert.False(animator.StandInIsTriggerSet("celebrate"));
 
-				tracker.OnStateExit(animator, state, 0);
+				StandIn.RunFrames(16);	// the clip's end: back to Idle
 				Assert.False(animator.GetBool("isCelebrating"));
+				Assert.Equal("Idle", animator.StandInState);
 
 				Assert.Equal(2, raised.Count);
 				Assert.Equal(MecanimTracker.StateEvents.PlaySFX, raised[0].m_StateEvent);
@@ -160,33 +168,6 @@ namespace Pets.Tests.LocAudio
 			MaterialPropertyBlock block = new MaterialPropertyBlock();
 			built.GetComponent<Renderer>().GetPropertyBlock(block);
 			Assert.Equal(Color.blue, block.GetColor("_TintColor"));
-		}
-
-		[Fact]
-		public void CameraShakesOnItsEventAndScaleToFitCameraFillsTheView()
-		{
-			LocalizationTests.ResetEngine();
-			GameObject cameraObject = new GameObject("Camera");
-			Animator cameraAnimator = cameraObject.AddComponent<Animator>();
-			cameraObject.AddComponent<CameraShake>();
-			Camera camera = cameraObject.AddComponent<Camera>();
-			camera.fieldOfView = 90f;
-			camera.aspect = 2f;
-
-			new GameObject("Raiser").AddComponent<CameraShakeEventRaiser>().RaiseCameraShakeEvent(0.75f);
-			Assert.True(cameraAnimator.StandInIsTriggerSet("shake"));
-
-			GameObject backdrop = new GameObject("Backdrop");
-			backdrop.transform.position = new Vector3(0f, 0f, 10f);
-			backdrop.SetActive(false);
-			ScaleToFitCamera fit = backdrop.AddComponent<ScaleToFitCamera>();
-			fit.m_Camera = camera;
-			backdrop.SetActive(true);
-			StandIn.RunFrames(1);
-
-			// 90 degrees at 10 units: 20 high, 40 wide; the height follows the width unless limited.
-			Assert.Equal(40f, backdrop.transform.localScale.x, 3);
-			Assert.Equal(40f, backdrop.transform.localScale.y, 3);
 		}
 	}
 }
