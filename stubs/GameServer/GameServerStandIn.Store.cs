@@ -1,6 +1,6 @@
 // Stand-in for the game's own servers: what outlives a run (part of the game servers' stand-in, see GameServerStandIn.cs).
 // Started on a folder (Start(folder)), the server keeps its users (their devices, session keys and saved states) and the
-// linked social accounts in folder/server.json: read at the start, written after each request that may change them.
+// linked social accounts in folder/server.json: read at its start, written when it stops (Dispose).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -20,11 +20,13 @@ namespace GameServer
 			return server;
 		}
 
-		/// <summary>Forgets its users and linked accounts and reads them again from its folder, as its next run does.</summary>
+		/// <summary>Stops and starts again at the same address: keeps its users and linked accounts in its folder, forgets
+		/// them, and reads them again, as its next run does.</summary>
 		public void Restart()
 		{
 			lock (m_Lock)
 			{
+				Keep();
 				m_UsersById.Clear();
 				m_UsersByDevice.Clear();
 				m_Identities.Clear();

@@ -16,7 +16,7 @@
 //   anything else                          GET   a file put with PutFile, else 404
 // The /rest endpoints other than login need the headers user_id and session_key of a signed-in user (401 otherwise, 404 for an unknown user).
 // Fail(pathPrefix, status) makes the requests under a path answer that status, as a failing server would.
-// Started on a folder, it keeps its users, saved states and linked accounts there for the next run (GameServerStandIn.Store.cs).
+// Started on a folder, it keeps its users, saved states and linked accounts there for its next run (GameServerStandIn.Store.cs).
 using System;
 using System.Collections.Generic;
 using System.IO;
@@ -182,6 +182,7 @@ namespace GameServer
 
 		public void Dispose()
 		{
+			Keep();
 			try
 			{
 				m_Listener.Stop();
@@ -218,10 +219,6 @@ namespace GameServer
 			{
 				RecordedRequest request = Record(context.Request);
 				status = Answer(request, ref answer, ref contentType);
-				if (request.Method != "GET")
-				{
-					Keep();
-				}
 			}
 			catch (Exception e)
 			{
