@@ -389,6 +389,8 @@ namespace Pets.Tests.Start
 			int saves = TestEngine.Server.RequestsTo("/rest/user/" + user + "/gamestate").Count(r => r.Method == "POST");
 			WaitForButton("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && TestEngine.Server.RequestsTo("/rest/user/" + user + "/gamestate").Count(r => r.Method == "POST") > saves);
 
 			TestEngine.Server.Restart();	// as in the host's next run
