@@ -123,6 +123,12 @@ namespace Host
 					hud.m_UpsellButton = Child(g, "Upsell");
 					hud.m_UpsellButton.AddComponent<Button>();
 					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
+					// The mail (the message centre) and its count of new messages.
+					hud.m_MailIcon = Child(g, "Mail");
+					hud.m_MailIcon.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_MailIcon, hud, "MessagesButtonClicked");
+					hud.m_NewMessagesObject = Child(hud.m_MailIcon, "New");
+					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -363,6 +369,30 @@ namespace Host
 			},
 			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
 			{ "UI/LeaderboardDivider", go => { } },
+			// A friend's row in the ask for lives: the name and the checkmark of a friend chosen; a press toggles it.
+			{ "UI/InviteFriendItem", go =>
+				{
+					UIInviteFriendItem item = go.AddComponent<UIInviteFriendItem>();
+					StartScene.Set(item, "m_Checkmark", Child(go, "Checkmark"));
+					StartScene.Set(item, "m_NameLabel", Label(go, "Name"));
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, item, "Toggle");
+				}
+			},
+			// A message centre's row: what the friend sent and Fulfill (collect the life, or send the one asked for); once
+			// fulfilled, its fulfilled group.
+			{ "UI/FriendGift", go =>
+				{
+					UIFriendGift gift = go.AddComponent<UIFriendGift>();
+					gift.descriptionLabel = Label(go, "Description");
+					GameObject unfulfilled = Child(go, "Unfulfilled");
+					gift.buttonLabel = Label(DialogButton(unfulfilled, "Fulfill", gift, "FulfillButtonClicked"), "Label");
+					StartScene.Set(gift, "unfulfilledGroup", unfulfilled);
+					GameObject fulfilled = Child(go, "Fulfilled");
+					fulfilled.SetActive(false);
+					StartScene.Set(gift, "fulfilledGroup", fulfilled);
+				}
+			},
 			{ "UI/HowToPlayEntry", go =>
 				{
 					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
@@ -742,6 +772,40 @@ namespace Host
 					DialogButton(go, "Close", lives, "OnCancelClicked");
 				}
 			},
+			// Asking friends for lives (the lives popup's Ask): a row for each friend (its checkmark toggled by its press), the
+			// select-all checkmark and its button, Send (the friends chosen) and Close.
+			{ UIDialogType.AskForLives, go =>
+				{
+					UIInviteFriends ask = go.AddComponent<UIInviteFriends>();
+					ask.m_DialogType = UIDialogType.AskForLives;
+					ask.friendGiftPrefab = Resources.Load<GameObject>("UI/InviteFriendItem");
+					ask.grid = Child(go, "Grid");
+					ask.title = Label(go, "Title");
+					ask.selectAllCheckmark = Child(DialogButton(go, "SelectAll", ask, "OnSelectAll"), "Checkmark").AddComponent<Image>();
+					ask.sendAllButton = DialogButton(go, "Send", ask, "SendAllInvites");
+					DialogButton(go, "Close", ask, "CloseDialog");
+				}
+			},
+			// The message centre (the map HUD's mail): a row for each gift or ask friends sent (UIFriendGift), or the no
+			// messages group; logged out, Facebook's login; logged in, the invites (Facebook, SMS, e-mail); Close.
+			{ UIDialogType.MessageCenter, go =>
+				{
+					UIReceiveAppRequests messages = go.AddComponent<UIReceiveAppRequests>();
+					messages.m_DialogType = UIDialogType.MessageCenter;
+					messages.friendGiftPrefab = Resources.Load<GameObject>("UI/FriendGift");
+					messages.grid = Child(go, "Grid");
+					messages.noMessagesGroup = Child(go, "NoMessages");
+					messages.facebookConnectObjects = Child(go, "FacebookConnect");
+					messages.loginGroup = Child(go, "LoginGroup");
+					DialogButton(messages.loginGroup, "Login", messages, "FacebookLoginButtonClicked");
+					messages.inviteGroup = Child(go, "InviteGroup");
+					DialogButton(messages.inviteGroup, "Facebook", messages, "OnInviteFBClicked");
+					DialogButton(messages.inviteGroup, "SMS", messages, "OnInviteSMSClicked");
+					DialogButton(messages.inviteGroup, "Email", messages, "OnInviteEMailClicked");
+					messages.m_Title = Label(go, "Title");
+					DialogButton(go, "Close", messages, "CloseDialog");
+				}
+			},
 			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
 			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
 			// ads panel; Close.
@@ -889,7 +953,10 @@ namespace Host
 					incentive.m_PreLoginList = new List<GameObject> { login };
 					incentive.m_PostLoginList = new List<GameObject>();
 					StartScene.Set(incentive, "m_CollectRewardButton", collect);
-					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
+					GameObject ok = DialogButton(go, "OK", incentive, "CloseDialog");
+					StartScene.Set(incentive, "m_OkButton", ok);
+					collect.SetActive(false);	// Collect and OK show once logged in (Setup)
+					ok.SetActive(false);
 				}
 			},
 			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each

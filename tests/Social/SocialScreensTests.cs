@@ -3,7 +3,10 @@ using System.IO;
 using System.Linq;
 using Facebook.Unity;
 using Host;
+using leash.core.subsystems;
+using leash.game.progress;
 using leash.game.ui;
+using Assets.Pets.Scripts;
 using UnityEngine;
 using Xunit;
 
@@ -44,11 +47,11 @@ namespace Pets.Tests.Social
 		}
 
 		// The input line, once its button shows (and a moment more: a player cannot press it on the frame it appears).
-		private static void Press(string path)
+		private static void Press(string path, int n = 1)
 		{
-			RunUntil(() => Shows(path));
+			RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == path) >= n);
 			Assert.True(Program.Play("wait 10"));
-			Assert.True(Program.Play("press " + path));
+			Assert.True(Program.Play("press " + path + " " + n));
 		}
 
 		// The title's age gate, passed at the given age.
@@ -184,6 +187,130 @@ namespace Pets.Tests.Social
 			Assert.Equal(Authentication.Session.UserID, StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId));
 			Assert.False(Shows(kTitle + "Facebook"));
 			Assert.True(GameObject.Find(kTitle + "Connected").activeInHierarchy);
+		}
+
+		private const string kSettings = kMenu + "Panel/Settings(Clone)/";
+
+		// The settings' Facebook button logs in (the sign-in incentive shows over the menu, collected) and, pressed again,
+		// logs out.
+		[Fact]
+		public void TheSettingsFacebookButtonLogsInThenOut()
+		{
+			PlayLevelOne(30);
+			Press(kMetaMap);
+			Press(kMenu + "SettingsTab");
+			string facebook = kSettings + "Networks/NetworkToggleButton(Clone)";
+			Press(facebook);
+			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
+			RunUntil(() => Shows(facebook));
+			Assert.True(FB.IsLoggedIn);
+			Assert.Equal("Log Out", GameObject.Find(facebook + "/Label").GetComponent<TMPro.TextMeshProUGUI>().text);
+
+			Press(facebook);
+			Assert.False(FB.IsLoggedIn);
+			Assert.Equal("Connect", GameObject.Find(facebook + "/Label").GetComponent<TMPro.TextMeshProUGUI>().text);
+		}
+
+		// The settings' music and effects switches silence them, and their checkmarks go out.
+		[Fact]
+		public void TheMusicAndEffectsSwitchesSilenceThem()
+		{
+			PlayLevelOne(12);
+			Press(kMetaMap);
+			Press(kMenu + "SettingsTab");
+			Press(kSettings + "Sound/Music");
+			Press(kSettings + "Sound/SFX");
+
+			IAudioManager audio = GameSystems.Get<IAudioManager>();
+			Assert.Equal(0f, audio.GetVolumeForMusic());
+			Assert.Equal(0f, audio.GetVolumeForSFX());
+			Assert.Null(GameObject.Find(kSettings + "Sound/Music/Checkmark"));
+			Assert.Null(GameObject.Find(kSettings + "Sound/SFX/Checkmark"));
+		}
+
+		private const string kLives = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/";
+		private const string kAsk = "UIGlobal/StackedDialogParent/AskForLives(Clone)/";
+
+		// Out of lives (level 1 given up five times), its node opens the lives popup; its Ask lists the friends, all chosen:
+		// with nobody chosen, Send is refused and the dialog stays; with both chosen, they are asked for a life.
+		[Fact]
+		public void OutOfLivesAskWithNobodyChosenIsRefusedThenBothFriendsAreAsked()
+		{
+			PlayLevelOne(30, facebook: true);
+			IPlayerLives lives = GameSystems.Get<IPlayerLives>();
+			while (!lives.outOfLives)
+			{
+				bool introDone = false;
+				ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
+				ZEventSystem.AddListener(onIntro);
+				Press(kNodes);
+				Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+				RunUntil(() => introDone);
+				ZEventSystem.RemoveListener(onIntro);
+				Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+				Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+				Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+				RunUntil(() => Shows(kMetaMap));
+			}
+			Press(kNodes);
+			Press(kLives + "AskFriends/Ask");
+			RunUntil(() => Shows(kAsk + "Grid/InviteFriendItem"));
+			Assert.Equal(2, Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == kAsk + "Grid/InviteFriendItem"));
+
+			Press(kAsk + "SelectAll");
+			Press(kAsk + "Send");
+			StandIn.RunFrames(30);
+			Assert.True(Shows(kAsk + "Send"));
+			Assert.True(Assert.Single(FB.StandInSentRequests).Cancelled);
+
+			Press(kAsk + "Grid/InviteFriendItem");
+			Press(kAsk + "Grid/InviteFriendItem", 2);
+			Press(kAsk + "Send");
+			RunUntil(() => !Shows(kAsk + "Send"));
+			FB.StandInAppRequest asked = FB.StandInSentRequests[1];
+			Assert.Equal(StartScene.kFriendIds, asked.To.OrderBy(id => id));
+			Assert.Equal("{\"life\":1,\"isrequest\":true}", asked.Data);
+			Assert.NotNull(asked.Id);
+		}
+
+		private const string kNodes = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+		private const string kMessages = "UIGlobal/DialogParent/MessageCenter(Clone)/";
+
+		// The mail opens the message centre: the life a friend sent and the other's ask; fulfilling the ask sends that friend
+		// a life.
+		[Fact]
+		public void TheMessageCentreShowsTheReceivedRequestsAndFulfillingAnAskSendsItsLife()
+		{
+			PlayLevelOne(30, facebook: true);
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/Mail");
+			RunUntil(() => Shows(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill"));
+			UIFriendGift[] rows = GameObject.Find(kMessages + "Grid").GetComponentsInChildren<UIFriendGift>();
+			Assert.Equal(2, rows.Length);
+			UIFriendGift ask = rows.Single(r => r.AppRequest.Data.IsRequest);
+			Assert.Equal(StartScene.kFriendIds[1], ask.AppRequest.Info.From.Id);
+
+			Press(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill", Array.IndexOf(rows, ask) + 1);
+			RunUntil(() => ask.IsFulfilled);
+			FB.StandInAppRequest sent = Assert.Single(FB.StandInSentRequests);
+			Assert.Equal(new[] { StartScene.kFriendIds[1] }, sent.To);
+			Assert.Equal("{\"life\":1,\"isrequest\":false}", sent.Data);
+			Assert.True(FB.StandInReceivedRequests.Single(r => r.FromId == StartScene.kFriendIds[1]).Deleted);
+		}
+
+		// The leaderboard's Facebook invite with nobody chosen in the friend picker: the request is cancelled, and no
+		// connection error shows.
+		[Fact]
+		public void AnInviteWithNobodyChosenIsCancelledQuietly()
+		{
+			PlayLevelOne(30, facebook: true);
+			Press(kMetaMap);
+			Press(kLeaderboard + "Invites/Facebook");
+			RunUntil(() => FB.StandInSentRequests.Count == 1);
+			StandIn.RunFrames(30);
+
+			Assert.True(FB.StandInSentRequests[0].Cancelled);
+			Assert.False(UIPopupManager.Instance.IsDialogTypeQueuedOrShowing(UIDialogType.OKPopup));
+			Assert.True(Shows(kLeaderboard + "Invites/Facebook"));
 		}
 	}
 }

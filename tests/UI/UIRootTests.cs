@@ -58,8 +58,8 @@ namespace Pets.Tests.UI
 			UIRig.Start();
 
 			Assert.True(UIPopupManager.Instance.DoesPopupExist(UIDialogType.OKPopup));
-			Assert.False(UIPopupManager.Instance.DoesPopupExist(UIDialogType.MessageCenter));
-			Assert.Null(UIPopupManager.Instance.CreateAndQueuePopup(UIDialogType.MessageCenter));
+			Assert.False(UIPopupManager.Instance.DoesPopupExist(UIDialogType.AppLoadError));
+			Assert.Null(UIPopupManager.Instance.CreateAndQueuePopup(UIDialogType.AppLoadError));
 			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 	}
