@@ -35,6 +35,7 @@ namespace Pets.Tests.Puzzle
 		public readonly List<string> Errors = new List<string>();
 		private readonly List<Action> m_Unlisten = new List<Action>();
 		private const string kPreRoundPlay = "UIGlobal/DialogParent/PreRoundPopup(Clone)/Play";
+		public const string kClaim = "UIGlobal/DialogParent/CreditConfirm(Clone)/Claim";
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		// onTheMap runs before the level's node is pressed, onThePopup before Play on its pre-round popup.
@@ -58,7 +59,10 @@ namespace Pets.Tests.Puzzle
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;
-			// Level 1's node on the map (the first), then Play on its pre-round popup.
+			// The shipped login promotion's credit, given on the first map visit, claimed; then level 1's node on the map (the
+			// first), and Play on its pre-round popup.
+			WaitForButton(kClaim);
+			Assert.True(Program.Play("press " + kClaim));
 			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 			WaitForButton(node);
 			onTheMap?.Invoke();
@@ -355,6 +359,23 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(board.Puzzle.progressEvent.score, board.Level.Score);
 			Assert.Equal(board.LivesBeforeTheRound, board.Lives.lives);
 			Assert.Empty(board.BoardErrors());
+		}
+
+		// Level 1's round is over as soon as the move whose cascades reach its goal is resolved, not on a later move.
+		[Fact]
+		public void TheRoundEndsOnTheMoveThatReachesTheGoal()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			while (board.Puzzle.progressEvent.score < board.Puzzle.progressEvent.scoreGoal)
+			{
+				Assert.False(board.Puzzle.roundOver);
+				board.PlayAMatch();
+				PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+			}
+
+			Assert.True(board.Puzzle.roundOver);
+			Assert.True(board.Puzzle.progressEvent.goalAchieved);
 		}
 
 		// The HUD's pause button pauses the round under the pause menu, whose Resume lets it go on; paused again, Quit asks

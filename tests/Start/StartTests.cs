@@ -36,9 +36,9 @@ namespace Pets.Tests.Start
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 		}
 
-		private void RunUntil(Func<bool> condition)
+		private void RunUntil(Func<bool> condition, int seconds = 20)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
 			while (!condition())
 			{
 				Assert.True(DateTime.UtcNow < end, "The condition did not come true; roots: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.name)) + "; states: " + string.Join(", ", m_States) + "; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))) + "; all: " + string.Join(", ", UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Button>().Select(b => Program.PathOf(b.transform) + b.isActiveAndEnabled)));
@@ -105,6 +105,8 @@ namespace Pets.Tests.Start
 			Start();
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
@@ -156,12 +158,14 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_InitCompletes == 1 && TitleShows());
 		}
 
-		// A new player past the title's age gate, on the map.
-		private void ToTheMap()
+		// A new player past the title's age gate and the login promotion's credit, on the map.
+		private void ToTheMap(Action beforeStart = null)
 		{
-			Start();
+			Start(beforeStart);
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 		}
 
@@ -180,6 +184,23 @@ namespace Pets.Tests.Start
 				Console.SetOut(console);
 			}
 			return printed.ToString();
+		}
+
+		// Level 1's FTUE steps (its level data) for a new player: the tutorial dialog shows its instruction over the board,
+		// and the player's first touch closes it.
+		[Fact]
+		public void TheTutorialDialogShowsOnLevelOneForANewPlayerAndATouchClosesIt()
+		{
+			ToTheMap();
+			PlayLevelOne();
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null && UnityEngine.Object.FindObjectOfType<UITutorialDialog>().m_DefaultFTUEDisplay.m_InstructionLabel.text.Length > 20);
+			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", Printed("texts"));
+
+			Assert.True(Program.Play("wait 10"));	// the player reads it, then touches the screen
+			Assert.True(Program.Play("tap 5 5"));
+			Assert.True(Program.Play("wait 15"));	// well before the step's own delay
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UITutorialDialog>());
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
 		}
 
 		private static bool PreRoundPopupShows()
@@ -203,6 +224,16 @@ namespace Pets.Tests.Start
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => m_States.Last() == eStates.title);
+		}
+
+		// A phone set to Spanish: the game loads the Spanish table, and the labels show its texts.
+		[Fact]
+		public void APhoneSetToSpanishShowsTheSpanishTexts()
+		{
+			ToTheMap(() => Device.Language = "es");
+			PlayLevelOne();
+			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);
+			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", Printed("texts"));
 		}
 
 		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
@@ -320,6 +351,11 @@ namespace Pets.Tests.Start
 				{
 					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
+				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
+				{
+					WaitForButton(line.Substring(6));
+					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
+				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
 				if (!Program.Play(line.Trim()))
@@ -363,6 +399,7 @@ namespace Pets.Tests.Start
 			Start(keepDevice: true);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			ZEventSystem.AddListener<GameStateEvent>(e => Pets.Tests.Store.StoreGame.HadTheLoginPromotion());	// (the test's credit the only one)
 			RunUntil(() => m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits);
 			Assert.False(credit.IsBeingClaimed);
@@ -380,23 +417,25 @@ namespace Pets.Tests.Start
 			Assert.DoesNotContain("life|2|Sorry!", zCurrentUser.instance.getString("CreditsEarned", string.Empty, UserDataStore.LocalAndServer));
 		}
 
-		// Test set-up's simulation flag hands the round that the game starts to the AI: level 1, entered from the map, is
-		// played without input up to its goal.
+		// The process's -simulate hands the rounds to the AI from the start, over the levels -simlevelstart and -simlevelend
+		// name: it wins level 1 and level 2 (each round over, its popup closed) and the game goes on to the next round.
 		[Fact]
-		public void TestSetupsSimulationFlagHandsTheRoundToTheAI()
+		public void WithSimulateTheAIWinsTheLevelsItIsGivenAndTheGameGoesOn()
 		{
-			Start();
-			StandIn.RunFrames(1);
-			TestSetup.get.m_StartupStageIndex = eStates.map;
-			TestSetup.SimSetup.m_SimulationType = TestSetup.SimulationType.OneShot;
-			PlayLevelOne();
-			RunUntil(() => global::Puzzle.get != null && global::Puzzle.get.movesEvent != null);
-			global::Puzzle puzzle = global::Puzzle.get;
-			Assert.Equal(20, puzzle.movesEvent.movesLeft);
+			List<string> won = new List<string>();
+			int rounds = 0;
+			Start(() =>
+			{
+				TestEngine.CommandLine("-simulate", "-simlevelstart", "1", "-simlevelend", "2", "-simspeed", "5");
+				ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => rounds++);
+				ZEventSystem.AddListener<PuzzleRoundOverEvent>(e => won.Add((SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex + 1) + (e.puzzle.progressEvent.goalAchieved ? " won" : " lost")));
+			});
 
-			RunUntil(() => puzzle.progressEvent.goalAchieved);
-			Assert.True(puzzle.movesEvent.movesLeft < 20);
-			Assert.True(puzzle.progressEvent.score > 0);
+			RunUntil(() => won.Contains("1 won") && won.Contains("2 won") && rounds > won.Count, 120);
+
+			Assert.True(TestSetup.IsSimulating);
+			Assert.DoesNotContain(won, r => r.EndsWith("lost"));
+			Assert.Equal(eStates.puzzle, m_States.First());
 		}
 
 		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
