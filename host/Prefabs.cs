@@ -5,7 +5,6 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
-using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
@@ -66,6 +65,19 @@ namespace Host
 					map.m_RibbonWidth = 1f;
 					map.m_RibbonUVMultiplier = 1f;
 					map.m_ScreenPercentOfflimits = 0.1f;
+					// The level unlock sequence (its clip's events run the map's steps) and what its steps animate: the paw prints
+					// between the nodes, the ribbon's jiggle and brightening.
+					g.AddComponent<Animator>().runtimeAnimatorController = Controllers.MapUnlock();
+					g.AddComponent<AnimatorRegisterWithManager>().m_Identifier = "map";
+					map.m_PawPrefab = Resources.Load<GameObject>("Map/Paw");
+					map.m_PawBuffer = 0.5f;
+					map.m_PawWidth = 0.25f;
+					map.m_SpaceBetweenPaws = 1f;
+					map.m_TimeBetweenPaws = 0.1f;
+					map.m_JiggleAnimation = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+					map.m_JiggleTime = 0.5f;
+					map.m_JigglePropagationSpeed = 1f;
+					map.m_RibbonBrightenTime = 0.5f;
 					GameObject rewards = Child(g, "MapRewards");
 					rewards.AddComponent<leash.game.MapRewardsData>();
 					rewards.AddComponent<MapRewards>();
@@ -78,6 +90,7 @@ namespace Host
 				}
 			},
 			{ "Map/TreasureChest", g => { } },
+			{ "Map/Paw", g => { } },
 			{ "Map/Portrait", g => { } },
 			// The map HUD: its meters (the lives' hearts), the promo and upsell buttons it toggles, and the button that opens
 			// the chapters' meta map.
@@ -167,6 +180,9 @@ namespace Host
 				{
 					Relationship max = g.AddComponent<Relationship>();
 					max.m_Animator = g.AddComponent<Animator>();
+					max.m_Animator.runtimeAnimatorController = Controllers.Max();
+					max.m_NormalizedRunLeftStartTime = max.m_NormalizedRunRightStartTime = 0.5f;	// where his run clips reach full speed and begin to stop
+					max.m_NormalizedRunLeftStopTime = max.m_NormalizedRunRightStopTime = 0.5f;
 					max.m_SitCollider = Child(g, "Sit").AddComponent<BoxCollider>();
 					max.m_FetchCollider = Child(g, "Fetch").AddComponent<BoxCollider>();
 					max.m_FetchButtonTransform = Child(g, "FetchButton").transform;
@@ -639,7 +655,7 @@ namespace Host
 					DialogButton(go, "Claim", credit, "CloseDialog");
 				}
 			},
-			// The pre-round popup of the selected level (map): its stars, its goal's icon, and Play, which starts the puzzle.
+			// The pre-round popup of the selected level (map): its stars, its goal's icon, Play, which starts the puzzle, and Close.
 			{ UIDialogType.PreRoundPopup, go =>
 				{
 					UIPrePostGame popup = go.AddComponent<UIPrePostGame>();
@@ -656,6 +672,7 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					DialogButton(go, "Close", popup, "CancelDialog");
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
@@ -843,13 +860,13 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
+					go.AddComponent<Animator>().runtimeAnimatorController = Controllers.InGamePopup();
 					go.AddComponent<UIPetsUnleashedPopup>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
+					go.AddComponent<Animator>().runtimeAnimatorController = Controllers.InGamePopup();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
@@ -924,6 +941,7 @@ namespace Host
 			puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
 			puzzle.m_UnoccludedLayerName = "Default";
 			puzzle.m_HintTime = 5f;
+			puzzle.m_HintAnimClip = new AnimationClip { name = "hint", length = 1f, wrapMode = WrapMode.Loop };	// played by the two pieces of a hinted move
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
@@ -977,6 +995,8 @@ namespace Host
 		{
 			MapNode node = go.AddComponent<MapNode>();
 			node.m_Button = go.AddComponent<Button>();
+			node.m_Animator = go.AddComponent<Animator>();
+			node.m_Animator.runtimeAnimatorController = Controllers.Node();
 			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
 			return node;
 		}
@@ -998,16 +1018,6 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
-		}
-
-		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
-		private static AnimatorController InGamePopupController()
-		{
-			AnimatorController controller = new AnimatorController();
-			AnimatorState play = controller.AddState("Play", 1f);
-			play.AddExitTimeTransition(controller.AddState("Done"));
-			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
-			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.

@@ -10,7 +10,7 @@ using Xunit;
 namespace Pets.Tests.Store
 {
 	// The game as the host starts it for a new player on a new device, played by the host's input lines: the title, level 1
-	// (host/level1.txt) and back to the map, where the HUD takes presses once level 1's FTUE is over.
+	// (host/level1.txt) and back to the map, where the HUD takes presses once level 1's FTUE is over and level 2's popup is closed.
 	internal static class StoreGame
 	{
 		public const string kCoinMeter = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins";
@@ -20,7 +20,7 @@ namespace Pets.Tests.Store
 			TestEngine.Fresh();
 			StartScene.Prepare(StandIn.DataPath);
 			bool roundStarted = false;
-			ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => roundStarted = true);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			foreach (string line in File.ReadLines(RepositoryFile("host/level1.txt")))
 			{
@@ -36,14 +36,14 @@ namespace Pets.Tests.Store
 				}
 				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);
-					StandIn.RunFrames(60);
+					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
 				if (!Program.Play(line.Trim()))
 				{
 					break;
 				}
 			}
+			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");	// level 2's, which opens by itself once it is unlocked
 			WaitForButton(kCoinMeter);
 		}
 

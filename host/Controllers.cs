@@ -1,0 +1,119 @@
+using UnityEditor.Animations;
+using UnityEngine;
+
+namespace Host
+{
+	// The animator controllers of the host's prefabs (Prefabs.cs gives each to its prefab's Animator): the states, parameters, clip
+	// events and state machine behaviours that the game's code names; the clips' lengths are short placeholders.
+	public static class Controllers
+	{
+		private const AnimatorConditionMode If = AnimatorConditionMode.If;
+		private const AnimatorConditionMode IfNot = AnimatorConditionMode.IfNot;
+
+		// Max on the map (Relationship): idle; a run left or right while its bool is set (the start, a loop step per stride, the
+		// stop), whose trackers tell Relationship where the walk is; the point-out, the FTUE wag and a jump around; petting and
+		// scratching while their bools are set.
+		public static AnimatorController Max()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle", 1f, true);
+			Run(controller, idle, "Left", 0.433f, 0.267f, 0.867f, MecanimTracker.StateEvents.RunLeftStart, MecanimTracker.StateEvents.RunLeftStop);
+			Run(controller, idle, "Right", 0.6f, 0.3f, 0.9f, MecanimTracker.StateEvents.RunRightStart, MecanimTracker.StateEvents.RunRightStop);
+			AnimatorState pointOut = controller.AddState("PointOut");
+			Tracker(pointOut, MecanimTracker.StateEvents.None, MecanimTracker.StateEvents.AnimationFinish);
+			idle.AddTransition(pointOut).AddCondition(If, 0f, "pointOut");
+			pointOut.AddExitTimeTransition(idle);
+			foreach (string trigger in new[] { "ftue_wag", "jumpAround" })
+			{
+				AnimatorState state = controller.AddState(trigger);
+				idle.AddTransition(state).AddCondition(If, 0f, trigger);
+				state.AddExitTimeTransition(idle);
+			}
+			AnimatorState pet = controller.AddState("Pet", 1f, true);
+			idle.AddTransition(pet).AddCondition(If, 0f, "pet");
+			pet.AddTransition(idle).AddCondition(IfNot, 0f, "pet");
+			AnimatorState scratch = controller.AddState("Scratch", 1f, true);
+			Tracker(scratch, MecanimTracker.StateEvents.ScratchStarted, MecanimTracker.StateEvents.None);
+			idle.AddTransition(scratch).AddCondition(If, 0f, "scratch");
+			scratch.AddTransition(idle).AddCondition(IfNot, 0f, "scratch");
+			return controller;
+		}
+
+		// A run: its start (AnimationStart, then the side's start event), a loop step again while the bool stays set (each one
+		// RunLoopExecution), and the stop (the side's stop event) back to idle.
+		private static void Run(AnimatorController controller, AnimatorState idle, string side, float startLength, float loopLength, float stopLength, MecanimTracker.StateEvents startEvent, MecanimTracker.StateEvents stopEvent)
+		{
+			string running = "run" + side;
+			AnimatorState start = controller.AddState("Run" + side + "Start", startLength);
+			Tracker(start, MecanimTracker.StateEvents.AnimationStart, MecanimTracker.StateEvents.None).m_TimedEventTriggers.Add(new MecanimStateTracker.TimedEventTrigger { stateEvent = startEvent });
+			AnimatorState loop = controller.AddState("Run" + side + "Loop", loopLength);
+			Tracker(loop, MecanimTracker.StateEvents.RunLoopExecution, MecanimTracker.StateEvents.None);
+			AnimatorState stop = controller.AddState("Run" + side + "Stop", stopLength);
+			Tracker(stop, stopEvent, MecanimTracker.StateEvents.None);
+			idle.AddTransition(start).AddCondition(If, 0f, running);
+			start.AddExitTimeTransition(loop).AddCondition(If, 0f, running);
+			start.AddExitTimeTransition(stop).AddCondition(IfNot, 0f, running);
+			loop.AddExitTimeTransition(loop).AddCondition(If, 0f, running);
+			loop.AddExitTimeTransition(stop).AddCondition(IfNot, 0f, running);
+			stop.AddExitTimeTransition(idle);
+		}
+
+		// The saga map's level unlock sequence (on pfr_map, registered as "map"): the "unlock" trigger (set by the node that presents
+		// its stars) plays the clip whose events run SagaMap's steps, the last of which ends the sequence.
+		public static AnimatorController MapUnlock()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState unlock = controller.AddState("UnlockSequence", 3f);
+			unlock.AddEvent(0f, "StartJiggleSequence").AddEvent(0.5f, "PawWalkSequence").AddEvent(0.5f, "StartRibbonBrightenSequence");
+			unlock.AddEvent(2f, "VisuallyUnlockNextNode").AddEvent(2.5f, "StartActiveVfx").AddEvent(3f, "OnLevelUnlockSequenceFinished");
+			idle.AddTransition(unlock).AddCondition(If, 0f, "unlock");
+			unlock.AddExitTimeTransition(idle);
+			return controller;
+		}
+
+		// A map node: its transitions (MapNode.eTransitionType) by trigger; presenting a won level's stars starts the map's unlock
+		// sequence.
+		public static AnimatorController Node()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			foreach (global::MapNode.eTransitionType transition in System.Enum.GetValues(typeof(global::MapNode.eTransitionType)))
+			{
+				if (transition == global::MapNode.eTransitionType.none)
+				{
+					continue;
+				}
+				AnimatorState state = controller.AddState(transition.ToString());
+				controller.AddAnyStateTransition(state).AddCondition(If, 0f, transition.ToString());
+				state.AddExitTimeTransition(idle);
+				if (transition == global::MapNode.eTransitionType.presentStars)
+				{
+					TriggerAnimatorOnStateEnter unlock = state.AddStateMachineBehaviour<TriggerAnimatorOnStateEnter>();
+					unlock.m_AnimatorIdentifiers.Add("map");
+					unlock.m_Trigger = "unlock";
+				}
+			}
+			return controller;
+		}
+
+		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
+		public static AnimatorController InGamePopup()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState play = controller.AddState("Play", 1f);
+			play.AddExitTimeTransition(controller.AddState("Done"));
+			Tracker(play, MecanimTracker.StateEvents.None, MecanimTracker.StateEvents.InGamePopupAnimationEnd);
+			return controller;
+		}
+
+		// A MecanimStateTracker on the state: the event it raises as the state is entered, and the one as it is left.
+		private static MecanimStateTracker Tracker(AnimatorState state, MecanimTracker.StateEvents enter, MecanimTracker.StateEvents exit)
+		{
+			MecanimStateTracker tracker = state.AddStateMachineBehaviour<MecanimStateTracker>();
+			tracker.m_EnterEvent = enter;
+			tracker.m_ExitEvent = exit;
+			return tracker;
+		}
+	}
+}

@@ -1,0 +1,114 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Threading;
+using Host;
+using leash.core.subsystems;
+using leash.game;
+using leash.game.progress;
+using leash.game.ui;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Animation
+{
+	// The map's animated jobs from the start in the host: Max's walk (his animator's run states and their trackers), the
+	// tutorial it leads to, and the level unlock sequence (the won level's node presents its stars, which plays the map's
+	// unlock clip, whose events unlock the next node and end the sequence).
+	public class MapAnimationTests
+	{
+		private const string kPreRound = "UIGlobal/DialogParent/PreRoundPopup(Clone)";
+		private const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+
+		[Fact]
+		public void ANewPlayersFirstMapVisitWalksMaxToLevelOneShowsTheTutorialAndItsPlayEndsIt()
+		{
+			Start();
+			RunUntil(() => SagaMap.Get != null && UnityEngine.Object.FindObjectOfType<UISimpleDialog>() != null);	// the tutorial's dialog, once Max is there
+
+			Relationship max = Relationship.Instance;
+			Assert.False(max.IsWalkingToTarget);
+			Assert.Equal(SagaMap.Get.GetLevelPosition(0).x, max.GetApparentXPosition(), 3);
+			Assert.False(SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>().GetHudIsClickable());
+			Press(kNode);
+			Press(kPreRound + "/Play");
+			Assert.True(zCurrentUser.instance.getBool("HasSeenLevel1FTUE", false, UserDataStore.LocalAndServer));
+			Assert.False(SubsystemContainerSingleton<GameSystems>.Get<IUIGlobal>().isInFTUE());
+		}
+
+		[Fact]
+		public void AfterLevelOneIsWonTheUnlockSequenceUnlocksLevelTwoOpensItsPopupByItselfAndTheHudTakesPresses()
+		{
+			Start();
+			PlayLines("host/level1.txt", "wait 150");	// level 1 won, and Next on its post-round popup
+			RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress);
+			RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"));
+			Assert.Same(SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(1), SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime);
+			Assert.Equal(new[] { MapNode.eState.unlocked, MapNode.eState.active, MapNode.eState.locked }, SagaMap.Get.GetComponentsInChildren<MapNode>().Select(n => n.CurrentState));
+			Press(kPreRound + "/Close");
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null);
+		}
+
+		// A new player on a new device starts the game as the host does and passes the title (the age gate, Play).
+		private static void Start()
+		{
+			TestEngine.Fresh();
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
+			RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == coppa + "/AgeSlider"));
+			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
+			Press(coppa + "/Accept");
+			Press("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+		}
+
+		// The file's lines from the map on (the title passed), each waiting for what it acts on, up to the line given.
+		private static void PlayLines(string file, string until)
+		{
+			bool roundStarted = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			foreach (string line in File.ReadLines(Path.Combine(Path.GetDirectoryName(StandIn.ResourcesPath), file)).SkipWhile(l => !l.StartsWith("# The map")))
+			{
+				string[] words = line.Split(' ');
+				if (line == until)
+				{
+					return;
+				}
+				if (words[0] == "press")
+				{
+					RunUntil(() => Shows(words[1]));
+				}
+				else if (words[0] == "drag" && !roundStarted)
+				{
+					RunUntil(() => roundStarted);
+				}
+				Assert.True(Program.Play(line.Trim()));
+			}
+		}
+
+		private static bool Shows(string path)
+		{
+			return Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path);
+		}
+
+		// Presses the button once it shows, and a moment after (a player cannot press it on the frame it appears).
+		private static void Press(string path)
+		{
+			RunUntil(() => Shows(path));
+			Assert.True(Program.Play("wait 10"));
+			Assert.True(Program.Play("press " + path));
+		}
+
+		private static void RunUntil(Func<bool> condition)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(30);
+			while (!condition())
+			{
+				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
+				StandIn.RunFrames(1);
+				Thread.Sleep(1);
+			}
+		}
+	}
+}
