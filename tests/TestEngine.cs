@@ -1,6 +1,7 @@
 using System;
 using System.Collections;
 using System.IO;
+using System.Linq;
 using System.Reflection;
 using System.Runtime.CompilerServices;
 using GameServer;
@@ -40,6 +41,10 @@ namespace Pets.Tests
 			{
 				ZUserKeys.Save();	// the player's keys written, as the game does when the app quits (zFriendFlixUser)
 			}
+			if (s_CommandLine != null)
+			{
+				s_ArgsField.SetValue(null, s_CommandLine);
+			}
 			GameSystems.Instance.Shutdown();
 			Singleton.DestroySingletons();
 			ZEventSystem.Shutdown();
@@ -56,6 +61,9 @@ namespace Pets.Tests
 			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 
 			Input.StandInReset();
+			Host.StartScene.StateListener = null;	// an earlier test's listener of the host's start
+			Host.Device.SetOnline(true);	// the phone's network on, and every request through it from the first
+			Host.Device.Language = "en";
 			EtceteraAndroid.StandInReset();
 			NimbleBridge_StandIn.Reset();
 			Upsight.StandInReset();
@@ -88,6 +96,18 @@ namespace Pets.Tests
 		{
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "Resources"));
 		}
+
+		// The process started with these arguments after its file (`dotnet run --project host -- FILE ARGS`), as the game
+		// reads them (Environment.GetCommandLineArgs, in TestSetup); Fresh gives the test process its own back.
+		public static void CommandLine(params string[] args)
+		{
+			string[] own = Environment.GetCommandLineArgs();
+			s_CommandLine = s_CommandLine ?? own;
+			s_ArgsField.SetValue(null, new[] { own[0] }.Concat(args).ToArray());
+		}
+
+		private static readonly FieldInfo s_ArgsField = typeof(Environment).GetField("s_commandLineArgs", BindingFlags.Static | BindingFlags.NonPublic);
+		private static string[] s_CommandLine;
 
 		private static void SetStatic(Type type, string property, object value)
 		{

@@ -15,7 +15,7 @@ namespace Pets.Tests.Store
 	{
 		public const string kCoinMeter = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins";
 
-		public static void ToTheMapAfterLevelOne()
+		public static void ToTheMap()
 		{
 			TestEngine.Fresh();
 			StartScene.Prepare(StandIn.DataPath);
@@ -36,7 +36,7 @@ namespace Pets.Tests.Store
 				}
 				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
+					RunUntil(() => roundStarted);	// the round's intro (its goal's banner) is over
 				}
 				if (!Program.Play(line.Trim()))
 				{
@@ -45,6 +45,13 @@ namespace Pets.Tests.Store
 			}
 			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");	// level 2's, which opens by itself once it is unlocked
 			WaitForButton(kCoinMeter);
+		}
+
+		// A player who has had the shipped login promotion: its receipt kept on the device (as a player without a
+		// cloud save keeps it), so that it is not given again.
+		public static void HadTheLoginPromotion()
+		{
+			zCurrentUser.instance.setString("LocalLoginPromoReceipts", "[{\"Name\":\"WelcomeBonus\",\"Reward\":\"IAPCoinBonus24hours\",\"Quantity\":50,\"AcceptTime\":\"2020-01-01T00:00:00Z\",\"PromoExpireTime\":\"2100-01-01T00:00:00Z\"}]", UserDataStore.Local);
 		}
 
 		// Presses the button once it shows.
