@@ -846,14 +846,11 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
-<<<<<<< HEAD
 					DialogButton(go, "Close", popup, "CancelDialog");
-=======
 					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
 					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
 					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
 					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
->>>>>>> main
 				}
 			},
 			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
