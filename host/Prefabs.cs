@@ -5,6 +5,7 @@ using leash.game.cascadefeedback;
 using leash.game.puzzle;
 using leash.game.resourcemanager;
 using leash.game.ui;
+using UnityEditor.Animations;
 using UnityEngine;
 using UnityEngine.UI;
 
