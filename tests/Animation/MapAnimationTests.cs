@@ -40,7 +40,7 @@ namespace Pets.Tests.Animation
 		public void AfterLevelOneIsWonTheUnlockSequenceUnlocksLevelTwoOpensItsPopupByItselfAndTheHudTakesPresses()
 		{
 			Start();
-			PlayLines("host/level1.txt", "wait 150");	// level 1 won, and Next on its post-round popup
+			PlayLines(l => l.StartsWith("# The map"), "wait 150");	// level 1 won, and Next on its post-round popup
 			RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress);
 			RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"));
 			Assert.Same(SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(1), SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime);
@@ -50,32 +50,28 @@ namespace Pets.Tests.Animation
 			RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null);
 		}
 
-		// A new player on a new device starts the game as the host does and passes the title (the age gate, Play).
+		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).
 		private static void Start()
 		{
 			TestEngine.Fresh();
 			StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
-			RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == coppa + "/AgeSlider"));
-			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
-			Press(coppa + "/Accept");
-			Press("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+			PlayLines(l => true, "# The map: tap level 1's node, then Play on its pre-round popup.");
 		}
 
-		// The file's lines from the map on (the title passed), each waiting for what it acts on, up to the line given.
-		private static void PlayLines(string file, string until)
+		// host/level1.txt's lines from the first that `from` takes up to the line given, each waiting for what it acts on.
+		private static void PlayLines(Func<string, bool> from, string until)
 		{
 			bool roundStarted = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => roundStarted |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			foreach (string line in File.ReadLines(Path.Combine(Path.GetDirectoryName(StandIn.ResourcesPath), file)).SkipWhile(l => !l.StartsWith("# The map")))
+			foreach (string line in File.ReadLines(Path.Combine(Path.GetDirectoryName(StandIn.ResourcesPath), "host/level1.txt")).SkipWhile(l => !from(l)))
 			{
 				string[] words = line.Split(' ');
 				if (line == until)
 				{
 					return;
 				}
-				if (words[0] == "press")
+				if (words[0] == "press" || words[0] == "slide")
 				{
 					RunUntil(() => Shows(words[1]));
 				}
@@ -87,9 +83,11 @@ namespace Pets.Tests.Animation
 			}
 		}
 
+		// Whether the button or slider at the path shows and takes input.
 		private static bool Shows(string path)
 		{
-			return Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path);
+			return Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path)
+				|| UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == path);
 		}
 
 		// Presses the button once it shows, and a moment after (a player cannot press it on the frame it appears).
