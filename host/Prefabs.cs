@@ -145,6 +145,16 @@ namespace Host
 					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
+					// The event's button (shown while the Orange Throne is on): on the saga map it enters the event's map (or, below
+					// its required level, says so in the upcoming-pet popup); on the event's map it goes back.
+					GameObject eventButton = Child(g, "EventButton");
+					UIHUDEventButton events = eventButton.AddComponent<UIHUDEventButton>();
+					events.m_OrangeThrone = Child(eventButton, "OrangeThrone");
+					events.m_EventTimeRemaining = Label(events.m_OrangeThrone, "TimeRemaining");
+					events.m_BaseGame = Child(eventButton, "BaseGame");
+					events.m_SagaMapTimeRemaining = Label(events.m_BaseGame, "TimeRemaining");
+					eventButton.AddComponent<Button>();
+					PersistentCall.Wire(eventButton, events, "OnSelect");
 				}
 			},
 			// The meta map: a segment for each chapter the player can see; tapping one moves the map to its zone.
@@ -1139,6 +1149,28 @@ namespace Host
 					confirm.m_OrangeThroneRoot.SetActive(false);
 					PersistentCall.Wire(DialogButton(go, "Quit", confirm, "DoQuit"), confirm, "CloseDialog");
 					DialogButton(go, "Back", confirm, "CloseDialog");
+				}
+			},
+			// A pet not yet reached (or an event above the player's level): its picture and what it says; OK closes it.
+			{ UIDialogType.UpcomingPetPopup, go =>
+				{
+					UIUpcomingPetPopup upcoming = go.AddComponent<UIUpcomingPetPopup>();
+					upcoming.m_DialogType = UIDialogType.UpcomingPetPopup;
+					upcoming.m_PetImage = Child(go, "Pet").AddComponent<Image>();
+					upcoming.m_Description = Label(go, "Description");
+					DialogButton(go, "OK", upcoming, "CloseDialog");
+				}
+			},
+			// A pet met for the first time (the map's unlock of the level that introduces it): its picture, name and
+			// description; OK closes it.
+			{ UIDialogType.CharacterUnlock, go =>
+				{
+					UICharacterUnlockDialog unlock = go.AddComponent<UICharacterUnlockDialog>();
+					unlock.m_DialogType = UIDialogType.CharacterUnlock;
+					unlock.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+					unlock.m_CharacterName = Label(go, "Name");
+					unlock.m_CharacterDescription = Label(go, "Description");
+					DialogButton(go, "OK", unlock, "CloseDialog");
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):

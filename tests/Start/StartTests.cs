@@ -221,6 +221,24 @@ namespace Pets.Tests.Start
 			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
+		// The map HUD's event button while the Orange Throne is on: a new player, below its required level, is told so in
+		// the upcoming-pet popup, which OK closes.
+		[Fact]
+		public void TheEventButtonBelowTheOrangeThronesLevelOpensTheUpcomingPetPopup()
+		{
+			string button = "UIGlobal/HUDCanvas/MapHUD(Clone)/EventButton";
+			string popup = "UIGlobal/DialogParent/UpcomingPetPopup(Clone)";
+			ToTheMap();
+			WaitForButton(button);
+			Assert.True(Program.Play("press " + button));
+			WaitForButton(popup + "/OK");
+			Assert.Contains(popup + "/Description: Keep playing to unlock the Orange Throne event!", Printed("texts"));
+
+			Assert.True(Program.Play("press " + popup + "/OK"));
+			RunUntil(() => GameObject.Find(popup) == null);
+			Assert.Equal(eStates.map, m_States.Last());
+		}
+
 		private static bool PreRoundPopupShows()
 		{
 			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;

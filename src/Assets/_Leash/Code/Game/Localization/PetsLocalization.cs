@@ -51,11 +51,13 @@ namespace leash.game.localization
 		public static LocString CreateLocString(string tableName, string key, params object[] parameters)
 		{
 			IPetsLocalization localization = SubsystemContainerSingleton<GameSystems>.Get<IPetsLocalization>();
-			if (localization == null)
+			LocString locString = localization == null ? s_NoTablesProcessor.CreateLocString(tableName, key, true, parameters) : localization.CreateLocString(tableName, key, true, parameters);
+			// A text that is no key (a number, a name, a string already processed: no leading '#') and not in the table shows as it is.
+			if (locString != null && !string.IsNullOrEmpty(key) && key[0] != '#' && locString.ProcessedString == LocString.kMissingStringAffix + tableName + '-' + key + LocString.kMissingStringAffix)
 			{
-				return s_NoTablesProcessor.CreateLocString(tableName, key, true, parameters);
+				locString.ProcessedString = key;
 			}
-			return localization.CreateLocString(tableName, key, true, parameters);
+			return locString;
 		}
 
 		/// <summary>
