@@ -307,6 +307,12 @@ namespace Host
 					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
 				}
 			},
+			{ "Puzzle/FX/PiecePop", go =>
+				{
+					ParticlePop pop = go.AddComponent<ParticlePop>();
+					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
+				}
+			},
 			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
 			{ "Puzzle/FX/BombBoardEffect", go =>
 				{
@@ -315,12 +321,6 @@ namespace Host
 					AnimatorController controller = new AnimatorController();
 					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
 					go.AddComponent<Animator>().runtimeAnimatorController = controller;
-				}
-			},
-			{ "Puzzle/FX/PiecePop", go =>
-				{
-					ParticlePop pop = go.AddComponent<ParticlePop>();
-					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
 				}
 			},
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
