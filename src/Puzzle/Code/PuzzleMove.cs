@@ -360,6 +360,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 		{
 			TryFinishRound(GetRoundResult());
 		}
+		if (roundOver)
+		{
+			// Input stays held while the round is over (ResumeRound releases it)
+			HoldInput(m_GameHold);
+		}
 	}
 
 	/// <summary>
@@ -504,7 +509,8 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 		for (int nFrame = 0; nFrame < kMaxHitMatchFrames; nFrame++)
 		{
 			MatchThree_TryHitSpots(isCascading ? null : SwapInfo);
-			if (!m_bMatchesDestected)
+			// Matches that hold a special piece still to go off wait for it (it goes off after the hits)
+			if (!m_bMatchesDestected || m_pTryHitSpotsMatchBlocks.TrueForAll(MatchThree_AreSpecialPiecesInMatchActive))
 			{
 				break;
 			}
@@ -542,11 +548,11 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 	}
 
 	/// <summary>
-	/// Before the next move: the conveyor belts move one cell along; what they bring together is resolved.
+	/// Before the next move (not at the round's start): the conveyor belts move one cell along; what they bring together is resolved.
 	/// </summary>
 	private IEnumerator crConveyorBelt(PuzzlePreEnableNextMoveCheckEvent ppe)
 	{
-		if (m_ConveyorBelts == null || m_ConveyorBelts.Count == 0 || roundOver)
+		if (m_ConveyorBelts == null || m_ConveyorBelts.Count == 0 || roundOver || m_IgnoreSpecialPieceEffectsOnLevelLoad)
 		{
 			yield break;
 		}
