@@ -80,6 +80,19 @@ namespace Host
 					map.m_RibbonWidth = 1f;
 					map.m_RibbonUVMultiplier = 1f;
 					map.m_ScreenPercentOfflimits = 0.1f;
+					// The level unlock sequence (its clip's events run the map's steps) and what its steps animate: the paw prints
+					// between the nodes, the ribbon's jiggle and brightening.
+					g.AddComponent<Animator>().runtimeAnimatorController = Controllers.MapUnlock();
+					g.AddComponent<AnimatorRegisterWithManager>().m_Identifier = "map";
+					map.m_PawPrefab = Resources.Load<GameObject>("Map/Paw");
+					map.m_PawBuffer = 0.5f;
+					map.m_PawWidth = 0.25f;
+					map.m_SpaceBetweenPaws = 1f;
+					map.m_TimeBetweenPaws = 0.1f;
+					map.m_JiggleAnimation = new AnimationCurve(new Keyframe(0f, 0f), new Keyframe(1f, 0f));
+					map.m_JiggleTime = 0.5f;
+					map.m_JigglePropagationSpeed = 1f;
+					map.m_RibbonBrightenTime = 0.5f;
 					GameObject rewards = Child(g, "MapRewards");
 					rewards.AddComponent<leash.game.MapRewardsData>();
 					rewards.AddComponent<MapRewards>();
@@ -92,6 +105,7 @@ namespace Host
 				}
 			},
 			{ "Map/TreasureChest", g => { } },
+			{ "Map/Paw", g => { } },
 			{ "Map/Portrait", g => { } },
 			// The map HUD: its meters (the lives' hearts), the promo and upsell buttons it toggles, and the button that opens
 			// the chapters' meta map.
@@ -123,6 +137,12 @@ namespace Host
 					hud.m_UpsellButton = Child(g, "Upsell");
 					hud.m_UpsellButton.AddComponent<Button>();
 					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
+					// The mail (the message centre) and its count of new messages.
+					hud.m_MailIcon = Child(g, "Mail");
+					hud.m_MailIcon.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_MailIcon, hud, "MessagesButtonClicked");
+					hud.m_NewMessagesObject = Child(hud.m_MailIcon, "New");
+					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -190,6 +210,9 @@ namespace Host
 				{
 					Relationship max = g.AddComponent<Relationship>();
 					max.m_Animator = g.AddComponent<Animator>();
+					max.m_Animator.runtimeAnimatorController = Controllers.Max();
+					max.m_NormalizedRunLeftStartTime = max.m_NormalizedRunRightStartTime = 0.5f;	// where his run clips reach full speed and begin to stop
+					max.m_NormalizedRunLeftStopTime = max.m_NormalizedRunRightStopTime = 0.5f;
 					max.m_SitCollider = Child(g, "Sit").AddComponent<BoxCollider>();
 					max.m_FetchCollider = Child(g, "Fetch").AddComponent<BoxCollider>();
 					max.m_FetchButtonTransform = Child(g, "FetchButton").transform;
@@ -372,6 +395,30 @@ namespace Host
 			},
 			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
 			{ "UI/LeaderboardDivider", go => { } },
+			// A friend's row in the ask for lives: the name and the checkmark of a friend chosen; a press toggles it.
+			{ "UI/InviteFriendItem", go =>
+				{
+					UIInviteFriendItem item = go.AddComponent<UIInviteFriendItem>();
+					StartScene.Set(item, "m_Checkmark", Child(go, "Checkmark"));
+					StartScene.Set(item, "m_NameLabel", Label(go, "Name"));
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, item, "Toggle");
+				}
+			},
+			// A message centre's row: what the friend sent and Fulfill (collect the life, or send the one asked for); once
+			// fulfilled, its fulfilled group.
+			{ "UI/FriendGift", go =>
+				{
+					UIFriendGift gift = go.AddComponent<UIFriendGift>();
+					gift.descriptionLabel = Label(go, "Description");
+					GameObject unfulfilled = Child(go, "Unfulfilled");
+					gift.buttonLabel = Label(DialogButton(unfulfilled, "Fulfill", gift, "FulfillButtonClicked"), "Label");
+					StartScene.Set(gift, "unfulfilledGroup", unfulfilled);
+					GameObject fulfilled = Child(go, "Fulfilled");
+					fulfilled.SetActive(false);
+					StartScene.Set(gift, "fulfilledGroup", fulfilled);
+				}
+			},
 			{ "UI/HowToPlayEntry", go =>
 				{
 					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
@@ -628,23 +675,8 @@ namespace Host
 			{ UIDialogType.DebugHUD, go => { } },
 			// No network (UIGlobal shows it when a download needs the network): Retry tries again, Cancel gives up; on a
 			// carrier's network not yet allowed, Enable allows it.
-			{ UIDialogType.PromptNoNetwork, go =>
-				{
-					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
-					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
-					Label(go, "Description").text = "#UI_ConnectionRequiredDesc";
-					DialogButton(go, "Retry", prompt, "OnRetry");
-					DialogButton(go, "Cancel", prompt, "OnCancel");
-				}
-			},
-			{ UIDialogType.PromptEnableCellular, go =>
-				{
-					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
-					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
-					DialogButton(go, "Enable", prompt, "OnEnableCellular");
-					DialogButton(go, "Cancel", prompt, "OnCancel");
-				}
-			},
+			{ UIDialogType.PromptNoNetwork, go => { } },
+			{ UIDialogType.PromptEnableCellular, go => { } },
 			// The app's update (forced, or suggested with Later): Update goes to the app store.
 			{ UIDialogType.UpdateRequired, go =>
 				{
@@ -792,6 +824,40 @@ namespace Host
 					DialogButton(go, "Close", lives, "OnCancelClicked");
 				}
 			},
+			// Asking friends for lives (the lives popup's Ask): a row for each friend (its checkmark toggled by its press), the
+			// select-all checkmark and its button, Send (the friends chosen) and Close.
+			{ UIDialogType.AskForLives, go =>
+				{
+					UIInviteFriends ask = go.AddComponent<UIInviteFriends>();
+					ask.m_DialogType = UIDialogType.AskForLives;
+					ask.friendGiftPrefab = Resources.Load<GameObject>("UI/InviteFriendItem");
+					ask.grid = Child(go, "Grid");
+					ask.title = Label(go, "Title");
+					ask.selectAllCheckmark = Child(DialogButton(go, "SelectAll", ask, "OnSelectAll"), "Checkmark").AddComponent<Image>();
+					ask.sendAllButton = DialogButton(go, "Send", ask, "SendAllInvites");
+					DialogButton(go, "Close", ask, "CloseDialog");
+				}
+			},
+			// The message centre (the map HUD's mail): a row for each gift or ask friends sent (UIFriendGift), or the no
+			// messages group; logged out, Facebook's login; logged in, the invites (Facebook, SMS, e-mail); Close.
+			{ UIDialogType.MessageCenter, go =>
+				{
+					UIReceiveAppRequests messages = go.AddComponent<UIReceiveAppRequests>();
+					messages.m_DialogType = UIDialogType.MessageCenter;
+					messages.friendGiftPrefab = Resources.Load<GameObject>("UI/FriendGift");
+					messages.grid = Child(go, "Grid");
+					messages.noMessagesGroup = Child(go, "NoMessages");
+					messages.facebookConnectObjects = Child(go, "FacebookConnect");
+					messages.loginGroup = Child(go, "LoginGroup");
+					DialogButton(messages.loginGroup, "Login", messages, "FacebookLoginButtonClicked");
+					messages.inviteGroup = Child(go, "InviteGroup");
+					DialogButton(messages.inviteGroup, "Facebook", messages, "OnInviteFBClicked");
+					DialogButton(messages.inviteGroup, "SMS", messages, "OnInviteSMSClicked");
+					DialogButton(messages.inviteGroup, "Email", messages, "OnInviteEMailClicked");
+					messages.m_Title = Label(go, "Title");
+					DialogButton(go, "Close", messages, "CloseDialog");
+				}
+			},
 			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
 			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
 			// ads panel; Close.
@@ -873,7 +939,7 @@ namespace Host
 					DialogButton(go, "Claim", credit, "CloseDialog");
 				}
 			},
-			// The pre-round popup of the selected level (map): its stars, its goal's icon, and Play, which starts the puzzle.
+			// The pre-round popup of the selected level (map): its stars, its goal's icon, Play, which starts the puzzle, and Close.
 			{ UIDialogType.PreRoundPopup, go =>
 				{
 					UIPrePostGame popup = go.AddComponent<UIPrePostGame>();
@@ -890,6 +956,7 @@ namespace Host
 					popup.m_scoreText = Label(go, "Score");
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
+					DialogButton(go, "Close", popup, "CancelDialog");
 					// The pregame powerups: a slot for each the game offers, chosen for the round before Play.
 					PreGamePowerupPanel powerups = Child(go, "Powerups").AddComponent<PreGamePowerupPanel>();
 					powerups.m_ButtonPrefab = Resources.Load<GameObject>("UI/PreGamePowerupButton");
@@ -949,7 +1016,10 @@ namespace Host
 					incentive.m_PreLoginList = new List<GameObject> { login };
 					incentive.m_PostLoginList = new List<GameObject>();
 					StartScene.Set(incentive, "m_CollectRewardButton", collect);
-					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
+					GameObject ok = DialogButton(go, "OK", incentive, "CloseDialog");
+					StartScene.Set(incentive, "m_OkButton", ok);
+					collect.SetActive(false);	// Collect and OK show once logged in (Setup)
+					ok.SetActive(false);
 				}
 			},
 			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each
@@ -1090,13 +1160,13 @@ namespace Host
 			},
 			{ UIDialogType.BonusMoves, go =>
 				{
-					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
+					go.AddComponent<Animator>().runtimeAnimatorController = Controllers.InGamePopup();
 					go.AddComponent<UIPetsUnleashedPopup>();
 				}
 			},
 			{ UIDialogType.LevelWin, go =>
 				{
-					go.AddComponent<Animator>().runtimeAnimatorController = InGamePopupController();
+					go.AddComponent<Animator>().runtimeAnimatorController = Controllers.InGamePopup();
 					UIWinPopup win = go.AddComponent<UIWinPopup>();
 					win.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					win.m_Objective = Child(go, "Objective").transform;
@@ -1176,6 +1246,7 @@ namespace Host
 			puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
 			puzzle.m_UnoccludedLayerName = "Default";
 			puzzle.m_HintTime = 5f;
+			puzzle.m_HintAnimClip = new AnimationClip { name = "hint", length = 1f, wrapMode = WrapMode.Loop };	// played by the two pieces of a hinted move
 			puzzle.m_PuzzleSceneFallback = new WeakAssetReference("puzzle-scene", "PuzzleScene");
 			puzzle.m_UI = new global::Puzzle.ui();
 			puzzle.m_UI.m_UnityGameHUD = Resources.Load<GameObject>("Puzzle/GameHUD");
@@ -1274,6 +1345,8 @@ namespace Host
 		{
 			MapNode node = go.AddComponent<MapNode>();
 			node.m_Button = go.AddComponent<Button>();
+			node.m_Animator = go.AddComponent<Animator>();
+			node.m_Animator.runtimeAnimatorController = Controllers.Node();
 			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
 			return node;
 		}
@@ -1295,16 +1368,6 @@ namespace Host
 		{
 			go.AddComponent<PuzzlePieceMod>().m_Type = eType;
 			go.AddComponent<T>();
-		}
-
-		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
-		private static AnimatorController InGamePopupController()
-		{
-			AnimatorController controller = new AnimatorController();
-			AnimatorState play = controller.AddState("Play", 1f);
-			play.AddExitTimeTransition(controller.AddState("Done"));
-			play.AddStateMachineBehaviour<MecanimStateTracker>().m_ExitEvent = MecanimTracker.StateEvents.InGamePopupAnimationEnd;
-			return controller;
 		}
 
 		// A dialog's button whose click calls the dialog's method, as the prefab's onClick entry does.
