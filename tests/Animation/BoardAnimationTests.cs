@@ -1,0 +1,52 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using Pets.Tests.Puzzle;
+using Xunit;
+
+namespace Pets.Tests.Animation
+{
+	// The board's animated jobs in a round reached from the start in the host.
+	public class BoardAnimationTests
+	{
+		// After the puzzle's hint time without a move, `board` marks the two pieces whose swap the hint shows (they play the
+		// puzzle's hint clip), and swapping them is a move.
+		[Fact]
+		public void AHintAfterIdleShowsOnTwoPiecesThatMakeAMove()
+		{
+			using (PuzzleBoard board = PuzzleBoard.Start())
+			{
+				Assert.Empty(Board().Where(l => l.EndsWith(" hint")));
+				Assert.True(Program.Play("wait 200"));	// more than the hint time (5 s)
+
+				string[] hinted = Board().Where(l => l.EndsWith(" hint")).ToArray();
+				Assert.Equal(2, hinted.Length);
+				int[][] at = hinted.Select(l => l.Split(' ')).Select(w => new[] { int.Parse(w[2].Split(',')[0]), int.Parse(w[2].Split(',')[1]), int.Parse(w[5]), int.Parse(w[6]) }).ToArray();
+				Assert.Equal(1, Math.Abs(at[0][0] - at[1][0]) + Math.Abs(at[0][1] - at[1][1]));	// neighbours
+				int moves = board.Puzzle.movesEvent.movesLeft;
+				Assert.True(Program.Play(string.Format("drag {0} {1} {2} {3}", at[0][2], at[0][3], at[1][2], at[1][3])));
+				Assert.True(Program.Play("wait 200"));
+				Assert.Equal(moves - 1, board.Puzzle.movesEvent.movesLeft);
+				Assert.Empty(Board().Where(l => l.EndsWith(" hint")));
+			}
+		}
+
+		// The host's `board` lines.
+		private static string[] Board()
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			try
+			{
+				Assert.True(Program.Play("board"));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return output.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[host] piece")).ToArray();
+		}
+	}
+}
