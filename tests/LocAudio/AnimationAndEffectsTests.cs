@@ -64,29 +64,38 @@ namespace Pets.Tests.LocAudio
 			duke.SetActive(false);
 			duke.AddComponent<AnimatorRegisterWithManager>().m_Identifier = "duke";
 			duke.SetActive(true);
-			TriggerAnimatorOnStateEnter onEnter = ScriptableObject.CreateInstance<TriggerAnimatorOnStateEnter>();
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState greet = controller.AddState("Greet");
+			controller.AddAnyStateTransition(greet).AddCondition(AnimatorConditionMode.If, 0f, "greet");
+			greet.AddExitTimeTransition(idle);
+			TriggerAnimatorOnStateEnter onEnter = greet.AddStateMachineBehaviour<TriggerAnimatorOnStateEnter>();
 			onEnter.m_AnimatorIdentifiers = new List<string> { "duke" };
 			onEnter.m_Trigger = "wave";
 			onEnter.m_BlockIfAnimatorIsDisabled = true;
 			Animator max = new GameObject("Max").AddComponent<Animator>();
+			max.runtimeAnimatorController = controller;
 
-			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			max.SetTrigger("greet");
+			StandIn.RunFrames(2);
 			Assert.True(dukeAnimator.StandInIsTriggerSet("wave"));
 
 			dukeAnimator.ResetTrigger("wave");
 			dukeAnimator.enabled = false;
-			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			max.SetTrigger("greet");
+			StandIn.RunFrames(2);
 			Assert.False(dukeAnimator.StandInIsTriggerSet("wave"));
 
 			// Leaving the scene unregisters it.
 			dukeAnimator.enabled = true;
 			duke.SetActive(false);
-			onEnter.OnStateEnter(max, max.GetCurrentAnimatorStateInfo(0), 0);
+			max.SetTrigger("greet");
+			StandIn.RunFrames(2);
 			Assert.False(dukeAnimator.StandInIsTriggerSet("wave"));
 		}
 
 		[Fact]
-		public void ArtTriggerFromStateTurnsOnTheArtOfItsEffectName()
+		public void ArtTriggersFromTheAnimatorsStatesToggleTheArtOfTheirEffectName()
 		{
 			LocalizationTests.ResetEngine();
 			GameObject pet = new GameObject("Pet");
@@ -97,24 +106,29 @@ namespace Pets.Tests.LocAudio
 			EnableGameObjectFromMecanim enabler = pet.AddComponent<EnableGameObjectFromMecanim>();
 			enabler.EffectNames = new[] { "sparkle" };
 			enabler.ArtObjects = new[] { sparkle };
+			// Happy turns the sparkle on as it is entered, and off half way through its clip.
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState happy = controller.AddState("Happy", 1f);
+			idle.AddTransition(happy).AddCondition(AnimatorConditionMode.If, 0f, "happy");
+			ArtTriggerFromState on = happy.AddStateMachineBehaviour<ArtTriggerFromState>();
+			on.EventType = ArtEventType.Enable;
+			on.StringName = "sparkle";
+			on.Timer = TimeTrigger.Enter;
+			ArtTriggerFromState off = happy.AddStateMachineBehaviour<ArtTriggerFromState>();
+			off.EventType = ArtEventType.Disable;
+			off.StringName = "sparkle";
+			off.Timer = TimeTrigger.NormalizedTime;
+			off.TriggerTime = 0.5f;
+			animator.runtimeAnimatorController = controller;
 			pet.SetActive(true);
-			StandIn.RunFrames(1);
+			StandIn.RunFrames(2);
 			Assert.False(sparkle.activeSelf);
 
-			ArtTriggerFromState trigger = ScriptableObject.CreateInstance<ArtTriggerFromState>();
-			trigger.EventType = ArtEventType.Enable;
-			trigger.StringName = "sparkle";
-			trigger.Timer = TimeTrigger.Enter;
-			trigger.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
-			Assert.True(sparkle.activeSelf);
-
-			trigger.EventType = ArtEventType.Disable;
-			trigger.Timer = TimeTrigger.NormalizedTime;
-			trigger.TriggerTime = 0.5f;
-			trigger.OnStateEnter(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
+			animator.SetTrigger("happy");
+			StandIn.RunFrames(1);
 			Assert.True(sparkle.activeSelf);
 			StandIn.RunFrames(20);
-			trigger.OnStateUpdate(animator, animator.GetCurrentAnimatorStateInfo(0), 0);
 			Assert.False(sparkle.activeSelf);
 		}
 
