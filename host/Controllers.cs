@@ -97,6 +97,26 @@ namespace Host
 			return controller;
 		}
 
+		// The Orange Throne's map: its entry (the wipe dismissed), the first visit's intro (then the spline's spark, which shows the
+		// nodes) and, after a won level, the progress slam (the spark again).
+		public static AnimatorController OrangeThroneMap()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState enter = controller.AddState("Enter", 0.5f);
+			AnimatorState idle = controller.AddState("Idle");
+			Tracker(enter, MecanimTracker.StateEvents.AnimationStart, MecanimTracker.StateEvents.AnimationFinish);
+			enter.AddExitTimeTransition(idle);
+			AnimatorState spark = controller.AddState("Spark", 0.1f);
+			Tracker(spark, MecanimTracker.StateEvents.StartVFX, MecanimTracker.StateEvents.None);
+			spark.AddExitTimeTransition(idle);
+			AnimatorState intro = controller.AddState("Intro");
+			Tracker(intro, MecanimTracker.StateEvents.IntroReady, MecanimTracker.StateEvents.None);
+			intro.AddExitTimeTransition(spark);
+			controller.AddAnyStateTransition(intro).AddCondition(If, 0f, "Intro");
+			controller.AddAnyStateTransition(spark).AddCondition(If, 0f, "ObjectProgress");
+			return controller;
+		}
+
 		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
 		public static AnimatorController InGamePopup()
 		{

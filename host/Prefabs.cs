@@ -102,9 +102,31 @@ namespace Host
 				{
 					UIManager manager = g.AddComponent<UIManager>();
 					manager.m_TreasureChest = Resources.Load<GameObject>("Map/TreasureChest");
+					manager.m_OrangeThroneTreasureChest = manager.m_TreasureChest;
 				}
 			},
-			{ "Map/TreasureChest", g => { } },
+			// A map reward's chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or collected; a press
+			// shows its popup.
+			{ "Map/TreasureChest", g =>
+				{
+					UIMapReward chest = g.AddComponent<UIMapReward>();
+					g.AddComponent<BoxCollider>();
+					chest.m_LockIcon = Child(g, "LockIcon");
+					chest.m_Locked = Child(g, "Locked");
+					chest.m_Unlocked = Child(g, "Unlocked");
+					chest.AnimParent = Child(g, "Anim");
+					Animation sway = chest.AnimParent.AddComponent<Animation>();
+					foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
+					{
+						sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+					}
+					chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
+					chest.m_StarsGroup = Child(g, "Stars");
+					chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, chest, "ShowTreasurePopup");
+				}
+			},
 			{ "Map/Paw", g => { } },
 			{ "Map/Portrait", g => { } },
 			// The map HUD: its meters (the lives' hearts), the promo and upsell buttons it toggles, and the button that opens
@@ -672,6 +694,35 @@ namespace Host
 					go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform;
 					go.AddComponent<Button>();
 					PersistentCall.Wire(go, go.AddComponent<UIPowerupButton>(), "ButtonPressed");
+				}
+			},
+			// The Orange Throne's map (entered from the map HUD's event button): the event's levels as nodes on its spline, its
+			// camera, its own UI manager and the map HUD.
+			{ "pfr_OrangeThroneMap", g =>
+				{
+					g.AddComponent<StageSet>();
+					OrangeThroneMap map = g.AddComponent<OrangeThroneMap>();
+					map.m_Animator = g.AddComponent<Animator>();
+					map.m_Animator.runtimeAnimatorController = Controllers.OrangeThroneMap();
+					map.m_Camera = Child(g, "Camera").AddComponent<Camera>();
+					map.m_RibbonRoot = Child(g, "Ribbon");
+					map.m_RibbonMaterial = new Material((Shader)null);
+					map.m_RibbonSpacing = 0.5f;
+					map.m_RibbonWidth = 1f;
+					map.m_RibbonUVMultiplier = 1f;
+					map.m_SparkTravelSpeed = 1f;
+					map.m_JiggleAnimation = new AnimationCurve();
+					map.m_UIRoot = Child(g, "Nodes").transform;
+					map.m_SplinePoints = new Transform[3];
+					for (int i = 0; i < map.m_SplinePoints.Length; i++)
+					{
+						map.m_SplinePoints[i] = Child(g, "Spline" + i).transform;
+						map.m_SplinePoints[i].localPosition = new Vector3(0, 8f - 8f * i, 0);
+					}
+					map.m_MapNodePrefab = Resources.Load<GameObject>("Map/MapNode");
+					map.m_UIManagerPrefab = Resources.Load<GameObject>("Map/UIManager").GetComponent<UIManager>();
+					map.m_HudPrefab = Resources.Load<GameObject>("Map/MapHUD");
+					map.m_TreasureChestTransform = Child(g, "Chest").transform;
 				}
 			},
 			{ "pfr_restarttransition", g => { g.AddComponent<StageSet>(); g.AddComponent<RestartState>(); } },

@@ -239,6 +239,21 @@ namespace Pets.Tests.Start
 			Assert.Equal(eStates.map, m_States.Last());
 		}
 
+		// Past the Orange Throne's required level (level 1 won), the event button enters the event's map: its levels' nodes
+		// (the event's levels from the server) and its reward chest.
+		[Fact]
+		public void PastItsLevelTheEventButtonOpensTheOrangeThronesMapWithItsLevels()
+		{
+			string node = "pfr_OrangeThroneMap(Clone)/Nodes/MapNode(Clone)";
+			Pets.Tests.Store.StoreGame.ToTheMap();	// level 1 won
+			Pets.Tests.Store.StoreGame.Press("UIGlobal/HUDCanvas/MapHUD(Clone)/EventButton");
+			RunUntil(() => GameObject.Find("pfr_OrangeThroneMap(Clone)") != null && GameObject.Find("pfr_map(Clone)") == null);
+			RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == node) == 2);
+
+			Assert.Equal(eStates.OrangeThroneMap, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().gameState);
+			Assert.NotNull(GameObject.Find("pfr_OrangeThroneMap(Clone)/Chest/TreasureChest(Clone)"));	// its reward chest
+		}
+
 		private static bool PreRoundPopupShows()
 		{
 			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;
