@@ -89,37 +89,22 @@ namespace Pets.Tests.Net
 			Assert.Equal("Description", error["keyValue02"]);
 		}
 
+		// The shipped app config turns Loggly on (its log flags, a filter that leaves out info lines, every player opted in):
+		// a run's warnings reach the Loggly server (the stand-in, where ConfigSettings.LogglyUriFormat points). The logger
+		// sends what it gathered on a line logged once its interval (3 s) is over: here the lines of a tap on level 1's node.
 		[Fact]
-		public void LogglyPostsTheGamesLogsOnceTheAppConfigTurnsItOn()
+		public void TheShippedConfigSendsARunsWarningsToLoggly()
 		{
-			UserGame.Reset();
-			GameServerStandIn server = UserGame.Server;
-			int flags = ConfigSettings.LoggingFlags;
-			UserGame.EditAppConfig(c =>
-			{
-				c["logLevel"] = (int)(LogFlags.LogLevelError | LogFlags.LogLevelWarning | LogFlags.LogLevelInfo | LogFlags.LogUseLoggly);
-				c["logFilterInfos"] = new JArray { new JObject { ["Level"] = 0, ["Exclude"] = false } };
-			});
-			try
-			{
-				Assert.True(UserGame.Start(typeof(IGAEServiceSubsystem)));
-				LogEmitter log = new LogEmitter(LogGroups.App, "NetTests");
-				// The logger sends what it gathered every few seconds, on the next line logged after them.
-				UserGame.RunUntil(() =>
-				{
-					log.Info("Loggly", "a line for loggly");
-					return server.RequestsTo("/loggly/").Count > 0;
-				});
-			}
-			finally
-			{
-				ConfigSettings.LoggingFlags = flags;
-			}
+			UserGame.StartOnTheMap();
+			System.DateTime interval = System.DateTime.UtcNow.AddSeconds(3.5);
+			UserGame.RunUntil(() => System.DateTime.UtcNow > interval);
+			Assert.True(Host.Program.Play("press pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)"));
 
-			GameServerStandIn.RecordedRequest sent = server.RequestsTo("/loggly/")[0];
+			UserGame.RunUntil(() => UserGame.Server.RequestsTo("/loggly/").Exists(r => r.Text.Contains("dynamicDifficultyVariants is null")));
+			GameServerStandIn.RecordedRequest sent = UserGame.Server.RequestsTo("/loggly/")[0];
 			Assert.Equal("POST", sent.Method);
 			Assert.StartsWith("/loggly/bulk/", sent.Path);
-			Assert.Contains("a line for loggly", sent.Text);
+			Assert.DoesNotContain("\"logLevel\":2", string.Join("", UserGame.Server.RequestsTo("/loggly/").ConvertAll(r => r.Text)));
 		}
 	}
 }

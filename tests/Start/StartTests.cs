@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Host;
 using leash.core.config;
+using leash.core.network;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.state;
@@ -307,18 +308,20 @@ namespace Pets.Tests.Start
 			RunUntil(() => saves() > before);
 		}
 
+		// Away longer than the shipped app config's inactivity limit, the game restarts from the start scene.
 		[Fact]
 		public void AfterTheInactivityLimitTheGameRestartsFromTheStartScene()
 		{
 			Start();
 			RunUntil(() => m_InitCompletes == 1);
 			EnterAge();
-			ConfigSettings.AppInactivityLimit = 1;
+			RunUntil(() => GAEAppConfigService.Instance.CurrentSource == GAEHelper.Source.SERVER);
+			Assert.Equal(2, ConfigSettings.AppInactivityLimit);	// the shipped app config's limit
 
 			GameStartup first = GameStartup.Instance;
 			GameObject title = UnityEngine.Object.FindObjectOfType<Title>().gameObject;
 
-			Assert.True(Program.Play("away 1.2"));
+			Assert.True(Program.Play("away 2.5"));
 			// The restart shuts the game systems down (their event listeners with them) and loads the start scene again.
 			RunUntil(() => m_States.Contains(eStates.restarttransition));
 			RunUntil(() => GameStartup.Instance != null && GameStartup.Instance != first && GameSystems.Instance.IsInitialized && TitleShows());
