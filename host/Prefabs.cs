@@ -216,26 +216,9 @@ namespace Host
 					prize.m_Collider = g.AddComponent<BoxCollider>();
 				}
 			},
-			// The first chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
-			{ "Map/MapZone_DogParkSmall", g =>
-				{
-					MapZone zone = g.AddComponent<MapZone>();
-					zone.MinXExtent = -10f;
-					zone.MaxXExtent = 10f;
-					zone.OffsetTransform = Child(g, "Offset").transform;
-					zone.m_SplineStartPoint = Child(zone.OffsetTransform.gameObject, "Nodes").transform;
-					zone.m_SplinePoints = new Transform[3];
-					for (int i = 0; i < zone.m_SplinePoints.Length; i++)
-					{
-						zone.m_SplinePoints[i] = Child(zone.OffsetTransform.gameObject, "Spline" + i).transform;
-						zone.m_SplinePoints[i].localPosition = new Vector3(-8f + 8f * i, 0, 0);
-					}
-					zone.m_RelationshipLocations = Child(zone.OffsetTransform.gameObject, "MaxSpots").transform;
-					Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
-					Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
-					zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
-				}
-			},
+			// The chapters' zones (a zone a chapter, MapZoneConfig in the order of MapZoneType).
+			{ "Map/MapZone_DogParkSmall", g => MapZone(g) },
+			{ "Map/MapZone_DogParkLarge", g => MapZone(g) },
 			// The puzzle state: its stage set, the puzzle board (PuzzleBoard below) and the cascade feedback.
 			{ "pfr_puzzle", go =>
 				{
@@ -549,6 +532,7 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					hud.m_ObjectiveTarget = System.Array.ConvertAll(hud.m_Goals, g => g.m_ObjectiveIcon.transform);	// where a collected piece flies
 					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
 					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
 					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
@@ -1218,6 +1202,26 @@ namespace Host
 		}
 
 		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
+
+		// A chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
+		private static void MapZone(GameObject g)
+		{
+			MapZone zone = g.AddComponent<MapZone>();
+			zone.MinXExtent = -10f;
+			zone.MaxXExtent = 10f;
+			zone.OffsetTransform = Child(g, "Offset").transform;
+			zone.m_SplineStartPoint = Child(zone.OffsetTransform.gameObject, "Nodes").transform;
+			zone.m_SplinePoints = new Transform[3];
+			for (int i = 0; i < zone.m_SplinePoints.Length; i++)
+			{
+				zone.m_SplinePoints[i] = Child(zone.OffsetTransform.gameObject, "Spline" + i).transform;
+				zone.m_SplinePoints[i].localPosition = new Vector3(-8f + 8f * i, 0, 0);
+			}
+			zone.m_RelationshipLocations = Child(zone.OffsetTransform.gameObject, "MaxSpots").transform;
+			Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
+			Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
+			zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
+		}
 
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{

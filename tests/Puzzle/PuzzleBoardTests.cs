@@ -38,7 +38,8 @@ namespace Pets.Tests.Puzzle
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		// onTheMap runs before the level's node is pressed, onThePopup before Play on its pre-round popup.
-		public static PuzzleBoard Start(string levelGuid = "level-001", Action onTheMap = null, Action onThePopup = null)
+		// startupLevel: the tester's start instead (`-startuplevel N`): the levels before it played, its round entered at once.
+		public static PuzzleBoard Start(string levelGuid = "level-001", Action onTheMap = null, Action onThePopup = null, int startupLevel = 0)
 		{
 			PuzzleBoard board = new PuzzleBoard();
 			TestEngine.Fresh();	// with the ZProcessor, the Resources folder and a data folder of its own
@@ -54,6 +55,11 @@ namespace Pets.Tests.Puzzle
 			board.Listen<SaveCompletedEvent>();
 			board.Listen<PuzzlePresentationEvent>();
 
+			if (startupLevel > 0)
+			{
+				TestEngine.CommandLine("-startuplevel", startupLevel.ToString());
+				return board.Play(null);
+			}
 			StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			StandIn.RunFrames(1);
@@ -84,10 +90,26 @@ namespace Pets.Tests.Puzzle
 			board.User = SubsystemContainerSingleton<GameSystems>.Get<IUserManager>().currentUser;
 			board.LivesBeforeTheRound = board.Lives.lives;
 			board.Errors.Clear();	// those of the title and the map are not the board's
+			return board.Play(kPreRoundPlay);
+		}
 
-			Assert.True(Program.Play("press " + kPreRoundPlay));
+		// Presses Play (or, at the tester's start, builds the start scene), and waits until the board takes input.
+		private PuzzleBoard Play(string play)
+		{
+			PuzzleBoard board = this;
+			if (play != null)
+			{
+				Assert.True(Program.Play("press " + play));
+			}
+			else
+			{
+				StartScene.Prepare(StandIn.DataPath);
+				UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			}
 			RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count > 0);
 			board.Puzzle = global::Puzzle.get;
+			board.Level = board.Level ?? SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime;
+			board.Lives = board.Lives ?? SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
 			RunUntil(() => board.Raised<PuzzlePresentationEvent>().Any(e => e.type == PuzzlePresentationEvent.types.IntroComplete));	// the goal's banner gone, the board takes input
 			return board;
 		}
@@ -442,17 +464,17 @@ namespace Pets.Tests.Puzzle
 			using PuzzleBoard board = PuzzleBoard.Start("level-003");	// a goal that two moves don't reach
 			TMPro.TextMeshProUGUI moves = GameObject.Find(kHud + "/Moves").GetComponent<TMPro.TextMeshProUGUI>();
 			TMPro.TextMeshProUGUI score = GameObject.Find(kHud + "/ScorePosition/ScoreObjective(Clone)/Score").GetComponent<TMPro.TextMeshProUGUI>();
-			Assert.Equal("18", moves.text);
+			Assert.Equal("3", moves.text);
 			Assert.Equal("0", score.text);
 
 			board.PlayAMatch();
 			StandIn.RunFrames(60);
-			Assert.Equal("17", moves.text);
+			Assert.Equal("2", moves.text);
 			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
 			int firstScore = board.Puzzle.progressEvent.score;
 			board.PlayAMatch();
 			StandIn.RunFrames(60);
-			Assert.Equal("16", moves.text);
+			Assert.Equal("1", moves.text);
 			Assert.True(board.Puzzle.progressEvent.score > firstScore);
 			Assert.Equal(board.Puzzle.progressEvent.score.ToString(), score.text);
 		}

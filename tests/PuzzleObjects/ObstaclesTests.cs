@@ -10,7 +10,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void TheLevelsVentHoldsItsCellsTakesTheHitsOfMatchesBesideItAndBreaks()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-obstacles");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 5);
 			IceBlock vent = board.Puzzle.GetComponentInChildren<IceBlock>();
 			List<BoardSpot> held = board.Puzzle.board.Where(bs => bs.isInIceBlock).ToList();
 			Assert.Equal(new[] { "a0", "b0", "a1", "b1", "a2", "b2" }, held.Select(bs => bs.coordinates.print).ToArray());

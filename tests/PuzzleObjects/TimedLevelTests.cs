@@ -11,7 +11,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void ATimedLevelsTimerCountsDownAndRunningOutEndsTheRound()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-timed");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 9);
 			Assert.Equal(int.MaxValue, board.Puzzle.movesEvent.movesLeft);
 			int nLeft = board.Puzzle.timerEvent.timeLeft;
 			Assert.InRange(nLeft, 8, 10);

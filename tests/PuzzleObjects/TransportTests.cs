@@ -11,7 +11,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void AfterAMoveTheConveyorBeltCarriesItsPiecesOneCellAlongItsLoop()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-conveyor");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 7);
 			board.Listen<ConveyorBeltEvent>();
 			StandIn.RunFrames(90);	// the round's start ends with a FinishMove of its own, which leaves the belt still
 			Assert.Empty(board.Raised<ConveyorBeltEvent>());
@@ -46,7 +46,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void WhatTheConveyorBeltBringsTogetherIsMatchedAndRefilledBeforeTheNextMove()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-conveyor");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 7);
 			StandIn.RunFrames(90);	// as above
 			// The belt's step brings a4's 1 to a3 and a3's 1 to b3, beside c3's 1.
 			board.Lay(
@@ -70,7 +70,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void TheColumnUnderAPortalFillsThroughItFromTheBottomOfTheColumnBeforeIt()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-portal");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 8);
 			// The fill segment runs from a4 to c0; the move (c0 with c1 makes 1 1 1 on the top row) empties c0.
 			board.Lay(
 				"24311",

@@ -28,7 +28,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void AMoveThatMissesTheViperMovesItsHeadOnASpotAndFreesItsTail()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-viper");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 6);
 			Assert.Equal(new[] { "a2", "a3", "a4" }, Held(board));
 			// Swapping d3 and e3 matches e2-e3-e4, away from the viper.
 			board.Lay("12341", "34123", "12341", "34113", "12341");
@@ -50,7 +50,7 @@ namespace Pets.Tests.PuzzleObjects
 		[Fact]
 		public void AMatchBesideTheViperHitsItsBodyAndItShrinksInsteadOfMoving()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start("puzzle-objects-viper");
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 6);
 			// Swapping d2 and d3 matches b3-c3-d3, beside the viper's body at a3.
 			board.Lay("12341", "34123", "12341", "34413", "12341");
 

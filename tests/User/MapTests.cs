@@ -65,7 +65,8 @@ namespace Pets.Tests.User
 
 			// The zone's nodes, from the chapter's MapZoneConfig zone: level 1 to play, the others locked.
 			MapNode[] nodes = map.GetComponentsInChildren<MapNode>();
-			Assert.Equal(new[] { MapNode.eState.active, MapNode.eState.locked, MapNode.eState.locked }, nodes.Select(n => n.CurrentState));
+			Assert.Equal(MapNode.eState.active, nodes[0].CurrentState);
+			Assert.All(nodes.Skip(1), n => Assert.Equal(MapNode.eState.locked, n.CurrentState));
 
 			nodes[1].m_Button.onClick.Invoke();
 			StandIn.RunFrames(10);
@@ -87,8 +88,8 @@ namespace Pets.Tests.User
 			UserGame.RunUntil(() => Object.FindObjectOfType<Metamap>() != null && Object.FindObjectOfType<Metamap>().metaMapSegments.Count > 0);
 			Metamap metamap = Object.FindObjectOfType<Metamap>();
 
-			MetamapSegment chapter = Assert.Single(metamap.metaMapSegments);
-			Assert.Equal("0 / 9", chapter.m_StarCount.text);
+			Assert.Equal(2, metamap.metaMapSegments.Count);
+			MetamapSegment chapter = Assert.Single(metamap.metaMapSegments, s => s.m_StarCount.text == "0 / 39");	// the first chapter's 13 levels
 			chapter.GetComponent<Button>().onClick.Invoke();
 			UserGame.RunUntil(() => Object.FindObjectOfType<Metamap>() == null);
 			Assert.Equal(1, transitions);
@@ -112,12 +113,12 @@ namespace Pets.Tests.User
 			lives.LostLife();
 
 			// The chest after the chapter's last level: the app config's first end-of-chapter reward, for three stars.
-			MapRewardInfo chest = rewards.CalcMapRewardInfoForLevelIndex(MapRewardType.SagaMap, 2, 0, false);
+			MapRewardInfo chest = rewards.CalcMapRewardInfoForLevelIndex(MapRewardType.SagaMap, 12, 0, false);
 			Assert.Equal(zFriendFlixUser.GiftTypes.life, Assert.Single(chest.m_Rewards).m_GiftType);
 			Assert.Equal(MapRewardRequirement.RequirementType.StarCount, Assert.Single(chest.m_AdditionalRequirements).m_Requirement);
 			Assert.False(rewards.isMapRewardEarned(chest));
 
-			progress.SimulateLevelProgressUpToIndex(3);
+			progress.SimulateLevelProgressUpToIndex(13);
 			Assert.True(rewards.isMapRewardEarned(chest));
 			int before = lives.lives;
 			rewards.collectMapReward(chest);
@@ -125,7 +126,7 @@ namespace Pets.Tests.User
 
 			Assert.Equal(before + 1, lives.lives);
 			Assert.True(MapRewards.hasCollectedMapReward(chest));
-			Assert.Equal(1, MapRewards.getFirstUncollectedRewardIndex(2));
+			Assert.Equal(1, MapRewards.getFirstUncollectedRewardIndex(12));
 		}
 	}
 }

@@ -32,8 +32,8 @@ namespace Pets.Tests.User
 		{
 			UserGame.Reset();
 			IPlayerProgress progress = StartProgress();
-			Assert.Single(progress.Chapters);
-			Assert.Equal(3, progress.GetTotalLevelCount());
+			Assert.Equal(2, progress.Chapters.Count);
+			Assert.Equal(22, progress.GetTotalLevelCount());
 			LevelRuntime first = progress.GetFurthestUnlockedLevel();
 			Assert.Equal(0, first.OverallLevelIndex);
 			Assert.Equal(new[] { 1000, 2000, 3000 }, first.Metadata.StarScores);
@@ -68,12 +68,12 @@ namespace Pets.Tests.User
 			UserGame.Reset();
 			IPlayerProgress progress = StartProgress();
 
-			progress.SimulateLevelProgressUpToIndex(3);
-			Assert.Equal(2, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
-			Assert.Equal(1, progress.GetLevelFromOverallIndex(2).Stars);
-			Assert.Equal(3, progress.GetTotalStarCount());
-			Assert.Null(progress.GetLevelFromOverallIndex(3));
-			Assert.Equal(2, progress.GetLevelFromChapterIndex(5, 7, true).OverallLevelIndex);
+			progress.SimulateLevelProgressUpToIndex(22);
+			Assert.Equal(21, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
+			Assert.Equal(1, progress.GetLevelFromOverallIndex(21).Stars);
+			Assert.Equal(22, progress.GetTotalStarCount());
+			Assert.Null(progress.GetLevelFromOverallIndex(22));
+			Assert.Equal(20, progress.GetLevelFromChapterIndex(5, 7, true).OverallLevelIndex);
 
 			progress.ClearPersistentData();
 			Assert.Equal(0, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
@@ -91,12 +91,12 @@ namespace Pets.Tests.User
 			UserGame.RunUntil(() => config.GetValue<int>("HideLastNLevels", 0) == 1);
 			Assert.True(progress.Reinitialize());	// as GameManager does once the config is in
 
-			Assert.Equal(2, progress.GetTotalAvailableLevelCount());
-			Assert.Null(progress.GetLevelFromOverallIndex(2));
+			Assert.Equal(21, progress.GetTotalAvailableLevelCount());
+			Assert.Null(progress.GetLevelFromOverallIndex(21));
 
 			progress.ShowHiddenLevels();
-			Assert.Equal(3, progress.GetTotalAvailableLevelCount());
-			Assert.NotNull(progress.GetLevelFromOverallIndex(2));
+			Assert.Equal(22, progress.GetTotalAvailableLevelCount());
+			Assert.NotNull(progress.GetLevelFromOverallIndex(21));
 		}
 
 		[Fact]

@@ -27,12 +27,12 @@ namespace Pets.Tests.User
 			Assert.True(chapter.HasViralGate);
 
 			// The chapter's last level is won: Puzzle starts the gate's timer.
-			progress.SimulateLevelProgressUpToIndex(3);
+			progress.SimulateLevelProgressUpToIndex(13);
 			chapter.StartGateTimerIfNeeded();
 
 			Assert.Same(chapter, progress.GetCurrentActiveViralGateChapter());
 			Assert.InRange((chapter.GateCompletionTime - AppTime.Now).TotalHours, 23.9, 24);
-			Assert.Equal(2, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
+			Assert.Equal(12, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
 
 			// The gate's quest level is won.
 			int unlocks = 0;
@@ -94,7 +94,7 @@ namespace Pets.Tests.User
 			Assert.Equal("Quest_001", round.puzzleLevel.name);	// the chapter's quest level (Levels/Quest_001)
 		}
 
-		// On the saga map, a returning player who won the chapter's three levels; what the gate's node does when tapped (the
+		// On the saga map, a returning player who won the chapter's levels; what the gate's node does when tapped (the
 		// shipped map of one chapter ends at an end gate before it) opens the gate's popup.
 		private static ViralGatePopup OpenTheClosedGatesPopup()
 		{
@@ -103,7 +103,7 @@ namespace Pets.Tests.User
 				PlayerStateDTO state = new PlayerStateDTO();
 				state.PlayerProgress = new PlayerProgressSaveData();
 				ChapterSaveData saved = new ChapterSaveData();
-				for (int i = 0; i < 3; i++)
+				for (int i = 0; i < 13; i++)
 				{
 					saved.Levels.Add(new LevelSaveData { Scores = 1000, Stars = 1 });
 				}
@@ -123,7 +123,7 @@ namespace Pets.Tests.User
 			PlayerStateDTO state = new PlayerStateDTO();
 			state.PlayerProgress = new PlayerProgressSaveData();
 			ChapterSaveData chapter = new ChapterSaveData { GateCompletionTime = AppTime.Now.AddMinutes(-5).Ticks };
-			for (int i = 0; i < 3; i++)
+			for (int i = 0; i < 13; i++)
 			{
 				chapter.Levels.Add(new LevelSaveData { Scores = 1000, Stars = 1 });
 			}
