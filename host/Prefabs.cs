@@ -123,6 +123,12 @@ namespace Host
 					hud.m_UpsellButton = Child(g, "Upsell");
 					hud.m_UpsellButton.AddComponent<Button>();
 					PersistentCall.Wire(hud.m_UpsellButton, hud, "ShowUpsellPopup");
+					// The mail (the message centre) and its count of new messages.
+					hud.m_MailIcon = Child(g, "Mail");
+					hud.m_MailIcon.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_MailIcon, hud, "MessagesButtonClicked");
+					hud.m_NewMessagesObject = Child(hud.m_MailIcon, "New");
+					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 				}
@@ -159,7 +165,16 @@ namespace Host
 			// A level's node: its button opens the level (MapNode wires it when it wakes).
 			{ "Map/MapNode", g => MapNodeButton(g) },
 			{ "Map/MapNodeViral", g => MapNodeButton(g).m_IsViralGate = true },
-			{ "Map/ContentEndGate", g => g.AddComponent<ContentEndGate>() },
+			// The end of the shipped levels on the map: a press says more are coming (the OK popup).
+			{ "Map/ContentEndGate", g =>
+				{
+					ContentEndGate gate = g.AddComponent<ContentEndGate>();
+					gate.TitleKey = "#ComingSoon_Title";
+					gate.DescriptionKey = "#ComingSoon_Desc";
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, gate, "OnClick");
+				}
+			},
 			{ "Map/ZoneDivider", g =>
 				{
 					ZoneDivider divider = g.AddComponent<ZoneDivider>();
@@ -346,6 +361,30 @@ namespace Host
 			},
 			{ "UI/FacebookIncentivizedSlideout", go => DialogButton(go, "Login", go.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook") },
 			{ "UI/LeaderboardDivider", go => { } },
+			// A friend's row in the ask for lives: the name and the checkmark of a friend chosen; a press toggles it.
+			{ "UI/InviteFriendItem", go =>
+				{
+					UIInviteFriendItem item = go.AddComponent<UIInviteFriendItem>();
+					StartScene.Set(item, "m_Checkmark", Child(go, "Checkmark"));
+					StartScene.Set(item, "m_NameLabel", Label(go, "Name"));
+					go.AddComponent<Button>();
+					PersistentCall.Wire(go, item, "Toggle");
+				}
+			},
+			// A message centre's row: what the friend sent and Fulfill (collect the life, or send the one asked for); once
+			// fulfilled, its fulfilled group.
+			{ "UI/FriendGift", go =>
+				{
+					UIFriendGift gift = go.AddComponent<UIFriendGift>();
+					gift.descriptionLabel = Label(go, "Description");
+					GameObject unfulfilled = Child(go, "Unfulfilled");
+					gift.buttonLabel = Label(DialogButton(unfulfilled, "Fulfill", gift, "FulfillButtonClicked"), "Label");
+					StartScene.Set(gift, "unfulfilledGroup", unfulfilled);
+					GameObject fulfilled = Child(go, "Fulfilled");
+					fulfilled.SetActive(false);
+					StartScene.Set(gift, "fulfilledGroup", fulfilled);
+				}
+			},
 			{ "UI/HowToPlayEntry", go =>
 				{
 					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
@@ -601,16 +640,57 @@ namespace Host
 		public static readonly Dictionary<UIDialogType, Action<GameObject>> Dialogs = new Dictionary<UIDialogType, Action<GameObject>>
 		{
 			{ UIDialogType.DebugHUD, go => { } },
-			{ UIDialogType.PromptNoNetwork, go => { } },
-			{ UIDialogType.PromptEnableCellular, go => { } },
-			{ UIDialogType.UpdateRequired, go => { } },
+			// No network (UIGlobal shows it when a download needs the network): Retry tries again, Cancel gives up; on a
+			// carrier's network not yet allowed, Enable allows it.
+			{ UIDialogType.PromptNoNetwork, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					Label(go, "Description").text = "#UI_ConnectionRequiredDesc";
+					DialogButton(go, "Retry", prompt, "OnRetry");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
+			{ UIDialogType.PromptEnableCellular, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					DialogButton(go, "Enable", prompt, "OnEnableCellular");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
+			// The app's update (forced, or suggested with Later): Update goes to the app store.
+			{ UIDialogType.UpdateRequired, go =>
+				{
+					UIAppUpdate update = go.AddComponent<UIAppUpdate>();
+					update.m_TitleText = Label(go, "Title");
+					update.m_UpdateText = Label(go, "Text");
+					update.m_NonIncentivizedObject = Child(go, "NonIncentivized");
+					update.m_ForceUpdate = Child(go, "Forced");
+					CommandButton(update.m_ForceUpdate, "Update", "appupdatepopup_confirm");
+					update.m_SuggestUpdate = Child(go, "Suggested");
+					CommandButton(update.m_SuggestUpdate, "Update", "appupdatepopup_confirm");
+					CommandButton(update.m_SuggestUpdate, "Later", "appupdatepopup_later");
+					update.m_cancelButton = Child(go, "Cancel");
+				}
+			},
+			// A file the game needs is missing, or a save failed: Close.
+			{ UIDialogType.FilesMissing, go => DialogButton(go, "Close", go.AddComponent<UIMissingFiles>(), "Close") },
+			{ UIDialogType.FileSaveFailed, go =>
+				{
+					Label(go, "Title").text = "#Save_Game_Problem_Title";
+					Label(go, "Description").text = "#Save_Game_Problem_Desc";
+					DialogButton(go, "Close", go.AddComponent<UIFileSaveFailed>(), "Close");
+				}
+			},
 			{ UIDialogType.OKPopup, go =>
 				{
-					go.AddComponent<UILeashDialog>().m_DialogType = UIDialogType.OKPopup;
+					UILeashDialog popup = go.AddComponent<UILeashDialog>();
+					popup.m_DialogType = UIDialogType.OKPopup;
 					UISystemDialog dialog = go.AddComponent<UISystemDialog>();
 					dialog.m_Title = Label(go, "Title");
 					dialog.m_Description = Label(go, "Description");
-					Child(go, "OK").AddComponent<Button>();
+					DialogButton(go, "OK", popup, "CloseDialog");
 				}
 			},
 			{ UIDialogType.SmallTwoButtonDialog, go =>
@@ -726,6 +806,40 @@ namespace Host
 					DialogButton(go, "Close", lives, "OnCancelClicked");
 				}
 			},
+			// Asking friends for lives (the lives popup's Ask): a row for each friend (its checkmark toggled by its press), the
+			// select-all checkmark and its button, Send (the friends chosen) and Close.
+			{ UIDialogType.AskForLives, go =>
+				{
+					UIInviteFriends ask = go.AddComponent<UIInviteFriends>();
+					ask.m_DialogType = UIDialogType.AskForLives;
+					ask.friendGiftPrefab = Resources.Load<GameObject>("UI/InviteFriendItem");
+					ask.grid = Child(go, "Grid");
+					ask.title = Label(go, "Title");
+					ask.selectAllCheckmark = Child(DialogButton(go, "SelectAll", ask, "OnSelectAll"), "Checkmark").AddComponent<Image>();
+					ask.sendAllButton = DialogButton(go, "Send", ask, "SendAllInvites");
+					DialogButton(go, "Close", ask, "CloseDialog");
+				}
+			},
+			// The message centre (the map HUD's mail): a row for each gift or ask friends sent (UIFriendGift), or the no
+			// messages group; logged out, Facebook's login; logged in, the invites (Facebook, SMS, e-mail); Close.
+			{ UIDialogType.MessageCenter, go =>
+				{
+					UIReceiveAppRequests messages = go.AddComponent<UIReceiveAppRequests>();
+					messages.m_DialogType = UIDialogType.MessageCenter;
+					messages.friendGiftPrefab = Resources.Load<GameObject>("UI/FriendGift");
+					messages.grid = Child(go, "Grid");
+					messages.noMessagesGroup = Child(go, "NoMessages");
+					messages.facebookConnectObjects = Child(go, "FacebookConnect");
+					messages.loginGroup = Child(go, "LoginGroup");
+					DialogButton(messages.loginGroup, "Login", messages, "FacebookLoginButtonClicked");
+					messages.inviteGroup = Child(go, "InviteGroup");
+					DialogButton(messages.inviteGroup, "Facebook", messages, "OnInviteFBClicked");
+					DialogButton(messages.inviteGroup, "SMS", messages, "OnInviteSMSClicked");
+					DialogButton(messages.inviteGroup, "Email", messages, "OnInviteEMailClicked");
+					messages.m_Title = Label(go, "Title");
+					DialogButton(go, "Close", messages, "CloseDialog");
+				}
+			},
 			// The coin store (the coin meter's button), and its contextual form (a spend short of coins): the starter pack on
 			// offer, a row for each coin pack for sale, the offer wall's button (its panel shown while the offer wall is) and the
 			// ads panel; Close.
@@ -773,6 +887,7 @@ namespace Host
 					PersistentCall.Wire(age.gameObject, coppa, "OnSliderChange");
 					coppa.m_ButtonAnimator = coppa.m_ButtonEnabled.AddComponent<Animator>();
 					coppa.m_AgeLabel = Label(go, "Age");
+					coppa.m_AgeLabel.text = "#String_Parameter";	// its key: the age slid to
 				}
 			},
 			{ UIDialogType.ScreenWipe, go =>
@@ -794,6 +909,15 @@ namespace Host
 				{
 					UICreditConfirmation credit = go.AddComponent<UICreditConfirmation>();
 					credit.m_DialogType = UIDialogType.CreditConfirm;
+					// Its title (a key of the gift's type), the credit's message, the amount and where the gift's doober sits.
+					credit.m_Title = Label(go, "Title").gameObject;
+					credit.m_Description = Child(go, "Description");
+					credit.m_Description.AddComponent<Text>();
+					credit.m_AmountParent = Child(go, "Amount");
+					credit.m_AmountLabel = Child(credit.m_AmountParent, "Label");
+					credit.m_AmountLabel.AddComponent<Text>();
+					credit.m_RewardAnchor = Child(go, "Reward").transform;
+					credit.m_NoQuantityRewardAnchor = Child(go, "RewardNoQuantity").transform;
 					DialogButton(go, "Claim", credit, "CloseDialog");
 				}
 			},
@@ -873,7 +997,10 @@ namespace Host
 					incentive.m_PreLoginList = new List<GameObject> { login };
 					incentive.m_PostLoginList = new List<GameObject>();
 					StartScene.Set(incentive, "m_CollectRewardButton", collect);
-					StartScene.Set(incentive, "m_OkButton", DialogButton(go, "OK", incentive, "CloseDialog"));
+					GameObject ok = DialogButton(go, "OK", incentive, "CloseDialog");
+					StartScene.Set(incentive, "m_OkButton", ok);
+					collect.SetActive(false);	// Collect and OK show once logged in (Setup)
+					ok.SetActive(false);
 				}
 			},
 			// The map HUD's slide-out menu: its tabs (the chapters' meta map, the friends' leaderboard, the settings), each
@@ -1190,6 +1317,7 @@ namespace Host
 			store.m_OfferwallButton.AddComponent<Button>();
 			PersistentCall.Wire(store.m_OfferwallButton, store.m_OfferwallButton.AddComponent<UIOfferWallButton>(), "ShowOfferWall");
 			store.m_AdRemovalPanel = Child(go, "AdRemoval");
+			store.m_AdsLabel = Child(go, "AdsLabel").AddComponent<Text>();	// the deal of a coin bonus
 			DialogButton(go, "Close", store, "CancelDialog");
 		}
 

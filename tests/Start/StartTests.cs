@@ -53,6 +53,7 @@ namespace Pets.Tests.Start
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
 			RunUntil(() => TitleShows() && SliderShows(coppa + "/AgeSlider"));
 			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
+			Assert.Contains(coppa + "/Age: 12", Printed("texts"));	// the age label shows the age slid to
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
 			Assert.False(SliderShows(coppa + "/AgeSlider"));
 		}
@@ -105,6 +106,8 @@ namespace Pets.Tests.Start
 			Start();
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 			Assert.Null(UnityEngine.Object.FindObjectOfType<Title>());
 
@@ -156,12 +159,14 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_InitCompletes == 1 && TitleShows());
 		}
 
-		// A new player past the title's age gate, on the map.
-		private void ToTheMap()
+		// A new player past the title's age gate and the login promotion's credit, on the map.
+		private void ToTheMap(Action beforeStart = null)
 		{
-			Start();
+			Start(beforeStart);
 			EnterAge();
 			Assert.True(Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play"));
+			WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
+			Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 		}
 
@@ -180,6 +185,40 @@ namespace Pets.Tests.Start
 				Console.SetOut(console);
 			}
 			return printed.ToString();
+		}
+
+		// Level 1's FTUE steps (its level data) for a new player: the tutorial dialog shows its instruction over the board,
+		// and the player's first touch closes it.
+		[Fact]
+		public void TheTutorialDialogShowsOnLevelOneForANewPlayerAndATouchClosesIt()
+		{
+			ToTheMap();
+			PlayLevelOne();
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null && UnityEngine.Object.FindObjectOfType<UITutorialDialog>().m_DefaultFTUEDisplay.m_InstructionLabel.text.Length > 20);
+			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", Printed("texts"));
+
+			Assert.True(Program.Play("wait 10"));	// the player reads it, then touches the screen
+			Assert.True(Program.Play("tap 5 5"));
+			Assert.True(Program.Play("wait 15"));	// well before the step's own delay
+			Assert.Null(UnityEngine.Object.FindObjectOfType<UITutorialDialog>());
+			Assert.Equal(20, global::Puzzle.get.movesEvent.movesLeft);
+		}
+
+		// The map's end of the shipped levels opens the OK popup with its texts, whose OK closes it.
+		[Fact]
+		public void TheOkPopupOfTheContentsEndShowsItsTextsAndItsOkClosesIt()
+		{
+			string gate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/ContentEndGate(Clone)";
+			string ok = "UIGlobal/DialogParent/OKPopup(Clone)";
+			ToTheMap();
+			WaitForButton(gate);
+			Assert.True(Program.Play("press " + gate));
+			WaitForButton(ok + "/OK");
+			Assert.Contains(ok + "/Title: More Levels Coming Soon", Printed("texts"));
+
+			Assert.True(Program.Play("press " + ok + "/OK"));
+			RunUntil(() => GameObject.Find(ok) == null);
+			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		private static bool PreRoundPopupShows()
@@ -203,6 +242,16 @@ namespace Pets.Tests.Start
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => m_States.Last() == eStates.title);
+		}
+
+		// A phone set to Spanish: the game loads the Spanish table, and the labels show its texts.
+		[Fact]
+		public void APhoneSetToSpanishShowsTheSpanishTexts()
+		{
+			ToTheMap(() => Device.Language = "es");
+			PlayLevelOne();
+			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);
+			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", Printed("texts"));
 		}
 
 		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
@@ -320,6 +369,11 @@ namespace Pets.Tests.Start
 				{
 					RunUntil(() => roundStarted);	// the puzzle loads after the difficulty advice answers, and its intro plays
 				}
+				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
+				{
+					WaitForButton(line.Substring(6));
+					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
+				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
 				if (!Program.Play(line.Trim()))
@@ -363,6 +417,7 @@ namespace Pets.Tests.Start
 			Start(keepDevice: true);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;	// the test set-up's start state, read by the first flow
+			ZEventSystem.AddListener<GameStateEvent>(e => Pets.Tests.Store.StoreGame.HadTheLoginPromotion());	// (the test's credit the only one)
 			RunUntil(() => m_States.Count > 0 && zCrazyKitchenCredits.instance != null && zCrazyKitchenCredits.instance.credits != null);
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits);
 			Assert.False(credit.IsBeingClaimed);
@@ -371,6 +426,10 @@ namespace Pets.Tests.Start
 			Assert.Equal(new[] { eStates.map }, m_States);
 			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
 			Assert.True(credit.IsBeingClaimed);
+			string texts = Printed("texts");
+			Assert.Contains("CreditConfirm(Clone)/Title: Lives!", texts);
+			Assert.Contains("CreditConfirm(Clone)/Description: Sorry!", texts);
+			Assert.Contains("CreditConfirm(Clone)/Amount/Label: 2", texts);
 			Assert.False(TestSetup.IsSimulating);
 			Assert.Equal(GameMetaPlatform.PlatformType.GooglePlay, GameMetaPlatform.instance.m_ePlatformType);
 			Assert.False(GameMetaPlatform.instance.IsLoggedIn);
