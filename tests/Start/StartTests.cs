@@ -208,9 +208,13 @@ namespace Pets.Tests.Start
 		[Fact]
 		public void TheOkPopupOfTheContentsEndShowsItsTextsAndItsOkClosesIt()
 		{
-			string gate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/ContentEndGate(Clone)";
+			string gate = "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/ContentEndGate(Clone)";	// after the last chapter
 			string ok = "UIGlobal/DialogParent/OKPopup(Clone)";
-			ToTheMap();
+			Start(() => TestEngine.CommandLine("-startuplevel", "22"));	// the last level reached (the tester's start)
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;	// on the map
+			WaitForButton("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit first
+			Assert.True(Program.Play("press UIGlobal/DialogParent/CreditConfirm(Clone)/Claim"));
 			WaitForButton(gate);
 			Assert.True(Program.Play("press " + gate));
 			WaitForButton(ok + "/OK");
