@@ -40,6 +40,7 @@ namespace Host
 			StartScene.StateListener = e => Console.WriteLine("[host] state: " + e.state);
 			Device.Language = Environment.GetEnvironmentVariable("PETS_LANGUAGE") ?? Device.Language;
 			Device.Country = Environment.GetEnvironmentVariable("PETS_COUNTRY") ?? Device.Country;
+			StartScene.ServerFolder = Environment.GetEnvironmentVariable("PETS_SERVER_FOLDER");
 			StartScene.Start(Path.Combine(Directory.GetCurrentDirectory(), "host-data"));
 
 			string line;

@@ -10,7 +10,7 @@ using Xunit;
 namespace Pets.Tests.Store
 {
 	// The game as the host starts it for a new player on a new device, played by the host's input lines: the title, level 1
-	// (host/level1.txt) and back to the map, where the HUD takes presses once level 1's FTUE is over.
+	// (host/level1.txt) and back to the map, where the HUD takes presses once level 1's FTUE is over and level 2's popup is closed.
 	internal static class StoreGame
 	{
 		public const string kCoinMeter = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins";
@@ -43,6 +43,7 @@ namespace Pets.Tests.Store
 					break;
 				}
 			}
+			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");	// level 2's, which opens by itself once it is unlocked
 			WaitForButton(kCoinMeter);
 		}
 
