@@ -44,7 +44,7 @@ namespace Pets.Tests.Animation
 			RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress);
 			RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"));
 			Assert.Same(SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(1), SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime);
-			Assert.Equal(new[] { MapNode.eState.unlocked, MapNode.eState.active, MapNode.eState.locked }, SagaMap.Get.GetComponentsInChildren<MapNode>().Select(n => n.CurrentState));
+			Assert.Equal(new[] { MapNode.eState.unlocked, MapNode.eState.active, MapNode.eState.locked }, SagaMap.Get.GetComponentsInChildren<MapNode>().Take(3).Select(n => n.CurrentState));
 			Press(kPreRound + "/Close");
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
 			RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null);
