@@ -102,12 +102,13 @@ namespace Host
 				{
 					UIManager manager = g.AddComponent<UIManager>();
 					manager.m_TreasureChest = Resources.Load<GameObject>("Map/TreasureChest");
-					manager.m_OrangeThroneTreasureChest = manager.m_TreasureChest;
+					manager.m_OrangeThroneTreasureChest = Resources.Load<GameObject>("Map/OrangeThroneChest");
 				}
 			},
-			// A map reward's chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or collected; a press
-			// shows its popup.
-			{ "Map/TreasureChest", g =>
+			{ "Map/TreasureChest", g => { } },
+			// The Orange Throne map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or
+			// collected; a press shows its popup.
+			{ "Map/OrangeThroneChest", g =>
 				{
 					UIMapReward chest = g.AddComponent<UIMapReward>();
 					g.AddComponent<BoxCollider>();

@@ -256,7 +256,7 @@ namespace Pets.Tests.Start
 			RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == node) == 2);
 
 			Assert.Equal(eStates.OrangeThroneMap, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().gameState);
-			Assert.NotNull(GameObject.Find("pfr_OrangeThroneMap(Clone)/Chest/TreasureChest(Clone)"));	// its reward chest
+			Assert.NotNull(GameObject.Find("pfr_OrangeThroneMap(Clone)/Chest/OrangeThroneChest(Clone)"));	// its reward chest
 		}
 
 		private static bool PreRoundPopupShows()
