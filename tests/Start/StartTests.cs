@@ -210,7 +210,7 @@ namespace Pets.Tests.Start
 		{
 			string gate = "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/ContentEndGate(Clone)";	// after the last chapter
 			string ok = "UIGlobal/DialogParent/OKPopup(Clone)";
-			Start(() => TestEngine.CommandLine("-startuplevel", "22"));	// the last level reached (the tester's start)
+			Start(() => TestEngine.CommandLine("-startuplevel", "23"));	// the last level reached (the tester's start)
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;	// on the map
 			WaitForButton("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit first
@@ -246,6 +246,20 @@ namespace Pets.Tests.Start
 		private static bool PreRoundPopupShows()
 		{
 			return GameObject.Find("UIGlobal/DialogParent/PreRoundPopup(Clone)") != null;
+		}
+
+		// A tester's start at level 21 (`-startuplevel 21`, the chase's first level reached) on the map: the server's chase
+		// event starts, its prizes on the level and the two after it.
+		[Fact]
+		public void AtLevelTwentyOneTheChaseStartsOnTheMap()
+		{
+			Start(() => TestEngine.CommandLine("-startuplevel", "21"));
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;
+			RunUntil(() => SubsystemContainerSingleton<GameSystems>.Get<leash.game.chase.IChaseManager>() != null && SubsystemContainerSingleton<GameSystems>.Get<leash.game.chase.IChaseManager>().IsChaseActive);
+
+			Assert.Equal(20, SubsystemContainerSingleton<GameSystems>.Get<leash.game.chase.IChaseManager>().GetChaseInfo(0).LevelIndex);
+			Assert.Equal(new[] { eStates.map }, m_States);
 		}
 
 		// The phone's back button goes through UIGlobal's back handling: the open dialog is cancelled; with none open,

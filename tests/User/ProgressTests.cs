@@ -33,7 +33,7 @@ namespace Pets.Tests.User
 			UserGame.Reset();
 			IPlayerProgress progress = StartProgress();
 			Assert.Equal(2, progress.Chapters.Count);
-			Assert.Equal(22, progress.GetTotalLevelCount());
+			Assert.Equal(23, progress.GetTotalLevelCount());
 			LevelRuntime first = progress.GetFurthestUnlockedLevel();
 			Assert.Equal(0, first.OverallLevelIndex);
 			Assert.Equal(new[] { 1000, 2000, 3000 }, first.Metadata.StarScores);
@@ -68,11 +68,11 @@ namespace Pets.Tests.User
 			UserGame.Reset();
 			IPlayerProgress progress = StartProgress();
 
-			progress.SimulateLevelProgressUpToIndex(22);
-			Assert.Equal(21, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
-			Assert.Equal(1, progress.GetLevelFromOverallIndex(21).Stars);
-			Assert.Equal(22, progress.GetTotalStarCount());
-			Assert.Null(progress.GetLevelFromOverallIndex(22));
+			progress.SimulateLevelProgressUpToIndex(23);
+			Assert.Equal(22, progress.GetFurthestUnlockedLevel().OverallLevelIndex);
+			Assert.Equal(1, progress.GetLevelFromOverallIndex(22).Stars);
+			Assert.Equal(23, progress.GetTotalStarCount());
+			Assert.Null(progress.GetLevelFromOverallIndex(23));
 			Assert.Equal(20, progress.GetLevelFromChapterIndex(5, 7, true).OverallLevelIndex);
 
 			progress.ClearPersistentData();
@@ -91,12 +91,12 @@ namespace Pets.Tests.User
 			UserGame.RunUntil(() => config.GetValue<int>("HideLastNLevels", 0) == 1);
 			Assert.True(progress.Reinitialize());	// as GameManager does once the config is in
 
-			Assert.Equal(21, progress.GetTotalAvailableLevelCount());
-			Assert.Null(progress.GetLevelFromOverallIndex(21));
+			Assert.Equal(22, progress.GetTotalAvailableLevelCount());
+			Assert.Null(progress.GetLevelFromOverallIndex(22));
 
 			progress.ShowHiddenLevels();
-			Assert.Equal(22, progress.GetTotalAvailableLevelCount());
-			Assert.NotNull(progress.GetLevelFromOverallIndex(21));
+			Assert.Equal(23, progress.GetTotalAvailableLevelCount());
+			Assert.NotNull(progress.GetLevelFromOverallIndex(22));
 		}
 
 		[Fact]
