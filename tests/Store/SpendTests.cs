@@ -1,0 +1,59 @@
+using Host;
+using Xunit;
+
+namespace Pets.Tests.Store
+{
+	public class SpendTests
+	{
+		private const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+		private const string kLives = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Lives";
+		private const string kRefill = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/Refill";
+
+		// A round of level 1 quit from its pause menu: its life is lost.
+		private static void LoseALife()
+		{
+			bool introDone = false;
+			ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
+			ZEventSystem.AddListener(onIntro);
+			StoreGame.Press(kNode);
+			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			StoreGame.RunUntil(() => introDone);	// the round can be paused once its intro is done
+			ZEventSystem.RemoveListener(onIntro);
+			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.WaitForButton(StoreGame.kCoinMeter);
+		}
+
+		// Coins spent: the lives popup's Refill buys the lives back with the wallet's coins (the shipped seeded coins), and
+		// the coin meter shows what is left; a refill the coins left can't pay for spends nothing and opens the contextual
+		// coin store, with the packs that make up what is missing.
+		[Fact]
+		public void ARefillSpendsItsCoinsAndOneShortOfCoinsOpensTheContextualStore()
+		{
+			StoreGame.ToTheMap();
+			string user = Authentication.Session.UserID;
+			LoseALife();
+			leash.game.progress.IPlayerLives lives = leash.core.subsystems.GameSystems.Get<leash.game.progress.IPlayerLives>();
+			Assert.False(lives.maxed);
+
+			StoreGame.Press(kLives);
+			StoreGame.Press(kRefill);
+			StoreGame.RunUntil(() => lives.maxed);
+
+			Assert.Equal(100 - 60, StartScene.Server.WalletBalance(user));
+			StoreGame.RunUntil(() => StoreGame.Text(StoreGame.kCoinMeter + "/Balance") == "40");
+
+			LoseALife();
+			StoreGame.Press(kLives);
+			StoreGame.Press(kRefill);
+			StoreGame.WaitForButton("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Buy");
+
+			Assert.False(lives.maxed);
+			Assert.Contains("100", StoreGame.Text("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Quantity"));	// the one pack
+			Assert.Null(UnityEngine.GameObject.Find("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/001"));
+			Assert.Equal(40, StartScene.Server.WalletBalance(user));
+			Assert.Equal("40", StoreGame.Text(StoreGame.kCoinMeter + "/Balance"));
+		}
+	}
+}
