@@ -5,7 +5,6 @@ using leash.game;
 using leash.game.progress;
 using leash.game.ui;
 using leash.game.usermanager;
-using Newtonsoft.Json.Linq;
 using Pets.Tests.Iap;
 using UnityEngine;
 using Xunit;
@@ -43,9 +42,7 @@ namespace Pets.Tests.User
 		[Fact]
 		public void TheNoMoreLivesPopupRefillsTheLivesForCoins()
 		{
-			IapGame.Start(config => config.Merge(JObject.Parse(
-				@"{ ""purchaseProducts"": [ { ""id"": ""refilllives"", ""cost"": 90, ""quantity"": 1, ""includedPowerUps"": [] } ] }")),
-				null, typeof(IGameManager), typeof(IPlayerLives), typeof(IFacebookManager));
+			IapGame.Start(null, null, typeof(IGameManager), typeof(IPlayerLives), typeof(IFacebookManager));	// the shipped refill: 60 coins
 			IapGame.Server.SetWalletBalance(IapGame.UserId, 100);
 			new GameObject("CoinPurchaseProducts").AddComponent<CoinPurchaseProducts>();
 			IPlayerLives lives = UserGame.Get<IPlayerLives>();
@@ -60,7 +57,7 @@ namespace Pets.Tests.User
 			IapGame.RunUntil(() => popup == null || !popup.activeInHierarchy);
 
 			Assert.Equal(zFriendFlixUser.MaxLives, lives.lives);
-			Assert.Equal(10, IapGame.Server.WalletBalance(IapGame.UserId));
+			Assert.Equal(40, IapGame.Server.WalletBalance(IapGame.UserId));
 		}
 	}
 }
