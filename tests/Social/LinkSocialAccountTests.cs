@@ -70,13 +70,14 @@ namespace Pets.Tests.Social
 			Host.PersistentCall.Wire(slideout, slideout.AddComponent<UIFacebookIncentivizedSlideout>(), "LoginToFacebook");
 			slideout.SetActive(true);
 
+			long before = server.WalletBalance(Authentication.Session.UserID);
 			Assert.True(Host.Program.Play("press FacebookIncentivizedSlideout"));
 			SocialGame.RunUntil(() => SocialGame.Facebook.IsLoggedIn);
 			SocialGame.Update();	// as SyncManager does on log-in
 			SocialGame.RunUntil(() => zCurrentUser.instance.FacebookLoginRewardController.HasCollected);
 			StandIn.RunFrames(1);
 			UIFacebookIncentivizedPopup popup = UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>();
-			Assert.Equal(100 + 50, server.WalletBalance(Authentication.Session.UserID));	// the seeded coins and the reward's
+			Assert.Equal(before + 50, server.WalletBalance(Authentication.Session.UserID));
 			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.transform.Find("Collect"))));
 			SocialGame.RunUntil(() => popup == null);
 
@@ -84,7 +85,7 @@ namespace Pets.Tests.Social
 			GameSystems.Get<ICoroutineManager>().StartCoroutine(zCurrentUser.instance.FacebookLoginRewardController.TryGiveReward(r => again = r.Success));
 			SocialGame.RunUntil(() => again.HasValue);
 			Assert.False(again.Value);
-			Assert.Equal(100 + 50, server.WalletBalance(Authentication.Session.UserID));
+			Assert.Equal(before + 50, server.WalletBalance(Authentication.Session.UserID));
 		}
 
 		[Fact]
