@@ -145,6 +145,16 @@ namespace Host
 					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
+					// The event's button (shown while the Orange Throne is on): on the saga map it enters the event's map (or, below
+					// its required level, says so in the upcoming-pet popup); on the event's map it goes back.
+					GameObject eventButton = Child(g, "EventButton");
+					UIHUDEventButton events = eventButton.AddComponent<UIHUDEventButton>();
+					events.m_OrangeThrone = Child(eventButton, "OrangeThrone");
+					events.m_EventTimeRemaining = Label(events.m_OrangeThrone, "TimeRemaining");
+					events.m_BaseGame = Child(eventButton, "BaseGame");
+					events.m_SagaMapTimeRemaining = Label(events.m_BaseGame, "TimeRemaining");
+					eventButton.AddComponent<Button>();
+					PersistentCall.Wire(eventButton, events, "OnSelect");
 				}
 			},
 			// The meta map: a segment for each chapter the player can see; tapping one moves the map to its zone.
@@ -248,26 +258,9 @@ namespace Host
 					prize.m_Collider = g.AddComponent<BoxCollider>();
 				}
 			},
-			// The first chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
-			{ "Map/MapZone_DogParkSmall", g =>
-				{
-					MapZone zone = g.AddComponent<MapZone>();
-					zone.MinXExtent = -10f;
-					zone.MaxXExtent = 10f;
-					zone.OffsetTransform = Child(g, "Offset").transform;
-					zone.m_SplineStartPoint = Child(zone.OffsetTransform.gameObject, "Nodes").transform;
-					zone.m_SplinePoints = new Transform[3];
-					for (int i = 0; i < zone.m_SplinePoints.Length; i++)
-					{
-						zone.m_SplinePoints[i] = Child(zone.OffsetTransform.gameObject, "Spline" + i).transform;
-						zone.m_SplinePoints[i].localPosition = new Vector3(-8f + 8f * i, 0, 0);
-					}
-					zone.m_RelationshipLocations = Child(zone.OffsetTransform.gameObject, "MaxSpots").transform;
-					Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
-					Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
-					zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
-				}
-			},
+			// The chapters' zones (a zone a chapter, MapZoneConfig in the order of MapZoneType).
+			{ "Map/MapZone_DogParkSmall", g => MapZone(g) },
+			{ "Map/MapZone_DogParkLarge", g => MapZone(g) },
 			// The puzzle state: its stage set, the puzzle board (PuzzleBoard below) and the cascade feedback.
 			{ "pfr_puzzle", go =>
 				{
@@ -353,6 +346,12 @@ namespace Host
 					go.AddComponent<FxDisableAfterDelay>().delay = 0.5f;
 				}
 			},
+			{ "Puzzle/FX/PiecePop", go =>
+				{
+					ParticlePop pop = go.AddComponent<ParticlePop>();
+					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
+				}
+			},
 			// The area bomb's board effect (its trigger effect's): its clip shakes the camera, then ends the effect.
 			{ "Puzzle/FX/BombBoardEffect", go =>
 				{
@@ -361,12 +360,6 @@ namespace Host
 					AnimatorController controller = new AnimatorController();
 					controller.AddState("Play", 0.5f).AddEvent(0.1f, "RaiseCameraShakeEvent", floatParameter: 1f).AddEvent(0.5f, "AnimDone");
 					go.AddComponent<Animator>().runtimeAnimatorController = controller;
-				}
-			},
-			{ "Puzzle/FX/PiecePop", go =>
-				{
-					ParticlePop pop = go.AddComponent<ParticlePop>();
-					pop.m_ParticleSystems = new List<ParticlePop.Systems> { new ParticlePop.Systems { m_System = Child(go, "Particles").AddComponent<ParticleSystem>(), m_Burst = 8 } };
 				}
 			},
 			// UIGlobal's reward (doober): the icon of a gift that flies to its meter.
@@ -605,6 +598,7 @@ namespace Host
 						hud.m_Goals[i].m_CheckMark = Child(slot, "CheckMark");
 						hud.m_Goals[i].m_Text = Label(slot, "Count");
 					}
+					hud.m_ObjectiveTarget = System.Array.ConvertAll(hud.m_Goals, g => g.m_ObjectiveIcon.transform);	// where a collected piece flies
 					// The score (UIGameHUD builds it with the objectives) and the meter's marker of each star score.
 					hud.m_ScoreObjectivePrefab = Resources.Load<GameObject>("Puzzle/ScoreObjective");
 					hud.m_ScoreObjectivePosition = Child(go, "ScorePosition").transform;
@@ -1141,6 +1135,28 @@ namespace Host
 					DialogButton(go, "Back", confirm, "CloseDialog");
 				}
 			},
+			// A pet not yet reached (or an event above the player's level): its picture and what it says; OK closes it.
+			{ UIDialogType.UpcomingPetPopup, go =>
+				{
+					UIUpcomingPetPopup upcoming = go.AddComponent<UIUpcomingPetPopup>();
+					upcoming.m_DialogType = UIDialogType.UpcomingPetPopup;
+					upcoming.m_PetImage = Child(go, "Pet").AddComponent<Image>();
+					upcoming.m_Description = Label(go, "Description");
+					DialogButton(go, "OK", upcoming, "CloseDialog");
+				}
+			},
+			// A pet met for the first time (the map's unlock of the level that introduces it): its picture, name and
+			// description; OK closes it.
+			{ UIDialogType.CharacterUnlock, go =>
+				{
+					UICharacterUnlockDialog unlock = go.AddComponent<UICharacterUnlockDialog>();
+					unlock.m_DialogType = UIDialogType.CharacterUnlock;
+					unlock.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
+					unlock.m_CharacterName = Label(go, "Name");
+					unlock.m_CharacterDescription = Label(go, "Description");
+					DialogButton(go, "OK", unlock, "CloseDialog");
+				}
+			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
 			// its price and the doober of what it buys.
 			{ UIDialogType.PowerupConfirm, go =>
@@ -1352,6 +1368,26 @@ namespace Host
 		}
 
 		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
+
+		// A chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
+		private static void MapZone(GameObject g)
+		{
+			MapZone zone = g.AddComponent<MapZone>();
+			zone.MinXExtent = -10f;
+			zone.MaxXExtent = 10f;
+			zone.OffsetTransform = Child(g, "Offset").transform;
+			zone.m_SplineStartPoint = Child(zone.OffsetTransform.gameObject, "Nodes").transform;
+			zone.m_SplinePoints = new Transform[3];
+			for (int i = 0; i < zone.m_SplinePoints.Length; i++)
+			{
+				zone.m_SplinePoints[i] = Child(zone.OffsetTransform.gameObject, "Spline" + i).transform;
+				zone.m_SplinePoints[i].localPosition = new Vector3(-8f + 8f * i, 0, 0);
+			}
+			zone.m_RelationshipLocations = Child(zone.OffsetTransform.gameObject, "MaxSpots").transform;
+			Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
+			Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
+			zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
+		}
 
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)
 		{

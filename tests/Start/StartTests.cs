@@ -5,6 +5,7 @@ using System.Linq;
 using System.Threading;
 using Host;
 using leash.core.config;
+using leash.core.network;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.state;
@@ -208,9 +209,13 @@ namespace Pets.Tests.Start
 		[Fact]
 		public void TheOkPopupOfTheContentsEndShowsItsTextsAndItsOkClosesIt()
 		{
-			string gate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/ContentEndGate(Clone)";
+			string gate = "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/ContentEndGate(Clone)";	// after the last chapter
 			string ok = "UIGlobal/DialogParent/OKPopup(Clone)";
-			ToTheMap();
+			Start(() => TestEngine.CommandLine("-startuplevel", "22"));	// the last level reached (the tester's start)
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;	// on the map
+			WaitForButton("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit first
+			Assert.True(Program.Play("press UIGlobal/DialogParent/CreditConfirm(Clone)/Claim"));
 			WaitForButton(gate);
 			Assert.True(Program.Play("press " + gate));
 			WaitForButton(ok + "/OK");
@@ -219,6 +224,24 @@ namespace Pets.Tests.Start
 			Assert.True(Program.Play("press " + ok + "/OK"));
 			RunUntil(() => GameObject.Find(ok) == null);
 			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+		}
+
+		// The map HUD's event button while the Orange Throne is on: a new player, below its required level, is told so in
+		// the upcoming-pet popup, which OK closes.
+		[Fact]
+		public void TheEventButtonBelowTheOrangeThronesLevelOpensTheUpcomingPetPopup()
+		{
+			string button = "UIGlobal/HUDCanvas/MapHUD(Clone)/EventButton";
+			string popup = "UIGlobal/DialogParent/UpcomingPetPopup(Clone)";
+			ToTheMap();
+			WaitForButton(button);
+			Assert.True(Program.Play("press " + button));
+			WaitForButton(popup + "/OK");
+			Assert.Contains(popup + "/Description: Keep playing to unlock the Orange Throne event!", Printed("texts"));
+
+			Assert.True(Program.Play("press " + popup + "/OK"));
+			RunUntil(() => GameObject.Find(popup) == null);
+			Assert.Equal(eStates.map, m_States.Last());
 		}
 
 		private static bool PreRoundPopupShows()
@@ -307,18 +330,20 @@ namespace Pets.Tests.Start
 			RunUntil(() => saves() > before);
 		}
 
+		// Away longer than the shipped app config's inactivity limit, the game restarts from the start scene.
 		[Fact]
 		public void AfterTheInactivityLimitTheGameRestartsFromTheStartScene()
 		{
 			Start();
 			RunUntil(() => m_InitCompletes == 1);
 			EnterAge();
-			ConfigSettings.AppInactivityLimit = 1;
+			RunUntil(() => GAEAppConfigService.Instance.CurrentSource == GAEHelper.Source.SERVER);
+			Assert.Equal(2, ConfigSettings.AppInactivityLimit);	// the shipped app config's limit
 
 			GameStartup first = GameStartup.Instance;
 			GameObject title = UnityEngine.Object.FindObjectOfType<Title>().gameObject;
 
-			Assert.True(Program.Play("away 1.2"));
+			Assert.True(Program.Play("away 2.5"));
 			// The restart shuts the game systems down (their event listeners with them) and loads the start scene again.
 			RunUntil(() => m_States.Contains(eStates.restarttransition));
 			RunUntil(() => GameStartup.Instance != null && GameStartup.Instance != first && GameSystems.Instance.IsInitialized && TitleShows());
