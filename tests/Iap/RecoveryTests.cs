@@ -44,7 +44,7 @@ namespace Pets.Tests.Iap
 			RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == coppa + "/AgeSlider"));
 			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
-			RunUntil(() => state == eStates.map || Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play") && Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
+			RunUntil(() => state == eStates.map || Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play") && Program.Play("wait 10") && Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
 			RunUntil(() => state == eStates.map);
 
 			// As the saga map does when it first loads.
