@@ -14,8 +14,14 @@ namespace Pets.Tests.Social
 {
 	// The social and settings screens as a player reaches them: the game started as the host starts it (its prefab
 	// table, its Facebook account with two friends), played by the host's input lines.
-	public class SocialScreensTests
+	public class SocialScreensTests : IDisposable
 	{
+		// Each test leaves the game stopped (the map's teardown makes objects that other suites' rigs would find).
+		public void Dispose()
+		{
+			TestEngine.Fresh();
+		}
+
 		private const long kSeededCoins = 100;	// a new player's coins (the app config's seededCurrency)
 		private const string kTitle = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/";
 
@@ -103,7 +109,8 @@ namespace Pets.Tests.Social
 					Assert.True(Program.Play(line));
 				}
 			}
-			RunUntil(() => Shows(kMetaMap) && MapHud.Get != null);
+			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");	// the next level's popup, opened after the win
+			RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		private const string kMetaMap = "UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap";
