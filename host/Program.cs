@@ -155,7 +155,12 @@ namespace Host
 					StandIn.RunFrames(kFramesPerStep);
 					break;
 				case "wait":
-					StandIn.RunFrames(int.Parse(words[1]));
+					// A millisecond of real time a frame at least, as the game's server answers take real time.
+					for (int frame = int.Parse(words[1]); frame > 0; frame--)
+					{
+						StandIn.RunFrames(1);
+						System.Threading.Thread.Sleep(1);
+					}
 					break;
 				case "board":
 					PrintBoard();
