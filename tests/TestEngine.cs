@@ -60,6 +60,7 @@ namespace Pets.Tests
 			typeof(leash.core.config.ConfigAsset<leash.game.puzzle.MapZoneConfig>).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// its zones' asset references remember a load an earlier map left under way
 			typeof(DynamicDifficultySeeds).GetField("s_OfflineSeedTable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// an earlier test's offline seed table would choose the puzzle's seed
 			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
+			typeof(leash.core.wallet.common.CurrencyAwardService).GetField("s_TransactionStatus", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, leash.core.wallet.common.CurrencyAwardService.TransactionStatus.Completed);	// an award an earlier test left under way refuses every later one
 
 			Input.StandInReset();
 			Host.StartScene.StateListener = null;	// an earlier test's listener of the host's start
