@@ -1,6 +1,4 @@
 using System.Globalization;
-using leash.core.subsystems;
-using leash.game;
 using Host;
 using leash.game.characterCameo;
 using Pets.Tests.Puzzle;
@@ -11,15 +9,14 @@ namespace Pets.Tests.LocAudio
 {
 	public class CameoTests
 	{
-		// Job 8: on level 7, where the hammer unlocks (the tester's start), a hammer used in the round (its HUD button, then a spot,
-		// on the host's lines) plays the puzzle's cameo for it (the host's cameo data and prefab) on that spot; the clip's events
-		// hit the spot and end the cameo; the round goes on.
+		// Job 8: a hammer used in the round (its HUD button, then a spot, on the host's lines) plays the puzzle's cameo for it
+		// (the host's cameo data and prefab) on that spot; the clip's events hit the spot and end the cameo; the round goes on.
 		[Fact]
 		public void AHammerUsedInTheRoundPlaysItsCameoOnTheTouchedSpotAndTheRoundGoesOn()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 7);
-			PowerupInventoryItem hammer = SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().powerupInventory.getInv("#Powerup_Friend_Title");
-			hammer.gifted(1, "test");	// the player's one (the shipped level 7 has no FTUE step that awards its unlock count)
+			using PuzzleBoard board = PuzzleBoard.Start();
+			PowerupInventoryItem hammer;
+			board.HammerButton(1, out hammer);
 			CRPair crTarget = new CRPair(2, 2);
 			PuzzlePiece target = board.Puzzle.GetPiece(crTarget);
 			Vector2 spot = board.ScreenOf(crTarget);
