@@ -20,7 +20,19 @@ namespace Host
 			{ "Main Camera", g => { g.tag = "MainCamera"; g.AddComponent<Camera>(); } },
 			// The start-up prefabber's list: the first flow, which requests the first state.
 			{ "InitialFlow", g => g.AddComponent<InitialFlow>() },
-			{ "Application", g => { g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); g.AddComponent<GameAudioScript>(); g.AddComponent<zSocial>(); } },
+			// The app's start-up object; its local notifications are posted when the app goes away and cleared on the return.
+			{ "Application", g =>
+				{
+					g.AddComponent<GameMetaPlatform>(); g.AddComponent<zApplication>(); g.AddComponent<GameAudioScript>(); g.AddComponent<zSocial>();
+					zLocalNotification notifications = g.AddComponent<zLocalNotification>();
+					notifications.m_GeoTimeConstraint = new zLocalNotification.TimeContraint();
+					notifications.m_Notifications = new List<zLocalNotification.Notification>
+					{
+						Notification("FtueReminder", zLocalNotification.Notification.eEvent.FtueReminder, 24f),
+						Notification("LivesRefilled", zLocalNotification.Notification.eEvent.LivesRefilled, 0f),
+					};
+				}
+			},
 			{ "FriendFlixUser", g => g.AddComponent<zFriendFlixUser>() },
 			{ "CoinPurchaseProducts", g => g.AddComponent<CoinPurchaseProducts>() },
 			{ "AdManager", g => g.AddComponent<zAdManager>() },
@@ -662,6 +674,18 @@ namespace Host
 			// The sync state (a low-memory device on its way to the map): saves, then goes on to the stage's next state.
 			{ "pfr_Sync", g => { g.AddComponent<StageSet>().m_NextState = leash.game.state.eStates.map; g.AddComponent<global::Sync>(); } },
 		};
+
+		// A local notification as the prefab serializes it: the game's title over its text, no reward.
+		private static zLocalNotification.Notification Notification(string id, zLocalNotification.Notification.eEvent when, float hoursLater)
+		{
+			return new zLocalNotification.Notification
+			{
+				m_ID = id, m_TitleAndroid = "#Game_Title", m_Msg = "#Notification_" + id, m_TickerAndroid = "#Notification_" + id, m_Event = when,
+				m_MinHoursLater = hoursLater, m_Enabled = true, m_ExcludedIDs = new List<string>(), m_Qualifications = new List<string>(),
+				m_Rewards = new RewardSet(new List<RewardItem>()), m_ThrottleCap = new zLocalNotification.ThrottleCap(),
+				m_NerfReward = new zLocalNotification.NerfedReward(), m_OverrideRewards = new List<zLocalNotification.QualifiedRewardSet>(),
+			};
+		}
 
 		// The prefabs of UIGlobal.m_AllUIPopupsAndScreens, by dialog type (loaded from "UI/<type>").
 		public static readonly Dictionary<UIDialogType, Action<GameObject>> Dialogs = new Dictionary<UIDialogType, Action<GameObject>>

@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Text.RegularExpressions;
 using System.Threading;
 using Host;
 using leash.core.config;
@@ -306,6 +307,21 @@ namespace Pets.Tests.Start
 
 			Assert.Equal(new[] { true, false, true, false }, pauses);
 			Assert.Equal(activations + 2, Facebook.Unity.FB.StandInActivateAppCount);
+		}
+
+		// Going away posts the Application prefab's local notifications through the phone (a new player's reminder to
+		// finish the first levels, a day later); the return cancels what was posted.
+		[Fact]
+		public void AwaySchedulesTheLocalNotificationsAndTheReturnCancelsThem()
+		{
+			ToTheMap();
+			string printed = Printed("away 0.5");
+
+			Match scheduled = Regex.Match(printed, @"\[host\] notification in (\d+) s: Pets: Max is waiting for you! Come back and play\. \((\d+)\)");
+			Assert.True(scheduled.Success, printed);
+			Assert.InRange(long.Parse(scheduled.Groups[1].Value), 86390, 86400);
+			Assert.DoesNotContain("Your lives are full", printed);	// a new player's lives are full: nothing to remind
+			Assert.True(printed.IndexOf("[host] notification cancelled: " + scheduled.Groups[2].Value + "\n", StringComparison.Ordinal) > scheduled.Index, printed);
 		}
 
 		// With the phone's network off from the start, no request reaches the server and the game runs on the config it
