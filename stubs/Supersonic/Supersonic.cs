@@ -1,6 +1,7 @@
 // Stand-in for the Supersonic (ironSource) Unity SDK: Supersonic.Agent, SupersonicConfig, SupersonicEvents,
 // SupersonicError, SupersonicPlacement. No ad is ever available: the offerwall fails to initialise, rewarded video
-// initialises with no video available, a show request shows nothing, and no reward or credit is ever given.
+// initialises with no video available, a show request shows nothing, and no reward or credit is ever given. The SDK's
+// answers come on a later frame, as the native SDK's do (through the Nimble stand-in's frame hook).
 using System;
 using System.Collections.Generic;
 
@@ -30,18 +31,21 @@ public class SupersonicAgent
 
 	public void initOfferwall(string appKey, string userId)
 	{
-		SupersonicEvents.RaiseOfferwallInitFail(new SupersonicError(SupersonicError.kNoAdsToShow, "Offerwall: no offers available"));
+		NimbleBridge_StandIn.Enqueue(() => SupersonicEvents.RaiseOfferwallInitFail(new SupersonicError(SupersonicError.kNoAdsToShow, "Offerwall: no offers available")));
 	}
 
 	public void initRewardedVideo(string appKey, string userId)
 	{
-		SupersonicEvents.RaiseRewardedVideoInitSuccess();
-		SupersonicEvents.RaiseVideoAvailabilityChanged(false);
+		NimbleBridge_StandIn.Enqueue(() =>
+		{
+			SupersonicEvents.RaiseRewardedVideoInitSuccess();
+			SupersonicEvents.RaiseVideoAvailabilityChanged(false);
+		});
 	}
 
 	public void showOfferwall()
 	{
-		SupersonicEvents.RaiseOfferwallShowFail(new SupersonicError(SupersonicError.kNoAdsToShow, "Offerwall: no offers available"));
+		NimbleBridge_StandIn.Enqueue(() => SupersonicEvents.RaiseOfferwallShowFail(new SupersonicError(SupersonicError.kNoAdsToShow, "Offerwall: no offers available")));
 	}
 
 	// No video is available: nothing is shown, so no rewarded or closed event follows.
