@@ -28,8 +28,7 @@ namespace Pets.Tests.Shared
 
 			public InputRecorder()
 			{
-				StandIn.Reset();
-				Input.StandInReset();
+				TestEngine.Fresh();	// an earlier test's input tracker forgotten too
 				new GameObject("Input").AddComponent<InputTracker>();
 				ZEventSystem.AddListener<InputStartEvent>(OnStart);
 				ZEventSystem.AddListener<InputMoveEvent>(OnMove);
