@@ -80,7 +80,7 @@ namespace Host
 		}
 
 		// A saved game state whose first levels have the given scores.
-		private static byte[] FriendState(params int[] scores)
+		public static byte[] FriendState(params int[] scores)
 		{
 			ChapterSaveData chapter = new ChapterSaveData();
 			foreach (int score in scores)

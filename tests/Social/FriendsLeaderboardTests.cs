@@ -16,21 +16,6 @@ namespace Pets.Tests.Social
 {
 	public class FriendsLeaderboardTests : SocialTest
 	{
-		// A saved game state whose first levels have the given scores.
-		private static byte[] StateWithScores(params int[] scores)
-		{
-			ChapterSaveData chapter = new ChapterSaveData();
-			foreach (int score in scores)
-			{
-				chapter.Levels.Add(new LevelSaveData { Scores = score });
-			}
-			PlayerStateDTO state = new PlayerStateDTO { PlayerProgress = new PlayerProgressSaveData() };
-			state.PlayerProgress.Chapters.Add(chapter);
-			MemoryStream bytes = new MemoryStream();
-			new com.ea.pets.model.Serializer().Serialize(bytes, state);
-			return bytes.ToArray();
-		}
-
 		private static FriendsLeaderboardEntry EntryRow(string name)
 		{
 			GameObject row = new GameObject(name);
@@ -51,7 +36,7 @@ namespace Pets.Tests.Social
 		{
 			SocialGame.Start(config => config["leaderboardSettings"] = new JObject { { "topPlayersCount", 10 }, { "aboveAndBelowCount", 2 } },
 				typeof(IScoreManager), typeof(IPlayerProgress), typeof(IPlayerProgressPostDLCInitialization), typeof(ISwrve), typeof(IGAEServiceSubsystem));
-			UserGame.Server.PutState(SocialGame.FriendId, StateWithScores(900, 1200, 700));
+			UserGame.Server.PutState(SocialGame.FriendId, Host.StartScene.FriendState(900, 1200, 700));
 			bool? signedIn = null;
 			Authentication.LoginUser(ok => signedIn = ok, false);
 			SocialGame.RunUntil(() => signedIn.HasValue);
@@ -80,7 +65,7 @@ namespace Pets.Tests.Social
 		public void TheLeaderboardResourceFeedsScoreManagerTheFriendsLevels()
 		{
 			SocialGame.Start(typeof(IScoreManager));
-			UserGame.Server.PutState(SocialGame.FriendId, StateWithScores(900, 1200, 700));
+			UserGame.Server.PutState(SocialGame.FriendId, Host.StartScene.FriendState(900, 1200, 700));
 			bool? signedIn = null;
 			Authentication.LoginUser(ok => signedIn = ok, false);
 			SocialGame.RunUntil(() => signedIn.HasValue);
