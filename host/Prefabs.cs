@@ -745,8 +745,23 @@ namespace Host
 			{ UIDialogType.DebugHUD, go => { } },
 			// No network (UIGlobal shows it when a download needs the network): Retry tries again, Cancel gives up; on a
 			// carrier's network not yet allowed, Enable allows it.
-			{ UIDialogType.PromptNoNetwork, go => { } },
-			{ UIDialogType.PromptEnableCellular, go => { } },
+			{ UIDialogType.PromptNoNetwork, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					Label(go, "Description").text = "#UI_ConnectionRequiredDesc";
+					DialogButton(go, "Retry", prompt, "OnRetry");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
+			{ UIDialogType.PromptEnableCellular, go =>
+				{
+					UINetworkLost prompt = go.AddComponent<UINetworkLost>();
+					Label(go, "Title").text = "#UI_ConnectionRequiredTitle";
+					DialogButton(go, "Enable", prompt, "OnEnableCellular");
+					DialogButton(go, "Cancel", prompt, "OnCancel");
+				}
+			},
 			// The app's update (forced, or suggested with Later): Update goes to the app store.
 			{ UIDialogType.UpdateRequired, go =>
 				{
