@@ -32,6 +32,18 @@ namespace Pets.Tests
 			}
 		}
 
+		// Runs frames until the condition holds (the game answers the server in real time), for some seconds at most.
+		public static void RunUntil(Func<bool> condition, int seconds = 20)
+		{
+			DateTime end = DateTime.UtcNow.AddSeconds(seconds);
+			while (!condition())
+			{
+				Xunit.Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Host.Program.ActiveButtons().Select(b => Host.Program.PathOf(b.transform))));
+				StandIn.RunFrames(1);
+				System.Threading.Thread.Sleep(1);
+			}
+		}
+
 		// Stops the game and the engine and forgets what the last test left: subsystems, singletons, event listeners,
 		// objects, prefabs, scenes, time, the session and a sign-in under way, work queued for the main thread, cached
 		// saved values, and what the SDK stand-ins recorded. keepDevice keeps the Facebook log-in (the same player

@@ -24,7 +24,7 @@ namespace Pets.Tests.Animation
 		public void ANewPlayersFirstMapVisitWalksMaxToLevelOneShowsTheTutorialAndItsPlayEndsIt()
 		{
 			Start();
-			RunUntil(() => SagaMap.Get != null && UnityEngine.Object.FindObjectOfType<UISimpleDialog>() != null);	// the tutorial's dialog, once Max is there
+			TestEngine.RunUntil(() => SagaMap.Get != null && UnityEngine.Object.FindObjectOfType<UISimpleDialog>() != null, 30);	// the tutorial's dialog, once Max is there
 
 			Relationship max = Relationship.Instance;
 			Assert.False(max.IsWalkingToTarget);
@@ -41,13 +41,13 @@ namespace Pets.Tests.Animation
 		{
 			Start();
 			PlayLines(l => l.StartsWith("# The map"), "wait 150");	// level 1 won, and Next on its post-round popup
-			RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress);
-			RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"));
+			TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
+			TestEngine.RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"), 30);
 			Assert.Same(SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(1), SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime);
 			Assert.Equal(new[] { MapNode.eState.unlocked, MapNode.eState.active, MapNode.eState.locked }, SagaMap.Get.GetComponentsInChildren<MapNode>().Take(3).Select(n => n.CurrentState));
 			Press(kPreRound + "/Close");
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
-			RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null);
+			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null, 30);
 		}
 
 		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).
@@ -73,11 +73,11 @@ namespace Pets.Tests.Animation
 				}
 				if (words[0] == "press" || words[0] == "slide")
 				{
-					RunUntil(() => Shows(words[1]));
+					TestEngine.RunUntil(() => Shows(words[1]), 30);
 				}
 				else if (words[0] == "drag" && !roundStarted)
 				{
-					RunUntil(() => roundStarted);
+					TestEngine.RunUntil(() => roundStarted, 30);
 				}
 				Assert.True(Program.Play(line.Trim()));
 			}
@@ -93,20 +93,9 @@ namespace Pets.Tests.Animation
 		// Presses the button once it shows, and a moment after (a player cannot press it on the frame it appears).
 		private static void Press(string path)
 		{
-			RunUntil(() => Shows(path));
+			TestEngine.RunUntil(() => Shows(path), 30);
 			Assert.True(Program.Play("wait 10"));
 			Assert.True(Program.Play("press " + path));
-		}
-
-		private static void RunUntil(Func<bool> condition)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(30);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
-				StandIn.RunFrames(1);
-				Thread.Sleep(1);
-			}
 		}
 	}
 }

@@ -41,28 +41,17 @@ namespace Pets.Tests.Iap
 
 			// Through the age gate and the title to the map.
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
-			RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == coppa + "/AgeSlider"));
+			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == coppa + "/AgeSlider"));
 			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
-			RunUntil(() => state == eStates.map || Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play") && Program.Play("wait 10") && Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
-			RunUntil(() => state == eStates.map);
+			TestEngine.RunUntil(() => state == eStates.map || Program.Play("press UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play") && Program.Play("wait 10") && Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
+			TestEngine.RunUntil(() => state == eStates.map);
 
 			// As the saga map does when it first loads.
 			GameSystems.Get<leash.core.iap.IIAPManager>().RecoverTransactionsAtStartup();
-			RunUntil(() => NimbleBridge_MTX.StandInFinalizedTransactionIds.Contains(transaction));
+			TestEngine.RunUntil(() => NimbleBridge_MTX.StandInFinalizedTransactionIds.Contains(transaction));
 
 			Assert.Equal(100, StartScene.Server.WalletBalance(Authentication.Session.UserID));
-		}
-
-		private static void RunUntil(Func<bool> condition)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
-				StandIn.RunFrames(1);
-				Thread.Sleep(1);
-			}
 		}
 	}
 }

@@ -17,7 +17,7 @@ namespace Pets.Tests.Store
 			ZEventSystem.AddListener(onIntro);
 			StoreGame.Press(kNode);
 			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-			StoreGame.RunUntil(() => introDone);	// the round can be paused once its intro is done
+			TestEngine.RunUntil(() => introDone);	// the round can be paused once its intro is done
 			ZEventSystem.RemoveListener(onIntro);
 			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
 			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
@@ -39,10 +39,10 @@ namespace Pets.Tests.Store
 
 			StoreGame.Press(kLives);
 			StoreGame.Press(kRefill);
-			StoreGame.RunUntil(() => lives.maxed);
+			TestEngine.RunUntil(() => lives.maxed);
 
 			Assert.Equal(100 - 60, StartScene.Server.WalletBalance(user));
-			StoreGame.RunUntil(() => StoreGame.Text(StoreGame.kCoinMeter + "/Balance") == "40");
+			TestEngine.RunUntil(() => StoreGame.Text(StoreGame.kCoinMeter + "/Balance") == "40");
 
 			LoseALife();
 			StoreGame.Press(kLives);

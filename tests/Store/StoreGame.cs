@@ -32,11 +32,11 @@ namespace Pets.Tests.Store
 				}
 				else if (words[0] == "slide")
 				{
-					RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == words[1]));
+					TestEngine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled && Program.PathOf(s.transform) == words[1]));
 				}
 				else if ((words[0] == "tap" || words[0] == "drag") && !roundStarted)
 				{
-					RunUntil(() => roundStarted);	// the round's intro (its goal's banner) is over
+					TestEngine.RunUntil(() => roundStarted);	// the round's intro (its goal's banner) is over
 				}
 				if (!Program.Play(line.Trim()))
 				{
@@ -64,7 +64,7 @@ namespace Pets.Tests.Store
 		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
 		public static void WaitForButton(string path)
 		{
-			RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path));
+			TestEngine.RunUntil(() => Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path));
 			Assert.True(Program.Play("wait 10"));
 		}
 
@@ -80,17 +80,6 @@ namespace Pets.Tests.Store
 			GameObject go = GameObject.Find(path);
 			UnityEngine.UI.Text text = go.GetComponent<UnityEngine.UI.Text>();
 			return text != null ? text.text : go.GetComponent<TMPro_LocalizedLabel>().text;
-		}
-
-		public static void RunUntil(Func<bool> condition)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
-				StandIn.RunFrames(1);
-				Thread.Sleep(1);
-			}
 		}
 
 		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
