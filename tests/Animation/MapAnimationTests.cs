@@ -7,6 +7,7 @@ using leash.core.subsystems;
 using leash.game;
 using leash.game.progress;
 using leash.game.ui;
+using Pets.Tests.Puzzle;
 using UnityEngine;
 using Xunit;
 
@@ -48,6 +49,32 @@ namespace Pets.Tests.Animation
 			Press(kPreRound + "/Close");
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
 			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null, 30);
+		}
+
+		// A tester's start at level 2 (`-startuplevel 2`): level 2 won and Next pressed, the unlock sequence runs again, level 3's
+		// pre-round popup opens by itself, and its Play starts level 3's round, which takes a move.
+		[Fact]
+		public void AfterLevelTwoIsWonTheUnlockSequenceOpensLevelThreesPopupAndLevelThreeIsPlayed()
+		{
+			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 2))
+			{
+				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
+				{
+					board.PlayAMatch();
+				}
+				Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
+				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
+				Press(PuzzleBoard.kClaim);	// the shipped login promotion's credit, on this player's first map visit
+				TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
+				TestEngine.RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"), 30);
+				Assert.Equal(2, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex);
+				Press(kPreRound + "/Play");
+				TestEngine.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == 2, 30);
+				TestEngine.RunUntil(() => board.Raised<PuzzlePresentationEvent>().Count(e => e.type == PuzzlePresentationEvent.types.IntroComplete) == 2, 30);
+				board.Puzzle = global::Puzzle.get;
+				board.PlayAMatch();
+				TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
+			}
 		}
 
 		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).

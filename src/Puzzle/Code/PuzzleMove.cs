@@ -506,6 +506,9 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 	private IEnumerator MatchThree_crHitMatches()
 	{
 		bool bHit = false;
+		// Each step's matches are a destruction round of their own, begun before they are hit: a spot hit in the last step
+		// and filled since is hit again (BoardSpot.HitCheck), or its new piece would stay matched, unhit and unselectable
+		IncDestructionRound();
 		for (int nFrame = 0; nFrame < kMaxHitMatchFrames; nFrame++)
 		{
 			MatchThree_TryHitSpots(isCascading ? null : SwapInfo);
@@ -519,7 +522,6 @@ public partial class Puzzle : leash.core.behaviour.BaseBehaviour
 			{
 				bHit = true;
 				m_bSpotsHit = true;
-				IncDestructionRound();
 				if (isCascading)
 				{
 					m_nNumCascadeMatches += 1;
