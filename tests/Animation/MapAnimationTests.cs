@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Host;
 using leash.core.subsystems;
@@ -58,9 +59,11 @@ namespace Pets.Tests.Animation
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 2))
 			{
+				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
 				{
 					board.PlayAMatch();
+					TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
 				}
 				Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
 				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");

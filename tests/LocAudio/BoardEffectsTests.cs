@@ -113,11 +113,15 @@ namespace Pets.Tests.LocAudio
 			List<PuzzlePiece> others = board.Puzzle.allPieces.Where(pp => pp != bomb && pp.m_MatchingPieceType != eColor).ToList();
 			int scoreBefore = board.Puzzle.progressEvent.score;
 
+			int othersLeft = -1;	// the other colors' pieces left when the bomb's color is gone (the fill's cascades come after)
+			ZEventSystem.EventDelegate<PuzzlePieceDestroyed> onDestroyed = e => othersLeft = othersLeft < 0 && sameColor.All(pp => pp == null || pp.IsDying) ? others.Count(pp => pp != null && !pp.IsDying) : othersLeft;
+			ZEventSystem.AddListener(onDestroyed);
 			board.Swipe(new CRPair(0, 0), new CRPair(1, 0));
-			StandIn.RunFrames(300);
+			PuzzleBoard.RunUntil(() => !(bool)typeof(global::Puzzle).GetField("m_bFinishingMove", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(board.Puzzle));	// the move and its cascades
+			ZEventSystem.RemoveListener(onDestroyed);
 
 			Assert.All(sameColor, pp => Assert.True(pp == null || pp.IsDying));
-			Assert.Contains(others, pp => pp != null && !pp.IsDying);
+			Assert.True(othersLeft > 0);
 			Assert.True(bomb == null || bomb.IsDying);
 			Assert.True(board.Puzzle.progressEvent.score > scoreBefore);
 			Assert.Equal(25, board.PiecesOnTheirSpots());
