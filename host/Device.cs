@@ -26,12 +26,15 @@ namespace Host
 		public static bool AudioFocusGranted = true;
 
 		private static readonly NetworkSwitch s_Network = new NetworkSwitch();
+		// The address of every request the game made through the phone's network since the host's start, on or off.
+		public static readonly System.Collections.Concurrent.ConcurrentQueue<Uri> Requested = new System.Collections.Concurrent.ConcurrentQueue<Uri>();
 		private int m_NextRequestCode = 1;
 
 		public static void Install()
 		{
 			typeof(RenrobexPlugin).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, Create<IRenrobexPlugin, Device>());
 			Application.systemLanguage = Language == "es" ? SystemLanguage.Spanish : SystemLanguage.English;
+			Requested.Clear();
 			SetOnline(true);
 		}
 
@@ -127,6 +130,7 @@ namespace Host
 
 			public bool IsBypassed(Uri host)
 			{
+				Requested.Enqueue(host);
 				return Online;
 			}
 		}

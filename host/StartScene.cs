@@ -57,6 +57,20 @@ namespace Host
 			}
 			// The seed table of the shipped levels, which the seed server serves and the advice server works from.
 			Server.PutFile("/dda/android/seed.txt", File.ReadAllText(Path.Combine(StandIn.ResourcesPath, "DDSeedTable.json")));
+			// The app's streaming assets (its content manifest and the bundles' dependency manifest), installed with the app;
+			// the content server's files (Resources/DLC), served under /dlc/.
+			string streaming = Path.Combine(StandIn.ResourcesPath, "StreamingAssets");
+			foreach (string file in Directory.GetFiles(streaming, "*", SearchOption.AllDirectories))
+			{
+				string installed = Path.Combine(Application.streamingAssetsPath, Path.GetRelativePath(streaming, file));
+				Directory.CreateDirectory(Path.GetDirectoryName(installed));
+				File.Copy(file, installed, true);
+			}
+			string dlc = Path.Combine(StandIn.ResourcesPath, "DLC");
+			foreach (string file in Directory.GetFiles(dlc, "*", SearchOption.AllDirectories))
+			{
+				Server.PutFile("/dlc/" + Path.GetRelativePath(dlc, file).Replace('\\', '/'), File.ReadAllBytes(file));
+			}
 			// The game server's Orange Throne data: the levels of the shipped level config's event 1 (the first of each group).
 			Server.PutFile("/pets/ot/1", "[0, 0]");
 			PointGameAt(Server);

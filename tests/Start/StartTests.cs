@@ -102,6 +102,24 @@ namespace Pets.Tests.Start
 			Assert.Contains(Program.ActiveButtons(), b => Program.PathOf(b.transform) == "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
 		}
 
+		// The app's content manifest (in its streaming assets) names a start-up bundle that the app does not ship: a new
+		// phone's first start downloads it from the content server, with the loading bar on the start's wipe; the second
+		// start on the same data folder finds it in the phone's cache and downloads nothing.
+		[Fact]
+		public void TheStartupContentIsDownloadedOnTheFirstRunWithTheLoadingBarOnTheWipeAndNotAgainOnTheSecond()
+		{
+			Start();
+			RunUntil(() => UnityEngine.Object.FindObjectOfType<LoadingBar>() != null);
+			Assert.Equal("UIGlobal/Splash/ChildRoot/LoadingBar(Clone)", Program.PathOf(UnityEngine.Object.FindObjectOfType<LoadingBar>().transform));	// on the loading screen
+			RunUntil(() => m_InitCompletes == 1 && TitleShows());
+			Assert.Single(TestEngine.Server.RequestsTo("/dlc/R_1.0.0/AssetBundles/android/startup_10000000"));
+
+			Start(keepDevice: true);
+			RunUntil(() => m_InitCompletes == 1 && TitleShows());
+			Assert.True(SubsystemContainerSingleton<GameSystems>.Get<leash.core.assetbundles.IAssetBundleSystem>().IsBundleAvailable("startup"));
+			Assert.Single(TestEngine.Server.RequestsTo("/dlc/"));
+		}
+
 		[Fact]
 		public void TheStatesGoFromTitleToMapToPuzzleAndBack()
 		{
@@ -339,23 +357,30 @@ namespace Pets.Tests.Start
 			Assert.True(printed.IndexOf("[host] notification cancelled: " + scheduled.Groups[2].Value + "\n", StringComparison.Ordinal) > scheduled.Index, printed);
 		}
 
-		// With the phone's network off from the start, no request reaches the server and the game runs on the config it
-		// ships; a save made while offline fails, and once the network is back the next one goes through.
+		// With the phone's network off from the start, no request leaves the phone or reaches the server, and the game runs
+		// on the config it ships; a new phone needs the content its app does not ship, so the start shows the no-network
+		// prompt until the network is back. A save made while offline fails, and once online the next one goes through.
 		[Fact]
-		public void OfflineTheGameRunsOnTheShippedConfigAndTheNextSaveGoesThroughOnceOnline()
+		public void OfflineTheGameRunsOnTheShippedConfigAsksForTheNetworkForItsContentAndTheNextSaveGoesThroughOnceOnline()
 		{
 			Start(() => Assert.True(Program.Play("offline")));
 			try
 			{
-				RunUntil(() => m_InitCompletes == 1 && TitleShows());
+				RunUntil(() => GameObject.Find("UIGlobal/HUDCanvas/PromptNoNetwork(Clone)")?.GetComponent<UINetworkLost>() != null);
 				StandIn.RunFrames(30);
 				Assert.Empty(TestEngine.Server.Requests);
-				Assert.Equal(NetworkReachability.NotReachable, Application.internetReachability);
+				Assert.NotEmpty(Device.Requested);
+				Assert.All(Device.Requested, address => Assert.Equal("127.0.0.1", address.Host));
+				Assert.Equal(GAEHelper.Source.DEFAULT, GAEAppConfigService.Instance.CurrentSource);
+				Assert.False(TitleShows());
 			}
 			finally
 			{
 				Assert.True(Program.Play("online"));
 			}
+			RunUntil(() => m_InitCompletes == 1 && TitleShows());
+			Assert.Null(GameObject.Find("UIGlobal/HUDCanvas/PromptNoNetwork(Clone)"));
+			Assert.Single(TestEngine.Server.RequestsTo("/dlc/"));
 
 			ToTheMap();
 			RunUntil(() => zCurrentUser.instance.isLoggedIn());

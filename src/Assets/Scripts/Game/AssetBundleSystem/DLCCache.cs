@@ -340,10 +340,11 @@ public class DLCCache
 	}
 
 	/// <summary>
-	/// Starts again the downloads that failed.
+	/// Starts again the downloads that failed, and the queued ones (held while there was no network).
 	/// </summary>
 	public void RestartDownloads( DownloadRequestFlags flags )
 	{
+		StartQueuedDownloads( false );
 		foreach ( DownloadEntry download in new List<DownloadEntry>( m_Downloads ) )
 		{
 			if ( download.State == DownloadState.Failed || download.State == DownloadState.OutOfSpace || download.State == DownloadState.Cancelled )
