@@ -601,6 +601,28 @@ namespace Host
 					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
+			// The scene of the level that introduces Chloe (its level data names it): Chloe in Max's place, her puzzle
+			// character and her own reactions (her mesh's sorting when the round runs out of moves).
+			{ "Puzzle/PuzzleScene_Chloe", go =>
+				{
+					Table["Puzzle/PuzzleScene"](go);
+					UnityEngine.Object.DestroyImmediate(go.transform.Find("Max").gameObject);
+					GameObject chloe = Child(go, "Chloe");
+					chloe.AddComponent<Animator>();
+					Puzzle_Character character = chloe.AddComponent<Puzzle_Character>();
+					character.m_Character = Puzzle_Character.Character.Chloe;
+					character.m_ObjectiveProgressInfo = new Puzzle_Character.ObjectiveProgressInfo();
+					character.m_SpecialCollectionPercentages = new float[0];
+					character.m_StartLevelMusic = string.Empty;
+					Puzzle_Character_Chloe own = chloe.AddComponent<Puzzle_Character_Chloe>();
+					own.m_ChloeGameObjectRef = Child(chloe, "Mesh");
+					own.m_ChloeGameObjectRef.AddComponent<MeshRenderer>();
+					// Where she stands (Max's place) and her touch box.
+					chloe.transform.localPosition = new Vector3(0, -3, 10);
+					chloe.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
+					chloe.AddComponent<Character_Touch_Listener>().m_Character = "chloe";
+				}
+			},
 			{ "Puzzle/GameHUD", go =>
 				{
 					UIGameHUD hud = go.AddComponent<UIGameHUD>();

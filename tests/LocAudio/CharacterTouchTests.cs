@@ -37,7 +37,7 @@ namespace Pets.Tests.LocAudio
 		}
 
 		// The characters touched by a tap beside the point (two units to its right), then a tap on it, on the host's lines.
-		private static List<string> Taps(Camera camera, Vector3 world)
+		internal static List<string> Taps(Camera camera, Vector3 world)
 		{
 			List<string> touched = new List<string>();
 			ZEventSystem.EventDelegate<CharacterTouchEvent> onTouch = e => touched.Add(e.Character);

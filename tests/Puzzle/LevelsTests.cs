@@ -1,8 +1,14 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text.RegularExpressions;
 using Host;
 using leash.core.subsystems;
 using leash.game;
+using Pets.Tests.LocAudio;
+using UnityEngine;
 using Xunit;
 
 namespace Pets.Tests.Puzzle
@@ -13,14 +19,41 @@ namespace Pets.Tests.Puzzle
 		private const string kQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
 		private const string kRetry = "UIGlobal/DialogParent/PostGameFail(Clone)/Retry";
 
-		// A match played (the first of the board's potential matches that the swap takes), and its move resolved.
+		// What the host prints for a line.
+		private static string Printed(string line)
+		{
+			TextWriter console = Console.Out;
+			StringWriter printed = new StringWriter();
+			Console.SetOut(printed);
+			try
+			{
+				Assert.True(Program.Play(line));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return printed.ToString();
+		}
+
+		// Where the host's `board` shows the piece of a spot, as a line's "X Y".
+		private static string At(string board, CRPair cr)
+		{
+			string[] words = board.Split('\n').Select(l => l.Trim()).First(l => l.StartsWith("[host] piece " + cr.col + "," + cr.row + " ")).Split(' ');
+			return words[5] + " " + words[6];
+		}
+
+		// A match played as the player drags between the two pieces of a move the board offers (the first that the swap
+		// takes), where `board` shows them, and its move resolved.
 		private static void PlayAMove(PuzzleBoard board)
 		{
 			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 			int moves = board.Puzzle.movesEvent.movesLeft;
 			foreach (MatchThree.CBoardAnalyzer.CPotentialMatch move in board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ToList())
 			{
-				board.Swipe(move.m_crFrom, move.m_crTo);
+				string shown = Printed("board");
+				Assert.True(Program.Play("drag " + At(shown, move.m_crFrom) + " " + At(shown, move.m_crTo)));
+				Assert.True(Program.Play("wait 30"));
 				PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
 				if (board.Puzzle.movesEvent.movesLeft != moves)
 				{
@@ -52,23 +85,47 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(3, global::Puzzle.get.movesEvent.movesLeft);
 		}
 
-		// Level 4 collects the first color's pieces: its goal counts down as they are matched, and completes.
+		// Level 4 collects the first color's pieces: the HUD's goal slot shows how many are left, counts down as the
+		// player's moves match them, and shows its check mark once the goal completes.
 		[Fact]
-		public void LevelFoursCollectGoalCountsDownAsItsPiecesAreMatchedAndCompletes()
+		public void LevelFoursGoalSlotCountsDownAsItsPiecesAreMatchedAndCompletes()
 		{
+			const string kSlot = "UIGlobal/HUDCanvas/GameHUD(Clone)/Goals/Goal0";
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 4);
 			Objective collect = ObjectiveManager.get.GetActiveObjectiveByType(Objective.Types.MatchingTypeP1);
-			Assert.Equal(15, collect.Remaining);
+			List<int> shown = new List<int> { 15 };
+			Assert.Contains("[host] text " + kSlot + "/Count: 15", Printed("texts"));
 
 			while (!collect.IsComplete && board.Puzzle.movesEvent.movesLeft > 0)
 			{
-				int before = collect.Remaining;
 				PlayAMove(board);
-				Assert.True(collect.Remaining <= before);
+				Match count = Regex.Match(Printed("texts"), Regex.Escape(kSlot) + "/Count: (\\d+)");
+				if (count.Success)
+				{
+					shown.Add(int.Parse(count.Groups[1].Value));
+				}
 			}
+			PuzzleBoard.RunUntil(() => !Printed("texts").Contains(kSlot + "/Count"));
 
 			Assert.True(collect.IsComplete);
+			Assert.Equal(shown.OrderByDescending(n => n), shown);
+			Assert.Contains(shown, n => n > 0 && n < 15);
+			Assert.True(GameObject.Find(kSlot + "/CheckMark").activeSelf);
 			Assert.True(board.Puzzle.progressEvent.goalAchieved);
+		}
+
+		// Level 11's data introduces Chloe: her scene brings her onto the round in Max's place, and a tap on her (the
+		// host's line) touches her.
+		[Fact]
+		public void LevelElevenIntroducesChloeAndHerSceneBringsHerOntoTheRound()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 11);
+			Assert.Equal("Chloe", board.Level.Tuning.CharacterIntroducedInLevel);
+
+			Assert.Equal(Puzzle_Character.Character.Chloe, board.Puzzle.GetCharacter());
+			Puzzle_Character chloe = ZEnvironment.get.GetComponentInChildren<Puzzle_Character>();
+			Assert.Equal(new[] { "chloe" }, CharacterTouchTests.Taps(ZEnvironment.get.m_SceneCamera, chloe.transform.position));
+			Assert.Empty(board.BoardErrors());
 		}
 
 		// Level 12 is laid out for a match of five: swapping c3's piece with c4's below it makes five of a color in the
