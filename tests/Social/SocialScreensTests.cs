@@ -218,9 +218,11 @@ namespace Pets.Tests.Social
 			Assert.Equal("Connect", GameObject.Find(facebook + "/Label").GetComponent<TMPro.TextMeshProUGUI>().text);
 		}
 
-		// The settings' music and effects switches silence them, and their checkmarks go out.
+		// The settings' music and effects switches silence them, and their checkmarks go out. The game started again on the
+		// same device keeps them silent once a later save (a round given up) has sent them to the game server, whose copy
+		// the start loads: the save that a switch asks for posts the state before it takes the switch in (zCurrentUser.DoSave).
 		[Fact]
-		public void TheMusicAndEffectsSwitchesSilenceThem()
+		public void TheMusicAndEffectsSwitchesSilenceThemAndAreKeptAfterARestart()
 		{
 			PlayLevelOne(12);
 			Press(kMetaMap);
@@ -233,6 +235,26 @@ namespace Pets.Tests.Social
 			Assert.Equal(0f, audio.GetVolumeForSFX());
 			Assert.Null(GameObject.Find(kSettings + "Sound/Music/Checkmark"));
 			Assert.Null(GameObject.Find(kSettings + "Sound/SFX/Checkmark"));
+
+			string saves = "/rest/user/" + Authentication.Session.UserID + "/gamestate";
+			int posted = StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST");
+			Assert.True(Program.Play("back"));
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			Press(kNodes);
+			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			RunUntil(() => introDone);
+			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			RunUntil(() => Shows(kMetaMap) && StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
+
+			Start(keepDevice: true);
+			Press(kTitle + "Play");
+			RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			audio = GameSystems.Get<IAudioManager>();
+			Assert.Equal(0f, audio.GetVolumeForMusic());
+			Assert.Equal(0f, audio.GetVolumeForSFX());
 		}
 
 		private const string kLives = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/";
