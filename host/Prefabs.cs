@@ -1477,6 +1477,7 @@ namespace Host
 			node.m_Animator = go.AddComponent<Animator>();
 			node.m_Animator.runtimeAnimatorController = Controllers.Node();
 			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
+			node.m_ColorAnimatedImage = Child(go, "Color").AddComponent<Image>();	// its color brightens the ribbon up to the next node as it unlocks
 			return node;
 		}
 

@@ -20,6 +20,7 @@ namespace Pets.Tests.Animation
 	public class MapAnimationTests
 	{
 		private const string kPreRound = "UIGlobal/DialogParent/PreRoundPopup(Clone)";
+		private const string kNotifications = "UIGlobal/DialogParent/SmallTwoButtonDialog(Clone)/Choices/Choice0";
 		private const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 
 		[Fact]
@@ -52,31 +53,43 @@ namespace Pets.Tests.Animation
 			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null, 30);
 		}
 
-		// A tester's start at level 2 (`-startuplevel 2`): level 2 won and Next pressed, the unlock sequence runs again, level 3's
-		// pre-round popup opens by itself, and its Play starts level 3's round, which takes a move.
+		// From level 1 (the credit claimed on the first map visit): each level won and Next pressed, the unlock sequence runs, the
+		// next level's pre-round popup opens by itself and its Play starts that level's round; level 2 takes every move up to
+		// its win, and level 3's round takes a move.
 		[Fact]
 		public void AfterLevelTwoIsWonTheUnlockSequenceOpensLevelThreesPopupAndLevelThreeIsPlayed()
 		{
-			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 2))
+			using (PuzzleBoard board = PuzzleBoard.Start())
 			{
 				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
-				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
+				for (int level = 1; level <= 3; level++)
 				{
-					board.PlayAMatch();
-					TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+					board.Puzzle = global::Puzzle.get;
+					for (int i = 0; i < 20 && !board.Puzzle.roundOver && level < 3; i++)
+					{
+						board.PlayAMatch();
+						TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+					}
+					if (level == 3)
+					{
+						board.PlayAMatch();
+						TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
+						return;
+					}
+					Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
+					Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
+					TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
+					TestEngine.RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && (Shows(kPreRound + "/Play") || Shows(kNotifications)), 30);
+					if (Shows(kNotifications))
+					{
+						Press(kNotifications);	// the notifications prompt (the second win's surface moment) answered first
+					}
+					TestEngine.RunUntil(() => Shows(kPreRound + "/Play"), 30);
+					Assert.Equal(level, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex);
+					Press(kPreRound + "/Play");
+					TestEngine.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == level + 1, 30);
+					TestEngine.RunUntil(() => board.Raised<PuzzlePresentationEvent>().Count(e => e.type == PuzzlePresentationEvent.types.IntroComplete) == level + 1, 30);
 				}
-				Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
-				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
-				Press(PuzzleBoard.kClaim);	// the shipped login promotion's credit, on this player's first map visit
-				TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
-				TestEngine.RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && Shows(kPreRound + "/Play"), 30);
-				Assert.Equal(2, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex);
-				Press(kPreRound + "/Play");
-				TestEngine.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == 2, 30);
-				TestEngine.RunUntil(() => board.Raised<PuzzlePresentationEvent>().Count(e => e.type == PuzzlePresentationEvent.types.IntroComplete) == 2, 30);
-				board.Puzzle = global::Puzzle.get;
-				board.PlayAMatch();
-				TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
 			}
 		}
 
