@@ -335,12 +335,13 @@ namespace Host
 					PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
 					piece.m_PieceType = CommonLevelSetRes.ePrefabTypes.ColorBomb;
 					piece.m_MatchingPieceType = PuzzlePiece.eMatchingPieceType.none;
-					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.nonmatching;
+					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;	// of no color: it matches none, and merges with the piece it is swapped with
 					go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.ColorBomb;
 				}
 			},
 			{ "Puzzle/Mods/ColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.ColorBomb) },
 			{ "Puzzle/Mods/DoubleColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.DoubleColorBomb) },	// two swapped together
+			{ "Puzzle/Mods/ReplaceColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.ReplaceColorBomb) },	// swapped with a special piece
 			{ "Puzzle/MatchBorder", go =>
 				{
 					go.AddComponent<MeshFilter>();
@@ -1510,6 +1511,19 @@ namespace Host
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
 			piece.m_FXColor = s_PieceFxColors[n - 1];	// its effects' tint
 			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
+			// A special piece nests the mod that runs it (Puzzle/Mods/<mod type>), so one that a level's data lays goes off too.
+			switch (eType.ToString().Substring(2))
+			{
+				case "_RowClear":
+					Mod<SPLineClear>(Child(go, "RowClear"), PuzzlePieceMod.eTypes.RowClear);
+					break;
+				case "_ColumnClear":
+					Mod<SPLineClear>(Child(go, "ColumnClear"), PuzzlePieceMod.eTypes.ColumnClear);
+					break;
+				case "_AreaBomb":
+					Mod<SPAreaClear>(Child(go, "Bomb"), PuzzlePieceMod.eTypes.Bomb);
+					break;
+			}
 		}
 
 		// A special piece's mod: its type and the special piece that runs it.

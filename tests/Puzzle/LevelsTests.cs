@@ -43,18 +43,23 @@ namespace Pets.Tests.Puzzle
 			return words[5] + " " + words[6];
 		}
 
-		// A match played as the player drags between the two pieces of a move the board offers (the first that the swap
-		// takes), where `board` shows them, and its move resolved.
-		private static void PlayAMove(PuzzleBoard board)
+		// The player's drag between two pieces where `board` shows them, and its move resolved.
+		private static void Drag(PuzzleBoard board, CRPair crFrom, CRPair crTo)
 		{
 			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
+			string shown = Printed("board");
+			Assert.True(Program.Play("drag " + At(shown, crFrom) + " " + At(shown, crTo)));
+			Assert.True(Program.Play("wait 30"));
+			PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+		}
+
+		// A match played: the first move the board offers that the swap takes.
+		private static void PlayAMove(PuzzleBoard board)
+		{
 			int moves = board.Puzzle.movesEvent.movesLeft;
 			foreach (MatchThree.CBoardAnalyzer.CPotentialMatch move in board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ToList())
 			{
-				string shown = Printed("board");
-				Assert.True(Program.Play("drag " + At(shown, move.m_crFrom) + " " + At(shown, move.m_crTo)));
-				Assert.True(Program.Play("wait 30"));
-				PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+				Drag(board, move.m_crFrom, move.m_crTo);
 				if (board.Puzzle.movesEvent.movesLeft != moves)
 				{
 					break;
@@ -128,17 +133,28 @@ namespace Pets.Tests.Puzzle
 			Assert.Empty(board.BoardErrors());
 		}
 
-		// Level 12 is laid out for a match of five: swapping c3's piece with c4's below it makes five of a color in the
-		// bottom row, and the match leaves a colour bomb.
+		// Level 12 is laid out for a match of five and a combo: swapping c3's piece with c4's below it makes five of a
+		// color in the bottom row, the match leaves a colour bomb on c4 and c4's row clear above it; the two swapped are a
+		// combo (the bomb makes every piece of the row clear's color a row clear, and they go off), which scores the
+		// level's goal in one move.
 		[Fact]
-		public void LevelTwelvesLayoutPlaysAMatchOfFiveIntoAColourBomb()
+		public void LevelTwelvesLayoutPlaysAColourBombAndThenACombo()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 12);
-			Assert.DoesNotContain(board.Puzzle.allPieces, pp => pp.m_PieceType == CommonLevelSetRes.ePrefabTypes.ColorBomb);
+			board.Listen<ComboExecutedEvent>();
+			string shown = Printed("board");
+			Assert.Contains("[host] piece 2,4 P2_RowClear at ", shown);
+			Assert.DoesNotContain("ColorBomb", shown);
 
-			board.Swipe(new CRPair("c3"), new CRPair("c4"));
+			Drag(board, new CRPair("c3"), new CRPair("c4"));
+			shown = Printed("board");
+			Assert.Contains("[host] piece 2,3 P2_RowClear at ", shown);
+			Assert.Contains("[host] piece 2,4 ColorBomb at ", shown);
+			Assert.Empty(board.Raised<ComboExecutedEvent>());
 
-			Assert.Contains(board.Puzzle.allPieces, pp => pp.m_PieceType == CommonLevelSetRes.ePrefabTypes.ColorBomb && pp.IsMatchAllPiece);
+			Drag(board, new CRPair("c4"), new CRPair("c3"));
+			Assert.Equal(PuzzlePieceMod.eTypes.ReplaceColorBomb, board.Raised<ComboExecutedEvent>().First().m_eType);
+			Assert.True(int.Parse(Regex.Match(Printed("board"), "score (\\d+)").Groups[1].Value) >= 3000);
 		}
 
 		// Level 13 is laid out with no move left: the shuffle runs before the player's first move and leaves moves.
