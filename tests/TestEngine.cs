@@ -73,6 +73,7 @@ namespace Pets.Tests
 			typeof(DynamicDifficultySeeds).GetField("s_OfflineSeedTable", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// an earlier test's offline seed table would choose the puzzle's seed
 			typeof(DynamicDifficultySeeds).GetField("s_FetchingDifficultySeeds", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			typeof(leash.core.wallet.common.CurrencyAwardService).GetField("s_TransactionStatus", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, leash.core.wallet.common.CurrencyAwardService.TransactionStatus.Completed);	// an award an earlier test left under way refuses every later one
+			Array.Clear((int[])typeof(leash.core.logging.LogglyLogger).GetField("s_LogEventLevelCounts", BindingFlags.Static | BindingFlags.NonPublic).GetValue(null));	// earlier tests' warnings count against a run's cap, past which Loggly drops them
 
 			Input.StandInReset();
 			Host.StartScene.StateListener = null;	// an earlier test's listener of the host's start
