@@ -693,6 +693,20 @@ namespace Host
 					PersistentCall.Wire(go, go.AddComponent<UIPowerupButton>(), "ButtonPressed");
 				}
 			},
+			// An in-round powerup's activation screen (Powerups.json's m_PresActivationScreen, built while the player picks its
+			// target): the powerup's icon and description, and Cancel, which takes the powerup back.
+			{ "Puzzle/PowerupActivation", go =>
+				{
+					UIPowerupActivationScreen screen = go.AddComponent<UIPowerupActivationScreen>();
+					screen.m_Label = Label(go, "Description");
+					screen.m_CancelButton = CommandButton(go, "Cancel", "powerup cancel").gameObject;
+					screen.m_IconObjects = new[]
+					{
+						new UIPowerupActivationScreen.PowerupIconObject { id = "#Powerup_Friend_Title", icon = Child(go, "Hammer") },
+						new UIPowerupActivationScreen.PowerupIconObject { id = "#Powerup_Row_Column_Clear", icon = Child(go, "RowColumnClear") },
+					};
+				}
+			},
 			// The Orange Throne's map (entered from the map HUD's event button): the event's levels as nodes on its spline, its
 			// camera, its own UI manager and the map HUD.
 			{ "pfr_OrangeThroneMap", g =>
@@ -1249,12 +1263,16 @@ namespace Host
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
-			// its price and the doober of what it buys.
+			// its description, its price and the doober of what it buys; Buy pays for it with coins, Close cancels it.
 			{ UIDialogType.PowerupConfirm, go =>
 				{
 					leash.game.ui.powerup.UIPowerupConfirmDialog offer = go.AddComponent<leash.game.ui.powerup.UIPowerupConfirmDialog>();
 					offer.m_DialogType = UIDialogType.PowerupConfirm;
 					StartScene.Set(offer, "m_DooberAnchor", Child(go, "Doober").transform);
+					StartScene.Set(offer, "m_Description", Label(go, "Description"));
+					offer.priceLabel = Label(go, "Price");
+					DialogButton(go, "Buy", offer, "ConfirmBuyPowerup");
+					DialogButton(go, "Close", offer, "CancelDialog");
 				}
 			},
 			// The in-round feedback: a nice move, the bonus moves and the win, each gone when its clip ends.

@@ -2,8 +2,9 @@ using UnityEngine;
 
 /// <summary>
 /// The presentation of an in-game powerup while the player picks its target on the board: it starts when the
-/// powerup is selected (PowerupActivationStart, and PowerupHammerStart for a hammer), shows a cancel button
-/// while the player may still cancel, and ends when killed (the powerup is cancelled or used).
+/// powerup is selected (PowerupActivationStart, and PowerupHammerStart for a hammer), builds the powerup's activation
+/// screen (its m_PresActivationScreen), shows its cancel button while the player may still cancel, and ends when killed
+/// (the powerup is cancelled) or when the powerup's activation finishes (it is used).
 /// </summary>
 public class PowerupPresentation
 {
@@ -17,7 +18,25 @@ public class PowerupPresentation
 
 		ZEventSystem.Raise(new PuzzlePresentationEvent(PuzzlePresentationEvent.types.PowerupActivationStart, true));
 		ZEventSystem.Raise(new PuzzlePresentationEvent(PuzzlePresentationEvent.types.PowerupHammerStart, true));
+
+		GameObject screen = UIPrefabber.Build(inv.getPowerup.m_PresActivationScreen, (GameObject)null);
+		if (screen != null)
+		{
+			m_Screen = screen.GetComponent<UIPowerupActivationScreen>();
+			m_Screen.SetPowerup(inv);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(OnPresentationEvent);
+		}
 	}
+
+	private void OnPresentationEvent(PuzzlePresentationEvent e)
+	{
+		if (e.type == PuzzlePresentationEvent.types.PowerupActivationFinish)
+		{
+			Kill();
+		}
+	}
+
+	private UIPowerupActivationScreen m_Screen;
 
 	public PowerupInventoryItem inventory { get; private set; }
 
@@ -32,11 +51,21 @@ public class PowerupPresentation
 	public void CancelButtonEnable(bool bEnable, bool bAnimate)
 	{
 		cancelButtonEnabled = bEnable;
+		if (m_Screen != null)
+		{
+			UIGlobal.setActiveSafe(m_Screen.m_CancelButton, bEnable);
+		}
 	}
 
 	public void Kill()
 	{
 		cancelButtonEnabled = false;
 		alive = false;
+		ZEventSystem.RemoveListener<PuzzlePresentationEvent>(OnPresentationEvent);
+		if (m_Screen != null)
+		{
+			ZDestroy.Destroy(m_Screen.gameObject);
+			m_Screen = null;
+		}
 	}
 }
