@@ -25,9 +25,14 @@ namespace Pets.Tests.Social
 		private const long kSeededCoins = 100;	// a new player's coins (the app config's seededCurrency)
 		private const string kTitle = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/";
 
-		private static void Start(bool keepDevice = false)
+		// (commandLine: the process's arguments, a tester's start.)
+		private static void Start(bool keepDevice = false, params string[] commandLine)
 		{
 			TestEngine.Fresh(keepDevice);
+			if (commandLine.Length > 0)
+			{
+				TestEngine.CommandLine(commandLine);
+			}
 			StartScene.Prepare(StandIn.DataPath);
 			// The difficulty advice waits as long as a busy test machine needs (else level 1's board is another one).
 			Newtonsoft.Json.Linq.JObject config = Newtonsoft.Json.Linq.JObject.Parse(StartScene.Server.AppConfigJson);
@@ -256,6 +261,32 @@ namespace Pets.Tests.Social
 			Assert.Equal(0f, audio.GetVolumeForMusic());
 			Assert.Equal(0f, audio.GetVolumeForSFX());
 		}
+
+		// The sign-in incentive offered on the map (Resources/Config/DialogConfig.json: at the map's load, to a player of
+		// age not logged in to Facebook who has won two levels): a player of 30 on the title, started again at level 3 (a
+		// tester's start, `-startuplevel 3`: levels 1 and 2 won), whose round is given up; its Login logs in.
+		[Fact]
+		public void TheMapOffersTheSignInIncentiveToAPlayerOfAgeNotLoggedIn()
+		{
+			Start();
+			EnterAge(30);
+			Press(kTitle + "Play");
+			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
+			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			Assert.False(Shows(kIncentive + "Login"));	// no level won yet
+
+			Start(true, "-startuplevel", "3");
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			RunUntil(() => introDone);
+			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			Press(kIncentive + "Login");
+			RunUntil(() => FB.IsLoggedIn && Shows("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect"));	// its reward
+		}
+
+		private const string kIncentive = "UIGlobal/DialogParent/FacebookIncentive(Clone)/";
 
 		private const string kLives = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/";
 		private const string kAsk = "UIGlobal/StackedDialogParent/AskForLives(Clone)/";
