@@ -335,12 +335,13 @@ namespace Host
 					PuzzlePiece piece = go.AddComponent<PuzzlePiece>();
 					piece.m_PieceType = CommonLevelSetRes.ePrefabTypes.ColorBomb;
 					piece.m_MatchingPieceType = PuzzlePiece.eMatchingPieceType.none;
-					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.nonmatching;
+					piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;	// of no color: it matches none, and merges with the piece it is swapped with
 					go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.ColorBomb;
 				}
 			},
 			{ "Puzzle/Mods/ColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.ColorBomb) },
 			{ "Puzzle/Mods/DoubleColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.DoubleColorBomb) },	// two swapped together
+			{ "Puzzle/Mods/ReplaceColorBomb", go => Mod<SPColorBomb>(go, PuzzlePieceMod.eTypes.ReplaceColorBomb) },	// swapped with a special piece
 			{ "Puzzle/MatchBorder", go =>
 				{
 					go.AddComponent<MeshFilter>();
@@ -713,6 +714,20 @@ namespace Host
 					go.AddComponent<UIPowerup>().m_PulseRoot = Child(go, "PulseRoot").transform;
 					go.AddComponent<Button>();
 					PersistentCall.Wire(go, go.AddComponent<UIPowerupButton>(), "ButtonPressed");
+				}
+			},
+			// An in-round powerup's activation screen (Powerups.json's m_PresActivationScreen, built while the player picks its
+			// target): the powerup's icon and description, and Cancel, which takes the powerup back.
+			{ "Puzzle/PowerupActivation", go =>
+				{
+					UIPowerupActivationScreen screen = go.AddComponent<UIPowerupActivationScreen>();
+					screen.m_Label = Label(go, "Description");
+					screen.m_CancelButton = CommandButton(go, "Cancel", "powerup cancel").gameObject;
+					screen.m_IconObjects = new[]
+					{
+						new UIPowerupActivationScreen.PowerupIconObject { id = "#Powerup_Friend_Title", icon = Child(go, "Hammer") },
+						new UIPowerupActivationScreen.PowerupIconObject { id = "#Powerup_Row_Column_Clear", icon = Child(go, "RowColumnClear") },
+					};
 				}
 			},
 			// The Orange Throne's map (entered from the map HUD's event button): the event's levels as nodes on its spline, its
@@ -1271,12 +1286,16 @@ namespace Host
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
-			// its price and the doober of what it buys.
+			// its description, its price and the doober of what it buys; Buy pays for it with coins, Close cancels it.
 			{ UIDialogType.PowerupConfirm, go =>
 				{
 					leash.game.ui.powerup.UIPowerupConfirmDialog offer = go.AddComponent<leash.game.ui.powerup.UIPowerupConfirmDialog>();
 					offer.m_DialogType = UIDialogType.PowerupConfirm;
 					StartScene.Set(offer, "m_DooberAnchor", Child(go, "Doober").transform);
+					StartScene.Set(offer, "m_Description", Label(go, "Description"));
+					offer.priceLabel = Label(go, "Price");
+					DialogButton(go, "Buy", offer, "ConfirmBuyPowerup");
+					DialogButton(go, "Close", offer, "CancelDialog");
 				}
 			},
 			// The in-round feedback: a nice move, the bonus moves and the win, each gone when its clip ends.
@@ -1511,6 +1530,19 @@ namespace Host
 			piece.m_MatchingType = PuzzlePiece.eMatchingTypes.matching;
 			piece.m_FXColor = s_PieceFxColors[n - 1];	// its effects' tint
 			go.AddComponent<ObjectiveTracker>().m_Type = Objective.Types.MatchingTypeP1 + (n - 1);	// collected as a piece of its color
+			// A special piece nests the mod that runs it (Puzzle/Mods/<mod type>), so one that a level's data lays goes off too.
+			switch (eType.ToString().Substring(2))
+			{
+				case "_RowClear":
+					Mod<SPLineClear>(Child(go, "RowClear"), PuzzlePieceMod.eTypes.RowClear);
+					break;
+				case "_ColumnClear":
+					Mod<SPLineClear>(Child(go, "ColumnClear"), PuzzlePieceMod.eTypes.ColumnClear);
+					break;
+				case "_AreaBomb":
+					Mod<SPAreaClear>(Child(go, "Bomb"), PuzzlePieceMod.eTypes.Bomb);
+					break;
+			}
 		}
 
 		// A special piece's mod: its type and the special piece that runs it.
