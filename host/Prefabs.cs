@@ -569,6 +569,9 @@ namespace Host
 			},
 			// A transport's portal (PuzzleLevelGameRes.m_Portals, an in and an out for each colour): art alone.
 			{ "Puzzle/Obstacles/Portal", go => { } },
+			// The level set's board background (built under the puzzle) and its tutorial finger: art alone.
+			{ "Puzzle/BoardBackground", go => { } },
+			{ "UI/FTUEFinger", go => { } },
 			{ "Puzzle/PuzzleScene", go =>
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();

@@ -85,6 +85,23 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Contains("\"govId\":\"" + govId + "\"", UserGame.Server.RequestsTo("/advice/")[1].Text);
 		}
 
+		// Two levels started by the tester (`-startuplevel N`): each round's seed and difficulty are the advice of its own
+		// rows of the shipped seed table (Level_002: the middle of five rows, seed 23 at 0.6; Level_003: of two, seed 19 at 0.5).
+		[Theory]
+		[InlineData(2, 23, 0.6f)]
+		[InlineData(3, 19, 0.5f)]
+		public void TwoLevelsEachTakeTheAdviceOfTheirOwnSeedTableRows(int level, int seed, float difficulty)
+		{
+			using (PuzzleBoard.Start(startupLevel: level))
+			{
+				DynamicDifficultyManager dda = DynamicDifficultyManager.get;
+				Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Online, dda.GetSegmentGroup());
+				Assert.Equal(seed, dda.GetTargetPuzzleSeed());
+				Assert.Equal(difficulty, dda.GetTargetPuzzleDifficulty(), 3);
+				Assert.Contains("\"current_level_name\":\"Level_00" + level + "\"", Assert.Single(TestEngine.Server.RequestsTo("/advice/")).Text);
+			}
+		}
+
 		[Fact]
 		public void WithoutAdviceTheCachedOfflineSeedTableChoosesTheSeed()
 		{

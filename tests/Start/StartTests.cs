@@ -123,6 +123,10 @@ namespace Pets.Tests.Start
 			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>() != null);	// the round's goal shown at its start
 			Assert.Equal("Score 1,000 points!", UnityEngine.Object.FindObjectOfType<UIObjectiveBanner>().transform.Find("Goal").GetComponent<UnityEngine.UI.Text>().text);
 			RunUntil(() => introDone);	// the round can be paused once its intro is done
+			// The level set's assets, which the round unloads on its way out, are loaded (its background built on the board).
+			PuzzleLevelSetRes set = global::Puzzle.get.puzzleLevelData.PuzzleLevelSetRes;
+			Assert.All(new[] { set.m_BackgroundRef, set.m_FTUEFingerRef, set.m_FTUEInstructionsRef }, r => Assert.NotNull(r.LoadedObject));
+			Assert.NotNull(GameObject.Find("pfr_puzzle(Clone)/BoardBackground(Clone)"));
 			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
 			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
