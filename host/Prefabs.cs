@@ -1153,6 +1153,13 @@ namespace Host
 					offer.m_FTUEBuyButton = DialogButton(go, "FreeMoves", offer, "GiveFreeMoves");
 					offer.m_EndGameButton = DialogButton(go, "Quit", offer, "OnClose");
 					offer.m_NoThanks = DialogButton(go, "NoThanks", offer, "OnClose");
+					// The moves' price and count (the product's), and the bank: the player's coins.
+					offer.m_IAPPrice = Label(go, "Price").gameObject;
+					offer.m_IAPQuantity = Label(go, "Quantity").gameObject;
+					offer.m_Bank = Child(go, "Bank");
+					UIConnector bank = Child(offer.m_Bank, "Balance").AddComponent<UIConnector>();
+					bank.m_Component = bank.gameObject.AddComponent<Text>();
+					bank.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 				}
 			},
 			// The won round (UIPrePostGame in its success mode): the score counted up, a star lit at each star score, and

@@ -1,0 +1,102 @@
+using System;
+using System.IO;
+using System.Linq;
+using Host;
+using UnityEngine;
+using Xunit;
+
+namespace Pets.Tests.Store
+{
+	public class ExtraMovesTests
+	{
+		private const string kOffer = "UIGlobal/DialogParent/OutOfMoves(Clone)";
+
+		// What the host prints for a line.
+		private static string[] Printed(string line)
+		{
+			TextWriter console = Console.Out;
+			StringWriter printed = new StringWriter();
+			Console.SetOut(printed);
+			try
+			{
+				Assert.True(Program.Play(line));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return printed.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+		}
+
+		// The round's moves played until they run out: each a match the board offers (its analyzer's first that the swap
+		// takes), dragged on the screen.
+		private static void PlayUntilTheOffer()
+		{
+			global::Puzzle puzzle = global::Puzzle.get;
+			while (puzzle.movesEvent.movesLeft > 0)
+			{
+				int moves = puzzle.movesEvent.movesLeft;
+				foreach (MatchThree.CBoardAnalyzer.CPotentialMatch move in puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ToList())
+				{
+					Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom);
+					Vector2 to = Program.ScreenOf(puzzle, move.m_crTo);
+					Assert.True(Program.Play(string.Format("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y)));
+					Assert.True(Program.Play("wait 200"));
+					if (puzzle.movesEvent.movesLeft != moves)
+					{
+						break;
+					}
+				}
+			}
+			StoreGame.WaitForButton(kOffer + "/PlayOn");
+		}
+
+		// Level 3 (a tester's start, `-startuplevel 3`) is lost on its three moves: the out-of-moves offer sells five more
+		// for its price with the wallet's coins (the shipped seeded coins, fetched by the purchase: the tester's start skips
+		// the map, which fetches them) and the round goes on; quit, the map's coin meter shows what is left. Level 3 played
+		// again and lost: the offer's bank shows it too, and more moves it can't pay for spend nothing and open the
+		// contextual coin store, closed back to the offer.
+		[Fact]
+		public void ExtraMovesSpendTheirCoinsAndMovesShortOfCoinsOpenTheContextualStore()
+		{
+			TestEngine.Fresh();
+			TestEngine.CommandLine("-startuplevel", "3");
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			TestEngine.RunUntil(() => introDone, 60);	// the board takes input once its goal's banner is gone
+			PlayUntilTheOffer();
+			string user = Authentication.Session.UserID;
+			string[] texts = Printed("texts");
+			Assert.Contains(texts, l => l.StartsWith("[host] text " + kOffer + "/Price: ") && l.Contains("60"));
+			Assert.Contains(texts, l => l.StartsWith("[host] text " + kOffer + "/Quantity: ") && l.Contains("+5"));
+
+			StoreGame.Press(kOffer + "/PlayOn");
+			TestEngine.RunUntil(() => global::Puzzle.get.movesEvent.movesLeft == 5);
+
+			Assert.Equal(100 - 60, StartScene.Server.WalletBalance(user));
+			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.WaitForButton(StoreGame.kCoinMeter);
+			TestEngine.RunUntil(() => Printed("texts").Contains("[host] text " + StoreGame.kCoinMeter + "/Balance: 40"));
+
+			introDone = false;
+			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
+			StoreGame.WaitForButton("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
+			Assert.True(Program.Play("press pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone) 3"));
+			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			TestEngine.RunUntil(() => introDone, 60);
+			PlayUntilTheOffer();
+			Assert.Contains("[host] text " + kOffer + "/Bank/Balance: 40", Printed("texts"));
+			StoreGame.Press(kOffer + "/PlayOn");
+			StoreGame.WaitForButton("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Buy");
+
+			Assert.Equal(0, global::Puzzle.get.movesEvent.movesLeft);
+			Assert.Equal(40, StartScene.Server.WalletBalance(user));
+			StoreGame.Press("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Close");
+			StoreGame.WaitForButton(kOffer + "/Quit");	// the offer again: more moves or the round given up
+		}
+	}
+}
