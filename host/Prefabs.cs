@@ -1271,12 +1271,15 @@ namespace Host
 				}
 			},
 			// The offer of a powerup the player has none of (in the round, its HUD button; before it, its pre-round button):
-			// its price and the doober of what it buys.
+			// its price and the doober of what it buys; Buy pays the coins, Close declines.
 			{ UIDialogType.PowerupConfirm, go =>
 				{
 					leash.game.ui.powerup.UIPowerupConfirmDialog offer = go.AddComponent<leash.game.ui.powerup.UIPowerupConfirmDialog>();
 					offer.m_DialogType = UIDialogType.PowerupConfirm;
 					StartScene.Set(offer, "m_DooberAnchor", Child(go, "Doober").transform);
+					offer.priceLabel = Label(go, "Price");
+					DialogButton(go, "Buy", offer, "ConfirmBuyPowerup");
+					DialogButton(go, "Close", offer, "CancelDialog");
 				}
 			},
 			// The in-round feedback: a nice move, the bonus moves and the win, each gone when its clip ends.
