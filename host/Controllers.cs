@@ -117,6 +117,27 @@ namespace Host
 			return controller;
 		}
 
+		// The parakeet (PieceAITargeter): "fly" (or "pickup", carrying a merged mod) starts the flight (ParakeetFlyStart), whose stop
+		// at the target ("fly_stop", "pickup_stop") hits it (ParakeetHitTarget); then the bird leaves the board (ParakeetDestroy).
+		public static AnimatorController Parakeet()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle", 1f, true);
+			AnimatorState fly = controller.AddState("Fly", 0.5f, true);
+			Tracker(fly, MecanimTracker.StateEvents.ParakeetFlyStart, MecanimTracker.StateEvents.None);
+			AnimatorState hit = controller.AddState("Hit", 0.2f);
+			Tracker(hit, MecanimTracker.StateEvents.ParakeetHitTarget, MecanimTracker.StateEvents.None);
+			AnimatorState leave = controller.AddState("Leave", 0.2f);
+			Tracker(leave, MecanimTracker.StateEvents.ParakeetDestroy, MecanimTracker.StateEvents.None);
+			foreach (string start in new[] { "fly", "pickup" })
+			{
+				idle.AddTransition(fly).AddCondition(If, 0f, start);
+				fly.AddTransition(hit).AddCondition(If, 0f, start + "_stop");
+			}
+			hit.AddExitTimeTransition(leave);
+			return controller;
+		}
+
 		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
 		public static AnimatorController InGamePopup()
 		{

@@ -313,7 +313,7 @@ namespace Host
 			{ "Puzzle/Pieces/P3", go => Piece(go, 3) },
 			{ "Puzzle/Pieces/P4", go => Piece(go, 4) },
 			// The level set's special pieces (a match of four, or a T, makes one): a piece of the match's color, and the mod that
-			// runs it (Puzzle/Mods/<mod type>). The parakeet's (the square's) is left out: it flies on animator state events.
+			// runs it (Puzzle/Mods/<mod type>). A square's is the parakeet (Parakeet below), which flies on its animator's state events.
 			{ "Puzzle/Pieces/P1_RowClear", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_RowClear) },
 			{ "Puzzle/Pieces/P1_ColumnClear", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_ColumnClear) },
 			{ "Puzzle/Pieces/P1_AreaBomb", go => Piece(go, 1, CommonLevelSetRes.ePrefabTypes.P1_AreaBomb) },
@@ -326,6 +326,11 @@ namespace Host
 			{ "Puzzle/Pieces/P4_RowClear", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_RowClear) },
 			{ "Puzzle/Pieces/P4_ColumnClear", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_ColumnClear) },
 			{ "Puzzle/Pieces/P4_AreaBomb", go => Piece(go, 4, CommonLevelSetRes.ePrefabTypes.P4_AreaBomb) },
+			{ "Puzzle/Pieces/P1_Square", go => Parakeet(go, 1) },
+			{ "Puzzle/Pieces/P2_Square", go => Parakeet(go, 2) },
+			{ "Puzzle/Pieces/P3_Square", go => Parakeet(go, 3) },
+			{ "Puzzle/Pieces/P4_Square", go => Parakeet(go, 4) },
+			{ "Puzzle/Mods/PieceAITargeter", go => Mod<SPParakeet>(go, PuzzlePieceMod.eTypes.RadialAI) },
 			{ "Puzzle/Mods/RowClear", go => Mod<SPLineClear>(go, PuzzlePieceMod.eTypes.RowClear) },
 			{ "Puzzle/Mods/ColumnClear", go => Mod<SPLineClear>(go, PuzzlePieceMod.eTypes.ColumnClear) },
 			{ "Puzzle/Mods/Bomb", go => Mod<SPAreaClear>(go, PuzzlePieceMod.eTypes.Bomb) },
@@ -1553,6 +1558,20 @@ namespace Host
 					Mod<SPAreaClear>(Child(go, "Bomb"), PuzzlePieceMod.eTypes.Bomb);
 					break;
 			}
+		}
+
+		// The parakeet: a piece of its color whose targeter, hit, flies to the best target and hits it (its animator's states: the
+		// flight, the hit, the leaving); the visual mods it carries after a merge with a line clear or a bomb.
+		private static void Parakeet(GameObject go, int n)
+		{
+			Piece(go, n, CommonLevelSetRes.ePrefabTypes.P1_Square + 4 * (n - 1));
+			PieceAITargeter targeter = go.AddComponent<PieceAITargeter>();
+			targeter.m_Sprite = go.AddComponent<SpriteRenderer>();
+			targeter.m_AnimationController = go.AddComponent<Animator>();
+			targeter.m_AnimationController.runtimeAnimatorController = Controllers.Parakeet();
+			targeter.m_RowClearVisualMod = Child(go, "RowClear");
+			targeter.m_ColumnClearVisualMod = Child(go, "ColumnClear");
+			targeter.m_AreaClearVisualMod = Child(go, "AreaClear");
 		}
 
 		// A special piece's mod: its type and the special piece that runs it.

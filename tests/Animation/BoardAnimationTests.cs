@@ -1,6 +1,8 @@
 using System;
+using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using Host;
 using Pets.Tests.Puzzle;
 using Xunit;
@@ -29,6 +31,35 @@ namespace Pets.Tests.Animation
 				Assert.True(Program.Play("wait 200"));
 				Assert.Equal(moves - 1, board.Puzzle.movesEvent.movesLeft);
 				Assert.Empty(Board().Where(l => l.EndsWith(" hint")));
+			}
+		}
+
+		// Level 10 is the parakeet's (`-startuplevel 10`): swapping b3 with c3 makes a square of the first color with a tail, which
+		// leaves a parakeet on the board (`board` shows it) and sends another flying: its animator's states run its flight, its hit
+		// on a target and its leaving, the move ends, and the round goes on with the next move.
+		[Fact]
+		public void LevelTensSquareLeavesAParakeetAndSendsOneFlyingToItsTargetAndTheRoundGoesOn()
+		{
+			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 10))
+			{
+				List<MecanimTracker.StateEvents> flight = new List<MecanimTracker.StateEvents>();
+				ZEventSystem.EventDelegate<MecanimTracker.MecanimStateEvent> onState = e => flight.Add(e.m_StateEvent);
+				ZEventSystem.AddListener(onState);
+				try
+				{
+					board.Swipe(new CRPair("b3"), new CRPair("c3"));
+					PuzzleBoard.RunUntil(() => !(bool)typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board.Puzzle));
+				}
+				finally
+				{
+					ZEventSystem.RemoveListener(onState);
+				}
+
+				Assert.Equal(new[] { MecanimTracker.StateEvents.ParakeetFlyStart, MecanimTracker.StateEvents.ParakeetHitTarget, MecanimTracker.StateEvents.ParakeetDestroy }, flight.Where(e => e.ToString().StartsWith("Parakeet")).Take(3));	// the first bird (a cascade may send more)
+				Assert.Contains(Board(), l => l.Contains(" P1_Square at "));
+				Assert.Equal(19, board.Puzzle.movesEvent.movesLeft);
+				board.PlayAMatch();
+				PuzzleBoard.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 18);
 			}
 		}
 

@@ -83,7 +83,12 @@ namespace Pets.Tests.PuzzleObjects
 			using PuzzleBoard board = PuzzleBoard.Start("puzzle-board-score");
 			int nMovesLeft = -1;
 			int nRewards = -1;
-			ZEventSystem.EventDelegate<RemainingMovesBannerEvent> onBanner = e => nMovesLeft = board.Puzzle.movesEvent.movesLeft;
+			int nBefore = 0;	// special pieces the round's own matches left on the board (a square's parakeet)
+			ZEventSystem.EventDelegate<RemainingMovesBannerEvent> onBanner = e =>
+			{
+				nMovesLeft = board.Puzzle.movesEvent.movesLeft;
+				nBefore = board.Puzzle.allPieces.Count(pp => pp.IsSpecialPiece);
+			};
 			ZEventSystem.EventDelegate<WinFlowControlEvent> onStage = e =>
 			{
 				if (e.ControlStageType == WinFlowControlStage.BonusCombosPlayOut)
@@ -109,7 +114,7 @@ namespace Pets.Tests.PuzzleObjects
 
 			// A reward piece a move left, each worth the bonus; then they all go off and the board settles.
 			Assert.True(nMovesLeft > 0);
-			Assert.Equal(nMovesLeft, nRewards);
+			Assert.Equal(nMovesLeft, nRewards - nBefore);
 			Assert.Equal(0, board.Puzzle.movesEvent.movesLeft);
 			Assert.True(board.Puzzle.progressEvent.score >= 300 + 1000 * nMovesLeft);
 			Assert.DoesNotContain(board.Puzzle.allPieces, pp => pp.IsSpecialPiece);
