@@ -13,6 +13,8 @@ namespace Host
 		public string m_Method;
 		public bool m_HasIntArgument;
 		public int m_IntArgument;
+		public bool m_HasBoolArgument;
+		public bool m_BoolArgument;
 
 		public static PersistentCall Wire(GameObject go, Component target, string method)
 		{
@@ -30,13 +32,21 @@ namespace Host
 			call.m_IntArgument = argument;
 		}
 
+		// A call with a bool argument, as a serialized entry's bool parameter.
+		public static void Wire(GameObject go, Component target, string method, bool argument)
+		{
+			PersistentCall call = Wire(go, target, method);
+			call.m_HasBoolArgument = true;
+			call.m_BoolArgument = argument;
+		}
+
 		private void Awake()
 		{
-			MethodInfo method = m_HasIntArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(int) }) : (m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method));
+			MethodInfo method = m_HasIntArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(int) }) : m_HasBoolArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(bool) }) : (m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method));
 			Button button = GetComponent<Button>();
 			if (button != null)
 			{
-				button.onClick.AddListener(() => method.Invoke(m_Target, m_HasIntArgument ? new object[] { m_IntArgument } : null));
+				button.onClick.AddListener(() => method.Invoke(m_Target, m_HasIntArgument ? new object[] { m_IntArgument } : m_HasBoolArgument ? new object[] { m_BoolArgument } : null));
 			}
 			Slider slider = GetComponent<Slider>();
 			if (slider != null)

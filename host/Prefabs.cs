@@ -178,6 +178,11 @@ namespace Host
 					PersistentCall.Wire(hud.m_MailIcon, hud, "MessagesButtonClicked");
 					hud.m_NewMessagesObject = Child(hud.m_MailIcon, "New");
 					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
+					// The video ad's button (shown while the player may watch one): it offers a video for a reward.
+					hud.m_VideoAdButton = Child(g, "VideoAd");
+					hud.m_VideoAdButton.AddComponent<UIVideoAdButton>().m_VideoAdText = Label(hud.m_VideoAdButton, "Text").gameObject;
+					hud.m_VideoAdButton.AddComponent<Button>();
+					PersistentCall.Wire(hud.m_VideoAdButton, hud.m_VideoAdButton.GetComponent<UIVideoAdButton>(), "StartVideoAd");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 					// The event's button (shown while the Orange Throne is on): on the saga map it enters the event's map (or, below
@@ -860,6 +865,13 @@ namespace Host
 					dialog.m_DialogType = UIDialogType.ConfirmationDialog;
 					dialog.m_Title = Label(go, "Title").gameObject;
 					dialog.m_Description = Label(go, "Description").gameObject;
+					// Its answers: Yes and No.
+					foreach (bool accepted in new[] { true, false })
+					{
+						GameObject answer = Child(go, accepted ? "Yes" : "No");
+						answer.AddComponent<Button>();
+						PersistentCall.Wire(answer, dialog, "OnConfirmationButtonClicked", accepted);
+					}
 				}
 			},
 			{ UIDialogType.PleaseRateDialog, go =>
