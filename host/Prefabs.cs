@@ -117,7 +117,40 @@ namespace Host
 					manager.m_OrangeThroneTreasureChest = Resources.Load<GameObject>("Map/OrangeThroneChest");
 				}
 			},
-			{ "Map/TreasureChest", g => { } },
+			// The saga map's end-of-chapter chest (UIMapReward, built by its zone's UIMapRewardBuilder): locked, worked towards
+			// (its stars), earned (it jiggles) or collected; a press shows its popup (UITreasurePopup), and once collected its
+			// opening (UITreasureLevels, the chest's level) shows and the zone builds the next chest.
+			{ "Map/TreasureChest", g =>
+				{
+					UIMapReward chest = g.AddComponent<UIMapReward>();
+					g.AddComponent<BoxCollider>();
+					chest.m_LockIcon = Child(g, "LockIcon");
+					chest.m_Locked = Child(g, "Locked");
+					chest.m_Unlocked = Child(g, "Unlocked");
+					chest.AnimParent = Child(g, "Anim");
+					Animation sway = chest.AnimParent.AddComponent<Animation>();
+					foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
+					{
+						sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+					}
+					chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
+					chest.m_StarsGroup = Child(g, "Stars");
+					chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
+					chest.m_FtueArrow = Child(g, "FtueArrow");
+					chest.m_OpenFx = Child(g, "OpenFx").AddComponent<Prefabber>();
+					StartScene.Set(chest.m_OpenFx, "m_Prefabs", new List<GameObject> { Resources.Load<GameObject>("Map/TreasureOpen") });
+					chest.m_KillDelayTime = 0.5f;
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, chest, "ShowTreasurePopup");
+				}
+			},
+			{ "Map/TreasureOpen", g =>
+				{
+					UITreasureLevels levels = g.AddComponent<UITreasureLevels>();
+					levels.m_Level1Objects = new[] { Child(g, "Level1") };
+					levels.m_Level2Objects = new[] { Child(g, "Level2") };
+				}
+			},
 			// The Orange Throne map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or
 			// collected; a press shows its popup.
 			{ "Map/OrangeThroneChest", g =>
@@ -875,6 +908,30 @@ namespace Host
 					DialogButton(go, "Close", help, "CloseDialog");
 				}
 			},
+			// A map chest's popup (UITreasurePopup): its title and description (locked or earned), the stars it needs, a slot per
+			// reward with its doober and count; Collect, once earned, gives them, Close closes it.
+			{ UIDialogType.MapRewardPopup, go =>
+				{
+					UITreasurePopup popup = go.AddComponent<UITreasurePopup>();
+					popup.m_DialogType = UIDialogType.MapRewardPopup;
+					popup.m_Locked = Child(go, "Locked");
+					popup.m_Unlocked = Child(go, "Unlocked");
+					popup.m_TitleLabel = Label(go, "Title");
+					popup.m_DescriptionLabel = Label(go, "Description");
+					popup.m_StarsGroup = Child(go, "Stars");
+					popup.m_StarsLabel = Label(popup.m_StarsGroup, "Count", "#Treasure_Stars");
+					popup.m_Rewards = new[] { Child(go, "Reward0"), Child(go, "Reward1") };
+					popup.m_RewardLabels = new[] { Label(popup.m_Rewards[0], "Count"), Label(popup.m_Rewards[1], "Count") };
+					UIButtonZ collect = CommandButton(go, "Collect", "treasurepopupcollect");
+					popup.m_AcceptButton = collect.GetComponent<Button>();
+					popup.m_AcceptButtonAnimator = collect.gameObject.AddComponent<Animator>();
+					CommandButton(go, "Close", "treasurepopupok");
+					StartScene.Set(popup, "m_TitleLockedKeys", new[] { "#Treasure_Title_Locked" });
+					StartScene.Set(popup, "m_TitleUnlockedKeys", new[] { "#Treasure_Title_Unlocked" });
+					StartScene.Set(popup, "m_DescriptionLockedKeys", new[] { "#Treasure_Desc_Locked" });
+					StartScene.Set(popup, "m_DescriptionUnlockedKeys", new[] { "#Treasure_Desc_Unlocked" });
+				}
+			},
 			{ UIDialogType.HowToPlay, go =>
 				{
 					HowToPlayBuilder howTo = go.AddComponent<HowToPlayBuilder>();
@@ -883,7 +940,11 @@ namespace Host
 					entries.transform.SetParent(go.transform, false);
 					howTo.m_Parent = (RectTransform)entries.transform;
 					howTo.m_EntryPrefab = Resources.Load<GameObject>("UI/HowToPlayEntry");
-					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo> { new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" } };
+					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo>
+					{
+						new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" },
+						new HowToPlayBuilder.HowToPlayInfo { m_MinLevel = 7, m_TitleText = "#Powerup_Friend_Title", m_ContentText = "#Powerup_Hammer_Desc" },	// once the hammer unlocks
+					};
 					DialogButton(go, "Close", howTo, "CloseDialog");
 				}
 			},
