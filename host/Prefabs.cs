@@ -481,6 +481,18 @@ namespace Host
 					StartScene.Set(gift, "fulfilledGroup", fulfilled);
 				}
 			},
+			// A quest of the viral gate's quest pane (UIRecipe): locked, revealed, done, just done.
+			{ "UI/QuestRecipe", go =>
+				{
+					UIRecipe recipe = go.AddComponent<UIRecipe>();
+					recipe.m_Lock = Child(go, "Lock");
+					recipe.m_Completed = Child(go, "Completed");
+					recipe.m_CompletedPres = Child(go, "CompletedPres");
+					recipe.m_Background = Child(go, "Background");
+					recipe.m_DimBackground = Child(go, "DimBackground");
+					recipe.m_Icon = Child(go, "Icon");
+				}
+			},
 			{ "UI/HowToPlayEntry", go =>
 				{
 					HowToPlayEntry entry = go.AddComponent<HowToPlayEntry>();
@@ -1153,6 +1165,8 @@ namespace Host
 					ViralGatePopup gate = go.AddComponent<ViralGatePopup>();
 					gate.m_DialogType = UIDialogType.ViralPopup;
 					gate.m_TitleText = Label(go, "Title");
+					gate.m_LockedTitle = "#ViralGate_Title_Locked";
+					gate.m_UnlockedTitle = "#ViralGate_Title_Open";
 					gate.m_IncompleteRoot = Child(go, "Incomplete");
 					gate.m_CompletedRoot = Child(go, "Completed");
 					gate.m_RemindMeObject = DialogButton(gate.m_IncompleteRoot, "RemindMe", gate, "RemindMeClicked");
@@ -1164,6 +1178,18 @@ namespace Host
 					DialogButton(gate.m_IncompleteRoot, "Quest", gate, "StartNextQuest");
 					DialogButton(gate.m_CompletedRoot, "Next", gate, "GoToNextChapter");
 					DialogButton(go, "Close", gate, "CancelDialog");
+					// Its quest pane (UIPrePostQuest): a recipe per quest of the chapter (revealed, done, or just done after the
+					// quest's round), the time to the next quest's reveal, or the success label once all are done.
+					UIPrePostQuest quests = Child(go, "Quests").AddComponent<UIPrePostQuest>();
+					quests.m_RecipeSlots = new List<Transform> { Child(quests.gameObject, "Slot0").transform };
+					quests.m_Recipe = Resources.Load<GameObject>("UI/QuestRecipe");
+					quests.m_RecipeIcons = new List<GameObject> { null };
+					quests.timerRoot = Child(quests.gameObject, "Timer");
+					quests.timerRoot.SetActive(false);
+					quests.timerToNextQuest = quests.timerRoot.AddComponent<UITimer>();
+					quests.m_SuccessLabel = Label(quests.gameObject, "Success", "#Quest_Success").gameObject;
+					quests.m_SuccessLabel.SetActive(false);
+					quests.m_UnlockNowOption = Child(quests.gameObject, "UnlockNow");
 				}
 			},
 			// The chase event: a row (UIChaseMessage) for each of its three prizes (its level, its time left, or collected or

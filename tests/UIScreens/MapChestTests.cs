@@ -13,6 +13,22 @@ namespace Pets.Tests.UIScreens
 		private const string kPopup = "UIGlobal/DialogParent/MapRewardPopup(Clone)";
 		private const string kCoins = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins/Balance";
 
+		// A tester's start at the level (`-startuplevel N`, the levels before it won with a star each) on the map, past the
+		// shipped login promotion's credit.
+		internal static void StartOnTheMap(int level)
+		{
+			TestEngine.Fresh();
+			TestEngine.CommandLine("-startuplevel", level.ToString());
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = eStates.map;
+			string claim = "UIGlobal/DialogParent/CreditConfirm(Clone)/Claim";
+			TestEngine.RunUntil(() => StoreGame.Shows(claim) || Time.time > 60f);
+			Assert.True(StoreGame.Shows(claim), "No credit: " + string.Join(", ", Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.name + ":" + t.gameObject.activeSelf)) + " at " + Time.time);
+			StoreGame.Press(claim);
+		}
+
 		// A tester's start at level 14 (levels 1 to 13 won with a star each) on the map: the Dog Park's chest (the app
 		// config's end-of-chapter rewards: a life for 6 stars, then 20 coins for 12) is earned; its press opens its popup,
 		// whose Collect gives the reward and the chest becomes the next; the 20 coins reach the wallet, and the collected
@@ -20,13 +36,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void TheEarnedMapChestOpensItsPopupAndGivesItsGiftOnce()
 		{
-			TestEngine.Fresh();
-			TestEngine.CommandLine("-startuplevel", "14");
-			StartScene.Prepare(StandIn.DataPath);
-			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			StandIn.RunFrames(1);
-			TestSetup.get.m_StartupStageIndex = eStates.map;
-			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's
+			StartOnTheMap(14);
 			StoreGame.WaitForButton(kChest);
 			Assert.Equal("13/6", StoreGame.Text(kChest + "/Stars/Count"));
 
