@@ -615,6 +615,9 @@ namespace Host
 			},
 			// A transport's portal (PuzzleLevelGameRes.m_Portals, an in and an out for each colour): art alone.
 			{ "Puzzle/Obstacles/Portal", go => { } },
+			// The level set's board background (built under the puzzle) and its tutorial finger: art alone.
+			{ "Puzzle/BoardBackground", go => { } },
+			{ "UI/FTUEFinger", go => { } },
 			{ "Puzzle/PuzzleScene", go =>
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
@@ -1277,6 +1280,13 @@ namespace Host
 					offer.m_FTUEBuyButton = DialogButton(go, "FreeMoves", offer, "GiveFreeMoves");
 					offer.m_EndGameButton = DialogButton(go, "Quit", offer, "OnClose");
 					offer.m_NoThanks = DialogButton(go, "NoThanks", offer, "OnClose");
+					// The moves' price and count (the product's), and the bank: the player's coins.
+					offer.m_IAPPrice = Label(go, "Price").gameObject;
+					offer.m_IAPQuantity = Label(go, "Quantity").gameObject;
+					offer.m_Bank = Child(go, "Bank");
+					UIConnector bank = Child(offer.m_Bank, "Balance").AddComponent<UIConnector>();
+					bank.m_Component = bank.gameObject.AddComponent<Text>();
+					bank.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 				}
 			},
 			// The won round (UIPrePostGame in its success mode): the score counted up, a star lit at each star score, and
@@ -1583,6 +1593,7 @@ namespace Host
 			node.m_Animator = go.AddComponent<Animator>();
 			node.m_Animator.runtimeAnimatorController = Controllers.Node();
 			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
+			node.m_ColorAnimatedImage = Child(go, "Color").AddComponent<Image>();	// its color brightens the ribbon up to the next node as it unlocks
 			return node;
 		}
 

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Reflection;
 using System.Threading;
 using Host;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.progress;
 using leash.game.ui;
+using Pets.Tests.Puzzle;
 using UnityEngine;
 using Xunit;
 
@@ -18,6 +20,7 @@ namespace Pets.Tests.Animation
 	public class MapAnimationTests
 	{
 		private const string kPreRound = "UIGlobal/DialogParent/PreRoundPopup(Clone)";
+		private const string kNotifications = "UIGlobal/DialogParent/SmallTwoButtonDialog(Clone)/Choices/Choice0";
 		private const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 
 		[Fact]
@@ -48,6 +51,46 @@ namespace Pets.Tests.Animation
 			Press(kPreRound + "/Close");
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
 			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectOfType<Metamap>() != null, 30);
+		}
+
+		// From level 1 (the credit claimed on the first map visit): each level won and Next pressed, the unlock sequence runs, the
+		// next level's pre-round popup opens by itself and its Play starts that level's round; level 2 takes every move up to
+		// its win, and level 3's round takes a move.
+		[Fact]
+		public void AfterLevelTwoIsWonTheUnlockSequenceOpensLevelThreesPopupAndLevelThreeIsPlayed()
+		{
+			using (PuzzleBoard board = PuzzleBoard.Start())
+			{
+				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
+				for (int level = 1; level <= 3; level++)
+				{
+					board.Puzzle = global::Puzzle.get;
+					for (int i = 0; i < 20 && !board.Puzzle.roundOver && level < 3; i++)
+					{
+						board.PlayAMatch();
+						TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+					}
+					if (level == 3)
+					{
+						board.PlayAMatch();
+						TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
+						return;
+					}
+					Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
+					Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
+					TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
+					TestEngine.RunUntil(() => !SagaMap.Get.LevelUnlockInProgress && (Shows(kPreRound + "/Play") || Shows(kNotifications)), 30);
+					if (Shows(kNotifications))
+					{
+						Press(kNotifications);	// the notifications prompt (the second win's surface moment) answered first
+					}
+					TestEngine.RunUntil(() => Shows(kPreRound + "/Play"), 30);
+					Assert.Equal(level, SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex);
+					Press(kPreRound + "/Play");
+					TestEngine.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == level + 1, 30);
+					TestEngine.RunUntil(() => board.Raised<PuzzlePresentationEvent>().Count(e => e.type == PuzzlePresentationEvent.types.IntroComplete) == level + 1, 30);
+				}
+			}
 		}
 
 		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).
