@@ -27,10 +27,12 @@ namespace Pets.Tests.UIScreens
 			TestEngine.RunUntil(() => StoreGame.Shows(claim) || Time.time > 60f);
 			Assert.True(StoreGame.Shows(claim), "No credit: " + string.Join(", ", Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.name + ":" + t.gameObject.activeSelf)) + " at " + Time.time);
 			StoreGame.Press(claim);
+			TestEngine.RunUntil(() => Program.ActiveButtons().Any() || Time.time > 60f);
+			Assert.True(Program.ActiveButtons().Any(), "DIAG after claim: " + string.Join(", ", Object.FindObjectsOfType<Transform>().Where(t => t.parent == null).Select(t => t.name + ":" + t.gameObject.activeSelf)) + " at " + Time.time + " frame " + Time.frameCount + " state " + leash.core.subsystems.GameSystems.Get<leash.game.IGameManager>().gameState);
 		}
 
 		// A tester's start at level 14 (levels 1 to 13 won with a star each) on the map: the Dog Park's chest (the app
-		// config's end-of-chapter rewards: a life for 6 stars, then 20 coins for 12) is earned; its press opens its popup,
+		// config's end-of-chapter rewards: a life for 12 stars, then 20 coins for 13) is earned; its press opens its popup,
 		// whose Collect gives the reward and the chest becomes the next; the 20 coins reach the wallet, and the collected
 		// chest's popup has no Collect.
 		[Fact]
@@ -38,15 +40,15 @@ namespace Pets.Tests.UIScreens
 		{
 			StartOnTheMap(14);
 			StoreGame.WaitForButton(kChest);
-			Assert.Equal("13/6", StoreGame.Text(kChest + "/Stars/Count"));
+			Assert.Equal("13/12", StoreGame.Text(kChest + "/Stars/Count"));
 
 			StoreGame.Press(kChest);
 			StoreGame.WaitForButton(kPopup + "/Collect");
 			Assert.Equal("Treasure Found!", StoreGame.Text(kPopup + "/Title"));
-			Assert.Equal("13/6", StoreGame.Text(kPopup + "/Stars/Count"));
+			Assert.Equal("13/12", StoreGame.Text(kPopup + "/Stars/Count"));
 			Assert.Equal("1", StoreGame.Text(kPopup + "/Reward0/Count"));	// a life
 			StoreGame.Press(kPopup + "/Collect");
-			TestEngine.RunUntil(() => GameObject.Find(kPopup) == null && StoreGame.Shows(kChest) && StoreGame.Text(kChest + "/Stars/Count") == "13/12");
+			TestEngine.RunUntil(() => GameObject.Find(kPopup) == null && StoreGame.Shows(kChest) && StoreGame.Text(kChest + "/Stars/Count") == "13/13");
 
 			StoreGame.Press(kChest);
 			StoreGame.WaitForButton(kPopup + "/Collect");

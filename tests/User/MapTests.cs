@@ -112,7 +112,7 @@ namespace Pets.Tests.User
 			IPlayerLives lives = UserGame.Get<IPlayerLives>();
 			lives.LostLife();
 
-			// The chest after the chapter's last level: the app config's first end-of-chapter reward, for six stars.
+			// The chest after the chapter's last level: the app config's first end-of-chapter reward, for twelve stars.
 			MapRewardInfo chest = rewards.CalcMapRewardInfoForLevelIndex(MapRewardType.SagaMap, 12, 0, false);
 			Assert.Equal(zFriendFlixUser.GiftTypes.life, Assert.Single(chest.m_Rewards).m_GiftType);
 			Assert.Equal(MapRewardRequirement.RequirementType.StarCount, Assert.Single(chest.m_AdditionalRequirements).m_Requirement);
