@@ -300,7 +300,7 @@ namespace Host
 			{ "pfr_puzzle", go =>
 				{
 					go.AddComponent<StageSet>();
-					PuzzleBoard(go);
+					PuzzleBoard(Child(go, "Puzzle"));	// under the state's object, which also holds the board's view window
 					CascadeFeedbackController feedback = go.AddComponent<CascadeFeedbackController>();
 					feedback.m_LowCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Low" };
 					feedback.m_MedCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Med" };
@@ -602,6 +602,25 @@ namespace Host
 					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
+			// The scene of a level taller than its view: the region the board may take (the environment's corners, wide of the
+			// view), seen by a camera turned to face the board's front (its columns run along -x), so a clipped board scrolls.
+			{ "Puzzle/PuzzleScene_Tall", go =>
+				{
+					Table["Puzzle/PuzzleScene"](go);
+					ZEnvironment environment = go.GetComponent<ZEnvironment>();
+					environment.m_SceneCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
+					go.transform.Find("Backdrop").localPosition = new Vector3(0, 0, -20);
+					go.transform.Find("Max").localPosition = new Vector3(0, -3, -10);
+					environment.m_PuzzleTopLeft = Child(go, "PuzzleTopLeft").transform;
+					environment.m_PuzzleTopLeft.localPosition = new Vector3(100, 100, -10);
+					environment.m_PuzzleTopRight = Child(go, "PuzzleTopRight").transform;
+					environment.m_PuzzleTopRight.localPosition = new Vector3(-100, 100, -10);
+					environment.m_PuzzleBottomLeft = Child(go, "PuzzleBottomLeft").transform;
+					environment.m_PuzzleBottomLeft.localPosition = new Vector3(100, -100, -10);
+					environment.m_PuzzleBottomRight = Child(go, "PuzzleBottomRight").transform;
+					environment.m_PuzzleBottomRight.localPosition = new Vector3(-100, -100, -10);
+				}
+			},
 			// The scene of the level that introduces Chloe (its level data names it): Chloe in Max's place, her puzzle
 			// character and her own reactions (her mesh's sorting when the round runs out of moves).
 			{ "Puzzle/PuzzleScene_Chloe", go =>
@@ -628,9 +647,9 @@ namespace Host
 				{
 					UIGameHUD hud = go.AddComponent<UIGameHUD>();
 					hud.m_AnchorPuzzleTopRight = Child(go, "TopRight").transform;
-					hud.m_AnchorPuzzleTopRight.localPosition = new Vector3(4, 4, 10);
+					hud.m_AnchorPuzzleTopRight.localPosition = new Vector3(4, 4, -2.8f);	// on the canvas, 12.8 before the scene camera
 					hud.m_AnchorPuzzleBottomLeft = Child(go, "BottomLeft").transform;
-					hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, 10);
+					hud.m_AnchorPuzzleBottomLeft.localPosition = new Vector3(-4, -4, -2.8f);
 					hud.m_UnityMoves = Child(go, "Moves").AddComponent<TMPro.TextMeshProUGUI>();
 					hud.m_MovesBoughtFX = Child(go, "MovesBoughtFX");	// shown when moves are bought (the out-of-moves offer)
 					hud.m_Powerups = new List<Transform>();
@@ -1386,12 +1405,22 @@ namespace Host
 			puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
 			puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
 			puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
-			puzzle.m_ScrollForObjectiveScript = Child(go, "Scroll").AddComponent<PuzzleScrollForObjective>();
-			puzzle.m_ScrollForObjectiveScript.enabled = false;
-			puzzle.m_BoardStencilContainer = Child(go, "Stencil");
+			// A board taller than its view scrolls the puzzle's own object; the view window (the stencil's top and bottom, the
+			// scroll's borders and objective indicators, a column each) stays beside it, under the state's object.
+			PuzzleScrollForObjective scroll = go.AddComponent<PuzzleScrollForObjective>();
+			scroll.enabled = false;
+			puzzle.m_ScrollForObjectiveScript = scroll;
+			puzzle.m_BoardStencilContainer = Child(go.transform.parent != null ? go.transform.parent.gameObject : go, "Stencil");
 			puzzle.m_BoardStencilContainer.SetActive(false);
 			puzzle.m_BoardStencilTop = Child(puzzle.m_BoardStencilContainer, "Top");
 			puzzle.m_BoardStencilBottom = Child(puzzle.m_BoardStencilContainer, "Bottom");
+			scroll.m_TopBorder = Child(puzzle.m_BoardStencilContainer, "TopBorder");
+			scroll.m_BottomBorder = Child(puzzle.m_BoardStencilContainer, "BottomBorder");
+			scroll.m_BoardStencilObjectiveIndicatorContainer = Child(puzzle.m_BoardStencilContainer, "Indicators");
+			for (int i = 0; i < 9; i++)
+			{
+				Child(scroll.m_BoardStencilObjectiveIndicatorContainer, "Indicator" + i).SetActive(false);
+			}
 			puzzle.m_UnoccludedLayerName = "Default";
 			puzzle.m_HintTime = 5f;
 			puzzle.m_HintAnimClip = new AnimationClip { name = "hint", length = 1f, wrapMode = WrapMode.Loop };	// played by the two pieces of a hinted move
@@ -1411,7 +1440,9 @@ namespace Host
 			StartScene.Set(global, "m_StackedDialogParent", PopupParent(go, "StackedDialogParent"));
 			StartScene.Set(global, "m_AboveLoadingScreenParent", PopupParent(go, "AboveLoadingScreenParent"));
 			StartScene.Set(global, "m_CloseSurface", Child(go, "CloseSurface"));
-			StartScene.Set(global, "m_HUDCanvas", Child(go, "HUDCanvas").AddComponent<Canvas>());
+			Canvas hud = Child(go, "HUDCanvas").AddComponent<Canvas>();
+			hud.renderMode = RenderMode.ScreenSpaceCamera;	// before the camera that the map or the round's HUD names
+			StartScene.Set(global, "m_HUDCanvas", hud);
 
 			GameObject splash = Child(go, "Splash");
 			splash.AddComponent<LoadingScreen>().ChildRoot = Child(splash, "ChildRoot");

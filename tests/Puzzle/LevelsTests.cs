@@ -157,6 +157,30 @@ namespace Pets.Tests.Puzzle
 			Assert.True(int.Parse(Regex.Match(Printed("board"), "score (\\d+)").Groups[1].Value) >= 3000);
 		}
 
+		// Level 15 is taller than its view (ten rows, five in view): its scene's corners clip the board to the view, and as
+		// the round starts the game's scroll (PuzzleScrollForObjective, on the puzzle's object) moves the board down by the
+		// five rows out of view, as `board` shows; then the top rows are out of the view, and the bottom rows in it.
+		[Fact]
+		public void LevelFifteenTallerThanItsViewScrollsItsBoardAsTheRoundStarts()
+		{
+			string entered = null;
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 15, onTheMap: () => ZEventSystem.AddListener<PuzzlePresentationEvent>(e =>
+			{
+				if (e.type == PuzzlePresentationEvent.types.BoardEntryFinish)
+				{
+					entered = Printed("board");
+				}
+			}));
+			string started = Printed("board");
+			Func<string, int, float> y = (shown, row) => float.Parse(At(shown, new CRPair(0, row)).Split(' ')[1]);
+
+			Assert.True(board.Puzzle.m_ScrollForObjectiveScript.enabled);
+			Assert.InRange(y(entered, 9) - y(started, 9), 5 * (y(entered, 8) - y(entered, 9)) - 2, 5 * (y(entered, 8) - y(entered, 9)) + 2);
+			Assert.True(board.Puzzle.GetPiece(new CRPair(0, 0)).isScrollClipped);
+			Assert.False(board.Puzzle.GetPiece(new CRPair(0, 9)).isScrollClipped);
+			Assert.Empty(board.BoardErrors());
+		}
+
 		// Level 13 is laid out with no move left: the shuffle runs before the player's first move and leaves moves.
 		[Fact]
 		public void LevelThirteenLaidOutWithNoMoveIsShuffledBeforeTheFirstMove()

@@ -22,7 +22,7 @@ namespace Pets.Tests.Puzzle
 {
 	// The puzzle state as the game reaches it: the game started as the host starts it (the start scene, GameStartup and
 	// the subsystems it registers), the test set-up's start state the map, then level 1's node on the map and Play on its
-	// pre-round popup, which requests the puzzle state; the state loads pfr_puzzle (the Puzzle on it) and plays the
+	// pre-round popup, which requests the puzzle state; the state loads pfr_puzzle (the Puzzle under it) and plays the
 	// selected level under the frame loop.
 	internal sealed class PuzzleBoard : IDisposable
 	{
@@ -59,6 +59,7 @@ namespace Pets.Tests.Puzzle
 			if (startupLevel > 0)
 			{
 				TestEngine.CommandLine("-startuplevel", startupLevel.ToString());
+				onTheMap?.Invoke();	// here, before the start scene is built
 				return board.Play(null);
 			}
 			StartScene.Prepare(StandIn.DataPath);
@@ -306,7 +307,7 @@ namespace Pets.Tests.Puzzle
 			using PuzzleBoard board = PuzzleBoard.Start();
 
 			Assert.Single(board.Raised<PuzzleRoundStartEvent>());
-			Assert.Equal("pfr_puzzle(Clone)", board.Puzzle.name);
+			Assert.Equal("pfr_puzzle(Clone)", board.Puzzle.transform.parent.name);
 			Assert.Equal(20, board.Puzzle.movesEvent.movesLeft);
 			Assert.Equal(board.LivesBeforeTheRound - 1, board.Lives.lives);
 			Assert.Contains(board.Events.SkipWhile(e => !(e is PuzzleRoundStartEvent)), e => e is SaveCompletedEvent);
