@@ -300,8 +300,9 @@ namespace Host
 			{ "pfr_puzzle", go =>
 				{
 					go.AddComponent<StageSet>();
-					PuzzleBoard(Child(go, "Puzzle"));	// under the state's object, which also holds the board's view window
-					CascadeFeedbackController feedback = go.AddComponent<CascadeFeedbackController>();
+					GameObject board = Child(go, "Puzzle");	// under the state's object, which also holds the board's view window
+					PuzzleBoard(board);
+					CascadeFeedbackController feedback = board.AddComponent<CascadeFeedbackController>();	// after the win flow, which hears the win first
 					feedback.m_LowCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Low" };
 					feedback.m_MedCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_Med" };
 					feedback.m_HighCascadeFeedback.feedbackMessageTextList = new List<string> { "#NiceMove_High" };
