@@ -144,7 +144,7 @@ namespace Pets.Tests.Start
 			// The level set's assets, which the round unloads on its way out, are loaded (its background built on the board).
 			PuzzleLevelSetRes set = global::Puzzle.get.puzzleLevelData.PuzzleLevelSetRes;
 			Assert.All(new[] { set.m_BackgroundRef, set.m_FTUEFingerRef, set.m_FTUEInstructionsRef }, r => Assert.NotNull(r.LoadedObject));
-			Assert.NotNull(GameObject.Find("pfr_puzzle(Clone)/BoardBackground(Clone)"));
+			Assert.NotNull(GameObject.Find("pfr_puzzle(Clone)/Puzzle/BoardBackground(Clone)"));
 			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
 			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
