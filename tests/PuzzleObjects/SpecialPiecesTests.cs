@@ -143,12 +143,14 @@ namespace Pets.Tests.PuzzleObjects
 			board.Puzzle.GetPiece(new CRPair(0, 0)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/ColorBomb"));
 			board.Puzzle.GetPiece(new CRPair(1, 0)).AttachSpecialPiece(Resources.Load<GameObject>("Puzzle/Mods/ColorBomb"));
 			List<PuzzlePiece> before = board.Puzzle.allPieces.ToList();
+			board.Listen<PuzzlePieceDestroyed>();	// a piece's own object goes back to the pool, and the fill may take it again
 
 			List<ComboExecutedEvent> heard = Swipe<ComboExecutedEvent>(board, new CRPair(0, 0), new CRPair(1, 0));
 
 			// The merge is the move; the kept bomb goes off as the combo and hits every spot, whatever its color.
 			Assert.Equal(PuzzlePieceMod.eTypes.DoubleColorBomb, heard.First().m_eType);
-			Assert.All(before, pp => Assert.True(pp == null || pp.IsDying));
+			List<PuzzlePiece> destroyed = board.Raised<PuzzlePieceDestroyed>().ConvertAll(e => e.pp);
+			Assert.All(before, pp => Assert.Contains(pp, destroyed));
 			Assert.Equal(19, board.Puzzle.movesEvent.movesLeft);
 			Assert.Equal(25, board.PiecesOnTheirSpots());
 			Assert.Empty(board.BoardErrors());

@@ -32,6 +32,7 @@ namespace UnityEngine
 		internal static bool s_QuitRequested;
 		[ThreadStatic]
 		private static bool s_Emitting;
+		internal static System.Threading.Thread s_MainThread;	// the thread that runs the frames (StandIn.RunFrames)
 
 		public static event LogCallback logMessageReceived;
 		public static event LogCallback logMessageReceivedThreaded;
@@ -99,7 +100,7 @@ namespace UnityEngine
 			try
 			{
 				LogCallback handler = logMessageReceived;
-				if (handler != null)
+				if (handler != null && (s_MainThread == null || s_MainThread == System.Threading.Thread.CurrentThread))	// as Unity: the main thread's logs only
 				{
 					handler(text, stack, type);
 				}

@@ -70,6 +70,7 @@ namespace UnityEngine
 
 		public static void RunFrames(int n)
 		{
+			Application.s_MainThread = System.Threading.Thread.CurrentThread;
 			for (int i = 0; i < n; i++)
 			{
 				PlayerLoop.RunFrame();
