@@ -47,8 +47,9 @@ namespace Pets.Tests
 		// Stops the game and the engine and forgets what the last test left: subsystems, singletons, event listeners,
 		// objects, prefabs, scenes, time, the session and a sign-in under way, work queued for the main thread, cached
 		// saved values, and what the SDK stand-ins recorded. keepDevice keeps the Facebook log-in (the same player
-		// starting the game again on their device). Points the game at the shared server stand-in.
-		public static void Fresh(bool keepDevice = false)
+		// starting the game again on their device); keepAccounts keeps the server's linked accounts (the same player's
+		// new phone). Points the game at the shared server stand-in.
+		public static void Fresh(bool keepDevice = false, bool keepAccounts = false)
 		{
 			if (keepDevice && ZUserKeys.HasInstance())
 			{
@@ -92,7 +93,10 @@ namespace Pets.Tests
 				SystemInfo.deviceUniqueIdentifier = Guid.NewGuid().ToString("N");
 				StandIn.DataPath = Path.Combine(Path.GetTempPath(), "pets-tests", Guid.NewGuid().ToString("N"));
 				Directory.CreateDirectory(StandIn.DataPath);
-				Server.Forget();
+				if (!keepAccounts)
+				{
+					Server.Forget();
+				}
 			}
 			StandIn.ResourcesPath = RepositoryResources();
 			Samite.Initialize();	// the main thread's work pumped again, and the data path cached (again after a suite sets its own)

@@ -26,9 +26,10 @@ namespace Pets.Tests.Social
 		private const string kTitle = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/";
 
 		// (commandLine: the process's arguments, a tester's start.)
-		private static void Start(bool keepDevice = false, params string[] commandLine)
+		// (keepAccounts: a new phone of the same player, whose accounts the server keeps linked.)
+		private static void Start(bool keepDevice = false, bool keepAccounts = false, params string[] commandLine)
 		{
-			TestEngine.Fresh(keepDevice);
+			TestEngine.Fresh(keepDevice, keepAccounts);
 			if (commandLine.Length > 0)
 			{
 				TestEngine.CommandLine(commandLine);
@@ -85,9 +86,9 @@ namespace Pets.Tests.Social
 
 		// A new player of the given age (logged in to Facebook on the title, if asked) plays level 1 from the title
 		// (host/level1.txt) and is back on the map, where the HUD answers once level 1 is won.
-		private static void PlayLevelOne(int age, bool facebook = false)
+		private static void PlayLevelOne(int age, bool facebook = false, bool newPhone = false)
 		{
-			Start();
+			Start(false, newPhone);
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			foreach (string line in File.ReadLines(Path.Combine(StandIn.ResourcesPath, "..", "host", "level1.txt")))
@@ -223,6 +224,73 @@ namespace Pets.Tests.Social
 			Assert.Equal("Connect", GameObject.Find(facebook + "/Label").GetComponent<TMPro.TextMeshProUGUI>().text);
 		}
 
+		// Two phones, one Facebook account. The first (its player of age), started again at level 4 by the tester (levels
+		// 1 to 3 won with a star), logs in from the map's sign-in incentive. A new phone (a new data folder: a new device id, a new player) wins
+		// level 1 and logs in to the same account from the settings: the game server answers that another player has it
+		// (409, conflictUserId) and, as the new phone has progress, the game asks Keep or Reload. Keep keeps the new phone's
+		// player and logs out of Facebook; logged in again, Reload moves the phone to the first phone's player, whose saved
+		// state the game merges with the phone's as it merges a cloud save (MergeUserGameState: the greater score of each
+		// level) and saves; the first phone, started again, loads that progress from the server.
+		[Fact]
+		public void ANewPhoneOnTheSameFacebookAccountMeetsTheLinkConflictAndReloadMergesBothPhonesProgress()
+		{
+			Start();
+			EnterAge(30);
+			Press(kTitle + "Play");
+			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
+			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			Start(true, false, "-startuplevel", "4");
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			RunUntil(() => introDone);
+			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			Press(kIncentive + "Login");
+			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
+			string firstPhone = StandIn.DataPath;
+			string user = Authentication.Session.UserID;
+			RunUntil(() => StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId) == user);
+			Assert.Equal(new[] { 1000, 1500, 20000 }, Scores(3));
+
+			PlayLevelOne(30, newPhone: true);
+			string newUser = Authentication.Session.UserID;
+			Assert.NotEqual(user, newUser);
+			Assert.Equal(new[] { 20220, 0, 0 }, Scores(3));
+			Press(kMetaMap);
+			Press(kMenu + "SettingsTab");
+			string facebook = kSettings + "Networks/NetworkToggleButton(Clone)";
+			string dialog = "UIGlobal/StackedDialogParent/SmallTwoButtonDialog(Clone)/";
+			Press(facebook);
+			Press(dialog + "Choices/Choice0");	// Keep
+			RunUntil(() => !FB.IsLoggedIn);
+			Assert.Equal(newUser, Authentication.Session.UserID);
+			Assert.Equal(user, StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId));
+			Press(facebook);
+			RunUntil(() => Shows(dialog + "Choices/Choice1"));
+			Assert.Equal("Account Already Linked", GameObject.Find(dialog + "Title").GetComponent<TMPro.TextMeshProUGUI>().text);
+			Press(dialog + "Choices/Choice1");	// Reload
+			RunUntil(() => Authentication.Session != null && Authentication.Session.UserID == user && Scores(3)[1] > 0);	// signed in again, its state loaded
+			Assert.Equal(new[] { 20220, 1500, 20000 }, Scores(3));
+
+			// The first phone again: its data folder, the game started on it loads the merged progress.
+			TestEngine.Fresh(keepDevice: true);
+			StandIn.DataPath = firstPhone;
+			Samite.Initialize();
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			Press(kTitle + "Play");
+			RunUntil(() => Shows(kMetaMap) && Authentication.Session != null);
+			Assert.Equal(user, Authentication.Session.UserID);
+			Assert.Equal(new[] { 20220, 1500, 20000 }, Scores(3));
+		}
+
+		// The scores of the first levels in the player's progress.
+		private static int[] Scores(int levels)
+		{
+			return Enumerable.Range(0, levels).Select(i => GameSystems.Get<IPlayerProgress>().GetLevelFromOverallIndex(i).Score).ToArray();
+		}
+
 		// The settings' music and effects switches silence them, and their checkmarks go out. The game started again on the
 		// same device keeps them silent once a later save (a round given up) has sent them to the game server, whose copy
 		// the start loads: the save that a switch asks for posts the state before it takes the switch in (zCurrentUser.DoSave).
@@ -275,7 +343,7 @@ namespace Pets.Tests.Social
 			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 			Assert.False(Shows(kIncentive + "Login"));	// no level won yet
 
-			Start(true, "-startuplevel", "3");
+			Start(true, false, "-startuplevel", "3");
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => introDone);
