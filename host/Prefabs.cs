@@ -1193,6 +1193,13 @@ namespace Host
 					offer.m_FTUEBuyButton = DialogButton(go, "FreeMoves", offer, "GiveFreeMoves");
 					offer.m_EndGameButton = DialogButton(go, "Quit", offer, "OnClose");
 					offer.m_NoThanks = DialogButton(go, "NoThanks", offer, "OnClose");
+					// The moves' price and count (the product's), and the bank: the player's coins.
+					offer.m_IAPPrice = Label(go, "Price").gameObject;
+					offer.m_IAPQuantity = Label(go, "Quantity").gameObject;
+					offer.m_Bank = Child(go, "Bank");
+					UIConnector bank = Child(offer.m_Bank, "Balance").AddComponent<UIConnector>();
+					bank.m_Component = bank.gameObject.AddComponent<Text>();
+					bank.m_ProcessType = UIConnector.eProcesses.CoinBalance;
 				}
 			},
 			// The won round (UIPrePostGame in its success mode): the score counted up, a star lit at each star score, and
@@ -1499,6 +1506,7 @@ namespace Host
 			node.m_Animator = go.AddComponent<Animator>();
 			node.m_Animator.runtimeAnimatorController = Controllers.Node();
 			node.m_LevelLabel = Child(go, "Label").AddComponent<Text>();
+			node.m_ColorAnimatedImage = Child(go, "Color").AddComponent<Image>();	// its color brightens the ribbon up to the next node as it unlocks
 			return node;
 		}
 
