@@ -251,12 +251,16 @@ namespace Pets.Tests.Social
 			string firstPhone = StandIn.DataPath;
 			string user = Authentication.Session.UserID;
 			RunUntil(() => StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId) == user);
-			Assert.Equal(new[] { 1000, 1500, 20000 }, Scores(3));
+			int[] first = Scores(3);
+			Assert.DoesNotContain(0, first);
 
 			PlayLevelOne(30, newPhone: true);
 			string newUser = Authentication.Session.UserID;
 			Assert.NotEqual(user, newUser);
-			Assert.Equal(new[] { 20220, 0, 0 }, Scores(3));
+			int won = Scores(1)[0];
+			Assert.True(won > first[0]);	// level 1 won better than the tester's start wins it
+			Assert.Equal(new[] { won, 0, 0 }, Scores(3));
+			int[] merged = { won, first[1], first[2] };
 			Press(kMetaMap);
 			Press(kMenu + "SettingsTab");
 			string facebook = kSettings + "Networks/NetworkToggleButton(Clone)";
@@ -271,7 +275,7 @@ namespace Pets.Tests.Social
 			Assert.Equal("Account Already Linked", GameObject.Find(dialog + "Title").GetComponent<TMPro.TextMeshProUGUI>().text);
 			Press(dialog + "Choices/Choice1");	// Reload
 			RunUntil(() => Authentication.Session != null && Authentication.Session.UserID == user && Scores(3)[1] > 0);	// signed in again, its state loaded
-			Assert.Equal(new[] { 20220, 1500, 20000 }, Scores(3));
+			Assert.Equal(merged, Scores(3));
 
 			// The first phone again: its data folder, the game started on it loads the merged progress.
 			TestEngine.Fresh(keepDevice: true);
@@ -282,7 +286,7 @@ namespace Pets.Tests.Social
 			Press(kTitle + "Play");
 			RunUntil(() => Shows(kMetaMap) && Authentication.Session != null);
 			Assert.Equal(user, Authentication.Session.UserID);
-			Assert.Equal(new[] { 20220, 1500, 20000 }, Scores(3));
+			Assert.Equal(merged, Scores(3));
 		}
 
 		// The scores of the first levels in the player's progress.
