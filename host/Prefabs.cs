@@ -117,7 +117,40 @@ namespace Host
 					manager.m_OrangeThroneTreasureChest = Resources.Load<GameObject>("Map/OrangeThroneChest");
 				}
 			},
-			{ "Map/TreasureChest", g => { } },
+			// The saga map's end-of-chapter chest (UIMapReward, built by its zone's UIMapRewardBuilder): locked, worked towards
+			// (its stars), earned (it jiggles) or collected; a press shows its popup (UITreasurePopup), and once collected its
+			// opening (UITreasureLevels, the chest's level) shows and the zone builds the next chest.
+			{ "Map/TreasureChest", g =>
+				{
+					UIMapReward chest = g.AddComponent<UIMapReward>();
+					g.AddComponent<BoxCollider>();
+					chest.m_LockIcon = Child(g, "LockIcon");
+					chest.m_Locked = Child(g, "Locked");
+					chest.m_Unlocked = Child(g, "Unlocked");
+					chest.AnimParent = Child(g, "Anim");
+					Animation sway = chest.AnimParent.AddComponent<Animation>();
+					foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
+					{
+						sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+					}
+					chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
+					chest.m_StarsGroup = Child(g, "Stars");
+					chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
+					chest.m_FtueArrow = Child(g, "FtueArrow");
+					chest.m_OpenFx = Child(g, "OpenFx").AddComponent<Prefabber>();
+					StartScene.Set(chest.m_OpenFx, "m_Prefabs", new List<GameObject> { Resources.Load<GameObject>("Map/TreasureOpen") });
+					chest.m_KillDelayTime = 0.5f;
+					g.AddComponent<Button>();
+					PersistentCall.Wire(g, chest, "ShowTreasurePopup");
+				}
+			},
+			{ "Map/TreasureOpen", g =>
+				{
+					UITreasureLevels levels = g.AddComponent<UITreasureLevels>();
+					levels.m_Level1Objects = new[] { Child(g, "Level1") };
+					levels.m_Level2Objects = new[] { Child(g, "Level2") };
+				}
+			},
 			// The Orange Throne map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or
 			// collected; a press shows its popup.
 			{ "Map/OrangeThroneChest", g =>
@@ -456,6 +489,18 @@ namespace Host
 					GameObject fulfilled = Child(go, "Fulfilled");
 					fulfilled.SetActive(false);
 					StartScene.Set(gift, "fulfilledGroup", fulfilled);
+				}
+			},
+			// A quest of the viral gate's quest pane (UIRecipe): locked, revealed, done, just done.
+			{ "UI/QuestRecipe", go =>
+				{
+					UIRecipe recipe = go.AddComponent<UIRecipe>();
+					recipe.m_Lock = Child(go, "Lock");
+					recipe.m_Completed = Child(go, "Completed");
+					recipe.m_CompletedPres = Child(go, "CompletedPres");
+					recipe.m_Background = Child(go, "Background");
+					recipe.m_DimBackground = Child(go, "DimBackground");
+					recipe.m_Icon = Child(go, "Icon");
 				}
 			},
 			{ "UI/HowToPlayEntry", go =>
@@ -896,6 +941,30 @@ namespace Host
 					DialogButton(go, "Close", help, "CloseDialog");
 				}
 			},
+			// A map chest's popup (UITreasurePopup): its title and description (locked or earned), the stars it needs, a slot per
+			// reward with its doober and count; Collect, once earned, gives them, Close closes it.
+			{ UIDialogType.MapRewardPopup, go =>
+				{
+					UITreasurePopup popup = go.AddComponent<UITreasurePopup>();
+					popup.m_DialogType = UIDialogType.MapRewardPopup;
+					popup.m_Locked = Child(go, "Locked");
+					popup.m_Unlocked = Child(go, "Unlocked");
+					popup.m_TitleLabel = Label(go, "Title");
+					popup.m_DescriptionLabel = Label(go, "Description");
+					popup.m_StarsGroup = Child(go, "Stars");
+					popup.m_StarsLabel = Label(popup.m_StarsGroup, "Count", "#Treasure_Stars");
+					popup.m_Rewards = new[] { Child(go, "Reward0"), Child(go, "Reward1") };
+					popup.m_RewardLabels = new[] { Label(popup.m_Rewards[0], "Count"), Label(popup.m_Rewards[1], "Count") };
+					UIButtonZ collect = CommandButton(go, "Collect", "treasurepopupcollect");
+					popup.m_AcceptButton = collect.GetComponent<Button>();
+					popup.m_AcceptButtonAnimator = collect.gameObject.AddComponent<Animator>();
+					CommandButton(go, "Close", "treasurepopupok");
+					StartScene.Set(popup, "m_TitleLockedKeys", new[] { "#Treasure_Title_Locked" });
+					StartScene.Set(popup, "m_TitleUnlockedKeys", new[] { "#Treasure_Title_Unlocked" });
+					StartScene.Set(popup, "m_DescriptionLockedKeys", new[] { "#Treasure_Desc_Locked" });
+					StartScene.Set(popup, "m_DescriptionUnlockedKeys", new[] { "#Treasure_Desc_Unlocked" });
+				}
+			},
 			{ UIDialogType.HowToPlay, go =>
 				{
 					HowToPlayBuilder howTo = go.AddComponent<HowToPlayBuilder>();
@@ -904,7 +973,11 @@ namespace Host
 					entries.transform.SetParent(go.transform, false);
 					howTo.m_Parent = (RectTransform)entries.transform;
 					howTo.m_EntryPrefab = Resources.Load<GameObject>("UI/HowToPlayEntry");
-					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo> { new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" } };
+					howTo.m_Infos = new List<HowToPlayBuilder.HowToPlayInfo>
+					{
+						new HowToPlayBuilder.HowToPlayInfo { m_TitleText = "#HowToPlay_Match_Title", m_ContentText = "#HowToPlay_Match" },
+						new HowToPlayBuilder.HowToPlayInfo { m_MinLevel = 7, m_TitleText = "#Powerup_Friend_Title", m_ContentText = "#Powerup_Hammer_Desc" },	// once the hammer unlocks
+					};
 					DialogButton(go, "Close", howTo, "CloseDialog");
 				}
 			},
@@ -1112,6 +1185,8 @@ namespace Host
 					ViralGatePopup gate = go.AddComponent<ViralGatePopup>();
 					gate.m_DialogType = UIDialogType.ViralPopup;
 					gate.m_TitleText = Label(go, "Title");
+					gate.m_LockedTitle = "#ViralGate_Title_Locked";
+					gate.m_UnlockedTitle = "#ViralGate_Title_Open";
 					gate.m_IncompleteRoot = Child(go, "Incomplete");
 					gate.m_CompletedRoot = Child(go, "Completed");
 					gate.m_RemindMeObject = DialogButton(gate.m_IncompleteRoot, "RemindMe", gate, "RemindMeClicked");
@@ -1123,6 +1198,18 @@ namespace Host
 					DialogButton(gate.m_IncompleteRoot, "Quest", gate, "StartNextQuest");
 					DialogButton(gate.m_CompletedRoot, "Next", gate, "GoToNextChapter");
 					DialogButton(go, "Close", gate, "CancelDialog");
+					// Its quest pane (UIPrePostQuest): a recipe per quest of the chapter (revealed, done, or just done after the
+					// quest's round), the time to the next quest's reveal, or the success label once all are done.
+					UIPrePostQuest quests = Child(go, "Quests").AddComponent<UIPrePostQuest>();
+					quests.m_RecipeSlots = new List<Transform> { Child(quests.gameObject, "Slot0").transform };
+					quests.m_Recipe = Resources.Load<GameObject>("UI/QuestRecipe");
+					quests.m_RecipeIcons = new List<GameObject> { null };
+					quests.timerRoot = Child(quests.gameObject, "Timer");
+					quests.timerRoot.SetActive(false);
+					quests.timerToNextQuest = quests.timerRoot.AddComponent<UITimer>();
+					quests.m_SuccessLabel = Label(quests.gameObject, "Success", "#Quest_Success").gameObject;
+					quests.m_SuccessLabel.SetActive(false);
+					quests.m_UnlockNowOption = Child(quests.gameObject, "UnlockNow");
 				}
 			},
 			// The chase event: a row (UIChaseMessage) for each of its three prizes (its level, its time left, or collected or
