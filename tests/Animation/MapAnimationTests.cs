@@ -93,6 +93,53 @@ namespace Pets.Tests.Animation
 			}
 		}
 
+		// Level 11's data introduces Chloe: a tester's start at level 10 (`-startuplevel 10`), its round won and Next pressed (the
+		// first map visit's credit and prompts answered), the unlock sequence ends with her unlock dialog, and its OK closes it.
+		[Fact]
+		public void WinningLevelTenShowsChloesUnlockDialogAsLevelElevenUnlocksAndOkClosesIt()
+		{
+			const string kUnlock = "UIGlobal/DialogParent/CharacterUnlock(Clone)";
+			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 10))
+			{
+				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
+				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
+				{
+					board.PlayAMatch();
+					TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+				}
+				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
+				TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
+				while (!Shows(kUnlock + "/OK"))
+				{
+					TestEngine.RunUntil(() => Shows(kUnlock + "/OK") || Shows(PuzzleBoard.kClaim) || Shows(kNotifications), 30);
+					if (!Shows(kUnlock + "/OK"))
+					{
+						Press(Shows(PuzzleBoard.kClaim) ? PuzzleBoard.kClaim : kNotifications);
+					}
+				}
+				Assert.Contains("[host] text " + kUnlock + "/Name: Chloe", Texts());
+				Press(kUnlock + "/OK");
+				TestEngine.RunUntil(() => !Shows(kUnlock + "/OK"), 30);
+			}
+		}
+
+		// The host's `texts` lines.
+		private static string[] Texts()
+		{
+			TextWriter console = Console.Out;
+			StringWriter output = new StringWriter();
+			Console.SetOut(output);
+			try
+			{
+				Assert.True(Program.Play("texts"));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return output.ToString().Split('\n').Select(l => l.Trim()).ToArray();
+		}
+
 		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).
 		private static void Start()
 		{
