@@ -67,6 +67,9 @@ namespace Pets.Tests
 			Authentication.Logout();
 			ClearStatic(typeof(Authentication), "s_PendingCallbacks");	// the answer to an earlier test's sign-in
 			ClearStatic(typeof(Samite), "s_MainThreadActions");		// earlier tests' network answers
+			ClearStatic(typeof(CParseWrapper), "ms_oOperationQueue");	// an earlier test's sign-in left under way would hold every later one
+			typeof(CParseWrapper).GetField("ms_oCurrentOperation", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+			typeof(CParseWrapper).GetField("ms_bCompletedOperation", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, false);
 			ClearStatic(typeof(ZUserKeys), "s_CachedDateTime");		// dates read from the forgotten PlayerPrefs
 			typeof(InputTracker).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// the tracker a map's teardown made again during the reset
 			typeof(leash.core.config.ConfigAsset<leash.game.puzzle.MapZoneConfig>).GetField("s_Instance", BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);	// its zones' asset references remember a load an earlier map left under way

@@ -1282,7 +1282,7 @@ public class SagaMap : MonoBehaviour
             }
         }
 
-        if (m_InitialLoadLevel.IsOrangeThroneEventLevel)
+        if (m_InitialLoadLevel.IsOrangeThroneEventLevel || m_InitialLoadLevel.ContainingChapter.ChapterIndex > m_HighestUnlockedZone)
         {
             m_InitialLoadLevel = unlockedLevel;
         }
