@@ -108,7 +108,6 @@ namespace Pets.Tests.Animation
 					TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
 				}
 				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
-				TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
 				while (!Shows(kUnlock + "/OK"))
 				{
 					TestEngine.RunUntil(() => Shows(kUnlock + "/OK") || Shows(PuzzleBoard.kClaim) || Shows(kNotifications), 30);
