@@ -958,6 +958,7 @@ namespace Host
 					UIHelpCenter help = go.AddComponent<UIHelpCenter>();
 					help.m_DialogType = UIDialogType.HelpCenter;
 					DialogButton(go, "HowToPlay", help, "HowToPlay");
+					UrlButton<UISupportButton>(go, "Support", "https://support.example.com/pets");
 					DialogButton(go, "Close", help, "CloseDialog");
 				}
 			},
@@ -1009,6 +1010,11 @@ namespace Host
 					info.DisableUsageSharingKey = "#DisableUsageSharing";
 					info.m_UsageSharingLabel = Label(DialogButton(go, "UsageSharing", info, "DisableUsageSharing"), "Label");
 					DialogButton(go, "About", info, "About");
+					TMPro_LocalizedLabel version = Label(go, "Version", "#About_Version");
+					version.gameObject.AddComponent<FormatWithVersionNumber>().m_Text = version;
+					TMPro_LocalizedLabel player = Label(go, "PlayerID", "#About_PlayerID");
+					player.gameObject.AddComponent<FormatWithPlayerID>().m_Text = player;
+					UrlButton<UIUrlButton>(go, "Privacy", "https://www.example.com/pets/privacy");
 					DialogButton(go, "Close", info, "CloseDialog");
 				}
 			},
@@ -1719,6 +1725,18 @@ namespace Host
 			go.AddComponent<Button>();
 			PersistentCall.Wire(go, dialog, method);
 			return go;
+		}
+
+		// A link's button (UIUrlButton, or UISupportButton with the player's details): its click opens the page in the phone's browser.
+		private static T UrlButton<T>(GameObject parent, string name, string url) where T : UIUrlButton
+		{
+			GameObject go = Child(parent, name);
+			T button = go.AddComponent<T>();
+			button.m_URL = url;
+			button.m_ShouldUseInlineWebview = false;
+			go.AddComponent<Button>();
+			PersistentCall.Wire(go, button, "OnClick");
+			return button;
 		}
 
 		// A button as the game's prefabs wire it: its click calls UIButtonZ.OnClick, which raises the command.
