@@ -115,6 +115,21 @@ namespace Host
 					UIManager manager = g.AddComponent<UIManager>();
 					manager.m_TreasureChest = Resources.Load<GameObject>("Map/TreasureChest");
 					manager.m_OrangeThroneTreasureChest = Resources.Load<GameObject>("Map/OrangeThroneChest");
+					manager.m_UpcomingSign = Resources.Load<GameObject>("Map/UpcomingSign");
+				}
+			},
+			// The sign of the pet the next chapter introduces (NextUnlockableCharacter, built by its zone's UIUpcomingPetBuilder):
+			// its portrait, name and level; while not reached, a press opens its upcoming-pet popup.
+			{ "Map/UpcomingSign", g =>
+				{
+					NextUnlockableCharacter sign = g.AddComponent<NextUnlockableCharacter>();
+					sign.m_CharacterPortrait = Child(g, "Portrait").AddComponent<SpriteRenderer>();
+					sign.m_NameText = Label(g, "Name");
+					sign.m_LevelText = Label(g, "Level", "#LevelParameter");
+					sign.m_ActiveRoot = Child(g, "Active");
+					sign.m_ActiveRoot.AddComponent<BoxCollider>();
+					sign.m_ActiveRoot.AddComponent<Button>();
+					PersistentCall.Wire(sign.m_ActiveRoot, sign, "OnClick");
 				}
 			},
 			// The saga map's end-of-chapter chest (UIMapReward, built by its zone's UIMapRewardBuilder): locked, worked towards
@@ -1180,7 +1195,7 @@ namespace Host
 					DialogButton(go, "Claim", credit, "CloseDialog");
 				}
 			},
-			// The pre-round popup of the selected level (map): its stars, its goal's icon, Play, which starts the puzzle, and Close.
+			// The pre-round popup of the selected level (map): its title (Level N), its stars, its goal's icon, Play, which starts the puzzle, and Close.
 			{ UIDialogType.PreRoundPopup, go =>
 				{
 					UIPrePostGame popup = go.AddComponent<UIPrePostGame>();
@@ -1195,6 +1210,8 @@ namespace Host
 					popup.m_CharacterImage = Child(go, "Character").AddComponent<Image>();
 					popup.m_ObjectiveIcons = new[] { Child(go, "Objective").AddComponent<Image>() };
 					popup.m_scoreText = Label(go, "Score");
+					FormatWithLevelNumber title = Child(go, "Title").AddComponent<FormatWithLevelNumber>();
+					title.text = title.gameObject.AddComponent<ZText>();
 					Child(go, "Play").AddComponent<Button>();
 					PersistentCall.Wire(go.transform.Find("Play").gameObject, popup, "PlayGame");
 					DialogButton(go, "Close", popup, "CancelDialog");
@@ -1654,7 +1671,7 @@ namespace Host
 
 		private static readonly Color[] s_PieceFxColors = { Color.red, Color.yellow, Color.green, Color.blue };
 
-		// A chapter's zone: the ribbon's spline that its nodes sit on, Max's spots and the chest's builder.
+		// A chapter's zone: the ribbon's spline that its nodes sit on, Max's spots, the chest's builder and the upcoming pet's.
 		private static void MapZone(GameObject g)
 		{
 			MapZone zone = g.AddComponent<MapZone>();
@@ -1672,6 +1689,7 @@ namespace Host
 			Child(zone.m_RelationshipLocations.gameObject, "0").transform.localPosition = new Vector3(-8f, -2f, 0);
 			Child(zone.m_RelationshipLocations.gameObject, "1").transform.localPosition = new Vector3(8f, -2f, 0);
 			zone.m_RewardBuilder = Child(zone.OffsetTransform.gameObject, "Chest").AddComponent<UIMapRewardBuilder>();
+			zone.m_UpcomingPetBuilder = Child(zone.OffsetTransform.gameObject, "UpcomingPet").AddComponent<UIUpcomingPetBuilder>();
 		}
 
 		private static void Piece(GameObject go, int n, CommonLevelSetRes.ePrefabTypes eType = CommonLevelSetRes.ePrefabTypes.Invalid)

@@ -12,6 +12,7 @@ namespace Pets.Tests.UIScreens
 	{
 		private const string kMenu = "UIGlobal/DialogParent/SlideOutSagaMenu(Clone)/";
 		private const string kInfo = "UIGlobal/StackedDialogParent/InfoAbout(Clone)/";
+		private const string kPreRound = "UIGlobal/DialogParent/PreRoundPopup(Clone)/";
 		private const string kHelp = "UIGlobal/StackedDialogParent/HelpCenter(Clone)/";
 
 		// What the host prints for the input line.
@@ -31,12 +32,19 @@ namespace Pets.Tests.UIScreens
 			return printed.ToString().Split('\n').Select(l => l.Trim()).ToArray();
 		}
 
-		// After level 1, on the map: the menu's settings open the info screen: it shows the game's version and the player's id, and its
+		// After level 1, on the map: level 2's node opens its pre-round popup titled with its number; the menu's settings open the info screen: it shows the game's version and the player's id, and its
 		// privacy link opens in the phone's browser; the help centre's support link opens with the player's device and version.
 		[Fact]
 		public void TheInfoScreenShowsTheVersionAndPlayerIdAndItsLinksOpen()
 		{
 			StoreGame.ToTheMap();	// level 1 won (host/level1.txt)
+			TestEngine.RunUntil(() => !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			var nodes = Program.ActiveButtons().Where(b => Program.PathOf(b.transform) == kNode).ToList();
+			Assert.True(Program.Play("press " + kNode + " " + (1 + nodes.FindIndex(b => b.GetComponent<MapNode>().m_LevelLabel.text == "2"))));
+			StoreGame.WaitForButton(kPreRound + "Close");
+			Assert.Contains("[host] text " + kPreRound + "Title: Level 2", Printed("texts"));
+			StoreGame.Press(kPreRound + "Close");
 			TestEngine.RunUntil(() => !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 			StoreGame.Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
 			StoreGame.Press(kMenu + "SettingsTab");
