@@ -122,26 +122,11 @@ namespace Host
 			// opening (UITreasureLevels, the chest's level) shows and the zone builds the next chest.
 			{ "Map/TreasureChest", g =>
 				{
-					UIMapReward chest = g.AddComponent<UIMapReward>();
-					g.AddComponent<BoxCollider>();
-					chest.m_LockIcon = Child(g, "LockIcon");
-					chest.m_Locked = Child(g, "Locked");
-					chest.m_Unlocked = Child(g, "Unlocked");
-					chest.AnimParent = Child(g, "Anim");
-					Animation sway = chest.AnimParent.AddComponent<Animation>();
-					foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
-					{
-						sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
-					}
-					chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
-					chest.m_StarsGroup = Child(g, "Stars");
-					chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
+					UIMapReward chest = MapChest(g);
 					chest.m_FtueArrow = Child(g, "FtueArrow");
 					chest.m_OpenFx = Child(g, "OpenFx").AddComponent<Prefabber>();
 					StartScene.Set(chest.m_OpenFx, "m_Prefabs", new List<GameObject> { Resources.Load<GameObject>("Map/TreasureOpen") });
 					chest.m_KillDelayTime = 0.5f;
-					g.AddComponent<Button>();
-					PersistentCall.Wire(g, chest, "ShowTreasurePopup");
 				}
 			},
 			{ "Map/TreasureOpen", g =>
@@ -155,22 +140,7 @@ namespace Host
 			// collected; a press shows its popup.
 			{ "Map/OrangeThroneChest", g =>
 				{
-					UIMapReward chest = g.AddComponent<UIMapReward>();
-					g.AddComponent<BoxCollider>();
-					chest.m_LockIcon = Child(g, "LockIcon");
-					chest.m_Locked = Child(g, "Locked");
-					chest.m_Unlocked = Child(g, "Unlocked");
-					chest.AnimParent = Child(g, "Anim");
-					Animation sway = chest.AnimParent.AddComponent<Animation>();
-					foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
-					{
-						sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
-					}
-					chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
-					chest.m_StarsGroup = Child(g, "Stars");
-					chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
-					g.AddComponent<Button>();
-					PersistentCall.Wire(g, chest, "ShowTreasurePopup");
+					MapChest(g);
 				}
 			},
 			{ "Map/Paw", g => { } },
@@ -1739,6 +1709,29 @@ namespace Host
 			parent.AddComponent<UIDialogAnimParent>();
 			parent.AddComponent<PopupParentClips>();
 			return parent;
+		}
+
+		// A map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or collected; a press
+		// shows its popup.
+		private static UIMapReward MapChest(GameObject g)
+		{
+			UIMapReward chest = g.AddComponent<UIMapReward>();
+			g.AddComponent<BoxCollider>();
+			chest.m_LockIcon = Child(g, "LockIcon");
+			chest.m_Locked = Child(g, "Locked");
+			chest.m_Unlocked = Child(g, "Unlocked");
+			chest.AnimParent = Child(g, "Anim");
+			Animation sway = chest.AnimParent.AddComponent<Animation>();
+			foreach (string clip in new[] { "map_icon_sway", "map_treasure_jiggle" })
+			{
+				sway.AddClip(new AnimationClip { name = clip, length = 1f }, clip);
+			}
+			chest.m_JiggleFx = Child(g, "JiggleFx").AddComponent<ParticleSystem>();
+			chest.m_StarsGroup = Child(g, "Stars");
+			chest.m_StarsLabel = Label(chest.m_StarsGroup, "Count");
+			g.AddComponent<Button>();
+			PersistentCall.Wire(g, chest, "ShowTreasurePopup");
+			return chest;
 		}
 
 		public static GameObject Child(GameObject parent, string name)

@@ -44,6 +44,29 @@ namespace Pets.Tests
 			}
 		}
 
+		// What the host prints for a line.
+		public static string Printed(string line)
+		{
+			TextWriter console = Console.Out;
+			StringWriter printed = new StringWriter();
+			Console.SetOut(printed);
+			try
+			{
+				Xunit.Assert.True(Host.Program.Play(line));
+			}
+			finally
+			{
+				Console.SetOut(console);
+			}
+			return printed.ToString();
+		}
+
+		// The lines the host prints for a line, trimmed.
+		public static string[] PrintedLines(string line)
+		{
+			return Printed(line).Split('\n').Select(l => l.Trim()).ToArray();
+		}
+
 		// Stops the game and the engine and forgets what the last test left: subsystems, singletons, event listeners,
 		// objects, prefabs, scenes, time, the session and a sign-in under way, work queued for the main thread, cached
 		// saved values, and what the SDK stand-ins recorded. keepDevice keeps the Facebook log-in (the same player

@@ -66,18 +66,7 @@ namespace Pets.Tests.Animation
 		// The host's `board` lines.
 		private static string[] Board()
 		{
-			TextWriter console = Console.Out;
-			StringWriter output = new StringWriter();
-			Console.SetOut(output);
-			try
-			{
-				Assert.True(Program.Play("board"));
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return output.ToString().Split('\n').Select(l => l.Trim()).Where(l => l.StartsWith("[host] piece")).ToArray();
+			return TestEngine.PrintedLines("board").Where(l => l.StartsWith("[host] piece")).ToArray();
 		}
 	}
 }

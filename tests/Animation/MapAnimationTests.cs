@@ -116,27 +116,10 @@ namespace Pets.Tests.Animation
 						Press(Shows(PuzzleBoard.kClaim) ? PuzzleBoard.kClaim : kNotifications);
 					}
 				}
-				Assert.Contains("[host] text " + kUnlock + "/Name: Chloe", Texts());
+				Assert.Contains("[host] text " + kUnlock + "/Name: Chloe", TestEngine.PrintedLines("texts"));
 				Press(kUnlock + "/OK");
 				TestEngine.RunUntil(() => !Shows(kUnlock + "/OK"), 30);
 			}
-		}
-
-		// The host's `texts` lines.
-		private static string[] Texts()
-		{
-			TextWriter console = Console.Out;
-			StringWriter output = new StringWriter();
-			Console.SetOut(output);
-			try
-			{
-				Assert.True(Program.Play("texts"));
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return output.ToString().Split('\n').Select(l => l.Trim()).ToArray();
 		}
 
 		// A new player on a new device starts the game as the host does and passes the title (host/level1.txt's lines up to the map).

@@ -19,23 +19,6 @@ namespace Pets.Tests.Puzzle
 		private const string kQuit = "UIGlobal/DialogParent/OutOfMoves(Clone)/Quit";
 		private const string kRetry = "UIGlobal/DialogParent/PostGameFail(Clone)/Retry";
 
-		// What the host prints for a line.
-		private static string Printed(string line)
-		{
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			try
-			{
-				Assert.True(Program.Play(line));
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return printed.ToString();
-		}
-
 		// Where the host's `board` shows the piece of a spot, as a line's "X Y".
 		private static string At(string board, CRPair cr)
 		{
@@ -47,7 +30,7 @@ namespace Pets.Tests.Puzzle
 		private static void Drag(PuzzleBoard board, CRPair crFrom, CRPair crTo)
 		{
 			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
-			string shown = Printed("board");
+			string shown = TestEngine.Printed("board");
 			Assert.True(Program.Play("drag " + At(shown, crFrom) + " " + At(shown, crTo)));
 			Assert.True(Program.Play("wait 30"));
 			PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
@@ -99,18 +82,18 @@ namespace Pets.Tests.Puzzle
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 4);
 			Objective collect = ObjectiveManager.get.GetActiveObjectiveByType(Objective.Types.MatchingTypeP1);
 			List<int> shown = new List<int> { 15 };
-			Assert.Contains("[host] text " + kSlot + "/Count: 15", Printed("texts"));
+			Assert.Contains("[host] text " + kSlot + "/Count: 15", TestEngine.Printed("texts"));
 
 			while (!collect.IsComplete && board.Puzzle.movesEvent.movesLeft > 0)
 			{
 				PlayAMove(board);
-				Match count = Regex.Match(Printed("texts"), Regex.Escape(kSlot) + "/Count: (\\d+)");
+				Match count = Regex.Match(TestEngine.Printed("texts"), Regex.Escape(kSlot) + "/Count: (\\d+)");
 				if (count.Success)
 				{
 					shown.Add(int.Parse(count.Groups[1].Value));
 				}
 			}
-			PuzzleBoard.RunUntil(() => !Printed("texts").Contains(kSlot + "/Count"));
+			PuzzleBoard.RunUntil(() => !TestEngine.Printed("texts").Contains(kSlot + "/Count"));
 
 			Assert.True(collect.IsComplete);
 			Assert.Equal(shown.OrderByDescending(n => n), shown);
@@ -142,19 +125,19 @@ namespace Pets.Tests.Puzzle
 		{
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 12);
 			board.Listen<ComboExecutedEvent>();
-			string shown = Printed("board");
+			string shown = TestEngine.Printed("board");
 			Assert.Contains("[host] piece 2,4 P2_RowClear at ", shown);
 			Assert.DoesNotContain("ColorBomb", shown);
 
 			Drag(board, new CRPair("c3"), new CRPair("c4"));
-			shown = Printed("board");
+			shown = TestEngine.Printed("board");
 			Assert.Contains("[host] piece 2,3 P2_RowClear at ", shown);
 			Assert.Contains("[host] piece 2,4 ColorBomb at ", shown);
 			Assert.Empty(board.Raised<ComboExecutedEvent>());
 
 			Drag(board, new CRPair("c4"), new CRPair("c3"));
 			Assert.Equal(PuzzlePieceMod.eTypes.ReplaceColorBomb, board.Raised<ComboExecutedEvent>().First().m_eType);
-			Assert.True(int.Parse(Regex.Match(Printed("board"), "score (\\d+)").Groups[1].Value) >= 3000);
+			Assert.True(int.Parse(Regex.Match(TestEngine.Printed("board"), "score (\\d+)").Groups[1].Value) >= 3000);
 		}
 
 		// Level 15 is taller than its view (ten rows, five in view): its scene's corners clip the board to the view, and as
@@ -168,10 +151,10 @@ namespace Pets.Tests.Puzzle
 			{
 				if (e.type == PuzzlePresentationEvent.types.BoardEntryFinish)
 				{
-					entered = Printed("board");
+					entered = TestEngine.Printed("board");
 				}
 			}));
-			string started = Printed("board");
+			string started = TestEngine.Printed("board");
 			Func<string, int, float> y = (shown, row) => float.Parse(At(shown, new CRPair(0, row)).Split(' ')[1]);
 
 			Assert.True(board.Puzzle.m_ScrollForObjectiveScript.enabled);

@@ -66,6 +66,19 @@ namespace Pets.Tests.Social
 			Assert.True(Program.Play("press " + path + " " + n));
 		}
 
+		// The same player starts the game again at a level (a tester's start, `-startuplevel N`) and gives its round up
+		// through the pause menu, back to the map.
+		private void GiveUpARoundStartedAt(string level)
+		{
+			Start(true, false, "-startuplevel", level);
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			RunUntil(() => introDone);
+			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+		}
+
 		// The title's age gate, passed at the given age.
 		private static void EnterAge(int age)
 		{
@@ -239,13 +252,7 @@ namespace Pets.Tests.Social
 			Press(kTitle + "Play");
 			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
 			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
-			Start(true, false, "-startuplevel", "4");
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			RunUntil(() => introDone);
-			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			GiveUpARoundStartedAt("4");
 			Press(kIncentive + "Login");
 			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
 			string firstPhone = StandIn.DataPath;
@@ -347,13 +354,7 @@ namespace Pets.Tests.Social
 			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 			Assert.False(Shows(kIncentive + "Login"));	// no level won yet
 
-			Start(true, false, "-startuplevel", "3");
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			RunUntil(() => introDone);
-			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			GiveUpARoundStartedAt("3");
 			Press(kIncentive + "Login");
 			RunUntil(() => FB.IsLoggedIn && Shows("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect"));	// its reward
 		}

@@ -55,7 +55,7 @@ namespace Pets.Tests.Start
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
 			RunUntil(() => TitleShows() && SliderShows(coppa + "/AgeSlider"));
 			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
-			Assert.Contains(coppa + "/Age: 12", Printed("texts"));	// the age label shows the age slid to
+			Assert.Contains(coppa + "/Age: 12", TestEngine.Printed("texts"));	// the age label shows the age slid to
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
 			Assert.False(SliderShows(coppa + "/AgeSlider"));
 		}
@@ -133,7 +133,7 @@ namespace Pets.Tests.Start
 
 			PlayLevelOne();
 			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);	// the loading screen on the way in: the level's pet intro
-			Assert.Contains("Intro_Max(Clone)/Text: Meet Max!", Printed("texts"));
+			Assert.Contains("Intro_Max(Clone)/Text: Meet Max!", TestEngine.Printed("texts"));
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
@@ -150,7 +150,7 @@ namespace Pets.Tests.Start
 			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
 			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
 			RunUntil(() => GameObject.Find("Tip_Moves(Clone)") != null);	// and on the way out: a tip
-			Assert.Contains("Tip_Moves(Clone)/Text: Tip: match four", Printed("texts"));
+			Assert.Contains("Tip_Moves(Clone)/Text: Tip: match four", TestEngine.Printed("texts"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
 
 			Assert.Equal(new[] { eStates.title, eStates.map, eStates.puzzle, eStates.map }, m_States);
@@ -173,7 +173,7 @@ namespace Pets.Tests.Start
 
 			// The player reads the alert (`buttons`), in the phone's language (the built-in strings), and presses its
 			// button (`alert 1`).
-			Assert.Contains("[host] alert \"Sin espacio\"", Printed("buttons"));
+			Assert.Contains("[host] alert \"Sin espacio\"", TestEngine.Printed("buttons"));
 			Assert.True(Program.Play("alert 1"));
 			Assert.NotNull(EtceteraAndroid.StandInOpenAlert);	// still short: the alert shows again
 
@@ -194,23 +194,6 @@ namespace Pets.Tests.Start
 			RunUntil(() => m_States.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null);
 		}
 
-		// What the host prints for a line.
-		private static string Printed(string line)
-		{
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			try
-			{
-				Assert.True(Program.Play(line));
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return printed.ToString();
-		}
-
 		// Level 1's FTUE steps (its level data) for a new player: the tutorial dialog shows its instruction over the board,
 		// and the player's first touch closes it.
 		[Fact]
@@ -219,7 +202,7 @@ namespace Pets.Tests.Start
 			ToTheMap();
 			PlayLevelOne();
 			RunUntil(() => UnityEngine.Object.FindObjectOfType<UITutorialDialog>() != null && UnityEngine.Object.FindObjectOfType<UITutorialDialog>().m_DefaultFTUEDisplay.m_InstructionLabel.text.Length > 20);
-			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", Printed("texts"));
+			Assert.Contains("Tutorial/Bubble/Label: Swap two pieces to match three of a kind!", TestEngine.Printed("texts"));
 
 			Assert.True(Program.Play("wait 10"));	// the player reads it, then touches the screen
 			Assert.True(Program.Play("tap 5 5"));
@@ -242,7 +225,7 @@ namespace Pets.Tests.Start
 			WaitForButton(gate);
 			Assert.True(Program.Play("press " + gate));
 			WaitForButton(ok + "/OK");
-			Assert.Contains(ok + "/Title: More Levels Coming Soon", Printed("texts"));
+			Assert.Contains(ok + "/Title: More Levels Coming Soon", TestEngine.Printed("texts"));
 
 			Assert.True(Program.Play("press " + ok + "/OK"));
 			RunUntil(() => GameObject.Find(ok) == null);
@@ -260,7 +243,7 @@ namespace Pets.Tests.Start
 			WaitForButton(button);
 			Assert.True(Program.Play("press " + button));
 			WaitForButton(popup + "/OK");
-			Assert.Contains(popup + "/Description: Keep playing to unlock the Orange Throne event!", Printed("texts"));
+			Assert.Contains(popup + "/Description: Keep playing to unlock the Orange Throne event!", TestEngine.Printed("texts"));
 
 			Assert.True(Program.Play("press " + popup + "/OK"));
 			RunUntil(() => GameObject.Find(popup) == null);
@@ -309,7 +292,7 @@ namespace Pets.Tests.Start
 			ToTheMap();
 			Assert.True(Program.Play("press " + kLevelOneNode));
 			RunUntil(PreRoundPopupShows);
-			Assert.Contains("PreRoundPopup(Clone)/Score: 0", Printed("texts"));
+			Assert.Contains("PreRoundPopup(Clone)/Score: 0", TestEngine.Printed("texts"));
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => !PreRoundPopupShows());
@@ -326,7 +309,7 @@ namespace Pets.Tests.Start
 			ToTheMap(() => Device.Language = "es");
 			PlayLevelOne();
 			RunUntil(() => GameObject.Find("Intro_Max(Clone)") != null);
-			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", Printed("texts"));
+			Assert.Contains("Intro_Max(Clone)/Text: ¡Conoce a Max!", TestEngine.Printed("texts"));
 		}
 
 		// The home button: the app loses focus and pauses, and on its return resumes; each return sends Facebook's
@@ -352,7 +335,7 @@ namespace Pets.Tests.Start
 		public void AwaySchedulesTheLocalNotificationsAndTheReturnCancelsThem()
 		{
 			ToTheMap();
-			string printed = Printed("away 0.5");
+			string printed = TestEngine.Printed("away 0.5");
 
 			Match scheduled = Regex.Match(printed, @"\[host\] notification in (\d+) s: Pets: Max is waiting for you! Come back and play\. \((\d+)\)");
 			Assert.True(scheduled.Success, printed);
@@ -471,7 +454,7 @@ namespace Pets.Tests.Start
 				if (line.StartsWith("press UIGlobal/DialogParent/PostRoundPopup(Clone)/Next"))
 				{
 					WaitForButton(line.Substring(6));
-					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", Printed("texts"));
+					Assert.Contains("[host] text UIGlobal/DialogParent/PostRoundPopup(Clone)/Score: ", TestEngine.Printed("texts"));
 				}
 				bool tap = words[0] == "tap";
 				int moves = tap ? global::Puzzle.get.movesEvent.movesLeft : 0;
@@ -558,7 +541,7 @@ namespace Pets.Tests.Start
 			Assert.Equal(new[] { eStates.map }, m_States);
 			Assert.NotNull(GameObject.Find("pfr_map(Clone)"));
 			Assert.True(credit.IsBeingClaimed);
-			string texts = Printed("texts");
+			string texts = TestEngine.Printed("texts");
 			Assert.Contains("CreditConfirm(Clone)/Title: Lives!", texts);
 			Assert.Contains("CreditConfirm(Clone)/Description: Sorry!", texts);
 			Assert.Contains("CreditConfirm(Clone)/Amount/Label: 2", texts);

@@ -11,23 +11,6 @@ namespace Pets.Tests.Store
 	{
 		private const string kOffer = "UIGlobal/DialogParent/OutOfMoves(Clone)";
 
-		// What the host prints for a line.
-		private static string[] Printed(string line)
-		{
-			TextWriter console = Console.Out;
-			StringWriter printed = new StringWriter();
-			Console.SetOut(printed);
-			try
-			{
-				Assert.True(Program.Play(line));
-			}
-			finally
-			{
-				Console.SetOut(console);
-			}
-			return printed.ToString().Split('\n').Select(l => l.Trim()).ToArray();
-		}
-
 		// The round's moves played until they run out: each a match the board offers (its analyzer's first that the swap
 		// takes), dragged on the screen.
 		private static void PlayUntilTheOffer()
@@ -68,7 +51,7 @@ namespace Pets.Tests.Store
 			TestEngine.RunUntil(() => introDone, 60);	// the board takes input once its goal's banner is gone
 			PlayUntilTheOffer();
 			string user = Authentication.Session.UserID;
-			string[] texts = Printed("texts");
+			string[] texts = TestEngine.PrintedLines("texts");
 			Assert.Contains(texts, l => l.StartsWith("[host] text " + kOffer + "/Price: ") && l.Contains("60"));
 			Assert.Contains(texts, l => l.StartsWith("[host] text " + kOffer + "/Quantity: ") && l.Contains("+5"));
 
@@ -80,7 +63,7 @@ namespace Pets.Tests.Store
 			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
 			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
 			StoreGame.WaitForButton(StoreGame.kCoinMeter);
-			TestEngine.RunUntil(() => Printed("texts").Contains("[host] text " + StoreGame.kCoinMeter + "/Balance: 40"));
+			TestEngine.RunUntil(() => TestEngine.PrintedLines("texts").Contains("[host] text " + StoreGame.kCoinMeter + "/Balance: 40"));
 
 			introDone = false;
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
@@ -89,7 +72,7 @@ namespace Pets.Tests.Store
 			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => introDone, 60);
 			PlayUntilTheOffer();
-			Assert.Contains("[host] text " + kOffer + "/Bank/Balance: 40", Printed("texts"));
+			Assert.Contains("[host] text " + kOffer + "/Bank/Balance: 40", TestEngine.PrintedLines("texts"));
 			StoreGame.Press(kOffer + "/PlayOn");
 			StoreGame.WaitForButton("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Buy");
 
