@@ -110,6 +110,7 @@ namespace Host
 					rewards.AddComponent<MapRewards>();
 				}
 			},
+			{ "UI/CoinPurchaseFx", g => { } },	// the coin meter's effect for a bought pack (art, blank here)
 			{ "Map/UIManager", g =>
 				{
 					UIManager manager = g.AddComponent<UIManager>();
@@ -176,6 +177,9 @@ namespace Host
 					UIConnector balance = Child(hud.m_CoinMeter, "Balance").AddComponent<UIConnector>();
 					balance.m_Component = balance.gameObject.AddComponent<Text>();
 					balance.m_ProcessType = UIConnector.eProcesses.CoinBalance;
+					UIBankButton bank = hud.m_CoinMeter.AddComponent<UIBankButton>();	// a bought pack's effect over it
+					bank.m_PurchaseEffect = Resources.Load<GameObject>("UI/CoinPurchaseFx");
+					bank.m_PurchaseEffecPosition = hud.m_CoinMeter.transform;
 					hud.m_CarrotMeter = Child(hud.m_TopElements.gameObject, "Carrots");
 					hud.m_MoveMeter = Child(hud.m_TopElements.gameObject, "Moves");
 					// Where a reward's doober flies (MapHud.GetDooberTarget): its meter, or off screen.
