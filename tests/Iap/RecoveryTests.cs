@@ -22,13 +22,8 @@ namespace Pets.Tests.Iap
 		public void APaidPurchaseLeftUnfinishedIsRecoveredOnTheMapAndGrantsItsCoins()
 		{
 			// The game as the host starts it, for a new player whose last purchase was paid but never finished.
-			GameSystems.Instance.Shutdown();
-			Singleton.DestroySingletons();
-			ZEventSystem.Shutdown();
-			StandIn.Reset();
-			Authentication.Logout();
-			IapGame.NewDevice();
-			StartScene.Prepare(Path.Combine(Path.GetTempPath(), "pets-iap-tests", Guid.NewGuid().ToString("N")));
+			TestEngine.Fresh();	// also the test process's own command line back, after an earlier test's `-startuplevel`
+			StartScene.Prepare(StandIn.DataPath);
 			JObject config = JObject.Parse(StartScene.Server.AppConfigJson);
 			config.Merge(JObject.Parse(IapGame.kStore));
 			StartScene.Server.AppConfigJson = config.ToString();
