@@ -341,6 +341,7 @@ public class zCurrentUser: zUser, leash.game.usermanager.ICurrentUser
 
 	private void DoSave(UserDataStore eStorage)
 	{	
+		ZProcessor.Instance.StartCoroutine( SaveInternal(eStorage) );	// the game state (its preferences too) first, then its post
 		if( eStorage.IsServer() )
 		{
 			if( isLoggedIn() )
@@ -352,8 +353,6 @@ public class zCurrentUser: zUser, leash.game.usermanager.ICurrentUser
 				Log.Info("save", "Cannot save to server because user is not logged in yet.");
 			}
 		}
-		
-		ZProcessor.Instance.StartCoroutine( SaveInternal(eStorage) );
 	}
 	
 	IEnumerator SaveInternal( UserDataStore eStorage )

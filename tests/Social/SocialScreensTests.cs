@@ -303,35 +303,26 @@ namespace Pets.Tests.Social
 		}
 
 		// The settings' music and effects switches silence them, and their checkmarks go out. The game started again on the
-		// same device keeps them silent once a later save (a round given up) has sent them to the game server, whose copy
-		// the start loads: the save that a switch asks for posts the state before it takes the switch in (zCurrentUser.DoSave).
+		// same device, once the switches' saves have reached the game server (whose copy the start loads), keeps them silent.
 		[Fact]
 		public void TheMusicAndEffectsSwitchesSilenceThemAndAreKeptAfterARestart()
 		{
 			PlayLevelOne(12);
 			Press(kMetaMap);
 			Press(kMenu + "SettingsTab");
-			Press(kSettings + "Sound/Music");
-			Press(kSettings + "Sound/SFX");
+			string saves = "/rest/user/" + Authentication.Session.UserID + "/gamestate";
+			foreach (string sound in new[] { "Music", "SFX" })	// each switch's save reaches the server
+			{
+				int posted = StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST");
+				Press(kSettings + "Sound/" + sound);
+				RunUntil(() => StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
+			}
 
 			IAudioManager audio = GameSystems.Get<IAudioManager>();
 			Assert.Equal(0f, audio.GetVolumeForMusic());
 			Assert.Equal(0f, audio.GetVolumeForSFX());
 			Assert.Null(GameObject.Find(kSettings + "Sound/Music/Checkmark"));
 			Assert.Null(GameObject.Find(kSettings + "Sound/SFX/Checkmark"));
-
-			string saves = "/rest/user/" + Authentication.Session.UserID + "/gamestate";
-			int posted = StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST");
-			Assert.True(Program.Play("back"));
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			Press(kNodes);
-			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-			RunUntil(() => introDone);
-			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
-			RunUntil(() => Shows(kMetaMap) && StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
 
 			Start(keepDevice: true);
 			Press(kTitle + "Play");
