@@ -757,8 +757,12 @@ namespace Host
 					hud.m_WaveGoal.m_ObjectiveIcon.AddComponent<Image>();
 					hud.m_WaveGoal.m_CheckMark = Child(wave, "CheckMark");
 					hud.m_WaveGoal.m_Text = Label(wave, "Count");
+					// The low-moves alert: its prefab built under its marker while few moves are left.
+					hud.m_MoveAlert = Child(go, "MoveAlert").AddComponent<UIPrefabHelper>();
+					hud.m_MoveAlert.prefabMarkers.Add(new UIPrefabMarker { m_Prefab = Resources.Load<GameObject>("Puzzle/MovesAlert"), m_Marker = Child(hud.m_MoveAlert.gameObject, "Marker") });
 				}
 			},
+			{ "Puzzle/MovesAlert", go => { } },	// the low-moves alert's art (blank here)
 			// The HUD's score: it counts up to the round's score.
 			{ "Puzzle/ScoreObjective", go => (go.AddComponent<UIScoreObjectiveHUD>().m_CurrentScoreLabel = Child(go, "Score").AddComponent<TMPro.TextMeshProUGUI>()).text = "0" },
 			// The round's objective shown at its start (UIObjectiveBanner): the goal's text, gone after its time on screen.

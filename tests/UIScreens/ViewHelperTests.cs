@@ -1,4 +1,6 @@
-using Pets.Tests.Puzzle;
+using System.Linq;
+using Host;
+using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
 
@@ -6,34 +8,38 @@ namespace Pets.Tests.UIScreens
 {
 	public class ViewHelperTests
 	{
-		// The HUD's low-moves alert (a UIPrefabHelper, UIGameHUD.m_MoveAlert): five moves or fewer left builds its
-		// prefab under its marker, on the marker's layer; moves given (more than five left again) clear it.
+		private const string kMarker = "UIGlobal/HUDCanvas/GameHUD(Clone)/MoveAlert/Marker";
+
+		// The HUD's low-moves alert (UIGameHUD.m_MoveAlert, a UIPrefabHelper): level 3 (a tester's start, `-startuplevel 3`)
+		// has three moves, so its prefab is built under its marker from the round's start; played out, the alert is kept
+		// while the out-of-moves offer shows, and cleared once it is quit (the round over, its post-round popup shown).
 		[Fact]
-		public void TheMovesAlertIsBuiltUnderItsMarkerWhenFewMovesAreLeftAndClearedWhenMovesAreGiven()
+		public void TheMovesAlertIsBuiltUnderItsMarkerWhenFewMovesAreLeftAndClearedWhenTheRoundIsOver()
 		{
-			using (PuzzleBoard board = PuzzleBoard.Start())
+			TestEngine.Fresh();
+			TestEngine.CommandLine("-startuplevel", "3");
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			TestEngine.RunUntil(() => introDone, 60);
+			Assert.NotNull(GameObject.Find(kMarker + "/MovesAlert"));
+
+			global::Puzzle puzzle = global::Puzzle.get;
+			for (int i = 0; i < 10 && puzzle.movesEvent.movesLeft > 0; i++)
 			{
-				UIGameHUD hud = Object.FindObjectOfType<UIGameHUD>();
-				StandIn.RegisterPrefab("UI/TestMovesAlert", go => new GameObject("Flash").transform.SetParent(go.transform, false));
-				GameObject alert = Resources.Load<GameObject>("UI/TestMovesAlert");
-				GameObject marker = new GameObject("AlertMarker");
-				marker.layer = 5;
-				marker.transform.SetParent(hud.transform, false);
-				hud.m_MoveAlert = hud.gameObject.AddComponent<UIPrefabHelper>();
-				hud.m_MoveAlert.prefabMarkers.Add(new UIPrefabMarker { m_Prefab = alert, m_Marker = marker });
-				hud.enabled = true;
-
-				// The round's moves counter down to five (it raises the moves event the HUD follows).
-				board.Puzzle.movesEvent.AddMoves(5 - board.Puzzle.movesEvent.movesLeft, true);
-
-				Assert.Equal(1, marker.transform.childCount);
-				Transform built = marker.transform.GetChild(0);
-				Assert.Equal(alert.name, built.name);
-				Assert.Equal(5, built.Find("Flash").gameObject.layer);
-
-				board.Puzzle.movesEvent.AddMoves(5, true);
-				Assert.Equal(0, marker.transform.childCount);
+				MatchThree.CBoardAnalyzer.CPotentialMatch move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
+				Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom);
+				Vector2 to = Program.ScreenOf(puzzle, move.m_crTo);
+				Assert.True(Program.Play(string.Format("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y)));
+				Assert.True(Program.Play("wait 200"));
 			}
+			StoreGame.WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/PlayOn");
+			Assert.Equal(1, GameObject.Find(kMarker).transform.childCount);	// still shown with the offer
+
+			StoreGame.Press("UIGlobal/DialogParent/OutOfMoves(Clone)/Quit");
+			StoreGame.WaitForButton("UIGlobal/DialogParent/PostGameFail(Clone)/Retry");
+			Assert.Equal(0, GameObject.Find(kMarker).transform.childCount);
 		}
 	}
 }
