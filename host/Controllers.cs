@@ -138,6 +138,18 @@ namespace Host
 			return controller;
 		}
 
+		// The fetch ball's model: the "animateIn" trigger (set by RewardBall as it starts) plays its short entry, whose end event tells
+		// the ball (through BallAnimationListener and Relationship) that it can be tapped.
+		public static AnimatorController FetchBall()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle");
+			AnimatorState animateIn = controller.AddState("AnimateIn", 0.5f).AddEvent(0.5f, "OnAnimateInFinished");
+			idle.AddTransition(animateIn).AddCondition(If, 0f, "animateIn");
+			animateIn.AddExitTimeTransition(idle);
+			return controller;
+		}
+
 		// The in-game popups' controller: their clip (a second), at whose end their tracker raises InGamePopupAnimationEnd.
 		public static AnimatorController InGamePopup()
 		{

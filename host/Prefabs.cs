@@ -307,6 +307,11 @@ namespace Host
 				{
 					RewardBall ball = g.AddComponent<RewardBall>();
 					ball.m_Collider = g.AddComponent<BoxCollider>();
+					ball.m_ClickableGlow = Child(g, "Glow");
+					GameObject model = Child(g, "Model");	// the animated model, whose clip's event reaches the ball through its listener
+					ball.m_Animator = model.AddComponent<Animator>();
+					ball.m_Animator.runtimeAnimatorController = Controllers.FetchBall();
+					model.AddComponent<BallAnimationListener>();
 					ball.m_NormalScale = 1f;
 					ball.m_DraggingScale = 1f;
 					ball.m_ThrowingScale = 1f;

@@ -7,8 +7,8 @@ namespace Pets.Tests.User
 {
 	public class FetchTests
 	{
-		// The fetch bonus on the map: Max brings his ball (the debug menu's "Start Fetch", as the daily bonus does); a tap
-		// on it starts the game of fetch, the map fades and the HUD's meters give way; when Max's fetch ends (his
+		// The fetch bonus on the map: Max brings his ball (the debug menu's "Start Fetch", as the daily bonus does), which
+		// can be tapped once its animation in has ended; a tap on it starts the game of fetch, the map fades and the HUD's meters give way; when Max's fetch ends (his
 		// animator's event) he leaves the prize, and a tap on it gives the daily reward and brings the HUD back.
 		[Fact]
 		public void TappingMaxsBallStartsFetchAndTappingTheCaughtPrizeGivesTheDailyReward()
@@ -19,7 +19,10 @@ namespace Pets.Tests.User
 			UserGame.DebugMenuItem("Start Fetch");
 			UserGame.RunUntil(() => RewardBall.instance != null);
 			RewardBall ball = RewardBall.instance;
-			StandIn.RunFrames(5);
+			Assert.True(Program.Play(Tap(ball.transform.position)));	// still animating in: not yet clickable
+			Assert.True(ball.gameObject.activeSelf);
+			Assert.False(ball.m_ClickableGlow.activeSelf);
+			UserGame.RunUntil(() => ball.m_ClickableGlow.activeSelf);	// its model's clip ends (OnAnimateInFinished)
 
 			Assert.True(Program.Play(Tap(ball.transform.position)));
 			Assert.False(ball.gameObject.activeSelf);
