@@ -1,7 +1,10 @@
+using System;
+using System.Linq;
 using Host;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.progress;
+using leash.game.state;
 using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
@@ -13,6 +16,7 @@ namespace Pets.Tests.UIScreens
 		private const string kGate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNodeViral(Clone)";
 		private const string kPopup = "UIGlobal/DialogParent/ViralPopup(Clone)";
 		private const string kRecipe = kPopup + "/Quests/Slot0/QuestRecipe(Clone)";
+		private const string kLevel14 = "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/MapNode(Clone)";
 
 		// A tester's start at level 14 (the chapter's levels won, its gate closed): the gate's node opens its popup, whose
 		// quest pane (UIPrePostQuest) shows the chapter's quest revealed and not done; its Quest opens the quest level's
@@ -45,5 +49,49 @@ namespace Pets.Tests.UIScreens
 			StoreGame.WaitForButton(kPopup + "/Incomplete/Quest");
 			Assert.False(StoreGame.Shows(kRecipe + "/Completed"));
 		}
-	}
+	
+		// The quest level won (drags of the matches its board offers) from the same start: the won round queues the gate's
+		// popup, open (Next), whose quest pane in its success mode shows the quest done and just done and, every quest
+		// done, its Success label (no UnlockNow, no timer); the chapter's gate is passed. Next returns to the map, which
+		// now holds the Big Dog Park and opens the open gate's popup again; its Next closes it, and level 14's node plays.
+		[Fact]
+		public void WinningTheQuestLevelShowsItsSuccessAndOpensTheGateToLevelFourteen()
+		{
+			MapChestTests.StartOnTheMap(14);
+			StoreGame.Press(kGate);
+			Assert.False(StoreGame.Shows(kLevel14));
+			string started = null;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => started = e.type == PuzzlePresentationEvent.types.IntroComplete ? GameSystems.Get<IGameManager>().SelectedLevelRuntime.Tuning.LevelReference.AssetName : started);
+			StoreGame.Press(kPopup + "/Incomplete/Quest");
+			StoreGame.Press("UIGlobal/StackedDialogParent/PreRoundPopup(Clone)/Play");
+			TestEngine.RunUntil(() => started == "Quest_001");
+			global::Puzzle puzzle = global::Puzzle.get;
+			for (int i = 0, missed = 0; i < 30 && !puzzle.roundOver; i++)
+			{
+				int moves = puzzle.movesEvent.movesLeft;	// a match the board offers, the next one if the last did not take
+				var move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ElementAt(missed);
+				Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom), to = Program.ScreenOf(puzzle, move.m_crTo);
+				Assert.True(Program.Play(FormattableString.Invariant($"drag {from.x:0} {from.y:0} {to.x:0} {to.y:0}")));
+				Assert.True(Program.Play("wait 200"));
+				missed = puzzle.movesEvent.movesLeft == moves ? missed + 1 : 0;
+			}
+			StoreGame.WaitForButton(kPopup + "/Completed/Next");
+			Assert.True(puzzle.progressEvent.goalAchieved);
+			Assert.Equal("The Gate Is Open", StoreGame.Text(kPopup + "/Title"));
+			Assert.True(StoreGame.Shows(kRecipe + "/Completed"));
+			Assert.True(StoreGame.Shows(kRecipe + "/CompletedPres"));	// just done
+			Assert.True(StoreGame.Shows(kPopup + "/Quests/Success"));
+			Assert.False(StoreGame.Shows(kPopup + "/Quests/UnlockNow"));
+			Assert.False(StoreGame.Shows(kPopup + "/Quests/Timer"));
+			Assert.True(GameSystems.Get<IPlayerProgress>().Chapters[0].GatePassed);
+
+			StoreGame.Press(kPopup + "/Completed/Next");
+			TestEngine.RunUntil(() => GameSystems.Get<IGameManager>().gameState == eStates.map);
+			StoreGame.Press(kPopup + "/Completed/Next");
+			TestEngine.RunUntil(() => GameObject.Find(kPopup) == null);
+			StoreGame.Press(kLevel14);
+			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			TestEngine.RunUntil(() => started == "Level_014");
+		}
+}
 }
