@@ -1,8 +1,5 @@
-using System;
-using System.IO;
 using System.Linq;
 using Host;
-using UnityEngine;
 using Xunit;
 
 namespace Pets.Tests.Store
@@ -11,26 +8,10 @@ namespace Pets.Tests.Store
 	{
 		private const string kOffer = "UIGlobal/DialogParent/OutOfMoves(Clone)";
 
-		// The round's moves played until they run out: each a match the board offers (its analyzer's first that the swap
-		// takes), dragged on the screen.
+		// The round's moves played until they run out.
 		private static void PlayUntilTheOffer()
 		{
-			global::Puzzle puzzle = global::Puzzle.get;
-			while (puzzle.movesEvent.movesLeft > 0)
-			{
-				int moves = puzzle.movesEvent.movesLeft;
-				foreach (MatchThree.CBoardAnalyzer.CPotentialMatch move in puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ToList())
-				{
-					Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom);
-					Vector2 to = Program.ScreenOf(puzzle, move.m_crTo);
-					Assert.True(Program.Play(string.Format("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y)));
-					Assert.True(Program.Play("wait 200"));
-					if (puzzle.movesEvent.movesLeft != moves)
-					{
-						break;
-					}
-				}
-			}
+			StoreGame.PlayMatches(() => global::Puzzle.get.movesEvent.movesLeft == 0, 30);
 			StoreGame.WaitForButton(kOffer + "/PlayOn");
 		}
 
@@ -42,13 +23,7 @@ namespace Pets.Tests.Store
 		[Fact]
 		public void ExtraMovesSpendTheirCoinsAndMovesShortOfCoinsOpenTheContextualStore()
 		{
-			TestEngine.Fresh();
-			TestEngine.CommandLine("-startuplevel", "3");
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			StartScene.Prepare(StandIn.DataPath);
-			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			TestEngine.RunUntil(() => introDone, 60);	// the board takes input once its goal's banner is gone
+			StoreGame.StartTheRound(3);
 			PlayUntilTheOffer();
 			string user = Authentication.Session.UserID;
 			string[] texts = TestEngine.PrintedLines("texts");
@@ -65,7 +40,8 @@ namespace Pets.Tests.Store
 			StoreGame.WaitForButton(StoreGame.kCoinMeter);
 			TestEngine.RunUntil(() => TestEngine.PrintedLines("texts").Contains("[host] text " + StoreGame.kCoinMeter + "/Balance: 40"));
 
-			introDone = false;
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
 			StoreGame.WaitForButton("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
 			Assert.True(Program.Play("press pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone) 3"));

@@ -47,6 +47,35 @@ namespace Pets.Tests.Store
 			WaitForButton(kCoinMeter);
 		}
 
+		// A tester's start at a level (`-startuplevel N`): its round, once its intro is over and the board takes input (its
+		// goal's banner gone).
+		public static void StartTheRound(int level)
+		{
+			TestEngine.Fresh();
+			TestEngine.CommandLine("-startuplevel", level.ToString());
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			TestEngine.RunUntil(() => introDone, 60);
+		}
+
+		// The round's moves, each a match the board offers dragged on the screen (the next one when the last did not take),
+		// until done or after the given number of drags.
+		public static void PlayMatches(Func<bool> done, int tries)
+		{
+			global::Puzzle puzzle = global::Puzzle.get;
+			for (int i = 0, missed = 0; i < tries && !done(); i++)
+			{
+				int moves = puzzle.movesEvent.movesLeft;
+				MatchThree.CBoardAnalyzer.CPotentialMatch move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ElementAt(missed);
+				Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom), to = Program.ScreenOf(puzzle, move.m_crTo);
+				Assert.True(Program.Play(FormattableString.Invariant($"drag {from.x:0} {from.y:0} {to.x:0} {to.y:0}")));
+				Assert.True(Program.Play("wait 200"));
+				missed = puzzle.movesEvent.movesLeft == moves ? missed + 1 : 0;
+			}
+		}
+
 		// A player who has had the shipped login promotion: its receipt kept on the device (as a player without a
 		// cloud save keeps it), so that it is not given again.
 		public static void HadTheLoginPromotion()

@@ -17,13 +17,7 @@ namespace Pets.Tests.Store
 		[Fact]
 		public void TheVideoAdButtonOffersALifeAndAcceptedItPlaysNothingAndGivesNothing()
 		{
-			TestEngine.Fresh();
-			TestEngine.CommandLine("-startuplevel", "16");
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			StartScene.Prepare(StandIn.DataPath);
-			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			TestEngine.RunUntil(() => introDone, 60);
+			StoreGame.StartTheRound(16);
 			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
 			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
 			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");

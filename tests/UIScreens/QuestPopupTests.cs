@@ -1,6 +1,3 @@
-using System;
-using System.Linq;
-using Host;
 using leash.core.subsystems;
 using leash.game;
 using leash.game.progress;
@@ -66,15 +63,7 @@ namespace Pets.Tests.UIScreens
 			StoreGame.Press("UIGlobal/StackedDialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => started == "Quest_001");
 			global::Puzzle puzzle = global::Puzzle.get;
-			for (int i = 0, missed = 0; i < 30 && !puzzle.roundOver; i++)
-			{
-				int moves = puzzle.movesEvent.movesLeft;	// a match the board offers, the next one if the last did not take
-				var move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().Where(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0).ElementAt(missed);
-				Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom), to = Program.ScreenOf(puzzle, move.m_crTo);
-				Assert.True(Program.Play(FormattableString.Invariant($"drag {from.x:0} {from.y:0} {to.x:0} {to.y:0}")));
-				Assert.True(Program.Play("wait 200"));
-				missed = puzzle.movesEvent.movesLeft == moves ? missed + 1 : 0;
-			}
+			StoreGame.PlayMatches(() => puzzle.roundOver, 30);
 			StoreGame.WaitForButton(kPopup + "/Completed/Next");
 			Assert.True(puzzle.progressEvent.goalAchieved);
 			Assert.Equal("The Gate Is Open", StoreGame.Text(kPopup + "/Title"));

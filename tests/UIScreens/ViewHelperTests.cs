@@ -1,5 +1,3 @@
-using System.Linq;
-using Host;
 using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
@@ -16,24 +14,10 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void TheMovesAlertIsBuiltUnderItsMarkerWhenFewMovesAreLeftAndClearedWhenTheRoundIsOver()
 		{
-			TestEngine.Fresh();
-			TestEngine.CommandLine("-startuplevel", "3");
-			bool introDone = false;
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			StartScene.Prepare(StandIn.DataPath);
-			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			TestEngine.RunUntil(() => introDone, 60);
+			StoreGame.StartTheRound(3);
 			Assert.NotNull(GameObject.Find(kMarker + "/MovesAlert"));
 
-			global::Puzzle puzzle = global::Puzzle.get;
-			for (int i = 0; i < 10 && puzzle.movesEvent.movesLeft > 0; i++)
-			{
-				MatchThree.CBoardAnalyzer.CPotentialMatch move = puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0);
-				Vector2 from = Program.ScreenOf(puzzle, move.m_crFrom);
-				Vector2 to = Program.ScreenOf(puzzle, move.m_crTo);
-				Assert.True(Program.Play(string.Format("drag {0} {1} {2} {3}", from.x, from.y, to.x, to.y)));
-				Assert.True(Program.Play("wait 200"));
-			}
+			StoreGame.PlayMatches(() => global::Puzzle.get.movesEvent.movesLeft == 0, 10);
 			StoreGame.WaitForButton("UIGlobal/DialogParent/OutOfMoves(Clone)/PlayOn");
 			Assert.Equal(1, GameObject.Find(kMarker).transform.childCount);	// still shown with the offer
 
