@@ -42,11 +42,12 @@ namespace Host
 
 		private void Awake()
 		{
-			MethodInfo method = m_HasIntArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(int) }) : m_HasBoolArgument ? m_Target.GetType().GetMethod(m_Method, new[] { typeof(bool) }) : (m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method));
+			object argument = m_HasIntArgument ? m_IntArgument : m_HasBoolArgument ? m_BoolArgument : null;
+			MethodInfo method = argument != null ? m_Target.GetType().GetMethod(m_Method, new[] { argument.GetType() }) : (m_Target.GetType().GetMethod(m_Method, Type.EmptyTypes) ?? m_Target.GetType().GetMethod(m_Method));
 			Button button = GetComponent<Button>();
 			if (button != null)
 			{
-				button.onClick.AddListener(() => method.Invoke(m_Target, m_HasIntArgument ? new object[] { m_IntArgument } : m_HasBoolArgument ? new object[] { m_BoolArgument } : null));
+				button.onClick.AddListener(() => method.Invoke(m_Target, argument != null ? new[] { argument } : null));
 			}
 			Slider slider = GetComponent<Slider>();
 			if (slider != null)
