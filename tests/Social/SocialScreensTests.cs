@@ -88,6 +88,16 @@ namespace Pets.Tests.Social
 			Assert.True(Program.Play("press " + coppa + "Accept"));
 		}
 
+		// A new player of 30 from the title to the map, the shipped login promotion's credit claimed.
+		private static void ToTheMapOfAge30()
+		{
+			Start();
+			EnterAge(30);
+			Press(kTitle + "Play");
+			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
+			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+		}
+
 		// The title's Facebook login, and the sign-in incentive's Collect.
 		private static void LogInOnTheTitle()
 		{
@@ -247,11 +257,7 @@ namespace Pets.Tests.Social
 		[Fact]
 		public void ANewPhoneOnTheSameFacebookAccountMeetsTheLinkConflictAndReloadMergesBothPhonesProgress()
 		{
-			Start();
-			EnterAge(30);
-			Press(kTitle + "Play");
-			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
-			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			ToTheMapOfAge30();
 			GiveUpARoundStartedAt("4");
 			Press(kIncentive + "Login");
 			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
@@ -338,11 +344,7 @@ namespace Pets.Tests.Social
 		[Fact]
 		public void TheMapOffersTheSignInIncentiveToAPlayerOfAgeNotLoggedIn()
 		{
-			Start();
-			EnterAge(30);
-			Press(kTitle + "Play");
-			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
-			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			ToTheMapOfAge30();
 			Assert.False(Shows(kIncentive + "Login"));	// no level won yet
 
 			GiveUpARoundStartedAt("3");

@@ -34,9 +34,7 @@ namespace Pets.Tests.Store
 			TestEngine.RunUntil(() => global::Puzzle.get.movesEvent.movesLeft == 5);
 
 			Assert.Equal(100 - 60, StartScene.Server.WalletBalance(user));
-			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 			StoreGame.WaitForButton(StoreGame.kCoinMeter);
 			TestEngine.RunUntil(() => TestEngine.PrintedLines("texts").Contains("[host] text " + StoreGame.kCoinMeter + "/Balance: 40"));
 

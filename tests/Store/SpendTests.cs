@@ -19,9 +19,7 @@ namespace Pets.Tests.Store
 			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => introDone);	// the round can be paused once its intro is done
 			ZEventSystem.RemoveListener(onIntro);
-			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 			StoreGame.WaitForButton(StoreGame.kCoinMeter);
 		}
 

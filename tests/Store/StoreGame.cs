@@ -90,6 +90,14 @@ namespace Pets.Tests.Store
 			Assert.True(Program.Play("press " + path));
 		}
 
+		// The round quit from its pause menu, through the quit's confirm (a life lost).
+		public static void QuitTheRound()
+		{
+			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
+			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+		}
+
 		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
 		public static void WaitForButton(string path)
 		{

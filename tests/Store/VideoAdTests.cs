@@ -18,9 +18,7 @@ namespace Pets.Tests.Store
 		public void TheVideoAdButtonOffersALifeAndAcceptedItPlaysNothingAndGivesNothing()
 		{
 			StoreGame.StartTheRound(16);
-			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
 			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
 			int livesBefore = lives.lives;

@@ -1,7 +1,6 @@
-using System.Linq;
 using Host;
-using leash.game.state;
 using Pets.Tests.Store;
+using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
 
@@ -13,20 +12,6 @@ namespace Pets.Tests.UIScreens
 		private const string kPopup = "UIGlobal/DialogParent/MapRewardPopup(Clone)";
 		private const string kCoins = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Coins/Balance";
 
-		// A tester's start at the level (`-startuplevel N`, the levels before it won with a star each) on the map, past the
-		// shipped login promotion's credit.
-		internal static void StartOnTheMap(int level)
-		{
-			TestEngine.Fresh();
-			TestEngine.CommandLine("-startuplevel", level.ToString());
-			StartScene.Prepare(StandIn.DataPath);
-			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
-			StandIn.RunFrames(1);
-			TestSetup.get.m_StartupStageIndex = eStates.map;
-			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");
-			TestEngine.RunUntil(() => Program.ActiveButtons().Any());
-		}
-
 		// A tester's start at level 14 (levels 1 to 13 won with a star each) on the map: the Dog Park's chest (the app
 		// config's end-of-chapter rewards: a life for 12 stars, then 20 coins for 13) is earned; its press opens its popup,
 		// whose Collect gives the reward and the chest becomes the next; the 20 coins reach the wallet, and the collected
@@ -34,7 +19,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void TheEarnedMapChestOpensItsPopupAndGivesItsGiftOnce()
 		{
-			StartOnTheMap(14);
+			UserGame.StartOnTheMap(startupLevel: 14);
 			StoreGame.WaitForButton(kChest);
 			Assert.Equal("13/12", StoreGame.Text(kChest + "/Stars/Count"));
 

@@ -34,9 +34,7 @@ namespace Pets.Tests.UIScreens
 			Assert.True(GameSystems.Get<IGameManager>().SelectedLevelRuntime.IsOrangeThroneEventLevel);
 			Assert.Equal("0", StoreGame.Text("UIGlobal/HUDCanvas/GameHUD(Clone)/Carrots/Count"));
 
-			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 
 			TestEngine.RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") == null && GameObject.Find("pfr_OrangeThroneMap(Clone)") != null);
 			TestEngine.RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == node) == 2);

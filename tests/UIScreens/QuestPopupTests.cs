@@ -3,6 +3,7 @@ using leash.game;
 using leash.game.progress;
 using leash.game.state;
 using Pets.Tests.Store;
+using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
 
@@ -21,7 +22,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void TheGatesQuestPaneShowsItsQuestAndItsQuestButtonPlaysTheQuestLevel()
 		{
-			MapChestTests.StartOnTheMap(14);
+			UserGame.StartOnTheMap(startupLevel: 14);
 			StoreGame.Press(kGate);
 			StoreGame.WaitForButton(kPopup + "/Incomplete/Quest");
 			Assert.Equal("The Gate Is Closed", StoreGame.Text(kPopup + "/Title"));
@@ -39,14 +40,12 @@ namespace Pets.Tests.UIScreens
 			Assert.True(level.IsChallengeLevel);
 			Assert.Equal("Quest_001", level.Tuning.LevelReference.AssetName);
 
-			StoreGame.Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			StoreGame.Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			StoreGame.Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 			StoreGame.Press(kGate);
 			StoreGame.WaitForButton(kPopup + "/Incomplete/Quest");
 			Assert.False(StoreGame.Shows(kRecipe + "/Completed"));
 		}
-	
+
 		// The quest level won (drags of the matches its board offers) from the same start: the won round queues the gate's
 		// popup, open (Next), whose quest pane in its success mode shows the quest done and just done and, every quest
 		// done, its Success label (no UnlockNow, no timer); the chapter's gate is passed. Next returns to the map, which
@@ -54,7 +53,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void WinningTheQuestLevelShowsItsSuccessAndOpensTheGateToLevelFourteen()
 		{
-			MapChestTests.StartOnTheMap(14);
+			UserGame.StartOnTheMap(startupLevel: 14);
 			StoreGame.Press(kGate);
 			Assert.False(StoreGame.Shows(kLevel14));
 			string started = null;
@@ -82,5 +81,5 @@ namespace Pets.Tests.UIScreens
 			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => started == "Level_014");
 		}
-}
+	}
 }

@@ -40,9 +40,14 @@ namespace Pets.Tests.User
 
 		// The whole game started as the host starts it (a new player on a new device), straight on the saga map (the test
 		// set-up's start state), once its zone's nodes, Max and the map HUD are up. beforeMap runs once the start scene is up.
-		public static SagaMap StartOnTheMap(Action beforeMap = null)
+		// A startupLevel is a tester's start at that level (`-startuplevel N`: the levels before it won with a star each).
+		public static SagaMap StartOnTheMap(Action beforeMap = null, int startupLevel = 0)
 		{
 			TestEngine.Fresh();
+			if (startupLevel > 0)
+			{
+				TestEngine.CommandLine("-startuplevel", startupLevel.ToString());
+			}
 			Host.StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(Host.StartScene.kSceneName);
 			StandIn.RunFrames(1);
