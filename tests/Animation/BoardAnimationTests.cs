@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using Host;
 using Pets.Tests.Puzzle;
 using Xunit;
@@ -48,7 +46,7 @@ namespace Pets.Tests.Animation
 				try
 				{
 					board.Swipe(new CRPair("b3"), new CRPair("c3"));
-					PuzzleBoard.RunUntil(() => !(bool)typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic).GetValue(board.Puzzle));
+					board.WaitForTheMove();
 				}
 				finally
 				{

@@ -1,8 +1,6 @@
 using System;
 using System.IO;
 using System.Linq;
-using System.Reflection;
-using System.Threading;
 using Host;
 using leash.core.subsystems;
 using leash.game;
@@ -61,14 +59,13 @@ namespace Pets.Tests.Animation
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start())
 			{
-				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 				for (int level = 1; level <= 3; level++)
 				{
 					board.Puzzle = global::Puzzle.get;
 					for (int i = 0; i < 20 && !board.Puzzle.roundOver && level < 3; i++)
 					{
 						board.PlayAMatch();
-						TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+						board.WaitForTheMove(30);
 					}
 					if (level == 3)
 					{
@@ -101,11 +98,10 @@ namespace Pets.Tests.Animation
 			const string kUnlock = "UIGlobal/DialogParent/CharacterUnlock(Clone)";
 			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 10))
 			{
-				FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
 				{
 					board.PlayAMatch();
-					TestEngine.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle), 30);
+					board.WaitForTheMove(30);
 				}
 				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
 				while (!Shows(kUnlock + "/OK"))

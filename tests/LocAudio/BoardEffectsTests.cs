@@ -117,7 +117,7 @@ namespace Pets.Tests.LocAudio
 			ZEventSystem.EventDelegate<PuzzlePieceDestroyed> onDestroyed = e => othersLeft = othersLeft < 0 && sameColor.All(pp => pp == null || pp.IsDying) ? others.Count(pp => pp != null && !pp.IsDying) : othersLeft;
 			ZEventSystem.AddListener(onDestroyed);
 			board.Swipe(new CRPair(0, 0), new CRPair(1, 0));
-			PuzzleBoard.RunUntil(() => !(bool)typeof(global::Puzzle).GetField("m_bFinishingMove", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic).GetValue(board.Puzzle));	// the move and its cascades
+			board.WaitForTheMove();	// the move and its cascades
 			ZEventSystem.RemoveListener(onDestroyed);
 
 			Assert.All(sameColor, pp => Assert.True(pp == null || pp.IsDying));

@@ -1,5 +1,4 @@
 using System;
-using System.Threading;
 using GameServer;
 using leash.core.config;
 using UnityEngine;
@@ -26,16 +25,7 @@ namespace Pets.Tests.Net
 		// Runs frames (and lets the network answer) until the condition holds, or fails after a few seconds.
 		public static void RunUntil(Func<bool> condition)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(10);
-			while (!condition())
-			{
-				if (DateTime.UtcNow > end)
-				{
-					throw new TimeoutException("The condition did not come true");
-				}
-				StandIn.RunFrames(1);
-				Thread.Sleep(2);
-			}
+			Pets.Tests.TestEngine.RunUntil(condition, 10);
 		}
 	}
 }

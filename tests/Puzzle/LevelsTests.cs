@@ -1,8 +1,6 @@
 using System;
 using System.Collections.Generic;
-using System.IO;
 using System.Linq;
-using System.Reflection;
 using System.Text.RegularExpressions;
 using Host;
 using leash.core.subsystems;
@@ -29,11 +27,10 @@ namespace Pets.Tests.Puzzle
 		// The player's drag between two pieces where `board` shows them, and its move resolved.
 		private static void Drag(PuzzleBoard board, CRPair crFrom, CRPair crTo)
 		{
-			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 			string shown = TestEngine.Printed("board");
 			Assert.True(Program.Play("drag " + At(shown, crFrom) + " " + At(shown, crTo)));
 			Assert.True(Program.Play("wait 30"));
-			PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+			board.WaitForTheMove();
 		}
 
 		// A match played: the first move the board offers that the swap takes.

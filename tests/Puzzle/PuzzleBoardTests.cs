@@ -2,7 +2,6 @@ using System;
 using System.Collections.Generic;
 using System.Linq;
 using System.Reflection;
-using System.Threading;
 using com.ea.pets.model.proto;
 using Host;
 using leash.core.subsystems;
@@ -129,14 +128,16 @@ namespace Pets.Tests.Puzzle
 		// Runs the frame loop until the condition holds (the game's own waits are on network answers too).
 		public static void RunUntil(Func<bool> condition)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "The game did not reach the puzzle's round in time");
-				StandIn.RunFrames(1);
-				Thread.Sleep(1);
-			}
+			TestEngine.RunUntil(condition);
 		}
+
+		// Until the move under way and its cascades are resolved (the puzzle no longer finishing a move).
+		public void WaitForTheMove(int seconds = 20)
+		{
+			TestEngine.RunUntil(() => !(bool)s_FinishingMove.GetValue(Puzzle), seconds);
+		}
+
+		private static readonly FieldInfo s_FinishingMove = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 
 		// Records the events of type T from now on (Raised<T>), until the board is disposed.
 		public void Listen<T>() where T : ZGameEvent
@@ -389,12 +390,11 @@ namespace Pets.Tests.Puzzle
 		public void TheRoundEndsOnTheMoveThatReachesTheGoal()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
-			FieldInfo finishing = typeof(global::Puzzle).GetField("m_bFinishingMove", BindingFlags.Instance | BindingFlags.NonPublic);
 			while (board.Puzzle.progressEvent.score < board.Puzzle.progressEvent.scoreGoal)
 			{
 				Assert.False(board.Puzzle.roundOver);
 				board.PlayAMatch();
-				PuzzleBoard.RunUntil(() => !(bool)finishing.GetValue(board.Puzzle));
+				board.WaitForTheMove();
 			}
 
 			Assert.True(board.Puzzle.roundOver);

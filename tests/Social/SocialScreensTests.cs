@@ -42,17 +42,6 @@ namespace Pets.Tests.Social
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 		}
 
-		private static void RunUntil(Func<bool> condition)
-		{
-			DateTime end = DateTime.UtcNow.AddSeconds(20);
-			while (!condition())
-			{
-				Assert.True(DateTime.UtcNow < end, "The condition did not come true; buttons: " + string.Join(", ", Program.ActiveButtons().Select(b => Program.PathOf(b.transform))));
-				StandIn.RunFrames(1);
-				System.Threading.Thread.Sleep(1);
-			}
-		}
-
 		private static bool Shows(string path)
 		{
 			return Program.ActiveButtons().Any(b => Program.PathOf(b.transform) == path);
@@ -61,7 +50,7 @@ namespace Pets.Tests.Social
 		// The input line, once its button shows (and a moment more: a player cannot press it on the frame it appears).
 		private static void Press(string path, int n = 1)
 		{
-			RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == path) >= n);
+			TestEngine.RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == path) >= n);
 			Assert.True(Program.Play("wait 10"));
 			Assert.True(Program.Play("press " + path + " " + n));
 		}
@@ -73,7 +62,7 @@ namespace Pets.Tests.Social
 			Start(true, false, "-startuplevel", level);
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			RunUntil(() => introDone);
+			TestEngine.RunUntil(() => introDone);
 			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
 			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
 			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
@@ -83,7 +72,7 @@ namespace Pets.Tests.Social
 		private static void EnterAge(int age)
 		{
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)/";
-			RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled));
+			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>().Any(s => s.isActiveAndEnabled));
 			Assert.True(Program.Play("slide " + coppa + "AgeSlider " + age));
 			Assert.True(Program.Play("press " + coppa + "Accept"));
 		}
@@ -95,7 +84,7 @@ namespace Pets.Tests.Social
 			EnterAge(30);
 			Press(kTitle + "Play");
 			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the shipped login promotion's credit
-			RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			TestEngine.RunUntil(() => Shows(kMetaMap) && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		// The title's Facebook login, and the sign-in incentive's Collect.
@@ -103,8 +92,8 @@ namespace Pets.Tests.Social
 		{
 			Press(kTitle + "Facebook");
 			Press("UIGlobal/AboveLoadingScreenParent/FacebookIncentive(Clone)/Collect");
-			RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null);
-			RunUntil(() => StartScene.Server.WalletBalance(Authentication.Session.UserID) == kSeededCoins + 50);
+			TestEngine.RunUntil(() => UnityEngine.Object.FindObjectOfType<UIFacebookIncentivizedPopup>() == null);
+			TestEngine.RunUntil(() => StartScene.Server.WalletBalance(Authentication.Session.UserID) == kSeededCoins + 50);
 		}
 
 		// A new player of the given age (logged in to Facebook on the title, if asked) plays level 1 from the title
@@ -133,13 +122,13 @@ namespace Pets.Tests.Social
 				{
 					if (words[0] != "wait")
 					{
-						RunUntil(() => introDone);	// the puzzle loads after the difficulty advice answers; moves wait for its intro
+						TestEngine.RunUntil(() => introDone);	// the puzzle loads after the difficulty advice answers; moves wait for its intro
 					}
 					Assert.True(Program.Play(line));
 				}
 			}
 			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");	// the next level's popup, opened after the win
-			RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			TestEngine.RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
 		private const string kMetaMap = "UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap";
@@ -159,7 +148,7 @@ namespace Pets.Tests.Social
 		{
 			PlayLevelOne(12);
 			Press(kMetaMap);
-			RunUntil(() => GameObject.Find(kMenu + "Panel") != null && GameObject.Find(kMenu + "Panel").transform.childCount > 0);
+			TestEngine.RunUntil(() => GameObject.Find(kMenu + "Panel") != null && GameObject.Find(kMenu + "Panel").transform.childCount > 0);
 			Assert.Equal("Metamap(Clone)", OpenTab());
 			Assert.False(Shows(kMenu + "LeaderboardTab"));
 			Press(kMenu + "SettingsTab");
@@ -167,7 +156,7 @@ namespace Pets.Tests.Social
 
 			PlayLevelOne(30);
 			Press(kMetaMap);
-			RunUntil(() => Shows(kLeaderboard + "Invites/Facebook"));
+			TestEngine.RunUntil(() => Shows(kLeaderboard + "Invites/Facebook"));
 			Assert.Equal("Leaderboard(Clone)", OpenTab());
 			Assert.True(Shows(kMenu + "MetaMapTab") && Shows(kMenu + "SettingsTab"));
 		}
@@ -179,12 +168,12 @@ namespace Pets.Tests.Social
 		{
 			PlayLevelOne(30);
 			Press(kMetaMap);
-			RunUntil(() => Shows(kLeaderboard + "Invites/Facebook"));
+			TestEngine.RunUntil(() => Shows(kLeaderboard + "Invites/Facebook"));
 			Assert.Single(GameObject.Find(kLeaderboard + "Entries").GetComponentsInChildren<FriendsLeaderboardEntry>());
 
 			Press(kLeaderboard + "Entries/FacebookIncentivizedSlideout(Clone)/Login");
 			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
-			RunUntil(() => Shows(kGift + "Send"));
+			TestEngine.RunUntil(() => Shows(kGift + "Send"));
 
 			FriendsLeaderboardEntry[] rows = GameObject.Find(kLeaderboard + "Entries").GetComponentsInChildren<FriendsLeaderboardEntry>();
 			Assert.Equal(3, rows.Length);
@@ -200,9 +189,9 @@ namespace Pets.Tests.Social
 			PlayLevelOne(30, facebook: true);
 			Press(kMetaMap);
 			Press(kGift + "Send");
-			RunUntil(() => FB.StandInSentRequests.Count == 1 && FB.StandInSentRequests[0].Id != null);
+			TestEngine.RunUntil(() => FB.StandInSentRequests.Count == 1 && FB.StandInSentRequests[0].Id != null);
 			Press(kGift + "Send");
-			RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == kGift + "Cooldown") == 2);
+			TestEngine.RunUntil(() => Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == kGift + "Cooldown") == 2);
 			Press(kGift + "Cooldown");
 			StandIn.RunFrames(30);
 
@@ -238,7 +227,7 @@ namespace Pets.Tests.Social
 			string facebook = kSettings + "Networks/NetworkToggleButton(Clone)";
 			Press(facebook);
 			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
-			RunUntil(() => Shows(facebook));
+			TestEngine.RunUntil(() => Shows(facebook));
 			Assert.True(FB.IsLoggedIn);
 			Assert.Equal("Log Out", GameObject.Find(facebook + "/Label").GetComponent<TMPro.TextMeshProUGUI>().text);
 
@@ -263,7 +252,7 @@ namespace Pets.Tests.Social
 			Press("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect");
 			string firstPhone = StandIn.DataPath;
 			string user = Authentication.Session.UserID;
-			RunUntil(() => StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId) == user);
+			TestEngine.RunUntil(() => StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId) == user);
 			int[] first = Scores(3);
 			Assert.DoesNotContain(0, first);
 
@@ -280,14 +269,14 @@ namespace Pets.Tests.Social
 			string dialog = "UIGlobal/StackedDialogParent/SmallTwoButtonDialog(Clone)/";
 			Press(facebook);
 			Press(dialog + "Choices/Choice0");	// Keep
-			RunUntil(() => !FB.IsLoggedIn);
+			TestEngine.RunUntil(() => !FB.IsLoggedIn);
 			Assert.Equal(newUser, Authentication.Session.UserID);
 			Assert.Equal(user, StartScene.Server.LinkedUserOf("facebook", FB.StandInUserId));
 			Press(facebook);
-			RunUntil(() => Shows(dialog + "Choices/Choice1"));
+			TestEngine.RunUntil(() => Shows(dialog + "Choices/Choice1"));
 			Assert.Equal("Account Already Linked", GameObject.Find(dialog + "Title").GetComponent<TMPro.TextMeshProUGUI>().text);
 			Press(dialog + "Choices/Choice1");	// Reload
-			RunUntil(() => Authentication.Session != null && Authentication.Session.UserID == user && Scores(3)[1] > 0);	// signed in again, its state loaded
+			TestEngine.RunUntil(() => Authentication.Session != null && Authentication.Session.UserID == user && Scores(3)[1] > 0);	// signed in again, its state loaded
 			Assert.Equal(merged, Scores(3));
 
 			// The first phone again: its data folder, the game started on it loads the merged progress.
@@ -297,7 +286,7 @@ namespace Pets.Tests.Social
 			StartScene.Prepare(StandIn.DataPath);
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			Press(kTitle + "Play");
-			RunUntil(() => Shows(kMetaMap) && Authentication.Session != null);
+			TestEngine.RunUntil(() => Shows(kMetaMap) && Authentication.Session != null);
 			Assert.Equal(user, Authentication.Session.UserID);
 			Assert.Equal(merged, Scores(3));
 		}
@@ -321,7 +310,7 @@ namespace Pets.Tests.Social
 			{
 				int posted = StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST");
 				Press(kSettings + "Sound/" + sound);
-				RunUntil(() => StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
+				TestEngine.RunUntil(() => StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
 			}
 
 			IAudioManager audio = GameSystems.Get<IAudioManager>();
@@ -332,7 +321,7 @@ namespace Pets.Tests.Social
 
 			Start(keepDevice: true);
 			Press(kTitle + "Play");
-			RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			TestEngine.RunUntil(() => Shows(kMetaMap) && MapHud.Get != null && !UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 			audio = GameSystems.Get<IAudioManager>();
 			Assert.Equal(0f, audio.GetVolumeForMusic());
 			Assert.Equal(0f, audio.GetVolumeForSFX());
@@ -349,7 +338,7 @@ namespace Pets.Tests.Social
 
 			GiveUpARoundStartedAt("3");
 			Press(kIncentive + "Login");
-			RunUntil(() => FB.IsLoggedIn && Shows("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect"));	// its reward
+			TestEngine.RunUntil(() => FB.IsLoggedIn && Shows("UIGlobal/StackedDialogParent/FacebookIncentive(Clone)/Collect"));	// its reward
 		}
 
 		private const string kIncentive = "UIGlobal/DialogParent/FacebookIncentive(Clone)/";
@@ -371,16 +360,16 @@ namespace Pets.Tests.Social
 				ZEventSystem.AddListener(onIntro);
 				Press(kNodes);
 				Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-				RunUntil(() => introDone);
+				TestEngine.RunUntil(() => introDone);
 				ZEventSystem.RemoveListener(onIntro);
 				Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
 				Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
 				Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
-				RunUntil(() => Shows(kMetaMap));
+				TestEngine.RunUntil(() => Shows(kMetaMap));
 			}
 			Press(kNodes);
 			Press(kLives + "AskFriends/Ask");
-			RunUntil(() => Shows(kAsk + "Grid/InviteFriendItem"));
+			TestEngine.RunUntil(() => Shows(kAsk + "Grid/InviteFriendItem"));
 			Assert.Equal(2, Program.ActiveButtons().Count(b => Program.PathOf(b.transform) == kAsk + "Grid/InviteFriendItem"));
 
 			Press(kAsk + "SelectAll");
@@ -392,7 +381,7 @@ namespace Pets.Tests.Social
 			Press(kAsk + "Grid/InviteFriendItem");
 			Press(kAsk + "Grid/InviteFriendItem", 2);
 			Press(kAsk + "Send");
-			RunUntil(() => !Shows(kAsk + "Send"));
+			TestEngine.RunUntil(() => !Shows(kAsk + "Send"));
 			FB.StandInAppRequest asked = FB.StandInSentRequests[1];
 			Assert.Equal(StartScene.kFriendIds, asked.To.OrderBy(id => id));
 			Assert.Equal("{\"life\":1,\"isrequest\":true}", asked.Data);
@@ -409,14 +398,14 @@ namespace Pets.Tests.Social
 		{
 			PlayLevelOne(30, facebook: true);
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/Mail");
-			RunUntil(() => Shows(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill"));
+			TestEngine.RunUntil(() => Shows(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill"));
 			UIFriendGift[] rows = GameObject.Find(kMessages + "Grid").GetComponentsInChildren<UIFriendGift>();
 			Assert.Equal(2, rows.Length);
 			UIFriendGift ask = rows.Single(r => r.AppRequest.Data.IsRequest);
 			Assert.Equal(StartScene.kFriendIds[1], ask.AppRequest.Info.From.Id);
 
 			Press(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill", Array.IndexOf(rows, ask) + 1);
-			RunUntil(() => ask.IsFulfilled);
+			TestEngine.RunUntil(() => ask.IsFulfilled);
 			FB.StandInAppRequest sent = Assert.Single(FB.StandInSentRequests);
 			Assert.Equal(new[] { StartScene.kFriendIds[1] }, sent.To);
 			Assert.Equal("{\"life\":1,\"isrequest\":false}", sent.Data);
@@ -431,7 +420,7 @@ namespace Pets.Tests.Social
 			PlayLevelOne(30, facebook: true);
 			Press(kMetaMap);
 			Press(kLeaderboard + "Invites/Facebook");
-			RunUntil(() => FB.StandInSentRequests.Count == 1);
+			TestEngine.RunUntil(() => FB.StandInSentRequests.Count == 1);
 			StandIn.RunFrames(30);
 
 			Assert.True(FB.StandInSentRequests[0].Cancelled);

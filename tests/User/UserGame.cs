@@ -4,7 +4,6 @@ using System.Collections.Generic;
 using System.IO;
 using System.Reflection;
 using System.Runtime.CompilerServices;
-using System.Threading;
 using GameServer;
 using leash.core.subsystems;
 using leash.game.systems;
@@ -152,16 +151,7 @@ namespace Pets.Tests.User
 		// Runs frames (letting the network answer) until the condition holds; fails after a few seconds.
 		public static void RunUntil(Func<bool> condition)
 		{
-			DateTime end = DateTime.UtcNow.AddSeconds(10);
-			while (!condition())
-			{
-				if (DateTime.UtcNow > end)
-				{
-					throw new TimeoutException("The condition did not come true");
-				}
-				StandIn.RunFrames(1);
-				Thread.Sleep(1);
-			}
+			TestEngine.RunUntil(condition, 10);
 		}
 
 		public static void RunSeconds(float seconds)
