@@ -1,7 +1,5 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using Host;
 using leash.core.subsystems;
 using leash.game.state;

@@ -8,8 +8,9 @@ namespace Pets.Tests.User
 	public class FetchTests
 	{
 		// The fetch bonus on the map: Max brings his ball (the debug menu's "Start Fetch", as the daily bonus does), which
-		// can be tapped once its animation in has ended; a tap on it starts the game of fetch, the map fades and the HUD's meters give way; when Max's fetch ends (his
-		// animator's event) he leaves the prize, and a tap on it gives the daily reward and brings the HUD back.
+		// can be tapped once its animation in has ended; a tap on it starts the game of fetch, the map fades and the HUD's
+		// meters give way; when Max's fetch ends (his animator's event) he leaves the prize, and a tap on it gives the daily
+		// reward and brings the HUD back.
 		[Fact]
 		public void TappingMaxsBallStartsFetchAndTappingTheCaughtPrizeGivesTheDailyReward()
 		{
