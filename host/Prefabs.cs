@@ -174,9 +174,7 @@ namespace Host
 					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
 					// The coin meter: the player's balance, and its button, which opens the coin store.
 					hud.m_CoinMeter = CommandButton(hud.m_TopElements.gameObject, "Coins", "showcoinstore").gameObject;
-					UIConnector balance = Child(hud.m_CoinMeter, "Balance").AddComponent<UIConnector>();
-					balance.m_Component = balance.gameObject.AddComponent<Text>();
-					balance.m_ProcessType = UIConnector.eProcesses.CoinBalance;
+					Connector(hud.m_CoinMeter, "Balance", UIConnector.eProcesses.CoinBalance);
 					UIBankButton bank = hud.m_CoinMeter.AddComponent<UIBankButton>();	// a bought pack's effect over it
 					bank.m_PurchaseEffect = Resources.Load<GameObject>("UI/CoinPurchaseFx");
 					bank.m_PurchaseEffecPosition = hud.m_CoinMeter.transform;
@@ -777,9 +775,7 @@ namespace Host
 					banner.m_Objective = Child(go, "Objective").transform;
 					banner.m_IconAnchor = Child(go, "Icon").AddComponent<Image>();
 					banner.m_TimeOnScreen = 2f;
-					UIConnector goal = Child(go, "Goal").AddComponent<UIConnector>();
-					goal.m_Component = goal.gameObject.AddComponent<Text>();
-					goal.m_ProcessType = UIConnector.eProcesses.LevelObjective;
+					Connector(go, "Goal", UIConnector.eProcesses.LevelObjective);
 					go.AddComponent<Button>();
 					PersistentCall.Wire(go, banner, "ObjectiveClicked");
 				}
@@ -1327,9 +1323,7 @@ namespace Host
 					offer.m_IAPPrice = Label(go, "Price").gameObject;
 					offer.m_IAPQuantity = Label(go, "Quantity").gameObject;
 					offer.m_Bank = Child(go, "Bank");
-					UIConnector bank = Child(offer.m_Bank, "Balance").AddComponent<UIConnector>();
-					bank.m_Component = bank.gameObject.AddComponent<Text>();
-					bank.m_ProcessType = UIConnector.eProcesses.CoinBalance;
+					Connector(offer.m_Bank, "Balance", UIConnector.eProcesses.CoinBalance);
 				}
 			},
 			// The won round (UIPrePostGame in its success mode): the score counted up, a star lit at each star score, and
@@ -1758,6 +1752,14 @@ namespace Host
 			parent.AddComponent<UIDialogAnimParent>();
 			parent.AddComponent<PopupParentClips>();
 			return parent;
+		}
+
+		// A text that the game keeps up to date (UIConnector): the coin balance, the level's objective.
+		private static void Connector(GameObject parent, string name, UIConnector.eProcesses process)
+		{
+			UIConnector connector = Child(parent, name).AddComponent<UIConnector>();
+			connector.m_Component = connector.gameObject.AddComponent<Text>();
+			connector.m_ProcessType = process;
 		}
 
 		// A map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or collected; a press
