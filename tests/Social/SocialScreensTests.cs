@@ -7,6 +7,7 @@ using leash.core.subsystems;
 using leash.game.progress;
 using leash.game.ui;
 using Assets.Pets.Scripts;
+using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
 
@@ -63,9 +64,7 @@ namespace Pets.Tests.Social
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			TestEngine.RunUntil(() => introDone);
-			Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+			StoreGame.QuitTheRound();
 		}
 
 		// The title's age gate, passed at the given age.
@@ -362,9 +361,7 @@ namespace Pets.Tests.Social
 				Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 				TestEngine.RunUntil(() => introDone);
 				ZEventSystem.RemoveListener(onIntro);
-				Press("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-				Press("UIGlobal/DialogParent/PauseMenu(Clone)/Quit");
-				Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
+				StoreGame.QuitTheRound();
 				TestEngine.RunUntil(() => Shows(kMetaMap));
 			}
 			Press(kNodes);
