@@ -200,9 +200,10 @@ namespace Host
 					hud.m_MessageCountLabel = Label(hud.m_NewMessagesObject, "Count");
 					// The video ad's button (shown while the player may watch one): it offers a video for a reward.
 					hud.m_VideoAdButton = Child(g, "VideoAd");
-					hud.m_VideoAdButton.AddComponent<UIVideoAdButton>().m_VideoAdText = Label(hud.m_VideoAdButton, "Text").gameObject;
+					UIVideoAdButton videoAd = hud.m_VideoAdButton.AddComponent<UIVideoAdButton>();
+					videoAd.m_VideoAdText = Label(hud.m_VideoAdButton, "Text").gameObject;
 					hud.m_VideoAdButton.AddComponent<Button>();
-					PersistentCall.Wire(hud.m_VideoAdButton, hud.m_VideoAdButton.GetComponent<UIVideoAdButton>(), "StartVideoAd");
+					PersistentCall.Wire(hud.m_VideoAdButton, videoAd, "StartVideoAd");
 					Child(g, "MetaMap").AddComponent<Button>();
 					PersistentCall.Wire(g.transform.Find("MetaMap").gameObject, hud, "ShowMetaMap");
 					// The event's button (shown while the Orange Throne is on): on the saga map it enters the event's map (or, below

@@ -59,20 +59,10 @@ namespace Pets.Tests.Animation
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start())
 			{
-				for (int level = 1; level <= 3; level++)
+				for (int level = 1; level <= 2; level++)
 				{
 					board.Puzzle = global::Puzzle.get;
-					for (int i = 0; i < 20 && !board.Puzzle.roundOver && level < 3; i++)
-					{
-						board.PlayAMatch();
-						board.WaitForTheMove(30);
-					}
-					if (level == 3)
-					{
-						board.PlayAMatch();
-						TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
-						return;
-					}
+					PlayTheRoundOut(board);
 					Assert.True(board.Puzzle.progressEvent.goalAchieved);	// every move taken (a refilled spot's match is hit, its pieces stay selectable)
 					Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
 					TestEngine.RunUntil(() => SagaMap.Get != null && SagaMap.Get.LevelUnlockInProgress, 30);
@@ -87,6 +77,9 @@ namespace Pets.Tests.Animation
 					TestEngine.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == level + 1, 30);
 					TestEngine.RunUntil(() => board.Raised<PuzzlePresentationEvent>().Count(e => e.type == PuzzlePresentationEvent.types.IntroComplete) == level + 1, 30);
 				}
+				board.Puzzle = global::Puzzle.get;
+				board.PlayAMatch();
+				TestEngine.RunUntil(() => board.Puzzle.movesEvent.movesLeft == 2, 30);	// level 3's three moves, one played
 			}
 		}
 
@@ -98,11 +91,7 @@ namespace Pets.Tests.Animation
 			const string kUnlock = "UIGlobal/DialogParent/CharacterUnlock(Clone)";
 			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 10))
 			{
-				for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
-				{
-					board.PlayAMatch();
-					board.WaitForTheMove(30);
-				}
+				PlayTheRoundOut(board);
 				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
 				while (!Shows(kUnlock + "/OK"))
 				{
@@ -115,6 +104,16 @@ namespace Pets.Tests.Animation
 				Assert.Contains("[host] text " + kUnlock + "/Name: Chloe", TestEngine.PrintedLines("texts"));
 				Press(kUnlock + "/OK");
 				TestEngine.RunUntil(() => !Shows(kUnlock + "/OK"), 30);
+			}
+		}
+
+		// The round's matches, each move and its cascades waited for, until the round is over (or twenty moves).
+		private static void PlayTheRoundOut(PuzzleBoard board)
+		{
+			for (int i = 0; i < 20 && !board.Puzzle.roundOver; i++)
+			{
+				board.PlayAMatch();
+				board.WaitForTheMove(30);
 			}
 		}
 
