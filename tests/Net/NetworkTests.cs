@@ -170,8 +170,20 @@ namespace Pets.Tests.Net
 			Assert.Equal(leash.game.localization.PetsLocalization.Get("strings", "#concPlayTitle"), dialog.m_DialogTitle.text);
 			Assert.True(dialog.m_DialogChoiceBox.transform.Find("Choice1").gameObject.activeSelf);
 
-			dialog.m_DialogChoiceBox.transform.Find("Choice1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();	// Retry
-			NetTestServer.RunUntil(() => leash.game.systems.GameStartup.Instance != null && leash.game.systems.GameStartup.Instance != first && leash.core.subsystems.GameSystems.Instance.IsInitialized);
+			// Retry. A save that the game posted as the server began to answer 401 has its own dialog, which shows once this one
+			// closes (the restart waits for it): each is answered with Retry until the game has restarted.
+			System.Func<bool> restarted = () => leash.game.systems.GameStartup.Instance != null && leash.game.systems.GameStartup.Instance != first && leash.core.subsystems.GameSystems.Instance.IsInitialized;
+			while (true)
+			{
+				ScreenDialog answered = dialog;
+				answered.m_DialogChoiceBox.transform.Find("Choice1").GetComponent<UnityEngine.UI.Button>().onClick.Invoke();	// Retry
+				NetTestServer.RunUntil(() => restarted() || ((dialog = Object.FindObjectOfType<ScreenDialog>()) != null && dialog != answered));
+				if (restarted())
+				{
+					break;
+				}
+				StandIn.RunFrames(30);
+			}
 
 			Assert.True(server.RequestsTo("/cdn/").Count > configFetches);
 		}
