@@ -83,30 +83,6 @@ namespace Pets.Tests.Animation
 			}
 		}
 
-		// Level 11's data introduces Chloe: a tester's start at level 10 (`-startuplevel 10`), its round won and Next pressed (the
-		// first map visit's credit and prompts answered), the unlock sequence ends with her unlock dialog, and its OK closes it.
-		[Fact]
-		public void WinningLevelTenShowsChloesUnlockDialogAsLevelElevenUnlocksAndOkClosesIt()
-		{
-			const string kUnlock = "UIGlobal/DialogParent/CharacterUnlock(Clone)";
-			using (PuzzleBoard board = PuzzleBoard.Start(startupLevel: 10))
-			{
-				PlayTheRoundOut(board);
-				Press("UIGlobal/DialogParent/PostRoundPopup(Clone)/Next");
-				while (!Shows(kUnlock + "/OK"))
-				{
-					TestEngine.RunUntil(() => Shows(kUnlock + "/OK") || Shows(PuzzleBoard.kClaim) || Shows(kNotifications), 30);
-					if (!Shows(kUnlock + "/OK"))
-					{
-						Press(Shows(PuzzleBoard.kClaim) ? PuzzleBoard.kClaim : kNotifications);
-					}
-				}
-				Assert.Contains("[host] text " + kUnlock + "/Name: Chloe", TestEngine.PrintedLines("texts"));
-				Press(kUnlock + "/OK");
-				TestEngine.RunUntil(() => !Shows(kUnlock + "/OK"), 30);
-			}
-		}
-
 		// The round's matches, each move and its cascades waited for, until the round is over (or twenty moves).
 		private static void PlayTheRoundOut(PuzzleBoard board)
 		{

@@ -99,18 +99,22 @@ namespace Pets.Tests.Puzzle
 			Assert.True(board.Puzzle.progressEvent.goalAchieved);
 		}
 
-		// Level 11's data introduces Chloe: her scene brings her onto the round in Max's place, and a tap on her (the
-		// host's line) touches her.
+		// Level 14's data introduces Chloe (the Big Dog Park's first level, its node pressed at a tester's start at level 15):
+		// her scene brings her onto the round in Max's place, and a tap on her (the host's line) touches her.
 		[Fact]
-		public void LevelElevenIntroducesChloeAndHerSceneBringsHerOntoTheRound()
+		public void LevelFourteenIntroducesChloeAndHerSceneBringsHerOntoTheRound()
 		{
-			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 11);
-			Assert.Equal("Chloe", board.Level.Tuning.CharacterIntroducedInLevel);
+			bool introDone = false;
+			User.UserGame.StartOnTheMap(startupLevel: 15);
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
+			Store.StoreGame.Press("pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/MapNode(Clone)");
+			Store.StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			TestEngine.RunUntil(() => introDone);
+			Assert.Equal("Chloe", SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.Tuning.CharacterIntroducedInLevel);
 
-			Assert.Equal(Puzzle_Character.Character.Chloe, board.Puzzle.GetCharacter());
+			Assert.Equal(Puzzle_Character.Character.Chloe, global::Puzzle.get.GetCharacter());
 			Puzzle_Character chloe = ZEnvironment.get.GetComponentInChildren<Puzzle_Character>();
 			Assert.Equal(new[] { "chloe" }, CharacterTouchTests.Taps(ZEnvironment.get.m_SceneCamera, chloe.transform.position));
-			Assert.Empty(board.BoardErrors());
 		}
 
 		// Level 12 is laid out for a match of five and a combo: swapping c3's piece with c4's below it makes five of a

@@ -250,6 +250,26 @@ namespace Pets.Tests.Start
 			Assert.Equal(eStates.map, m_States.Last());
 		}
 
+		// The Dog Park's end shows the sign of the pet that the next chapter's data introduces (Chloe, level 14): her name
+		// and level; a new player's press opens the upcoming-pet popup with her text, which OK closes.
+		[Fact]
+		public void TheDogParksUpcomingPetSignShowsChloeAndOpensHerUpcomingPetPopup()
+		{
+			string sign = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/UpcomingPet/UpcomingSign(Clone)";
+			string popup = "UIGlobal/DialogParent/UpcomingPetPopup(Clone)";
+			ToTheMap();
+			WaitForButton(sign + "/Active");
+			string texts = TestEngine.Printed("texts");
+			Assert.Contains(sign + "/Name: Chloe", texts);
+			Assert.Contains(sign + "/Level: Level 14", texts);
+
+			Assert.True(Program.Play("press " + sign + "/Active"));
+			WaitForButton(popup + "/OK");
+			Assert.Contains(popup + "/Description: Chloe is waiting in the Big Dog Park! Reach her level to play with her.", TestEngine.Printed("texts"));
+			Assert.True(Program.Play("press " + popup + "/OK"));
+			RunUntil(() => GameObject.Find(popup) == null);
+		}
+
 		// Past the Orange Throne's required level (level 1 won), the event button enters the event's map: its levels' nodes
 		// (the event's levels from the server) and its reward chest.
 		[Fact]

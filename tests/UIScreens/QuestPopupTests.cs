@@ -14,6 +14,7 @@ namespace Pets.Tests.UIScreens
 		private const string kGate = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNodeViral(Clone)";
 		private const string kPopup = "UIGlobal/DialogParent/ViralPopup(Clone)";
 		private const string kRecipe = kPopup + "/Quests/Slot0/QuestRecipe(Clone)";
+		private const string kUnlock = "UIGlobal/DialogParent/CharacterUnlock(Clone)";
 		private const string kLevel14 = "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/MapNode(Clone)";
 
 		// A tester's start at level 14 (the chapter's levels won, its gate closed): the gate's node opens its popup, whose
@@ -49,9 +50,10 @@ namespace Pets.Tests.UIScreens
 		// The quest level won (drags of the matches its board offers) from the same start: the won round queues the gate's
 		// popup, open (Next), whose quest pane in its success mode shows the quest done and just done and, every quest
 		// done, its Success label (no UnlockNow, no timer); the chapter's gate is passed. Next returns to the map, which
-		// now holds the Big Dog Park and opens the open gate's popup again; its Next closes it, and level 14's node plays.
+		// now holds the Big Dog Park: level 14, which the data says introduces Chloe, unlocks with her unlock dialog (OK
+		// closes it), then the open gate's popup shows again; its Next closes it, and level 14's node plays.
 		[Fact]
-		public void WinningTheQuestLevelShowsItsSuccessAndOpensTheGateToLevelFourteen()
+		public void WinningTheQuestLevelShowsItsSuccessAndOpensTheGateToLevelFourteenWithChloesUnlockDialog()
 		{
 			UserGame.StartOnTheMap(startupLevel: 14);
 			StoreGame.Press(kGate);
@@ -75,6 +77,9 @@ namespace Pets.Tests.UIScreens
 
 			StoreGame.Press(kPopup + "/Completed/Next");
 			TestEngine.RunUntil(() => GameSystems.Get<IGameManager>().gameState == eStates.map);
+			StoreGame.WaitForButton(kUnlock + "/OK");
+			Assert.Equal("Chloe", StoreGame.Text(kUnlock + "/Name"));
+			StoreGame.Press(kUnlock + "/OK");
 			StoreGame.Press(kPopup + "/Completed/Next");
 			TestEngine.RunUntil(() => GameObject.Find(kPopup) == null);
 			StoreGame.Press(kLevel14);
