@@ -104,17 +104,13 @@ namespace Pets.Tests.Puzzle
 		[Fact]
 		public void LevelFourteenIntroducesChloeAndHerSceneBringsHerOntoTheRound()
 		{
-			bool introDone = false;
-			User.UserGame.StartOnTheMap(startupLevel: 15);
-			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
-			Store.StoreGame.Press("pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/MapNode(Clone)");
-			Store.StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-			TestEngine.RunUntil(() => introDone);
-			Assert.Equal("Chloe", SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.Tuning.CharacterIntroducedInLevel);
+			using PuzzleBoard board = PuzzleBoard.Start("level-014", startupLevel: 15, node: "pfr_map(Clone)/MapZone_DogParkLarge(Clone)/Offset/Nodes/MapNode(Clone)");
+			Assert.Equal("Chloe", board.Level.Tuning.CharacterIntroducedInLevel);
 
-			Assert.Equal(Puzzle_Character.Character.Chloe, global::Puzzle.get.GetCharacter());
+			Assert.Equal(Puzzle_Character.Character.Chloe, board.Puzzle.GetCharacter());
 			Puzzle_Character chloe = ZEnvironment.get.GetComponentInChildren<Puzzle_Character>();
 			Assert.Equal(new[] { "chloe" }, CharacterTouchTests.Taps(ZEnvironment.get.m_SceneCamera, chloe.transform.position));
+			Assert.Empty(board.BoardErrors());
 		}
 
 		// Level 12 is laid out for a match of five and a combo: swapping c3's piece with c4's below it makes five of a

@@ -38,8 +38,9 @@ namespace Pets.Tests.Puzzle
 
 		// levelGuid: the level the map selects (level 1, the player's furthest, unless another is named).
 		// onTheMap runs before the level's node is pressed, onThePopup before Play on its pre-round popup.
-		// startupLevel: the tester's start instead (`-startuplevel N`): the levels before it played, its round entered at once.
-		public static PuzzleBoard Start(string levelGuid = "level-001", Action onTheMap = null, Action onThePopup = null, int startupLevel = 0)
+		// startupLevel: the tester's start instead (`-startuplevel N`): the levels before it played, its round entered at once,
+		// unless a node is named: then the map shows and that node is pressed instead of level 1's.
+		public static PuzzleBoard Start(string levelGuid = "level-001", Action onTheMap = null, Action onThePopup = null, int startupLevel = 0, string node = null)
 		{
 			PuzzleBoard board = new PuzzleBoard();
 			TestEngine.Fresh();	// with the ZProcessor, the Resources folder and a data folder of its own
@@ -58,6 +59,9 @@ namespace Pets.Tests.Puzzle
 			if (startupLevel > 0)
 			{
 				TestEngine.CommandLine("-startuplevel", startupLevel.ToString());
+			}
+			if (startupLevel > 0 && node == null)
+			{
 				onTheMap?.Invoke();	// here, before the start scene is built
 				return board.Play(null);
 			}
@@ -65,11 +69,11 @@ namespace Pets.Tests.Puzzle
 			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
 			StandIn.RunFrames(1);
 			TestSetup.get.m_StartupStageIndex = eStates.map;
-			// The shipped login promotion's credit, given on the first map visit, claimed; then level 1's node on the map (the
-			// first), and Play on its pre-round popup.
+			// The shipped login promotion's credit, given on the first map visit, claimed; then the node (level 1's, the
+			// first on the map, unless another is named), and Play on its pre-round popup.
 			WaitForButton(kClaim);
 			Assert.True(Program.Play("press " + kClaim));
-			string node = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			node = node ?? "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 			WaitForButton(node);
 			onTheMap?.Invoke();
 			Assert.True(Program.Play("press " + node));
