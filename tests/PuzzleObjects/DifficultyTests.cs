@@ -8,6 +8,7 @@ using leash.game;
 using leash.game.progress;
 using Newtonsoft.Json.Linq;
 using Pets.Tests.Puzzle;
+using Pets.Tests.Store;
 using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
@@ -74,10 +75,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Equal("/advice/android/DDA", request.Path);
 			Assert.Contains("\"current_level_name\":\"Level_001\"", request.Text);
 
-			Assert.True(Host.Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
-			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
-			PuzzleBoard.WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
-			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
+			StoreGame.QuitTheRound();
 			EnterLevel(node);
 
 			Assert.Equal(30, dda.GetTargetPuzzleSeed());

@@ -13,6 +13,7 @@ using leash.game.state;
 using leash.game.progress;
 using leash.game.ui;
 using leash.game.systems;
+using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
 
@@ -145,10 +146,7 @@ namespace Pets.Tests.Start
 			PuzzleLevelSetRes set = global::Puzzle.get.puzzleLevelData.PuzzleLevelSetRes;
 			Assert.All(new[] { set.m_BackgroundRef, set.m_FTUEFingerRef, set.m_FTUEInstructionsRef }, r => Assert.NotNull(r.LoadedObject));
 			Assert.NotNull(GameObject.Find("pfr_puzzle(Clone)/Puzzle/BoardBackground(Clone)"));
-			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
-			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
-			WaitForButton("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
-			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
+			StoreGame.QuitTheRound();
 			RunUntil(() => GameObject.Find("Tip_Moves(Clone)") != null);	// and on the way out: a tip
 			Assert.Contains("Tip_Moves(Clone)/Text: Tip: match four", TestEngine.Printed("texts"));
 			RunUntil(() => GameObject.Find("pfr_map(Clone)") != null);
@@ -395,15 +393,14 @@ namespace Pets.Tests.Start
 			RunUntil(() => saves() > 0);
 			Assert.True(Program.Play("offline"));
 			int before = saves();
+			bool introDone = false;
+			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			PlayLevelOne();	// Play spends a life and saves
-			RunUntil(() => GameObject.Find("pfr_puzzle(Clone)") != null);
+			RunUntil(() => introDone);	// the round can be paused once its intro is done
 			Assert.Equal(before, saves());
 
 			Assert.True(Program.Play("online"));
-			WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
-			Assert.True(Program.Play("press UIGlobal/HUDCanvas/GameHUD(Clone)/Pause"));
-			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseMenu(Clone)/Quit"));
-			Assert.True(Program.Play("press UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit"));
+			StoreGame.QuitTheRound();
 			RunUntil(() => saves() > before);
 		}
 
