@@ -354,15 +354,7 @@ namespace Pets.Tests.Social
 			IPlayerLives lives = GameSystems.Get<IPlayerLives>();
 			while (!lives.outOfLives)
 			{
-				bool introDone = false;
-				ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
-				ZEventSystem.AddListener(onIntro);
-				Press(kNodes);
-				Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-				TestEngine.RunUntil(() => introDone);
-				ZEventSystem.RemoveListener(onIntro);
-				StoreGame.QuitTheRound();
-				TestEngine.RunUntil(() => Shows(kMetaMap));
+				StoreGame.LoseALife();
 			}
 			Press(kNodes);
 			Press(kLives + "AskFriends/Ask");

@@ -5,23 +5,8 @@ namespace Pets.Tests.Store
 {
 	public class SpendTests
 	{
-		private const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
 		private const string kLives = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Lives";
 		private const string kRefill = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/Refill";
-
-		// A round of level 1 quit from its pause menu: its life is lost.
-		private static void LoseALife()
-		{
-			bool introDone = false;
-			ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
-			ZEventSystem.AddListener(onIntro);
-			StoreGame.Press(kNode);
-			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
-			TestEngine.RunUntil(() => introDone);	// the round can be paused once its intro is done
-			ZEventSystem.RemoveListener(onIntro);
-			StoreGame.QuitTheRound();
-			StoreGame.WaitForButton(StoreGame.kCoinMeter);
-		}
 
 		// Coins spent: the lives popup's Refill buys the lives back with the wallet's coins (the shipped seeded coins), and
 		// the coin meter shows what is left; a refill the coins left can't pay for spends nothing and opens the contextual
@@ -31,7 +16,7 @@ namespace Pets.Tests.Store
 		{
 			StoreGame.ToTheMap();
 			string user = Authentication.Session.UserID;
-			LoseALife();
+			StoreGame.LoseALife();
 			leash.game.progress.IPlayerLives lives = leash.core.subsystems.GameSystems.Get<leash.game.progress.IPlayerLives>();
 			Assert.False(lives.maxed);
 
@@ -42,7 +27,7 @@ namespace Pets.Tests.Store
 			Assert.Equal(100 - 60, StartScene.Server.WalletBalance(user));
 			TestEngine.RunUntil(() => StoreGame.Text(StoreGame.kCoinMeter + "/Balance") == "40");
 
-			LoseALife();
+			StoreGame.LoseALife();
 			StoreGame.Press(kLives);
 			StoreGame.Press(kRefill);
 			StoreGame.WaitForButton("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Buy");

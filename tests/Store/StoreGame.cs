@@ -98,6 +98,20 @@ namespace Pets.Tests.Store
 			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
 		}
 
+		// A round of level 1 (the map's first node) quit from its pause menu: its life is lost, and the map is back.
+		public static void LoseALife()
+		{
+			bool introDone = false;
+			ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
+			ZEventSystem.AddListener(onIntro);
+			Press("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
+			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			TestEngine.RunUntil(() => introDone);	// the round can be paused once its intro is done
+			ZEventSystem.RemoveListener(onIntro);
+			QuitTheRound();
+			WaitForButton(kCoinMeter);
+		}
+
 		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
 		public static void WaitForButton(string path)
 		{
