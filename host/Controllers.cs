@@ -160,6 +160,19 @@ namespace Host
 			return controller;
 		}
 
+		// The Norman vent (IceBlock): its "open" trigger (m_VentOpenFlag, set as it breaks) plays the opening, at whose end its
+		// tracker raises NormanVentsOpenAnimationEnd, on which the vent frees its cells' fill holds and leaves the board.
+		public static AnimatorController NormanVent()
+		{
+			AnimatorController controller = new AnimatorController();
+			AnimatorState idle = controller.AddState("Idle", 1f, true);
+			AnimatorState open = controller.AddState("Open", 0.5f);
+			Tracker(open, MecanimTracker.StateEvents.None, MecanimTracker.StateEvents.NormanVentsOpenAnimationEnd);
+			idle.AddTransition(open).AddCondition(If, 0f, "open");
+			open.AddExitTimeTransition(controller.AddState("Opened"));
+			return controller;
+		}
+
 		// A MecanimStateTracker on the state: the event it raises as the state is entered, and the one as it is left.
 		private static MecanimStateTracker Tracker(AnimatorState state, MecanimTracker.StateEvents enter, MecanimTracker.StateEvents exit)
 		{

@@ -602,6 +602,7 @@ namespace Host
 					vent.m_NormanSpriteContainer.AddComponent<SpriteRenderer>();
 					vent.m_HitsLabel = Child(go, "Hits").AddComponent<TMPro.TextMeshProUGUI>();
 					vent.m_Animator = go.AddComponent<Animator>();
+					vent.m_Animator.runtimeAnimatorController = Controllers.NormanVent();
 					vent.m_BirdTarget = Child(go, "BirdTarget").transform;
 					vent.m_VentOpenFlag = "open";
 				}
