@@ -620,6 +620,9 @@ namespace Host
 			},
 			// A transport's portal (PuzzleLevelGameRes.m_Portals, an in and an out for each colour): art alone.
 			{ "Puzzle/Obstacles/Portal", go => { } },
+			// The viper's head and a segment of its body (PuzzleLevelGameRes.m_ViperHead, m_ViperBody): art alone.
+			{ "Puzzle/Obstacles/ViperHead", go => { } },
+			{ "Puzzle/Obstacles/ViperBody", go => { } },
 			// The level set's board background (built under the puzzle) and its tutorial finger: art alone.
 			{ "Puzzle/BoardBackground", go => { } },
 			{ "UI/FTUEFinger", go => { } },

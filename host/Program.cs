@@ -20,7 +20,7 @@ namespace Host
 	//   alert N              presses the N-th button of the open native alert
 	//   texts                lists the active labels with the text they show
 	//   board                lists the puzzle's pieces (column, row, type) at their screen coordinates ("hint" on those the hint
-	//                        shows), the moves and score
+	//                        shows, "viper" on those under the viper), the moves and score
 	//   wait N               runs N frames
 	//   back                 the phone's back button
 	//   away S               the app goes to the background for S seconds (the device's home button) and comes back
@@ -213,7 +213,7 @@ namespace Host
 				Vector2 screen = ScreenOf(puzzle, piece.coordinates);
 				Animation layer = piece.GetAnimLayer((int)PuzzlePiece.eAnimLayers.all);	// where the piece plays the hint's clip
 				bool hint = puzzle.m_HintAnimClip != null && layer != null && layer.IsPlaying(puzzle.m_HintAnimClip.name);
-				Console.WriteLine(string.Format("[host] piece {0},{1} {2} at {3:0} {4:0}{5}", piece.coordinates.col, piece.coordinates.row, piece.m_PieceType, screen.x, screen.y, hint ? " hint" : ""));
+				Console.WriteLine(string.Format("[host] piece {0},{1} {2} at {3:0} {4:0}{5}{6}", piece.coordinates.col, piece.coordinates.row, piece.m_PieceType, screen.x, screen.y, hint ? " hint" : "", piece.boardSpot.m_Viper ? " viper" : ""));
 			}
 		}
 

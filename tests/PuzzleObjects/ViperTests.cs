@@ -16,6 +16,19 @@ namespace Pets.Tests.PuzzleObjects
 			return board.Puzzle.board.Where(bs => bs.m_Viper).Select(bs => bs.coordinates.print).ToArray();
 		}
 
+		// What the player sees of the viper: the host's `board` marks the pieces of the spots it holds "viper", and its head and
+		// each segment of its body (built from the level set's prefabs, under the puzzle) lie on those spots.
+		private static void AssertShown(PuzzleBoard board, string sHead)
+		{
+			string[] held = Held(board).OrderBy(s => s).ToArray();
+			string[] marked = TestEngine.PrintedLines("board").Where(l => l.EndsWith(" viper")).Select(l => l.Split(' ')[2].Split(',')).Select(cr => new CRPair(int.Parse(cr[0]), int.Parse(cr[1])).print).ToArray();
+			Assert.Equal(held, marked.OrderBy(s => s));
+			Dictionary<string, string> lying = board.Puzzle.transform.Cast<Transform>().Where(t => t.name.StartsWith("Viper")).ToDictionary(t => board.Puzzle.board.Single(bs => bs.localPosition == t.localPosition).coordinates.print, t => t.name);
+			Assert.Equal(held, lying.Keys.OrderBy(s => s));
+			Assert.StartsWith("ViperHead", lying[sHead]);
+			Assert.Equal(held.Length - 1, lying.Values.Count(n => n.StartsWith("ViperBody")));
+		}
+
 		// Plays the swap, with the viper's hits heard.
 		private static List<ViperManager.ViperHitEvent> Swipe(PuzzleBoard board, CRPair crFrom, CRPair crTo)
 		{
@@ -26,10 +39,11 @@ namespace Pets.Tests.PuzzleObjects
 		}
 
 		[Fact]
-		public void AMoveThatMissesTheViperMovesItsHeadOnASpotAndFreesItsTail()
+		public void TheViperShowsWhereItLiesAMoveThatMissesItMovesItsHeadOnASpotAndFreesItsTailAndASwapIntoItIsRefused()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 6);
 			Assert.Equal(new[] { "a2", "a3", "a4" }, Held(board));
+			AssertShown(board, "a2");
 			// Swapping d3 and e3 matches e2-e3-e4, away from the viper.
 			board.Lay("12341", "34123", "12341", "34113", "12341");
 
@@ -42,8 +56,23 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Equal(3, held.Length);
 			Assert.Contains("a2", held);
 			Assert.Contains("a3", held);
-			Assert.Contains(held.Except(new[] { "a2", "a3" }).Single(), new[] { "a1", "b2" });
+			string head = held.Except(new[] { "a2", "a3" }).Single();
+			Assert.Contains(head, new[] { "a1", "b2" });
 			Assert.False(board.Puzzle.GetBoardSpot(new CRPair("a4")).blocked);
+			AssertShown(board, head);
+
+			// Swapping b3 with a3 (its body) would line a3's piece up with c3 and d3 (laid of its type X, the other types
+			// Y, Z, W laid without a match): the swap is refused, no move spent.
+			BoardSpot body = board.Puzzle.GetBoardSpot(new CRPair("a3"));
+			PuzzlePiece under = body.puzzlePiece;
+			string types = under.m_PieceType.ToString().Substring(1, 1) + string.Concat("1234".Where(c => c != under.m_PieceType.ToString()[1]));
+			board.Lay(new[] { "YZWYZ", "ZWYZW", "WYZWY", "WYXXZ", "ZWYZW" }.Select(r => string.Concat(r.Select(c => types["XYZW".IndexOf(c)]))).ToArray());
+			int moves = board.Puzzle.movesEvent.movesLeft;
+			Swipe(board, new CRPair("b3"), new CRPair("a3"));
+			Assert.Single(board.Raised<PuzzleMoveCompleteEvent>());
+			Assert.Equal(moves, board.Puzzle.movesEvent.movesLeft);
+			Assert.Same(under, body.puzzlePiece);
+			AssertShown(board, head);
 			Assert.Empty(board.BoardErrors());
 		}
 
@@ -62,6 +91,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Equal(CRPair.eRelatives.left, hit.direction);
 			// Hit, it does not move: its tail's spot is freed.
 			Assert.Equal(new[] { "a2", "a3" }, Held(board));
+			AssertShown(board, "a2");
 			Assert.Empty(board.BoardErrors());
 		}
 	}

@@ -10,7 +10,8 @@ using UnityEngine;
 /// m_TimeBetweenMoves apart. Its head enters a side spot that nothing holds, eating the piece there when
 /// m_EatTiles; the spot its tail leaves is free again. With m_SmartMove it takes the way that leaves it the most
 /// moves over the next m_MovesToLookAhead (ViperState compares the ways it looks at, ViperMoveOperation undoes
-/// them); otherwise any free way.
+/// them); otherwise any free way. The player sees it as PuzzleLevelGameRes' head (m_ViperHead) and a body segment
+/// (m_ViperBody) on each of its spots, moved with it.
 /// </summary>
 public class ViperManager : MonoBehaviour
 {
@@ -37,6 +38,10 @@ public class ViperManager : MonoBehaviour
 	private ViperObject m_Head;
 	private readonly List<ViperObject> m_Body = new List<ViperObject>();
 	private CRPair.eRelatives m_DirectionFacing = CRPair.eRelatives.notAdjacent;
+
+	// What the player sees of it: the head's object and the body's segments, from the neck to the tail.
+	private GameObject m_HeadObject;
+	private readonly List<GameObject> m_BodyObjects = new List<GameObject>();
 
 	// The hits of the player's move: whether it was hit, on its head, and the spot of the last hit's match.
 	private bool m_bHit;
@@ -94,6 +99,35 @@ public class ViperManager : MonoBehaviour
 		if (m_Head != null && m_Body.Count > 0)
 		{
 			m_DirectionFacing = (m_Head.BoardSpot.coordinates - m_Body[0].BoardSpot.coordinates).Relative();
+		}
+		if (m_Head != null)
+		{
+			PlaceSegments();
+		}
+	}
+
+	// Puts the head's object on the head's spot and a body segment on each of the body's spots: one built for each spot
+	// it grew onto, one taken off the board for each spot it left.
+	private void PlaceSegments()
+	{
+		PuzzleLevelGameRes pRes = Puzzle.get.puzzleLevelGameRes;
+		if (m_HeadObject == null)
+		{
+			m_HeadObject = Prefabber.Build(pRes.m_ViperHead, Puzzle.get.transform, true);
+		}
+		m_HeadObject.transform.localPosition = m_Head.BoardSpot.localPosition;
+		while (m_BodyObjects.Count < m_Body.Count)
+		{
+			m_BodyObjects.Add(Prefabber.Build(pRes.m_ViperBody, Puzzle.get.transform, true));
+		}
+		while (m_BodyObjects.Count > m_Body.Count)
+		{
+			ZDestroy.Destroy(m_BodyObjects[m_BodyObjects.Count - 1]);
+			m_BodyObjects.RemoveAt(m_BodyObjects.Count - 1);
+		}
+		for (int i = 0; i < m_Body.Count; ++i)
+		{
+			m_BodyObjects[i].transform.localPosition = m_Body[i].BoardSpot.localPosition;
 		}
 	}
 
@@ -172,6 +206,7 @@ public class ViperManager : MonoBehaviour
 				if (m_Body.Count + 1 > Mathf.Max(1, viperData.m_MinSize))
 				{
 					DoMove(ViperMoveTypes.Shrink, (BodyBeforeTail().BoardSpot.coordinates - Tail().BoardSpot.coordinates).Relative());
+					PlaceSegments();
 				}
 				continue;
 			}
@@ -180,6 +215,7 @@ public class ViperManager : MonoBehaviour
 			if (pWays.Count > 0)
 			{
 				DoMove(eStep, pWays[PuzzleRandomNumberSequence.Get().Range(0, pWays.Count)]);
+				PlaceSegments();
 				if (viperData.m_EatTiles && m_Head.BoardSpot.puzzlePiece != null)
 				{
 					m_Head.BoardSpot.puzzlePiece.Die(PuzzlePieceDestroyed.types.burned);
