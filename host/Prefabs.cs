@@ -86,6 +86,7 @@ namespace Host
 					map.m_MaxRoot = Child(g, "MaxRoot").transform;
 					map.m_ZoneDividerPrefab = Resources.Load<GameObject>("Map/ZoneDivider");
 					map.m_FtueDialogPrefab = Resources.Load<GameObject>("Map/FtueDialog");
+					map.m_FtueTextKey = "#FTUE_Map_Level1";	// the level-1 tutorial dialog's text
 					map.m_PortraitPrefab = Resources.Load<GameObject>("Map/Portrait");
 					map.m_RibbonMaterial = new Material((Shader)null);
 					map.m_RibbonSpacing = 0.5f;

@@ -1,11 +1,14 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Runtime.CompilerServices;
+using Facebook.Unity;
 using leash.core.localization;
 using leash.core.localization.ui;
 using leash.core.subsystems;
 using leash.game.localization;
+using Pets.Tests.Store;
 using StringTableToBinary;
 using UnityEngine;
 using Xunit;
@@ -50,6 +53,90 @@ namespace Pets.Tests.LocAudio
 
 			Assert.Equal("***strings-#No_Such_Key***", PetsLocalization.Get("strings", "#No_Such_Key"));
 			Assert.Equal("***strings-#No_Such_Key***", PetsLocalization.CreateLocString("strings", "#No_Such_Key").ProcessedString);
+		}
+
+		// The screens whose texts showed their keys, reached from the start by the host's input lines on a phone in each
+		// language, by a new player of 30 logged in to Facebook on the title: the login promotion's credit, the map's first
+		// tutorial, the lives popup and its asked-too-soon dialog, the message centre's rows and its invites (SMS, e-mail,
+		// Facebook), the coin store, the welcome offer, the leaderboard's gift, the settings' Facebook button (logged in,
+		// then out) and the info screen's usage sharing. No text shows a key or an unfilled {0}.
+		[Theory]
+		[InlineData("en")]
+		[InlineData("es")]
+		public void TheScreensShowTheirTextsNotTheirKeysInEnglishAndSpanish(string language)
+		{
+			const string kTitle = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/";
+			const string kLives = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/";
+			const string kMessages = "UIGlobal/DialogParent/MessageCenter(Clone)/";
+			const string kMenu = "UIGlobal/DialogParent/SlideOutSagaMenu(Clone)/";
+			const string kNetwork = kMenu + "Panel/Settings(Clone)/Networks/NetworkToggleButton(Clone)";
+			List<string> shown = new List<string>();
+			// The screen's texts, once the label shows, kept.
+			void Texts(string label)
+			{
+				string[] lines = null;
+				TestEngine.RunUntil(() => Array.Exists(lines = TestEngine.PrintedLines("texts"), l => l.StartsWith("[host] text " + label + ": ")));
+				shown.AddRange(lines);
+			}
+			// The button pressed once it shows, what the press prints (an invite) kept.
+			void Press(string path)
+			{
+				StoreGame.WaitForButton(path);
+				shown.AddRange(TestEngine.PrintedLines("press " + path));
+			}
+			TestEngine.Fresh();
+			Host.Device.Language = language;
+			Host.StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(Host.StartScene.kSceneName);
+			TestEngine.RunUntil(() => Array.Exists(UnityEngine.Object.FindObjectsOfType<UnityEngine.UI.Slider>(), slider => slider.isActiveAndEnabled));
+			Assert.True(Host.Program.Play("slide UIGlobal/AboveLoadingScreenParent/Coppa(Clone)/AgeSlider 30"));
+			Press("UIGlobal/AboveLoadingScreenParent/Coppa(Clone)/Accept");
+			Press(kTitle + "Facebook");
+			Press("UIGlobal/AboveLoadingScreenParent/FacebookIncentive(Clone)/Collect");
+			Press(kTitle + "Play");
+			Texts("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Description");
+			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
+			Texts("UIGlobal/HUDCanvas/FtueDialog(Clone)/Body");
+			StoreGame.LoseALife();	// level 1's round, quit: the tutorial is over and the HUD takes presses
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Lives");
+			Texts(kLives + "Title");
+			Press(kLives + "AskFriends/Ask");
+			Press("UIGlobal/StackedDialogParent/AskForLives(Clone)/Grid/InviteFriendItem");
+			Press("UIGlobal/StackedDialogParent/AskForLives(Clone)/Send");
+			Press(kLives + "AskFriends/Cooldown");
+			Texts("UIGlobal/StackedDialogParent/OKPopup(Clone)/Description");
+			Press("UIGlobal/StackedDialogParent/OKPopup(Clone)/OK");
+			Press(kLives + "Close");
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/Mail");
+			Texts(kMessages + "Grid/FriendGift(Clone)/Unfulfilled/Fulfill/Label");
+			Press(kMessages + "InviteGroup/SMS");
+			Press(kMessages + "InviteGroup/Email");
+			Press(kMessages + "InviteGroup/Facebook");
+			Press(kMessages + "Close");
+			Press(StoreGame.kCoinMeter);
+			Texts("UIGlobal/DialogParent/CoinStore(Clone)/Items/000/Title");
+			Press("UIGlobal/DialogParent/CoinStore(Clone)/Close");
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/Upsell");
+			Texts("UIGlobal/DialogParent/UpsellDialog(Clone)/Name");
+			Press("UIGlobal/DialogParent/UpsellDialog(Clone)/Close");
+			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/MetaMap");
+			Press(kMenu + "Panel/Leaderboard(Clone)/Entries/FriendsLeaderboardEntry(Clone)/Friend/Gift/Send");
+			Press(kMenu + "SettingsTab");
+			Texts(kNetwork + "/Label");
+			Press(kNetwork);	// logs out: the button offers to connect
+			Texts(kNetwork + "/Label");
+			Press(kMenu + "Panel/Settings(Clone)/InfoAbout");
+			Texts("UIGlobal/StackedDialogParent/InfoAbout(Clone)/UsageSharing/Label");
+
+			Assert.Contains(shown, l => l.StartsWith("[host] SMS invite: "));
+			Assert.Contains(shown, l => l.StartsWith("[host] e-mail invite: "));
+			Assert.Equal(3, FB.StandInSentRequests.Count);	// the ask, the invite and the gift
+			foreach (string text in shown.Concat(FB.StandInSentRequests.SelectMany(r => new[] { r.Title, r.Message })))
+			{
+				Assert.DoesNotContain("***strings-", text ?? string.Empty);
+				Assert.DoesNotContain("{0}", text ?? string.Empty);
+			}
+			TestEngine.Fresh();	// the game stopped, the phone in English again for the tests after
 		}
 
 		[Fact]
