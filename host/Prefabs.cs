@@ -58,9 +58,12 @@ namespace Host
 					title.m_FacebookButton = Child(g, "Facebook");
 					title.m_FacebookButton.AddComponent<Button>();
 					PersistentCall.Wire(title.m_FacebookButton, title, "FacebookLoginClicked");
+					UILoggedInObjects.LoggedInStateDependentObject facebook = StateDependent(title.m_FacebookButton, UILoggedInObjects.LoggedInState.LoggedOut);
+					facebook.throttleOnKillswitch = true;	// not in NotOfAge (hidden from a child), and hidden by Facebook's kill switch
 					title.m_StateDependentObjects = new List<UILoggedInObjects.LoggedInStateDependentObject>
 					{
 						StateDependent(Child(g, "Connected"), UILoggedInObjects.LoggedInState.LoggedInConnected, UILoggedInObjects.LoggedInState.LoggedInNotConnected),
+						facebook,
 					};
 				}
 			},

@@ -51,12 +51,12 @@ namespace Pets.Tests.Start
 		}
 
 		// The title's age gate (a new player): the age slider moved, and accepted, by the host's input lines.
-		private void EnterAge()
+		private void EnterAge(int age = 12)
 		{
 			string coppa = "UIGlobal/AboveLoadingScreenParent/Coppa(Clone)";
 			RunUntil(() => TitleShows() && SliderShows(coppa + "/AgeSlider"));
-			Assert.True(Program.Play("slide " + coppa + "/AgeSlider 12"));
-			Assert.Contains(coppa + "/Age: 12", TestEngine.Printed("texts"));	// the age label shows the age slid to
+			Assert.True(Program.Play("slide " + coppa + "/AgeSlider " + age));
+			Assert.Contains(coppa + "/Age: " + age, TestEngine.Printed("texts"));	// the age label shows the age slid to
 			Assert.True(Program.Play("press " + coppa + "/Accept"));
 			Assert.False(SliderShows(coppa + "/AgeSlider"));
 		}
@@ -101,6 +101,24 @@ namespace Pets.Tests.Start
 			Assert.NotNull(SubsystemContainerSingleton<GameSystems>.Get<leash.game.usermanager.IUserManager>());
 			Assert.Equal(new[] { eStates.title }, m_States);
 			Assert.Contains(Program.ActiveButtons(), b => Program.PathOf(b.transform) == "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+		}
+
+		// The title's Facebook login is offered to a player of age only: not at 12, at 30 (a new player each).
+		[Fact]
+		public void TheTitleShowsFacebookToAPlayerOfThirtyAndNotToAPlayerOfTwelve()
+		{
+			const string kFacebook = "UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Facebook";
+			Start();
+			bool ageSet = false;
+			ZEventSystem.AddListener<COPPAAgeSetEvent>(e => ageSet = true);	// the title's buttons follow the age set
+			EnterAge();
+			RunUntil(() => ageSet);
+			WaitForButton("UIGlobal/Splash/ChildRoot/TitleLoginNew(Clone)/Play");
+			Assert.DoesNotContain(Program.ActiveButtons(), b => Program.PathOf(b.transform) == kFacebook);
+
+			Start();
+			EnterAge(30);
+			WaitForButton(kFacebook);
 		}
 
 		// The app's content manifest (in its streaming assets) names a start-up bundle that the app does not ship: a new
