@@ -48,7 +48,8 @@ namespace Host
 					StartScene.Set(title, "m_UI", ui);
 				}
 			},
-			{ "TitleReturnSplash", g => { } },
+			// The title's splash when the start's loading screen is gone (back from the map): a loading screen, as UIGlobal's Splash.
+			{ "TitleReturnSplash", g => g.AddComponent<LoadingScreen>().ChildRoot = Child(g, "ChildRoot") },
 			// The title's login panel: Play, and Facebook (UITitleScreen, shown while logged out to a player of age); its
 			// Connected mark shows once logged in.
 			{ "TitleLoginNew", g =>

@@ -321,9 +321,9 @@ namespace Pets.Tests.Start
 		}
 
 		// The phone's back button goes through UIGlobal's back handling: the open dialog is cancelled; with none open,
-		// the map's back button goes to the title.
+		// the map's back button goes to the title, whose Play (on its return splash) brings the map back.
 		[Fact]
-		public void TheBackButtonCancelsTheOpenDialogElseTheMapGoesBackToTheTitle()
+		public void TheBackButtonCancelsTheOpenDialogElseTheMapGoesBackToTheTitleWhosePlayBringsTheMapBack()
 		{
 			ToTheMap();
 			Assert.True(Program.Play("press " + kLevelOneNode));
@@ -336,6 +336,10 @@ namespace Pets.Tests.Start
 
 			Assert.True(Program.Play("back"));
 			RunUntil(() => m_States.Last() == eStates.title);
+			WaitForButton("UIGlobal/HUDCanvas/TitleReturnSplash(Clone)/ChildRoot/TitleLoginNew(Clone)/Play");
+			Assert.True(Program.Play("press UIGlobal/HUDCanvas/TitleReturnSplash(Clone)/ChildRoot/TitleLoginNew(Clone)/Play"));
+			RunUntil(() => m_States.Last() == eStates.map);
+			WaitForButton(kLevelOneNode);
 		}
 
 		// A phone set to Spanish: the game loads the Spanish table, and the labels show its texts.
