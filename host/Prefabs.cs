@@ -48,7 +48,8 @@ namespace Host
 					StartScene.Set(title, "m_UI", ui);
 				}
 			},
-			{ "TitleReturnSplash", g => { } },
+			// The title's splash when the start's loading screen is gone (back from the map): a loading screen, as UIGlobal's Splash.
+			{ "TitleReturnSplash", g => g.AddComponent<LoadingScreen>().ChildRoot = Child(g, "ChildRoot") },
 			// The title's login panel: Play, and Facebook (UITitleScreen, shown while logged out to a player of age); its
 			// Connected mark shows once logged in.
 			{ "TitleLoginNew", g =>
@@ -58,9 +59,12 @@ namespace Host
 					title.m_FacebookButton = Child(g, "Facebook");
 					title.m_FacebookButton.AddComponent<Button>();
 					PersistentCall.Wire(title.m_FacebookButton, title, "FacebookLoginClicked");
+					UILoggedInObjects.LoggedInStateDependentObject facebook = StateDependent(title.m_FacebookButton, UILoggedInObjects.LoggedInState.LoggedOut);
+					facebook.throttleOnKillswitch = true;	// not in NotOfAge (hidden from a child), and hidden by Facebook's kill switch
 					title.m_StateDependentObjects = new List<UILoggedInObjects.LoggedInStateDependentObject>
 					{
 						StateDependent(Child(g, "Connected"), UILoggedInObjects.LoggedInState.LoggedInConnected, UILoggedInObjects.LoggedInState.LoggedInNotConnected),
+						facebook,
 					};
 				}
 			},
@@ -86,6 +90,7 @@ namespace Host
 					map.m_MaxRoot = Child(g, "MaxRoot").transform;
 					map.m_ZoneDividerPrefab = Resources.Load<GameObject>("Map/ZoneDivider");
 					map.m_FtueDialogPrefab = Resources.Load<GameObject>("Map/FtueDialog");
+					map.m_FtueTextKey = "#FTUE_Map_Level1";	// the level-1 tutorial dialog's text
 					map.m_PortraitPrefab = Resources.Load<GameObject>("Map/Portrait");
 					map.m_RibbonMaterial = new Material((Shader)null);
 					map.m_RibbonSpacing = 0.5f;
