@@ -16,7 +16,7 @@ namespace Pets.Tests.Net
 {
 	public class CloudSaveTests
 	{
-		private static PlayerStateDTO Read(byte[] state)
+		internal static PlayerStateDTO Read(byte[] state)
 		{
 			return (PlayerStateDTO)new com.ea.pets.model.Serializer().Deserialize(new MemoryStream(state), null, typeof(PlayerStateDTO));
 		}

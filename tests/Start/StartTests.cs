@@ -404,6 +404,22 @@ namespace Pets.Tests.Start
 			RunUntil(() => saves() > before);
 		}
 
+		// The phone's network off before the title and back a moment later (the host's `offline`, `wait 300`, `online`): the
+		// start's sign-in, refused while offline, goes on until the network answers, so the README's round of level 1 is
+		// saved to the server in the same run (the server keeps the phone's user and the level's score).
+		[Fact]
+		public void AfterAnOfflineStartTheSignInGoesThroughOnceOnlineAndTheRoundsSaveReachesTheServer()
+		{
+			Start(() => Assert.True(Program.Play("offline")));
+			Assert.True(Program.Play("wait 300"));
+			Assert.True(Program.Play("online"));
+			PlayReadmeLines();
+
+			int score = SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().GetLevelFromOverallIndex(0).Score;
+			RunUntil(() => Authentication.IsAuthenticated && TestEngine.Server.SavedState(Authentication.Session.UserID) != null
+				&& Pets.Tests.Net.CloudSaveTests.Read(TestEngine.Server.SavedState(Authentication.Session.UserID)).PlayerProgress?.Chapters[0].Levels[0].Scores == score);
+		}
+
 		// Away longer than the shipped app config's inactivity limit, the game restarts from the start scene.
 		[Fact]
 		public void AfterTheInactivityLimitTheGameRestartsFromTheStartScene()

@@ -1,4 +1,5 @@
 using System;
+using System.Collections;
 using System.Collections.Generic;
 using System.Text;
 using leash.core.logging;
@@ -8,10 +9,12 @@ using UnityEngine;
 /// <summary>
 /// Signs the player in to the game server: LoginUser posts the device id to /rest/user/login and keeps the
 /// session the server answers with. AuthenticationSuccessEvent is raised on the main thread when a session starts.
+/// A sign-in that gets no answer (no network, server unreachable) stays pending and is sent again until one comes.
 /// </summary>
 public static partial class Authentication
 {
 	public const string kLoginEndpoint = "/rest/user/login";
+	private const float kRetryIntervalSeconds = 5f;
 
 	private static readonly LogEmitter s_Log = new LogEmitter( LogGroups.Network, "Authentication" );
 	private static readonly JSONSerializer s_Serializer = new JSONSerializer();
@@ -19,6 +22,7 @@ public static partial class Authentication
 	private static readonly List<Action<bool>> s_PendingCallbacks = new List<Action<bool>>();
 
 	private static UserSession s_Session;
+	private static HTTPRequest s_LoginRequest;
 
 	public static UserSession Session
 	{
@@ -52,11 +56,11 @@ public static partial class Authentication
 		string uri = Singleton<GAEHelper>.Instance.CreateUri( kLoginEndpoint );
 		s_Log.Info( "LoginUser", "Signing in at {0}", uri );
 
-		new HTTPRequest( uri )
+		s_LoginRequest = new HTTPRequest( uri )
 			.WithPostMethod()
 			.WithData( s_Serializer.Serialize( body ), "application/json" )
-			.WithCallback( OnLoginResponse )
-			.Send();
+			.WithCallback( OnLoginResponse );
+		s_LoginRequest.Send();
 	}
 
 	/// <summary>
@@ -72,6 +76,13 @@ public static partial class Authentication
 
 	private static void OnLoginResponse( HTTPResponse response )
 	{
+		if ( response.StatusCode == 0 )
+		{
+			s_Log.Warning( "OnLoginResponse", "Sign-in got no answer: {0}; trying again", response.Error );
+			ZProcessor.Instance.StartCoroutine( SendAgain() );
+			return;
+		}
+
 		UserSession session = null;
 		if ( response.IsSuccess )
 		{
@@ -131,6 +142,16 @@ public static partial class Authentication
 				callback( session != null );
 			}
 		}
+	}
+
+	private static IEnumerator SendAgain()
+	{
+		do
+		{
+			yield return new WaitForSeconds( kRetryIntervalSeconds );
+		}
+		while ( !GAEHelper.HasInternet );
+		s_LoginRequest.Send();
 	}
 
 	private class LoginRequestDTO
