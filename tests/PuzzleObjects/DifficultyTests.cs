@@ -83,12 +83,15 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Contains("\"govId\":\"" + govId + "\"", UserGame.Server.RequestsTo("/advice/")[1].Text);
 		}
 
-		// Two levels started by the tester (`-startuplevel N`): each round's seed and difficulty are the advice of its own
-		// rows of the shipped seed table (Level_002: the middle of five rows, seed 23 at 0.6; Level_003: of two, seed 19 at 0.5).
+		// Levels started by the tester (`-startuplevel N`): each round's seed and difficulty are the advice of its own
+		// rows of the shipped seed table (Level_002: the middle of five rows, seed 23 at 0.6; Level_003: of two, seed 19 at 0.5;
+		// Level_004: of three, seed 17 at 0.667; Level_014, the Big Dog Park's first: of five, seed 22 at 0.6).
 		[Theory]
 		[InlineData(2, 23, 0.6f)]
 		[InlineData(3, 19, 0.5f)]
-		public void TwoLevelsEachTakeTheAdviceOfTheirOwnSeedTableRows(int level, int seed, float difficulty)
+		[InlineData(4, 17, 0.667f)]
+		[InlineData(14, 22, 0.6f)]
+		public void LevelsEachTakeTheAdviceOfTheirOwnSeedTableRows(int level, int seed, float difficulty)
 		{
 			using (PuzzleBoard.Start(startupLevel: level))
 			{
@@ -96,7 +99,21 @@ namespace Pets.Tests.PuzzleObjects
 				Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Online, dda.GetSegmentGroup());
 				Assert.Equal(seed, dda.GetTargetPuzzleSeed());
 				Assert.Equal(difficulty, dda.GetTargetPuzzleDifficulty(), 3);
-				Assert.Contains("\"current_level_name\":\"Level_00" + level + "\"", Assert.Single(TestEngine.Server.RequestsTo("/advice/")).Text);
+				Assert.Contains("\"current_level_name\":\"Level_" + level.ToString("D3") + "\"", Assert.Single(TestEngine.Server.RequestsTo("/advice/")).Text);
+			}
+		}
+
+		// A level that the seed table has no rows for (a board of the tests' own, selected from level 1's pre-round popup):
+		// the advice server answers "offline", and the game falls back to its own choice at the offline difficulty.
+		[Fact]
+		public void ALevelWithoutSeedTableRowsFallsBackToTheOfflineDifficulty()
+		{
+			using (PuzzleBoard.Start("puzzle-board-score"))
+			{
+				DynamicDifficultyManager dda = DynamicDifficultyManager.get;
+				Assert.Equal(DynamicDifficultyManager.DDASegmentGroup.SegmentGroup_Offline, dda.GetSegmentGroup());
+				Assert.Equal(0.5f, dda.GetTargetPuzzleDifficulty(), 3);
+				Assert.Contains("\"current_level_name\":\"puzzle-board-score\"", Assert.Single(TestEngine.Server.RequestsTo("/advice/")).Text);
 			}
 		}
 
