@@ -626,6 +626,10 @@ namespace Host
 				{
 					ZEnvironment environment = go.AddComponent<ZEnvironment>();
 					environment.m_SceneCamera = Child(go, "Camera").AddComponent<Camera>();
+					// It faces the board's front (the puzzle lays its columns along -x), so they run left to right on the screen, from
+					// 10 before the scene's centre, where the puzzle stands at the near plane's distance (CalculatePuzzleBoardUsingBGCamera).
+					environment.m_SceneCamera.transform.localPosition = new Vector3(0, 0, 10);
+					environment.m_SceneCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
 					// The camera shakes on CameraShakeEvent: its animator's shake, from any state, then back to still.
 					AnimatorController shake = new AnimatorController();
 					AnimatorState still = shake.AddState("Still", 1f, true);
@@ -637,7 +641,7 @@ namespace Host
 					environment.m_CenterAnchor = go.transform;
 					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
 					GameObject backdrop = Child(go, "Backdrop");
-					backdrop.transform.localPosition = new Vector3(0, 0, 20);
+					backdrop.transform.localPosition = new Vector3(0, 0, -10);
 					backdrop.AddComponent<ScaleToFitCamera>().m_Camera = environment.m_SceneCamera;
 					// The level's pet (level 1's, Max): his animator, the puzzle character and his own reactions.
 					GameObject max = Child(go, "Max");
@@ -649,28 +653,25 @@ namespace Host
 					character.m_StartLevelMusic = string.Empty;
 					max.AddComponent<Puzzle_Character_Max>();
 					// Where he stands, below the board, and his touch box: a tap on him.
-					max.transform.localPosition = new Vector3(0, -3, 10);
+					max.transform.localPosition = new Vector3(0, -3, 0);
 					max.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
 					max.AddComponent<Character_Touch_Listener>().m_Character = "max";
 				}
 			},
 			// The scene of a level taller than its view: the region the board may take (the environment's corners, wide of the
-			// view), seen by a camera turned to face the board's front (its columns run along -x), so a clipped board scrolls.
+			// view), so a clipped board scrolls.
 			{ "Puzzle/PuzzleScene_Tall", go =>
 				{
 					Table["Puzzle/PuzzleScene"](go);
 					ZEnvironment environment = go.GetComponent<ZEnvironment>();
-					environment.m_SceneCamera.transform.localRotation = Quaternion.Euler(0, 180, 0);
-					go.transform.Find("Backdrop").localPosition = new Vector3(0, 0, -20);
-					go.transform.Find("Max").localPosition = new Vector3(0, -3, -10);
 					environment.m_PuzzleTopLeft = Child(go, "PuzzleTopLeft").transform;
-					environment.m_PuzzleTopLeft.localPosition = new Vector3(100, 100, -10);
+					environment.m_PuzzleTopLeft.localPosition = new Vector3(100, 100, 0);
 					environment.m_PuzzleTopRight = Child(go, "PuzzleTopRight").transform;
-					environment.m_PuzzleTopRight.localPosition = new Vector3(-100, 100, -10);
+					environment.m_PuzzleTopRight.localPosition = new Vector3(-100, 100, 0);
 					environment.m_PuzzleBottomLeft = Child(go, "PuzzleBottomLeft").transform;
-					environment.m_PuzzleBottomLeft.localPosition = new Vector3(100, -100, -10);
+					environment.m_PuzzleBottomLeft.localPosition = new Vector3(100, -100, 0);
 					environment.m_PuzzleBottomRight = Child(go, "PuzzleBottomRight").transform;
-					environment.m_PuzzleBottomRight.localPosition = new Vector3(-100, -100, -10);
+					environment.m_PuzzleBottomRight.localPosition = new Vector3(-100, -100, 0);
 				}
 			},
 			// The scene of the level that introduces Chloe (its level data names it): Chloe in Max's place, her puzzle
@@ -690,7 +691,7 @@ namespace Host
 					own.m_ChloeGameObjectRef = Child(chloe, "Mesh");
 					own.m_ChloeGameObjectRef.AddComponent<MeshRenderer>();
 					// Where she stands (Max's place) and her touch box.
-					chloe.transform.localPosition = new Vector3(0, -3, 10);
+					chloe.transform.localPosition = new Vector3(0, -3, 0);
 					chloe.AddComponent<BoxCollider>().size = new Vector3(2, 2, 1);
 					chloe.AddComponent<Character_Touch_Listener>().m_Character = "chloe";
 				}
@@ -1520,7 +1521,9 @@ namespace Host
 			puzzle.m_PieceDarkenContainer = puzzle.m_ObjectManagerObjects;
 			puzzle.m_PieceDarken = Resources.Load<GameObject>("Puzzle/PieceDarken");
 			puzzle.m_canvas = Child(go, "Canvas").AddComponent<Canvas>();
-			puzzle.m_PieceSpacing = new Vector3(1, 1, 0);
+			// CalcPos scales (vOffset - (col,row)) by the spacing, and vOffset holds (cols-1, rows-1) scaled by it: a spacing of
+			// one half puts the board's centre, for any size, on the puzzle's position (the view's centre).
+			puzzle.m_PieceSpacing = new Vector3(0.5f, 0.5f, 0);
 			// A board taller than its view scrolls the puzzle's own object; the view window (the stencil's top and bottom, the
 			// scroll's borders and objective indicators, a column each) stays beside it, under the state's object.
 			PuzzleScrollForObjective scroll = go.AddComponent<PuzzleScrollForObjective>();

@@ -85,7 +85,7 @@ namespace Pets.Tests.LocAudio
 			Transform backdrop = ZEnvironment.get.GetComponentInChildren<ScaleToFitCamera>().transform;
 			float fDistance = Vector3.Distance(backdrop.position, camera.transform.position);
 
-			float fWidth = camera.ViewportToWorldPoint(new Vector3(1, 0.5f, fDistance)).x - camera.ViewportToWorldPoint(new Vector3(0, 0.5f, fDistance)).x;
+			float fWidth = Vector3.Distance(camera.ViewportToWorldPoint(new Vector3(1, 0.5f, fDistance)), camera.ViewportToWorldPoint(new Vector3(0, 0.5f, fDistance)));
 			Assert.Equal(fWidth, backdrop.localScale.x, 3);
 			Assert.Equal(fWidth, backdrop.localScale.y, 3);	// unlimited, its height follows its width
 		}

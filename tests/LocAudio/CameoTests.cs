@@ -37,7 +37,7 @@ namespace Pets.Tests.LocAudio
 
 			Assert.True(board.Puzzle.CameoController.IsPlayingCameo);
 			CharacterCameoAnimation cameo = board.Puzzle.m_pBoardRoot.GetComponentInChildren<CharacterCameoAnimation>();
-			Assert.Equal(board.Puzzle.GetBoardCell(crTarget).transform.position, cameo.transform.position);
+			Assert.Equal(0, Vector3.Distance(board.Puzzle.GetBoardCell(crTarget).transform.position, cameo.transform.position), 3);
 			Assert.Same(target, board.Puzzle.GetPiece(crTarget));	// not hit before the cameo's trigger
 			PuzzleBoard.RunUntil(() => !board.Puzzle.IsPowerupInProgress);
 

@@ -139,9 +139,10 @@ namespace Pets.Tests.Puzzle
 
 		// Level 15 is taller than its view (ten rows, five in view): its scene's corners clip the board to the view, and as
 		// the round starts the game's scroll (PuzzleScrollForObjective, on the puzzle's object) moves the board down by the
-		// five rows out of view, as `board` shows; then the top rows are out of the view, and the bottom rows in it.
+		// five rows out of view, as `board` shows, to frame the rows it aims at (its bottom row the view's last: rows 0 to 4);
+		// those are in the view, the rest out of it, and a match among them plays.
 		[Fact]
-		public void LevelFifteenTallerThanItsViewScrollsItsBoardAsTheRoundStarts()
+		public void LevelFifteenTallerThanItsViewScrollsItsFirstRowsIntoTheViewAndAMatchAmongThemPlays()
 		{
 			string entered = null;
 			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: 15, onTheMap: () => ZEventSystem.AddListener<PuzzlePresentationEvent>(e =>
@@ -151,14 +152,40 @@ namespace Pets.Tests.Puzzle
 					entered = TestEngine.Printed("board");
 				}
 			}));
+			PuzzleBoard.RunUntil(() => !board.Puzzle.m_ScrollForObjectiveScript.IsAnimating());
 			string started = TestEngine.Printed("board");
 			Func<string, int, float> y = (shown, row) => float.Parse(At(shown, new CRPair(0, row)).Split(' ')[1]);
 
 			Assert.True(board.Puzzle.m_ScrollForObjectiveScript.enabled);
-			Assert.InRange(y(entered, 9) - y(started, 9), 5 * (y(entered, 8) - y(entered, 9)) - 2, 5 * (y(entered, 8) - y(entered, 9)) + 2);
-			Assert.True(board.Puzzle.GetPiece(new CRPair(0, 0)).isScrollClipped);
-			Assert.False(board.Puzzle.GetPiece(new CRPair(0, 9)).isScrollClipped);
+			Assert.InRange(y(entered, 9) - y(started, 9), y(entered, 4) - y(entered, 9) - 2, y(entered, 4) - y(entered, 9) + 2);
+			Assert.All(Enumerable.Range(0, 10), row => Assert.Equal(row >= 5, board.Puzzle.GetPiece(new CRPair(0, row)).isScrollClipped));
+
+			MatchThree.CBoardAnalyzer.CPotentialMatch move = board.Puzzle.MatchThree_GetBoardAnalyzer().GetPotentialMatches().First(m => m.m_pBlocks != null && m.m_pBlocks.Count > 0 && m.m_crFrom.row < 5 && m.m_crTo.row < 5);
+			Drag(board, move.m_crFrom, move.m_crTo);
+			Assert.Equal(19, board.Puzzle.movesEvent.movesLeft);
+			Assert.True(board.Puzzle.progressEvent.score > 0);
 			Assert.Empty(board.BoardErrors());
+		}
+
+		// The board lies on the screen, centred on the puzzle's place (the view's centre, where
+		// CalculatePuzzleBoardUsingBGCamera puts it), its columns left to right in the level data's order, as `board` shows:
+		// level 1, and level 14 in Chloe's scene.
+		[Theory]
+		[InlineData(1)]
+		[InlineData(14)]
+		public void TheBoardLiesOnTheScreenCentredWithItsColumnsInTheLevelDatasOrder(int level)
+		{
+			using PuzzleBoard board = PuzzleBoard.Start(startupLevel: level);
+			string shown = TestEngine.Printed("board");
+			Func<CRPair, Vector2> screen = cr => new Vector2(float.Parse(At(shown, cr).Split(' ')[0]), float.Parse(At(shown, cr).Split(' ')[1]));
+			List<Vector2> at = board.Puzzle.board.Select(bs => screen(bs.coordinates)).ToList();
+			Vector2 centre = ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(board.Puzzle.transform.position);
+
+			Assert.Equal(25, at.Count);
+			Assert.All(at, v => Assert.True(v.x > 0 && v.x < Screen.width && v.y > 0 && v.y < Screen.height, v.ToString()));
+			Assert.InRange(at.Average(v => v.x), Screen.width / 2f - 1, Screen.width / 2f + 1);
+			Assert.InRange(at.Average(v => v.y), centre.y - 1, centre.y + 1);
+			Assert.All(Enumerable.Range(1, 4), col => Assert.True(screen(new CRPair(col, 0)).x > screen(new CRPair(col - 1, 0)).x));
 		}
 
 		// Level 13 is laid out with no move left: the shuffle runs before the player's first move and leaves moves.

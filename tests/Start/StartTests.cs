@@ -592,6 +592,23 @@ namespace Pets.Tests.Start
 			Assert.Equal(eStates.puzzle, m_States.First());
 		}
 
+		// The AI's range holds from its first round: with -simlevelstart 2 -simlevelend 3 the simulation's first round is
+		// level 2 (TestSetup sets the start level to the range's first as it takes the command line), then level 3.
+		[Fact]
+		public void WithSimulateTheFirstRoundIsTheFirstLevelOfTheAIsRange()
+		{
+			List<int> levels = new List<int>();
+			Start(() =>
+			{
+				TestEngine.CommandLine("-simulate", "-simlevelstart", "2", "-simlevelend", "3", "-simspeed", "5");
+				ZEventSystem.AddListener<PuzzleRoundStartEvent>(e => levels.Add(SubsystemContainerSingleton<GameSystems>.Get<IGameManager>().SelectedLevelRuntime.OverallLevelIndex + 1));
+			});
+
+			RunUntil(() => levels.Count >= 2, 120);
+
+			Assert.Equal(new[] { 2, 3 }, levels.Take(2));
+		}
+
 		private static string RepositoryFile(string relative, [System.Runtime.CompilerServices.CallerFilePath] string thisFile = "")
 		{
 			return Path.GetFullPath(Path.Combine(Path.GetDirectoryName(thisFile), "..", "..", relative));

@@ -237,7 +237,12 @@ public class TestSetup : MonoBehaviour
 	void OnEnable()
 	{
 		TestSetup.Get = new TestData();
+		m_TestData = Get;	// the setup steps below (ApplySimulationTestSetup) work on the component's data: the one in use
 		ApplyCommandLineArguments(System.Environment.GetCommandLineArgs());
+		if(SimSetup.m_SimulationType == TestSetup.SimulationType.Continuous)
+		{
+			ApplySimulationTestSetup();
+		}
 
 		DebugMenu.AddBool("Levels/Test Chapters", Get.m_TestChapters, delegate(bool value) 
                 {
