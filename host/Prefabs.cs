@@ -298,7 +298,9 @@ namespace Host
 					pet.m_HitBoxOutTimeAllowed = 0.5f;
 					max.m_SitCollider.gameObject.AddComponent<Character_Touch_Listener>().m_Character = "max";	// a tap on him
 					max.m_ScratchRewardNames = new[] { "MapRewardLife1" };
-					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax[0] } };
+					// The rubber-band prize: the app config's one reward for a losing streak of one to three rounds, in the one tier
+					// (of fifty levels) that the map's levels reach.
+					max.m_RubberBandSeparations = new[] { new Relationship.RubberBandLossRewardSeparation { m_MinMax = new[] { new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax { m_nMinimumLosses = 1, m_nMaximumLosses = 3 } } } };
 				}
 			},
 			// The fetch bonus: the ball Max brings (tapped, then thrown), and the prize he leaves (tapped to collect).

@@ -12,7 +12,7 @@ namespace Host
 	// The short program that plays Unity's part: it starts the game from its start scene, runs the frame loop and
 	// plays the device, reading the player's input as lines (from a file named on the command line, else the terminal):
 	//   tap X Y              a touch at screen coordinates
-	//   drag X1 Y1 X2 Y2     a touch that moves from one point to another
+	//   drag X1 Y1 X2 Y2 ... a touch that moves from one point to the next, through each point in turn
 	//   press PATH [N]       presses the active button at that GameObject path (the N-th of those that share it, as
 	//                        `buttons` numbers them), running frames until it shows (a few seconds of real time at most)
 	//   slide PATH VALUE     moves the active slider at that GameObject path to a value, once it shows
@@ -67,10 +67,8 @@ namespace Host
 			switch (words[0])
 			{
 				case "tap":
-					Touch(new Vector2(float.Parse(words[1]), float.Parse(words[2])), null);
-					break;
 				case "drag":
-					Touch(new Vector2(float.Parse(words[1]), float.Parse(words[2])), new Vector2(float.Parse(words[3]), float.Parse(words[4])));
+					Touch(Enumerable.Range(0, (words.Length - 1) / 2).Select(i => new Vector2(float.Parse(words[1 + 2 * i]), float.Parse(words[2 + 2 * i]))).ToArray());
 					break;
 				case "press":
 					string path = line.Substring(6).Trim();
@@ -224,19 +222,20 @@ namespace Host
 			return ZEnvironment.get.m_SceneCamera.WorldToScreenPoint(world);
 		}
 
-		private static void Touch(Vector2 from, Vector2? to)
+		// One touch: down at the first point, moving on to each next point in turn, up at the last.
+		private static void Touch(Vector2[] points)
 		{
-			Input.StandInTouch(0, TouchPhase.Began, from);
+			Input.StandInTouch(0, TouchPhase.Began, points[0]);
 			StandIn.RunFrames(1);
-			if (to.HasValue)
+			for (int point = 1; point < points.Length; point++)
 			{
 				for (int step = 1; step <= kFramesPerStep; step++)
 				{
-					Input.StandInTouch(0, TouchPhase.Moved, Vector2.Lerp(from, to.Value, step / (float)kFramesPerStep));
+					Input.StandInTouch(0, TouchPhase.Moved, Vector2.Lerp(points[point - 1], points[point], step / (float)kFramesPerStep));
 					StandIn.RunFrames(1);
 				}
 			}
-			Input.StandInTouch(0, TouchPhase.Ended, to ?? from);
+			Input.StandInTouch(0, TouchPhase.Ended, points[points.Length - 1]);
 			StandIn.RunFrames(kFramesPerStep);
 		}
 

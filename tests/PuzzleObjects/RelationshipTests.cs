@@ -1,8 +1,11 @@
+using System;
 using System.Collections.Generic;
 using System.Linq;
+using Host;
 using leash.core.subsystems;
 using leash.game.progress;
 using Pets.Tests.Puzzle;
+using Pets.Tests.Store;
 using Pets.Tests.User;
 using UnityEngine;
 using Xunit;
@@ -11,71 +14,75 @@ namespace Pets.Tests.PuzzleObjects
 {
 	public class RelationshipTests
 	{
+		// Max's rubber-band prize, on the host's lines: none on a new player's first map visit (no loss); a quit round (a loss)
+		// and back on the map, the app config's prize (20 coins) is credited once, its level remembered and the user saved;
+		// a second loss in the same streak gives none.
 		[Fact]
-		public void BackOnTheMapAfterALostRoundMaxGivesTheRubberBandPrizeCreditsItAndSavesTheUser()
+		public void BackOnTheMapAfterALostRoundMaxGivesTheRubberBandPrizeOnceCreditsItAndSavesTheUser()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 			Relationship first = Relationship.Instance;
 			Assert.NotNull(first);
 			Assert.DoesNotContain(zCrazyKitchenCredits.instance.credits, c => c.source == "Relationship_Reward");
-			// Max's prefab, as the map builds him: a prize for a losing streak of one to three rounds.
-			Resources.Load<GameObject>("Map/Max").GetComponent<Relationship>().m_RubberBandSeparations = new[]
-			{
-				new Relationship.RubberBandLossRewardSeparation
-				{
-					m_MinMax = new[] { new Relationship.RubberBandLossRewardSeparation.RubberBandLossRewardSeparationMinMax { m_nMinimumLosses = 1, m_nMaximumLosses = 3 } },
-				},
-			};
 			int nSaves = board.Raised<SaveCompletedEvent>().Count;
 
-			// The player quits the round (a loss) and the game goes back to the map, where Max is built again.
-			ZEventSystem.Raise(new UIMessageEvent("cancel", 0, null));
+			StoreGame.QuitTheRound();
 			PuzzleBoard.RunUntil(() => Relationship.Instance != null && Relationship.Instance != first && SagaMap.Get != null);
 			StandIn.RunFrames(30);
 
-			// The app config's rubber-band prize (20 coins) is credited once, the prize's level is remembered, the user saved.
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits, c => c.source == "Relationship_Reward");
 			Assert.Equal("MapRewardCoin20", credit.itemId);
 			Assert.Equal(20, credit.quantity);
 			Assert.Equal(new List<int> { 0 }, zCurrentUser.instance.getListInt("RubberBandPrize_LastWin"));
 			Assert.True(zCurrentUser.instance.getBool("HasSeenRubberBandFTUE"));
 			Assert.True(board.Raised<SaveCompletedEvent>().Count > nSaves);
+
+			StoreGame.Press(PuzzleBoard.kClaim);	// the prize's credit, claimed
+			int nCredits = zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward");
+			StoreGame.LoseALife();
+			Assert.Equal(2, SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().RoundHistory.GetLosingStreak());
+			Assert.Equal(nCredits, zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward"));
 		}
 
-		// The player strokes Max up and down over where he sits (his animator starts the scratch), then lets go.
-		private static void Pet(Relationship max)
+		// A stroke over Max on the host's lines: one press through the points at these heights (world units) over the middle of
+		// where he sits, taken through the map's camera, in turn.
+		private static void Stroke(params float[] offsets)
 		{
-			Vector3 top = Camera.main.WorldToScreenPoint(max.VisibleCenter.position + Vector3.up * 0.4f);
-			Vector3 bottom = Camera.main.WorldToScreenPoint(max.VisibleCenter.position - Vector3.up * 0.4f);
-			Input.StandInTouch(0, TouchPhase.Began, top);
-			StandIn.RunFrames(2);
-			foreach (Vector3 v in new[] { bottom, top, bottom, top })
-			{
-				Input.StandInTouch(0, TouchPhase.Moved, v);
-				StandIn.RunFrames(2);
-			}
-			ZEventSystem.Raise(new MecanimTracker.MecanimStateEvent(MecanimTracker.StateEvents.ScratchStarted, max.m_Animator));
-			Input.StandInTouch(0, TouchPhase.Ended, top);
-			StandIn.RunFrames(2);
-			Input.StandInReset();
-			StandIn.RunFrames(30);
+			Vector3 center = Relationship.Instance.VisibleCenter.position;
+			IEnumerable<Vector3> points = offsets.Select(y => Camera.main.WorldToScreenPoint(center + Vector3.up * y));
+			Assert.True(Program.Play("drag" + string.Concat(points.Select(p => FormattableString.Invariant($" {p.x:0} {p.y:0}")))));
+			Assert.True(Program.Play("wait 30"));
 		}
 
+		// Stroking Max up and down on the map (one press turning back twice) makes him scratch (his controller's scratch state,
+		// whose ScratchStarted event marks it), and the first scratch gives its reward (a life) as the press ends; a second
+		// stroke scratches with no second reward; a stroke that leaves his box fails, with no scratch.
 		[Fact]
-		public void PettingMaxOnTheMapScratchesHimAndOnlyTheFirstScratchGivesItsReward()
+		public void StrokingMaxUpAndDownOnTheMapScratchesHimAndOnlyTheFirstScratchGivesItsReward()
 		{
-			UserGame.StartOnTheMap();
+			UserGame.StartOnTheMap(() => ZUserKeys.SetBool("HasSeenLevel1FTUE", true));
 			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
 			lives.LostLife();
 			lives.LostLife();
 			int nLives = lives.lives;
+			UserGame.RunUntil(() => !Relationship.Instance.IsWalkingToTarget && Relationship.Instance.m_Animator.GetCurrentAnimatorStateInfo(0).IsName("Idle"));	// Max sits
+			List<ZGameEvent> events = new List<ZGameEvent>();
+			ZEventSystem.AddListener<MecanimTracker.MecanimStateEvent>(e => events.Add(e));
+			ZEventSystem.AddListener<CharacterPetEventFail>(e => events.Add(e));
+			int Scratches() => events.Count(e => e is MecanimTracker.MecanimStateEvent m && m.m_StateEvent == MecanimTracker.StateEvents.ScratchStarted);
 
-			Pet(Relationship.Instance);
+			Stroke(0f, 0.4f, -0.4f, 0.4f);
+			Assert.Equal(1, Scratches());
 			Assert.True(zCurrentUser.instance.GetPlayerStateDTO().HasReceivedScratchReward);
 			Assert.Equal(nLives + 1, lives.lives);
-			Pet(Relationship.Instance);
 
+			Stroke(0f, 0.4f, -0.4f, 0.4f);
+			Assert.Equal(2, Scratches());
 			Assert.Equal(nLives + 1, lives.lives);
+
+			Stroke(0f, -3f, -2f, -3f, -2f);	// off him, below, for more than the half second allowed
+			Assert.Single(events.OfType<CharacterPetEventFail>());
+			Assert.Equal(2, Scratches());
 		}
 	}
 }
