@@ -76,6 +76,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Contains("\"current_level_name\":\"Level_001\"", request.Text);
 
 			StoreGame.QuitTheRound();
+			StoreGame.ClaimMaxsPrize();
 			EnterLevel(node);
 
 			Assert.Equal(30, dda.GetTargetPuzzleSeed());

@@ -37,7 +37,7 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.True(zCurrentUser.instance.getBool("HasSeenRubberBandFTUE"));
 			Assert.True(board.Raised<SaveCompletedEvent>().Count > nSaves);
 
-			StoreGame.Press(PuzzleBoard.kClaim);	// the prize's credit, claimed
+			StoreGame.ClaimMaxsPrize();
 			int nCredits = zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward");
 			StoreGame.LoseALife();
 			Assert.Equal(2, SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().RoundHistory.GetLosingStreak());

@@ -65,6 +65,7 @@ namespace Pets.Tests.Social
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			TestEngine.RunUntil(() => introDone);
 			StoreGame.QuitTheRound();
+			StoreGame.ClaimMaxsPrize();
 		}
 
 		// The title's age gate, passed at the given age.
@@ -352,6 +353,8 @@ namespace Pets.Tests.Social
 		{
 			PlayLevelOne(30, facebook: true);
 			IPlayerLives lives = GameSystems.Get<IPlayerLives>();
+			StoreGame.LoseALife();
+			StoreGame.ClaimMaxsPrize();
 			while (!lives.outOfLives)
 			{
 				StoreGame.LoseALife();

@@ -112,6 +112,15 @@ namespace Pets.Tests.Store
 			WaitForButton(kCoinMeter);
 		}
 
+		// Max's prize back on the map after the first round lost in a row (the app config's rubber-band reward, 20 coins): its
+		// credit claimed, until the wallet has it.
+		public static void ClaimMaxsPrize()
+		{
+			long coins = StartScene.Server.WalletBalance(Authentication.Session.UserID);
+			Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");
+			TestEngine.RunUntil(() => StartScene.Server.WalletBalance(Authentication.Session.UserID) == coins + 20);
+		}
+
 		// Until the button shows, and a moment more (a player cannot press it on the frame it appears).
 		public static void WaitForButton(string path)
 		{

@@ -20,6 +20,7 @@ namespace Pets.Tests.Store
 			StoreGame.StartTheRound(16);
 			StoreGame.QuitTheRound();
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
+			StoreGame.ClaimMaxsPrize();
 			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();
 			int livesBefore = lives.lives;
 			long coins = StartScene.Server.WalletBalance(Authentication.Session.UserID);
