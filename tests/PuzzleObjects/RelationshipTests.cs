@@ -27,15 +27,13 @@ namespace Pets.Tests.PuzzleObjects
 			int nSaves = board.Raised<SaveCompletedEvent>().Count;
 
 			StoreGame.QuitTheRound();
-			PuzzleBoard.RunUntil(() => Relationship.Instance != null && Relationship.Instance != first && SagaMap.Get != null);
-			StandIn.RunFrames(30);
+			PuzzleBoard.RunUntil(() => Relationship.Instance != null && Relationship.Instance != first && SagaMap.Get != null && board.Raised<SaveCompletedEvent>().Count > nSaves);
 
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits, c => c.source == "Relationship_Reward");
 			Assert.Equal("MapRewardCoin20", credit.itemId);
 			Assert.Equal(20, credit.quantity);
 			Assert.Equal(new List<int> { 0 }, zCurrentUser.instance.getListInt("RubberBandPrize_LastWin"));
 			Assert.True(zCurrentUser.instance.getBool("HasSeenRubberBandFTUE"));
-			Assert.True(board.Raised<SaveCompletedEvent>().Count > nSaves);
 
 			StoreGame.ClaimMaxsPrize();
 			int nCredits = zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward");
