@@ -171,7 +171,9 @@ namespace Host
 					hud.m_TopElements = Child(hud.m_NoAdAnchor.gameObject, "TopElements").transform;
 					hud.m_LifeMeter = CommandButton(hud.m_TopElements.gameObject, "Lives", "heartsclicked").gameObject;	// opens the lives popup
 					UIMapHearts hearts = hud.m_LifeMeter.AddComponent<UIMapHearts>();
-					hearts.m_Counter = Label(hud.m_LifeMeter, "Counter").gameObject;
+					UIConnector counter = Connector(hud.m_LifeMeter, "Counter", UIConnector.eProcesses.LivesCountUpdated);
+					counter.m_UpdateRate = 1f;	// a life back on its timer shows
+					hearts.m_Counter = counter.gameObject;
 					// The coin meter: the player's balance, and its button, which opens the coin store.
 					hud.m_CoinMeter = CommandButton(hud.m_TopElements.gameObject, "Coins", "showcoinstore").gameObject;
 					Connector(hud.m_CoinMeter, "Balance", UIConnector.eProcesses.CoinBalance);
@@ -1043,12 +1045,7 @@ namespace Host
 				{
 					UINoMoreLivesPopupNew lives = go.AddComponent<UINoMoreLivesPopupNew>();
 					lives.m_DialogType = UIDialogType.NoMoreLivesPopup;
-					UITimer timer = Child(go, "Timer").AddComponent<UITimer>();
-					timer.minutes = Child(timer.gameObject, "Minutes");
-					timer.minutes.AddComponent<Text>();
-					timer.seconds = Child(timer.gameObject, "Seconds");
-					timer.seconds.AddComponent<Text>();
-					StartScene.Set(lives, "m_HeartTimer", timer);
+					Connector(go, "Timer", UIConnector.eProcesses.LivesTimerUpdated).m_UpdateRate = 1f;	// the time to the next life, each second
 					StartScene.Set(lives, "m_GetLivesTitle", Label(go, "Title"));
 					StartScene.Set(lives, "m_GetLivesText", "#Get_More_Lives");
 					StartScene.Set(lives, "m_RefillButton", DialogButton(go, "Refill", lives, "BuyRefill"));
@@ -1755,12 +1752,13 @@ namespace Host
 			return parent;
 		}
 
-		// A text that the game keeps up to date (UIConnector): the coin balance, the level's objective.
-		private static void Connector(GameObject parent, string name, UIConnector.eProcesses process)
+		// A text that the game keeps up to date (UIConnector): the coin balance, the lives and the time to the next, the level's objective.
+		private static UIConnector Connector(GameObject parent, string name, UIConnector.eProcesses process)
 		{
 			UIConnector connector = Child(parent, name).AddComponent<UIConnector>();
 			connector.m_Component = connector.gameObject.AddComponent<Text>();
 			connector.m_ProcessType = process;
+			return connector;
 		}
 
 		// A map's reward chest (UIMapReward): locked, worked towards (its stars), earned (it jiggles) or collected; a press

@@ -26,6 +26,12 @@ namespace Pets.Tests.Store
 			{
 				// The game answers the server in real time: a line waits for what it acts on.
 				string[] words = line.Split(' ');
+				if (words[0] == "press" && words[1].StartsWith("pfr_map"))
+				{
+					// Level 1's node once the map's tutorial points at it (Max walked there), as a player waits for it: its Play
+					// ends the tutorial, which would otherwise come back on the next map and turn the HUD off.
+					TestEngine.RunUntil(() => leash.core.subsystems.GameSystems.Get<leash.game.ui.IUIGlobal>().isInFTUE());
+				}
 				if (words[0] == "press")
 				{
 					WaitForButton(line.Substring(6).Trim());

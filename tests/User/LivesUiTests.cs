@@ -6,6 +6,7 @@ using leash.game.progress;
 using leash.game.ui;
 using leash.game.usermanager;
 using Pets.Tests.Iap;
+using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
 
@@ -37,6 +38,25 @@ namespace Pets.Tests.User
 			Assert.False(hearts.m_Counter.activeSelf);
 			Assert.True(hearts.m_InfinityIcon.activeSelf);
 			Assert.True(hearts.m_UnlockEffect.activeSelf);
+		}
+
+		// From the start in the host (level 1 won, host/level1.txt), a round of level 1 given up: the map HUD's hearts count
+		// the four lives left, and their press opens the lives popup, which counts down to the next life.
+		[Fact]
+		public void TheHeartsShowTheLivesLeftAfterALostRoundAndTheLivesPopupCountsDownToTheNextLife()
+		{
+			const string kLives = "UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Lives";
+			const string kTimer = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/Timer";
+			StoreGame.ToTheMap();
+			StoreGame.LoseALife();
+			Assert.Equal("4", StoreGame.Text(kLives + "/Counter"));
+
+			StoreGame.Press(kLives);
+			TestEngine.RunUntil(() => StoreGame.Shows(kTimer));
+			string first = StoreGame.Text(kTimer);
+			Assert.Matches("^00:(29|30):[0-5][0-9]$", first);	// the shipped 30 minutes a life
+			TestEngine.RunUntil(() => StoreGame.Text(kTimer) != first);
+			Assert.True(string.CompareOrdinal(StoreGame.Text(kTimer), first) < 0);
 		}
 
 		[Fact]
