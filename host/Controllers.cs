@@ -19,6 +19,11 @@ namespace Host
 			AnimatorState idle = controller.AddState("Idle", 1f, true);
 			Run(controller, idle, "Left", 0.433f, 0.267f, 0.867f, MecanimTracker.StateEvents.RunLeftStart, MecanimTracker.StateEvents.RunLeftStop);
 			Run(controller, idle, "Right", 0.6f, 0.3f, 0.9f, MecanimTracker.StateEvents.RunRightStart, MecanimTracker.StateEvents.RunRightStop);
+			// His fetch while its bool is set: its clip's end (FetchFinished) leaves the prize, and Relationship clears the bool.
+			AnimatorState fetch = controller.AddState("Fetch", 2f);
+			Tracker(fetch, MecanimTracker.StateEvents.None, MecanimTracker.StateEvents.None).m_TimedEventTriggers.Add(new MecanimStateTracker.TimedEventTrigger { stateEvent = MecanimTracker.StateEvents.FetchFinished, normalizedTime = 1f });
+			idle.AddTransition(fetch).AddCondition(If, 0f, "fetch");
+			fetch.AddTransition(idle).AddCondition(IfNot, 0f, "fetch");
 			AnimatorState pointOut = controller.AddState("PointOut");
 			Tracker(pointOut, MecanimTracker.StateEvents.None, MecanimTracker.StateEvents.AnimationFinish);
 			idle.AddTransition(pointOut).AddCondition(If, 0f, "pointOut");

@@ -117,6 +117,7 @@ namespace Host
 					manager.m_TreasureChest = Resources.Load<GameObject>("Map/TreasureChest");
 					manager.m_OrangeThroneTreasureChest = Resources.Load<GameObject>("Map/OrangeThroneChest");
 					manager.m_UpcomingSign = Resources.Load<GameObject>("Map/UpcomingSign");
+					manager.m_FetchFtueDialog = Resources.Load<GameObject>("Map/FtueDialog");	// the fetch tutorial's steps
 				}
 			},
 			// The sign of the pet the next chapter introduces (NextUnlockableCharacter, built by its zone's UIUpcomingPetBuilder):

@@ -59,6 +59,7 @@ namespace Pets.Tests.Animation
 		{
 			using (PuzzleBoard board = PuzzleBoard.Start())
 			{
+				Pets.Tests.User.UserGame.HasPlayedFetch();	// Max's daily ball, past level 2, does not hold up level 3's popup
 				for (int level = 1; level <= 2; level++)
 				{
 					board.Puzzle = global::Puzzle.get;

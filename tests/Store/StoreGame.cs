@@ -98,13 +98,17 @@ namespace Pets.Tests.Store
 			Press("UIGlobal/DialogParent/PauseQuitConfirm(Clone)/Quit");
 		}
 
-		// A round of level 1 (the map's first node) quit from its pause menu: its life is lost, and the map is back.
-		public static void LoseALife()
+		// A round of level 1 (the map's first node; or of the level whose pre-round popup is open) quit from its pause menu: its
+		// life is lost, and the map is back.
+		public static void LoseALife(bool popupOpen = false)
 		{
 			bool introDone = false;
 			ZEventSystem.EventDelegate<PuzzlePresentationEvent> onIntro = e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete;
 			ZEventSystem.AddListener(onIntro);
-			Press("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
+			if (!popupOpen)
+			{
+				Press("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
+			}
 			Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => introDone);	// the round can be paused once its intro is done
 			ZEventSystem.RemoveListener(onIntro);

@@ -18,6 +18,7 @@ namespace Pets.Tests.Store
 		public void TheVideoAdButtonOffersALifeAndAcceptedItPlaysNothingAndGivesNothing()
 		{
 			StoreGame.StartTheRound(16);
+			Pets.Tests.User.UserGame.HasPlayedFetch();
 			StoreGame.QuitTheRound();
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
 			IPlayerLives lives = SubsystemContainerSingleton<GameSystems>.Get<IPlayerLives>();

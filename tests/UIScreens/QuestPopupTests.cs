@@ -23,7 +23,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void TheGatesQuestPaneShowsItsQuestAndItsQuestButtonPlaysTheQuestLevel()
 		{
-			UserGame.StartOnTheMap(startupLevel: 14);
+			UserGame.StartOnTheMap(UserGame.HasPlayedFetch, 14);
 			StoreGame.Press(kGate);
 			StoreGame.WaitForButton(kPopup + "/Incomplete/Quest");
 			Assert.Equal("The Gate Is Closed", StoreGame.Text(kPopup + "/Title"));
@@ -55,7 +55,7 @@ namespace Pets.Tests.UIScreens
 		[Fact]
 		public void WinningTheQuestLevelShowsItsSuccessAndOpensTheGateToLevelFourteenWithChloesUnlockDialog()
 		{
-			UserGame.StartOnTheMap(startupLevel: 14);
+			UserGame.StartOnTheMap(UserGame.HasPlayedFetch, 14);
 			StoreGame.Press(kGate);
 			Assert.False(StoreGame.Shows(kLevel14));
 			string started = null;

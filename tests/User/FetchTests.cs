@@ -1,5 +1,7 @@
 using System.Globalization;
 using Host;
+using Pets.Tests.Puzzle;
+using Pets.Tests.Store;
 using UnityEngine;
 using Xunit;
 
@@ -7,41 +9,40 @@ namespace Pets.Tests.User
 {
 	public class FetchTests
 	{
-		// The fetch bonus on the map: Max brings his ball (the debug menu's "Start Fetch", as the daily bonus does), which
-		// can be tapped once its animation in has ended; a tap on it starts the game of fetch, the map fades and the HUD's
-		// meters give way; when Max's fetch ends (his animator's event) he leaves the prize, and a tap on it gives the daily
-		// reward and brings the HUD back.
+		// Max's daily fetch on the map from the host's start, for a player past level 2 (a tester's start at level 3): he brings
+		// his ball with the fetch tutorial; a tap while it animates in does nothing, a tap once it can be clicked starts the
+		// fetch (the map fades, the HUD's meters give way), his animator ends it and leaves the prize, and a tap on the prize
+		// gives the daily reward and brings the HUD and the nodes back. Back on the map after a round the same day, no ball.
 		[Fact]
-		public void TappingMaxsBallStartsFetchAndTappingTheCaughtPrizeGivesTheDailyReward()
+		public void PastLevelTwoMaxBringsTheDailyBallWhoseFetchLeavesThePrizeThatGivesTheDailyRewardOnceADay()
 		{
-			SagaMap map = UserGame.StartOnTheMap();
-			zCurrentUser.instance.setBool("HasSeenFetchFTUE", true);	// a player who has played fetch before
+			SagaMap map = UserGame.StartOnTheMap(startupLevel: 3);
 			HideForFetch meters = Object.FindObjectOfType<HideForFetch>();
-			UserGame.DebugMenuItem("Start Fetch");
 			UserGame.RunUntil(() => RewardBall.instance != null);
 			RewardBall ball = RewardBall.instance;
+			Assert.Contains(Object.FindObjectsOfType<UISimpleDialog>(), d => d.m_BodyText.LocalizedString?.Key == "#FTUE_StartFetch");
 			Assert.True(Program.Play(Tap(ball.transform.position)));	// still animating in: not yet clickable
 			Assert.True(ball.gameObject.activeSelf);
-			Assert.False(ball.m_ClickableGlow.activeSelf);
 			UserGame.RunUntil(() => ball.m_ClickableGlow.activeSelf);	// its model's clip ends (OnAnimateInFinished)
 
 			Assert.True(Program.Play(Tap(ball.transform.position)));
 			Assert.False(ball.gameObject.activeSelf);
 			Assert.True(meters.IsHidden);
 			Assert.False(map.GetNodesClickable());
-			Assert.True(Relationship.Instance.IsPlayingFetch);
-
-			ZEventSystem.Raise(new MecanimTracker.MecanimStateEvent(MecanimTracker.StateEvents.FetchFinished, Relationship.Instance.m_Animator));
+			UserGame.RunUntil(() => Object.FindObjectOfType<PickupBall>() != null);	// Max's fetch clip ends (FetchFinished)
 			PickupBall prize = Object.FindObjectOfType<PickupBall>();
 			Assert.True(Program.Play(Tap(prize.transform.position)));
 			UserGame.RunSeconds(0.5f);
 
-			Assert.True(prize == null);
+			Assert.True(prize == null && RewardBall.instance == null);
 			zCrazyKitchenCredits.Credit credit = Assert.Single(zCrazyKitchenCredits.instance.credits, c => c.source == "DailyReward");
 			Assert.Equal("MapRewardCoin10", credit.itemId);
 			Assert.False(meters.IsHidden);
 			Assert.True(map.GetNodesClickable());
-			Assert.False(Relationship.Instance.IsPlayingFetch);
+			StoreGame.Press(PuzzleBoard.kClaim);
+			StoreGame.LoseALife(true);	// level 3's popup, which the bonus's end opens
+			UserGame.RunSeconds(10f);
+			Assert.Null(RewardBall.instance);
 		}
 
 		private static string Tap(Vector3 world)

@@ -61,6 +61,13 @@ namespace Pets.Tests.User
 			return SagaMap.Get;
 		}
 
+		// A player who has played Max's fetch before (its tutorial seen): past level 2, his daily ball does not hold up the map.
+		public static void HasPlayedFetch()
+		{
+			RunUntil(() => zCurrentUser.instance != null);
+			zCurrentUser.instance.setBool("HasSeenFetchFTUE", true);
+		}
+
 		// Changes the app config that the game server stand-in serves.
 		public static void EditAppConfig(Action<Newtonsoft.Json.Linq.JObject> edit)
 		{

@@ -344,7 +344,7 @@ public class Relationship : BaseBehaviour
                 component.SetTextureFromGiftType(rewardSet.m_RewardItems[0].m_GiftType);
             }
 
-            if (m_bIsDailyRewardActive && !zCurrentUser.instance.getBool("HasSeenFetchFTUE"))
+            if (m_bIsDailyRewardActive && !zCurrentUser.instance.getBool("HasSeenFetchFTUE", false))
             {
                 UIManager.Get.ShowFetchFTUEPopup("#FTUE_CollectPrize_Header", "#FTUE_CollectPrize");
             }
@@ -479,7 +479,7 @@ public class Relationship : BaseBehaviour
 
         m_CurrentState = RelationshipState.FetchWaitingForUser;
 
-        if (zCurrentUser.instance.getBool("HasSeenFetchFTUE"))
+        if (zCurrentUser.instance.getBool("HasSeenFetchFTUE", false))
         {
             m_FetchStopTime = Time.time + m_FetchDuration;
         }
@@ -1037,7 +1037,7 @@ public class Relationship : BaseBehaviour
                 }
                 else
                 {
-                    if (!zCurrentUser.instance.getBool("HasSeenFetchFTUE") && !ConfigManager.Instance.HasFlag(DebugFlags.SkipTutorial))
+                    if (!zCurrentUser.instance.getBool("HasSeenFetchFTUE", false) && !ConfigManager.Instance.HasFlag(DebugFlags.SkipTutorial))
                     {
                         FetchFtuePending = true;
                         SagaMap.Get.SetNodesClickable(false);
