@@ -98,6 +98,7 @@ namespace Pets.Tests.LocAudio
 			Press("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");
 			Texts("UIGlobal/HUDCanvas/FtueDialog(Clone)/Body");
 			StoreGame.LoseALife();	// level 1's round, quit: the tutorial is over and the HUD takes presses
+			StoreGame.ClaimMaxsPrize();	// the lost round's prize from Max
 			Press("UIGlobal/HUDCanvas/MapHUD(Clone)/NoAdAnchor/TopElements/Lives");
 			Texts(kLives + "Title");
 			Press(kLives + "AskFriends/Ask");

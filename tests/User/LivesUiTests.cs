@@ -49,6 +49,7 @@ namespace Pets.Tests.User
 			const string kTimer = "UIGlobal/DialogParent/NoMoreLivesPopup(Clone)/Timer";
 			StoreGame.ToTheMap();
 			StoreGame.LoseALife();
+			StoreGame.ClaimMaxsPrize();	// the lost round's prize from Max
 			Assert.Equal("4", StoreGame.Text(kLives + "/Counter"));
 
 			StoreGame.Press(kLives);
