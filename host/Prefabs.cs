@@ -1175,8 +1175,7 @@ namespace Host
 					credit.m_DialogType = UIDialogType.CreditConfirm;
 					// Its title (a key of the gift's type), the credit's message, the amount and where the gift's doober sits.
 					credit.m_Title = Label(go, "Title").gameObject;
-					credit.m_Description = Child(go, "Description");
-					credit.m_Description.AddComponent<Text>();
+					credit.m_Description = Label(go, "Description").gameObject;
 					credit.m_AmountParent = Child(go, "Amount");
 					credit.m_AmountLabel = Child(credit.m_AmountParent, "Label");
 					credit.m_AmountLabel.AddComponent<Text>();

@@ -35,6 +35,8 @@ namespace Pets.Tests.PuzzleObjects
 			Assert.Equal(new List<int> { 0 }, zCurrentUser.instance.getListInt("RubberBandPrize_LastWin"));
 			Assert.True(zCurrentUser.instance.getBool("HasSeenRubberBandFTUE"));
 
+			StoreGame.WaitForButton("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");
+			Assert.Equal("Max brought you a gift to help you out!", StoreGame.Text("UIGlobal/DialogParent/CreditConfirm(Clone)/Description"));
 			StoreGame.ClaimMaxsPrize();
 			int nCredits = zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward");
 			StoreGame.LoseALife();
