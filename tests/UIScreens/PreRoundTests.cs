@@ -140,6 +140,21 @@ namespace Pets.Tests.UIScreens
 			Assert.False(UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
 		}
 
+		// A new player's map tutorial keeps level 1's pre-round popup (its Close does nothing); a press on a node under it
+		// opens nothing more, so its Play starts the round (the popup that press left queued held the state change's wipe).
+		[Fact]
+		public void ANodePressedUnderThePreRoundPopupLeavesNothingQueuedAndPlayStartsTheRound()
+		{
+			const string kNode = "pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)";
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			TestEngine.RunUntil(() => GameSystems.Get<IUIGlobal>().isInFTUE());
+			Pets.Tests.Store.StoreGame.Press(kNode);
+			Pets.Tests.Store.StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Close");
+			Pets.Tests.Store.StoreGame.Press(kNode);
+			Pets.Tests.Store.StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
+			Pets.Tests.Store.StoreGame.WaitForButton("UIGlobal/HUDCanvas/GameHUD(Clone)/Pause");
+		}
+
 		private static GameObject Child(GameObject parent, string sName)
 		{
 			GameObject child = new GameObject(sName);

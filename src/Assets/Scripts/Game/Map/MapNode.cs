@@ -58,7 +58,16 @@ public class MapNode : MonoBehaviour
 	{
 		if (m_Button != null)
 		{
-			m_Button.onClick.AddListener(GoToLevel);
+			m_Button.onClick.AddListener(OnPressed);
+		}
+	}
+
+	// A press: the map under a popup takes none, as its chest, Max and the fetch ball refuse one.
+	private void OnPressed()
+	{
+		if (!Singleton<leash.game.ui.UIPopupManager>.Instance.IsPopupShowing())
+		{
+			GoToLevel();
 		}
 	}
 
