@@ -146,7 +146,7 @@ public class UICreditConfirmation : UILeashDialog
 	{
 		if (m_Credit.giftType == zFriendFlixUser.GiftTypes.Coins)
 		{
-			StartCoroutine(TryCompleteCoinCredit());
+			ZProcessor.Instance.StartCoroutine(TryCompleteCoinCredit());	// outlives the dialog, which the same press closes
 		}
 		else
 		{
@@ -167,7 +167,7 @@ public class UICreditConfirmation : UILeashDialog
 			ZEventSystem.Raise(new ShowBusyDialogEvent(true, true, true));
 			zFriendFlixUser.CAsyncOperationResult oResult = new zFriendFlixUser.CAsyncOperationResult();
 			var txResult = new WalletTransactionResult();
-			yield return StartCoroutine(zFriendFlixUser.AcceptGiftCoinsAsync(txResult, oResult, m_Credit.itemId, false, m_Credit.source.ToString()));
+			yield return ZProcessor.Instance.StartCoroutine(zFriendFlixUser.AcceptGiftCoinsAsync(txResult, oResult, m_Credit.itemId, false, m_Credit.source.ToString()));
 			ZEventSystem.Raise(new ShowBusyDialogEvent(false, true, true));
 
 			if(oResult.Success)

@@ -16,7 +16,8 @@ namespace Pets.Tests.PuzzleObjects
 	{
 		// Max's rubber-band prize, on the host's lines: none on a new player's first map visit (no loss); a quit round (a loss)
 		// and back on the map, the app config's prize (20 coins) is credited once, its level remembered and the user saved;
-		// a second loss in the same streak gives none.
+		// its Claim takes it off the list; a second loss in the same streak gives none; and the same phone started again
+		// neither offers nor pays it again.
 		[Fact]
 		public void BackOnTheMapAfterALostRoundMaxGivesTheRubberBandPrizeOnceCreditsItAndSavesTheUser()
 		{
@@ -37,11 +38,27 @@ namespace Pets.Tests.PuzzleObjects
 
 			StoreGame.WaitForButton("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");
 			Assert.Equal("Max brought you a gift to help you out!", StoreGame.Text("UIGlobal/DialogParent/CreditConfirm(Clone)/Description"));
+			long coins = StartScene.Server.WalletBalance(Authentication.Session.UserID);
 			StoreGame.ClaimMaxsPrize();
-			int nCredits = zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward");
+			PuzzleBoard.RunUntil(() => !zCrazyKitchenCredits.instance.credits.Contains(credit));	// the claimed credit leaves the list
+			string saves = "/rest/user/" + Authentication.Session.UserID + "/gamestate";
+			int posted = StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST");
 			StoreGame.LoseALife();
 			Assert.Equal(2, SubsystemContainerSingleton<GameSystems>.Get<IPlayerProgress>().RoundHistory.GetLosingStreak());
-			Assert.Equal(nCredits, zCrazyKitchenCredits.instance.credits.Count(c => c.source == "Relationship_Reward"));
+			Assert.DoesNotContain(zCrazyKitchenCredits.instance.credits, c => c.source == "Relationship_Reward");
+
+			// The same phone started again, once the server has a save since the claim: the prize is neither offered nor paid again.
+			PuzzleBoard.RunUntil(() => StartScene.Server.RequestsTo(saves).Count(r => r.Method == "POST") > posted);
+			TestEngine.Server.Restart();
+			TestEngine.Fresh(keepDevice: true);
+			StartScene.Prepare(StandIn.DataPath);
+			UnityEngine.SceneManagement.SceneManager.LoadScene(StartScene.kSceneName);
+			StandIn.RunFrames(1);
+			TestSetup.get.m_StartupStageIndex = leash.game.state.eStates.map;
+			StoreGame.WaitForButton(StoreGame.kCoinMeter);
+			PuzzleBoard.RunUntil(() => zCrazyKitchenCredits.instance.credits != null && !leash.game.ui.UIPopupManager.Instance.IsAnyDialogQueuedOrShowing());
+			Assert.DoesNotContain(zCrazyKitchenCredits.instance.credits, c => c.source == "Relationship_Reward");
+			Assert.Equal(coins + 20, StartScene.Server.WalletBalance(Authentication.Session.UserID));
 		}
 
 		// A stroke over Max on the host's lines: one press through the points at these heights (world units) over the middle of

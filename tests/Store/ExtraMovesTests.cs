@@ -18,8 +18,8 @@ namespace Pets.Tests.Store
 		// Level 3 (a tester's start, `-startuplevel 3`) is lost on its three moves: the out-of-moves offer sells five more
 		// for its price with the wallet's coins (the shipped seeded coins, fetched by the purchase: the tester's start skips
 		// the map, which fetches them) and the round goes on; quit, the map's coin meter shows what is left. Level 3 played
-		// again and lost: the offer's bank shows it too, and more moves it can't pay for spend nothing and open the
-		// contextual coin store, closed back to the offer.
+		// again and lost: the offer's bank shows it with Max's prize for the lost round, which buys five more; lost again,
+		// more moves it can't pay for spend nothing and open the contextual coin store, closed back to the offer.
 		[Fact]
 		public void ExtraMovesSpendTheirCoinsAndMovesShortOfCoinsOpenTheContextualStore()
 		{
@@ -41,17 +41,21 @@ namespace Pets.Tests.Store
 			bool introDone = false;
 			ZEventSystem.AddListener<PuzzlePresentationEvent>(e => introDone |= e.type == PuzzlePresentationEvent.types.IntroComplete);
 			StoreGame.Press("UIGlobal/DialogParent/CreditConfirm(Clone)/Claim");	// the login promotion's, on the first map visit
+			StoreGame.ClaimMaxsPrize();	// the lost round's: 40 + 20
 			StoreGame.WaitForButton("pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone)");
 			Assert.True(Program.Play("press pfr_map(Clone)/MapZone_DogParkSmall(Clone)/Offset/Nodes/MapNode(Clone) 3"));
 			StoreGame.Press("UIGlobal/DialogParent/PreRoundPopup(Clone)/Play");
 			TestEngine.RunUntil(() => introDone, 60);
 			PlayUntilTheOffer();
-			Assert.Contains("[host] text " + kOffer + "/Bank/Balance: 40", TestEngine.PrintedLines("texts"));
+			Assert.Contains("[host] text " + kOffer + "/Bank/Balance: 60", TestEngine.PrintedLines("texts"));
+			StoreGame.Press(kOffer + "/PlayOn");
+			TestEngine.RunUntil(() => global::Puzzle.get.movesEvent.movesLeft == 5);
+			PlayUntilTheOffer();
 			StoreGame.Press(kOffer + "/PlayOn");
 			StoreGame.WaitForButton("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Items/000/Buy");
 
 			Assert.Equal(0, global::Puzzle.get.movesEvent.movesLeft);
-			Assert.Equal(40, StartScene.Server.WalletBalance(user));
+			Assert.Equal(0, StartScene.Server.WalletBalance(user));
 			StoreGame.Press("UIGlobal/StackedDialogParent/ContextualCoinStore(Clone)/Close");
 			StoreGame.WaitForButton(kOffer + "/Quit");	// the offer again: more moves or the round given up
 		}

@@ -12,7 +12,8 @@ namespace Pets.Tests.User
 		// Max's daily fetch on the map from the host's start, for a player past level 2 (a tester's start at level 3): he brings
 		// his ball with the fetch tutorial; a tap while it animates in does nothing, a tap once it can be clicked starts the
 		// fetch (the map fades, the HUD's meters give way), his animator ends it and leaves the prize, and a tap on the prize
-		// gives the daily reward and brings the HUD and the nodes back. Back on the map after a round the same day, no ball.
+		// gives the daily reward (whose credit its Claim takes off the list) and brings the HUD and the nodes back. Back on the
+		// map after a round the same day, no ball.
 		[Fact]
 		public void PastLevelTwoMaxBringsTheDailyBallWhoseFetchLeavesThePrizeThatGivesTheDailyRewardOnceADay()
 		{
@@ -40,6 +41,7 @@ namespace Pets.Tests.User
 			Assert.False(meters.IsHidden);
 			Assert.True(map.GetNodesClickable());
 			StoreGame.Press(PuzzleBoard.kClaim);
+			UserGame.RunUntil(() => !zCrazyKitchenCredits.instance.credits.Contains(credit));	// claimed, it leaves the list
 			StoreGame.LoseALife(true);	// level 3's popup, which the bonus's end opens
 			UserGame.RunSeconds(10f);
 			Assert.Null(RewardBall.instance);
