@@ -51,6 +51,7 @@ public class scrolling_uvs : MonoBehaviour
 
     void OnEnable()
     {
+        _timeAtLastFrame = Time.realtimeSinceStartup;
         CheckSharedMaterialInUse();
     }
 
@@ -111,6 +112,7 @@ public class scrolling_uvs : MonoBehaviour
             StaticLogEmitter.Warning(LogGroups.Graphics, "scrolling_uvs", "VerifyActiveSharedmateria", "Scrolling_uvs shared material was changed by an outside source. This object could be leaking materials: " + gameObject.name); 
 
             ReleaseActiveSharedMaterial();
+            bActiveSharedMaterialUpdater = false;
             CheckSharedMaterialInUse();
         }
     }
@@ -141,7 +143,7 @@ public class scrolling_uvs : MonoBehaviour
 
         foreach (scrolling_uvs scrollingUv in reactivationList)
         {
-            if (scrollingUv != null)
+            if (scrollingUv != null && scrollingUv != this)
             {
                 scrollingUv.enabled = true;
             }
@@ -189,7 +191,7 @@ public class scrolling_uvs : MonoBehaviour
             else if(offsetx < minScrollX)
             {
                 DirectionX *= -1f ;
-                offsetx *= -1f;
+                offsetx = minScrollX + (minScrollX - offsetx);
             }
             
             
@@ -208,7 +210,7 @@ public class scrolling_uvs : MonoBehaviour
             else if(offsety < minScrollY)
             {
                 DirectionY *= -1f ;
-                offsety *= -1f;
+                offsety = minScrollY + (minScrollY - offsety);
             }
             
             
