@@ -168,7 +168,7 @@ public class ZUserKeys : Singleton<ZUserKeys>
         set
         {
             object currentValue = m_KeyTable[keyname];
-            if (value.Equals(currentValue))
+            if (object.Equals(value, currentValue))
             {
                 return;
             }
@@ -350,7 +350,9 @@ public class ZUserKeys : Singleton<ZUserKeys>
 		if(IsKeyValid(sKeyname))
 		{
 			Singleton<ZUserKeys>.Instance.m_KeyTable.Remove(sKeyname) ;
-			Singleton<ZUserKeys>.Instance.m_KeyCheckTable.Remove(sKeyname);
+			EKeyCategory eCat = (EKeyCategory) Singleton<ZUserKeys>.Instance.m_KeyCheckTable[sKeyname];
+			if (eCat == EKeyCategory.eCustomKey || eCat == EKeyCategory.eDbgMenuKey)
+				Singleton<ZUserKeys>.Instance.m_KeyCheckTable.Remove(sKeyname);
 			Singleton<ZUserKeys>.Instance.Dirty = true ;
 		}
 	}
