@@ -182,7 +182,7 @@ public class PieceEffect
 			Animation anim = go.GetComponent<Animation>();
 			if( anim == null )
 			{
-				anim = go.transform.parent.GetComponent<Animation>();
+				anim = ( go.transform.parent != null ) ? go.transform.parent.GetComponent<Animation>() : null;
 				if( anim == null )
 				{
 					//create a new parent...
