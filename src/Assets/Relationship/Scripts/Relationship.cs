@@ -475,6 +475,10 @@ public class Relationship : BaseBehaviour
         else
         {
             OnRecreateBallAfterBadThrow();
+            if (m_CurrentState == RelationshipState.Idle)
+            {
+                return;
+            }
         }
 
         m_CurrentState = RelationshipState.FetchWaitingForUser;
@@ -577,7 +581,7 @@ public class Relationship : BaseBehaviour
                 if(!IsWalkingToTarget)
                 {
                     m_Animator.SetBool(fetchModeHash, true);
-                    m_CurrentState = RelationshipState.Idle;
+                    m_CurrentState = RelationshipState.PreparingForFetch;
                 }
                 SagaMap.Get.SlideCameraToPosition(transform.position);
 
