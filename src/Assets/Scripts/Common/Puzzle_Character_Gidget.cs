@@ -29,8 +29,21 @@ public class Puzzle_Character_Gidget : MonoBehaviour
 		m_PuzzleCharacter.Trigger(Puzzle_Character.StateTypes.Objective_ExecuteAction);
 	}
 
+	void OnEnable()
+	{
+		if(m_PuzzleCharacter == null || m_EventBank != null)
+			return;
+
+		m_PuzzleCharacter.onObjectiveCollectedCallback += OnObjectiveCollected;
+		m_EventBank = new ZEventBank(
+			ZEventBank.Listener<PieceDropper.PieceDropperDestroyedEvent>(OnPieceDropperDestroyedEvent));
+	}
+
 	void OnDisable()
 	{
+		if(m_EventBank == null)
+			return;
+
 		m_EventBank.RemoveAll();
 		m_EventBank = null;
 
