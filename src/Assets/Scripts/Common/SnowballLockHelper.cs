@@ -85,9 +85,12 @@ public class SnowballLockHelper : MonoBehaviour
 		m_Floor = m_ActiveAnimators[1];
 
 		Animator newFirst = m_ActiveAnimators[m_ActiveAnimators.Count];
-		newFirst.SetInteger("position",1);
 		m_ActiveAnimators.Remove( m_ActiveAnimators.Count );
-		m_ActiveAnimators[1] = newFirst;
+		if( newFirst != m_Floor )
+		{
+			newFirst.SetInteger("position",1);
+			m_ActiveAnimators[1] = newFirst;
+		}
 
 		StartCoroutine(crClearFloor( m_Floor ));
 	}
