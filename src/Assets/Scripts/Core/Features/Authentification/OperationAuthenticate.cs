@@ -92,6 +92,12 @@ internal class OperationAuthenticate : PlatformOperation
         else
         {
             Log.Warning("OnAuthenticated", "Authentification failed");
+            Samite.DispatchToMainThread(
+                ()=>
+                {
+                    WorkFailedInternal();
+                }
+            );
         }
     }
 
