@@ -56,5 +56,35 @@ namespace Pets.Tests.User
 			Assert.Null(chase.GetChaseInfoAtLevel(1));
 			Assert.Equal(ChaseObjectState.Active, chase.GetChaseInfo(2).State);
 		}
+
+		// The first prize's time runs out (its time limit set to none), then the player wins the levels of the other two:
+		// with no prize left to win the chase ends, and a new one can start.
+		[Fact]
+		public void AChaseEndsWhenItsLastPrizeIsWonAfterAnEarlierOneExpired()
+		{
+			UserGame.Reset();
+			UserGame.EditAppConfig(c => c["chaseEventSettings"][0]["chaseObjects"][0]["timerMultiplier"] = 0);
+			Assert.True(UserGame.Start(typeof(IChaseManager), typeof(IPlayerProgressPostDLCInitialization), typeof(IPlayerLives), typeof(ISwrve), typeof(IGAEServiceSubsystem)));
+			IChaseManager chase = UserGame.Get<IChaseManager>();
+			IPlayerProgress progress = UserGame.Get<IPlayerProgress>();
+			IPlayerLives lives = UserGame.Get<IPlayerLives>();
+			while (lives.lives > 0)
+			{
+				lives.LostLife();
+			}
+			UserGame.DebugMenuItem("Start Chase Event");
+			UserGame.RunUntil(() => chase.GetChaseInfo(0).State == ChaseObjectState.Expired);
+
+			for (int level = 1; level < 3; level++)
+			{
+				LevelRuntime won = progress.GetLevelFromOverallIndex(level);
+				won.Score = 1600;
+				won.Stars = 1;
+				ZEventSystem.Raise(new ProgressRoundOverCalculated(won));
+			}
+			UserGame.RunUntil(() => !chase.IsChaseActive);
+			UserGame.DebugMenuItem("Start Chase Event");
+			Assert.True(chase.IsChaseActive);
+		}
 	}
 }

@@ -111,7 +111,8 @@ public class ChaseManager : ISubsystem, IChaseManager
 					SavePersistentData("Chase Object Expired");
 				}
 			}
-			if (m_ChaseObjectInfos[m_ChaseObjectInfos.Count - 1].State == ChaseObjectState.Expired)
+			if (m_ChaseObjectInfos[m_ChaseObjectInfos.Count - 1].State == ChaseObjectState.Expired
+				|| (IsChaseActive && m_ChaseObjectInfos.TrueForAll(c => c.State != ChaseObjectState.Active)))
 			{
 				EndAndCleanupCurrentChase();
 			}
