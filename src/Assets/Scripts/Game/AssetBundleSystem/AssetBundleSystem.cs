@@ -335,7 +335,7 @@ namespace leash.game.assetbundlesystem
           }
           else
           {
-            SetLoad(m_PreDownloadBundleQueue[i].AssetName, true);
+            UpdateBundle(m_PreDownloadBundleQueue[i]);
             m_PreDownloadBundleQueue.RemoveAt(i);
           }
           break;
@@ -463,6 +463,8 @@ namespace leash.game.assetbundlesystem
     }
 
     bool IsBundleAndDependenciesAvailable(ManifestEntry entry, DLCVersionInfo dlcVersion) {
+      if (entry == null)
+        return false;
       if (entry.IsAvailable)
         return true;
 
@@ -552,7 +554,7 @@ namespace leash.game.assetbundlesystem
       ManifestEntry entry = (ManifestEntry)m_ActiveDLCVersion.m_Manifest[movieBundleName];
       string assetStreamPath = null;
       bool isBuiltIn = false;
-      for (int lod = 0; lod < LOD.Priorities.Length; lod++)
+      for (int lod = 0; entry != null && lod < LOD.Priorities.Length; lod++)
       {
         string pathToCheck = "Movies/" + movieBundleName + kLOD + LOD.Priorities[lod].ToString() + "_" + entry.VersionString;
 
@@ -585,7 +587,7 @@ namespace leash.game.assetbundlesystem
 
       ManifestEntry entry = (ManifestEntry)m_ActiveDLCVersion.m_Manifest[movieBundleName];
       string assetStreamPath = null;
-      for (int lod = 0; lod < LOD.Priorities.Length; lod++)
+      for (int lod = 0; entry != null && lod < LOD.Priorities.Length; lod++)
       {
         string pathToCheck = "Movies/" + movieBundleName + kLOD + LOD.Priorities[lod].ToString() + "_" + entry.VersionString;
 
@@ -608,7 +610,7 @@ namespace leash.game.assetbundlesystem
       ManifestEntry entry = (ManifestEntry)m_ActiveDLCVersion.m_Manifest[assetName];
       s_Log.Assert(entry != null, "SetLoad", "Missing an entry! {0}", assetName);
 
-      if (m_ActiveDLCVersion.BundleDependencyManifest != null && entry.Dependencies == null) {
+      if (entry != null && m_ActiveDLCVersion.BundleDependencyManifest != null && entry.Dependencies == null) {
         List<string> deps = new List<string>();
         string[] dependencies = m_ActiveDLCVersion.BundleDependencyManifest.GetDirectDependencies(assetName);
         for (int i = 0; i < dependencies.Length; i++) {
@@ -803,7 +805,7 @@ namespace leash.game.assetbundlesystem
       string[] dependencies = dlcVersion.BundleDependencyManifest.GetDirectDependencies(entry.AssetName);
       for (int i = 0; i < dependencies.Length; i++) {
         ManifestEntry dependentEntry = (ManifestEntry)dlcVersion.m_Manifest[dependencies[i]];
-        if (!IsBundleAndDependenciesAvailable(dependentEntry, dlcVersion)) {
+        if (dependentEntry != null && !IsBundleAndDependenciesAvailable(dependentEntry, dlcVersion)) {
           if (!alreadyChecked.Contains(dependentEntry.Priority))
           {
             foundDownload = true;
