@@ -287,7 +287,7 @@ public class MapZone : MonoBehaviour
             done = m_RibbonMesh.UpdateJiggleAnimation(SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
             for( int i = 0; i < m_Nodes.Count; ++i )
             {
-                m_Nodes[i].transform.position = m_RibbonMesh.GetSplinePositionAtT(1f / (m_NodeCount - 1) * i, SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
+                m_Nodes[i].transform.position = m_RibbonMesh.GetSplinePositionAtT(m_NodeCount > 1 ? 1f / (m_NodeCount - 1) * i : 0f, SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
             }
             yield return null;
         }
@@ -309,7 +309,7 @@ public class MapZone : MonoBehaviour
         List<Vector3> orderedTrans = new List<Vector3>( m_NodeCount );
         for ( int i = 0; i < m_NodeCount; i++ )
         {         
-             orderedTrans.Add(m_RibbonMesh.GetSplinePositionAtT(1f / (m_NodeCount - 1) * i));
+             orderedTrans.Add(m_RibbonMesh.GetSplinePositionAtT(m_NodeCount > 1 ? 1f / (m_NodeCount - 1) * i : 0f));
         }
         return orderedTrans;
     }
@@ -331,7 +331,7 @@ public class MapZone : MonoBehaviour
             meshRendererComponent.material = SagaMap.Get.m_RibbonMaterial;
         }
 
-        float splineSectionSize = 1f / (m_NodeCount - 1);
+        float splineSectionSize = m_NodeCount > 1 ? 1f / (m_NodeCount - 1) : 0f;
         float ribbonUnlockSplineT = m_HighestUnlockedNode * splineSectionSize;
 
         m_RibbonMesh.Build(
