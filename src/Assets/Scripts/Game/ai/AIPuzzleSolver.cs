@@ -875,7 +875,7 @@ namespace leash.game.ai
                         {
                             ApplyDropperScoreEffect(matchScore, dropper.LeftScoreEffect);
                         }
-                        dropper.Col = from.Coords.col; // Update other for any chaining that happens.
+                        dropper.Col = to.Coords.col; // Update other for any chaining that happens.
                     }
                     else
                     {
