@@ -30,6 +30,9 @@ namespace leash.game {
     private GameObject m_GO;
     private MonoBehaviour m_Component;
 
+    private class CoroutineHost : MonoBehaviour {
+    }
+
     public CoroutineManager() {
     }
 
@@ -39,7 +42,7 @@ namespace leash.game {
 
     public IEnumerator Initialize(SubsystemContainer container) {
       m_GO = new GameObject("CoroutineManager");
-      m_Component = m_GO.AddComponent<MonoBehaviour>();
+      m_Component = m_GO.AddComponent<CoroutineHost>();
       yield return InitializeResult.Success;
     }
 

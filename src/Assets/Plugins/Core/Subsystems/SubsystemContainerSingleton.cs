@@ -70,7 +70,7 @@ namespace leash.core.subsystems
 
 			m_PumpObject = new GameObject( typeof(T).Name );
 			UnityEngine.Object.DontDestroyOnLoad( m_PumpObject );
-			MonoBehaviour pump = m_PumpObject.AddComponent<MonoBehaviour>();
+			MonoBehaviour pump = m_PumpObject.AddComponent<SubsystemContainerPump>();
 			pump.StartCoroutine( InitializeCoroutine( initializationCompleteCallback ) );
 		}
 
@@ -161,5 +161,10 @@ namespace leash.core.subsystems
 				s_Log.Error( "Initialize", "{0} failed to initialize", typeof(T).Name );
 			}
 		}
+	}
+
+	// Runs a container's initialization coroutine: Unity adds no bare MonoBehaviour.
+	internal class SubsystemContainerPump : MonoBehaviour
+	{
 	}
 }
