@@ -100,7 +100,6 @@ public class PleaseRate : UILeashDialog
             feedback.DeviceManufacturer = SystemInfo.deviceModel;
 
             feedback.PixelHeight = Camera.main.pixelHeight;
-            feedback.PixelHeight = Camera.main.pixelWidth;
 
             IPetsLocalization localization = SubsystemContainerSingleton<GameSystems>.Get<IPetsLocalization>();
             if (localization != null)
