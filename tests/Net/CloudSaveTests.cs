@@ -29,7 +29,7 @@ namespace Pets.Tests.Net
 		}
 
 		// Another device saved first: the save's checksum fails, the two states are merged (the greater score of each
-		// level, the newer view of a dialog) and saved again, once.
+		// level, the newer view of a dialog, the powerups of the one that has any) and saved again, once.
 		[Fact]
 		public void ASaveAfterAnotherDevicesSaveMergesBothStatesAndSavesTheMergeOnce()
 		{
@@ -41,7 +41,7 @@ namespace Pets.Tests.Net
 			UserGame.RunUntil(() => Authentication.Session != null && server.SavedState(Authentication.Session.UserID) != null);
 			string userId = Authentication.Session.UserID;
 
-			PlayerStateDTO other = new PlayerStateDTO { DialogManagerSaveData = Dialogs(8, 200) };
+			PlayerStateDTO other = new PlayerStateDTO { DialogManagerSaveData = Dialogs(8, 200), Powerups = "{\"0\":{\"count\":3}}" };
 			other.LevelHighScores.AddRange(new[] { 50, 5000 });
 			MemoryStream otherBytes = new MemoryStream();
 			new com.ea.pets.model.Serializer().Serialize(otherBytes, other);
@@ -50,6 +50,7 @@ namespace Pets.Tests.Net
 			local.LevelHighScores.Clear();
 			local.LevelHighScores.Add(100);
 			local.DialogManagerSaveData = Dialogs(8, 100);
+			local.Powerups = "";	// none saved on this device
 
 			user.save(UserDataStore.Server, "test save");
 			UserGame.RunUntil(() => Read(server.SavedState(userId)).LevelHighScores[0] == 100);
@@ -58,6 +59,7 @@ namespace Pets.Tests.Net
 			PlayerStateDTO saved = Read(server.SavedState(userId));
 			Assert.Equal(new List<int> { 100, 5000 }, saved.LevelHighScores);
 			Assert.Equal(200, Assert.Single(saved.DialogManagerSaveData.DialogSaves).LastViewedTime);
+			Assert.Equal(3, Assert.Single(new PowerupInventoryEvent(saved.Powerups).invList, i => i.PowerupIndex == 0).available);
 			Assert.Single(server.RequestsTo("/rest/user/" + userId).FindAll(r => r.Headers.ContainsKey("save_point") && r.Headers["save_point"] == "Checksum Failed, Post-merge"));
 		}
 

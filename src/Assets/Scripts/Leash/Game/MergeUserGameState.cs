@@ -204,6 +204,14 @@ public static class MergeUserGameState
             (inventoryA.invList == null || inventoryB.invList == null))
         {
             Log.Warning("MergePowerups", "One of the inventories or inventory lists was null, that shouldn't ever really happen");
+            if (inventoryA != null && inventoryA.invList != null)
+            {
+                return inventoryA.GetInventoryAsJSON();
+            }
+            if (inventoryB != null && inventoryB.invList != null)
+            {
+                return inventoryB.GetInventoryAsJSON();
+            }
             return "{}";
         }
 
