@@ -131,13 +131,13 @@ public class PositionObjectOffScreen : MonoBehaviour
 
             case Direction.Left:
             {
-                vNewPosition.x = vBottomLeft.x + fObjectExtent;
+                vNewPosition.x = vBottomLeft.x - fObjectExtent;
                 break;
             }
 
             case Direction.Right:
             {
-                vNewPosition.x = vTopRight.x - fObjectExtent;
+                vNewPosition.x = vTopRight.x + fObjectExtent;
                 break;
             }
 
