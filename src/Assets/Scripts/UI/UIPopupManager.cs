@@ -145,7 +145,7 @@ namespace leash.game.ui
 
 		public GameObject CreateHighPriorityPopup(UIDialogType popup)
 		{
-			if (IsPopupShowing())
+			if (IsPopupShowing() && m_StackedDialogParent != null)
 			{
 				return CreateStackedPopup(popup);
 			}
