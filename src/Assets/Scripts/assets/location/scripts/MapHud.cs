@@ -60,6 +60,17 @@ public class MapHud : MonoBehaviour
     
     private ZEventBank m_EventBank = new ZEventBank();
 	
+	private Coroutine m_PromoBadgeCoroutine;
+	
+	private void StopPromoBadging()
+	{
+		if (m_PromoBadgeCoroutine != null)
+		{
+			StopCoroutine(m_PromoBadgeCoroutine);
+			m_PromoBadgeCoroutine = null;
+		}
+	}
+	
 	void Awake()
 	{
 		// send the video ad location if this button exists
@@ -166,7 +177,7 @@ public class MapHud : MonoBehaviour
 		IFacebookManager fbMgr = SubsystemContainerSingleton<GameSystems>.Get<IFacebookManager>();
 		fbMgr.LoggedInStatusChanged -= OnLoggedInStatusChanged;
 		
-        StopCoroutine("CheckIEPromoBadging");
+        StopPromoBadging();
 	}
 	
 	public void OnApplicationFocus(bool focus)
@@ -300,11 +311,12 @@ public class MapHud : MonoBehaviour
 		if (upsight != null && upsight.IsIEpromoEnabled() == true && !orangeMode)
 		{
 			m_UniversalPromos.SetActive(true);
-			StartCoroutine(CheckIEPromoBadging());
+			StopPromoBadging();
+			m_PromoBadgeCoroutine = StartCoroutine(CheckIEPromoBadging());
 		}
 		else
 		{
-			StopCoroutine("CheckIEPromoBadging");
+			StopPromoBadging();
 			m_UniversalPromos.SetActive(false);
 		}
 	}
