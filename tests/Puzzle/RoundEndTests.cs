@@ -32,10 +32,12 @@ namespace Pets.Tests.Puzzle
 		public void RetryOnTheLostRoundsScreenStartsTheSameLevelAgain()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
+			typeof(FeedbackUI).GetProperty("lastShown").SetValue(null, FeedbackUI.EFeedbackTypes.None);	// not what an earlier test's won round left
 			RunOutOfMoves(board);
 			Assert.True(Program.Play("press " + kQuit));
 			PuzzleBoard.WaitForButton(kRetry);
 			global::Puzzle lost = board.Puzzle;
+			Assert.NotEqual(FeedbackUI.EFeedbackTypes.LevelSuccess, FeedbackUI.lastShown);	// the lost round shows no level success
 
 			Assert.True(Program.Play("press " + kRetry));
 			PuzzleBoard.RunUntil(() => board.Raised<PuzzleRoundStartEvent>().Count == 2);

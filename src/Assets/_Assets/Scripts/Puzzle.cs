@@ -341,7 +341,7 @@ public partial class Puzzle : BaseBehaviour
 
         int nRand = PuzzleRandomNumberSequence.Get().Range(0, nTotalMatchingPieces);
         int nIndex = 0;
-        while (nRand > panMatchingPieceTypeTotal[nIndex])
+        while (nRand >= panMatchingPieceTypeTotal[nIndex])
         {
             nRand -= panMatchingPieceTypeTotal[nIndex];
             nIndex++;
