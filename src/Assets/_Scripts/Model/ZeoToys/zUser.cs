@@ -493,7 +493,7 @@ public class zUser
             List<object> list = new List<object>();
 
             string localKey = getUserDataKey(statKey);
-            if ( localKey != null )
+            if ( localKey != null && (ZUserKeys.HasKey(statKey) || !eUserStore.IsServer()) )
             {
                 string jsonString = ZUserKeys.GetString(statKey, string.Empty);
                 ArrayList arrayList = (ArrayList)ZMiniJSON.Decode(jsonString);
@@ -519,7 +519,7 @@ public class zUser
                 }
             }
         }
-        return null;
+        return (eUserStore.IsLocal() && getUserDataKey(statKey) != null) ? new List<object>() : null;
     }
 
     public void setListInt(string statkey, List<int> list, UserDataStore eUserStore = UserDataStore.LocalAndServer)
@@ -586,7 +586,7 @@ public class zUser
                 return ZUserKeys.GetDate(statKey, oDefaultDate);
             }
         }
-        else
+        if (eUserStore.IsServer())
         {
             string dateStr = null;
 
@@ -622,7 +622,7 @@ public class zUser
                 ZUserKeys.SetDate(sKey, oDate, sDateFormat);
             }
         }
-        else
+        if (eUserStore.IsServer())
         {
             string dataKey = oDate.ToString(sDateFormat);
 
