@@ -64,6 +64,11 @@ public class UITutorialDialog : MonoBehaviour
         ZEventSystem.AddListener<MecanimTracker.MecanimStateEvent>(OnMecanimStateEvent);
     }
 
+	private void OnDestroy()
+	{
+		Destroy();
+	}
+
 	private void Destroy()
 	{
         ZEventSystem.RemoveListener<InputGestureEvent>(OnTap);
