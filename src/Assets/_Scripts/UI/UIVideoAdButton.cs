@@ -43,6 +43,10 @@ public class UIVideoAdButton : BaseBehaviour
 
     public void OnEnable()
     {
+        if (m_EventBank != null)
+        {
+            return;
+        }
         m_EventBank = new ZEventBank(
             ZEventBank.Listener<LivesUpdatedEvent>(OnLivesUpdated),
             ZEventBank.Listener<CoinsUpdatedEvent>(OnCoinsUpdated),
@@ -52,6 +56,10 @@ public class UIVideoAdButton : BaseBehaviour
     }
 
     public void OnDisable()
+    {
+    }
+
+    public void OnDestroy()
     {
         if (m_EventBank != null)
         {
