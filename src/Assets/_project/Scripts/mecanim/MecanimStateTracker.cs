@@ -27,6 +27,7 @@ public class MecanimStateTracker : MecanimTracker
         public bool m_UseRandomRange;
 
         bool m_IsActive;
+        int m_ActivationId;
 
         public bool IsEnabled
         {
@@ -40,6 +41,7 @@ public class MecanimStateTracker : MecanimTracker
         public IEnumerator Start(Animator animator)
         {
             m_IsActive = true;
+            int activationId = ++m_ActivationId;
 
             if (m_UseRandomRange)
             {
@@ -48,7 +50,7 @@ public class MecanimStateTracker : MecanimTracker
 
             yield return new WaitForSeconds(m_DelayToSetTrigger);
 
-            if (m_IsActive && animator != null)
+            if (m_IsActive && activationId == m_ActivationId && animator != null)
             {
                 animator.SetTrigger(m_TriggerToSet);
             }
@@ -64,12 +66,15 @@ public class MecanimStateTracker : MecanimTracker
 
     public List<TimedEventTrigger> m_TimedEventTriggers = new List<TimedEventTrigger>();
 
+    private AnimatorStateInfo m_EnteredStateInfo;
+
     public override void OnStateEnter(Animator animator, AnimatorStateInfo stateInfo, int layerIndex)
     {
         base.OnStateEnter(animator, stateInfo, layerIndex);
 
         SetState(animator, stateInfo.fullPathHash, true);
 
+        m_EnteredStateInfo = stateInfo;
         TriggerEnterState();
     }
 
@@ -89,7 +94,7 @@ public class MecanimStateTracker : MecanimTracker
 
         if (m_TimedEventTriggers.Count > 0 && m_Animator != null)
         {
-            float animationLength = m_Animator.GetCurrentAnimatorStateInfo(0).length;
+            float animationLength = m_EnteredStateInfo.length;
             for (int i = 0; i < m_TimedEventTriggers.Count; i++)
             {
                 TimedEventTrigger trigger = m_TimedEventTriggers[i];
