@@ -40,7 +40,7 @@ public class JSONSerializer
 	{
 		inputStream.Position = 0;
 
-		Type type = typeof(object);
+		Type type = payloadType ?? typeof(object);
 		Pathfinding.Serialization.JsonFx.JsonReader reader = new Pathfinding.Serialization.JsonFx.JsonReader( inputStream );
 		return reader.Deserialize( type );
 	}
