@@ -369,7 +369,7 @@ namespace MatchThree
 			public bool DoesPieceMatch(PuzzlePiece.eMatchingPieceType eType, int nIndex, bool bAllowMoving)
 			{
 				CSimpleSpot pSpot = m_pSpots[nIndex];
-				if (!pSpot.m_bIsValid || !pSpot.m_bIsValid)
+				if (!pSpot.m_bIsValid || pSpot.m_bIsBlocked)
 				{
 					return false;
 				}
@@ -1393,10 +1393,18 @@ namespace MatchThree
 		
 		public void BuildPotentialFillMatches(List<CMatchBlock> pMatchBlocks, CRPair cr, PuzzlePiece pFillPiece, CSimpleBoard pBoard = null)
 		{
-			BuildFillMatches(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.bottom), pFillPiece, pBoard);
-			BuildFillMatches(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.right), pFillPiece, pBoard);
-			BuildFillMatches(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.left), pFillPiece, pBoard);
-			BuildFillMatches(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.top), pFillPiece, pBoard);
+			BuildFillMatchesIfOnBoard(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.bottom), pFillPiece, pBoard);
+			BuildFillMatchesIfOnBoard(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.right), pFillPiece, pBoard);
+			BuildFillMatchesIfOnBoard(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.left), pFillPiece, pBoard);
+			BuildFillMatchesIfOnBoard(pMatchBlocks, cr + CRPair.GetRelative(CRPair.eRelatives.top), pFillPiece, pBoard);
+		}
+
+		private void BuildFillMatchesIfOnBoard(List<CMatchBlock> pMatchBlocks, CRPair cr, PuzzlePiece pFillPiece, CSimpleBoard pBoard)
+		{
+			if (pBoard == null || pBoard.OnBoard(cr))
+			{
+				BuildFillMatches(pMatchBlocks, cr, pFillPiece, pBoard);
+			}
 		}
 
 		//------------------------
