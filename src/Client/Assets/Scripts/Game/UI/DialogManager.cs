@@ -693,7 +693,6 @@ namespace leash.game.ui
 					return false;
 				}
 
-				zCurrentUser.instance.setString ("LastOrangeThroneEventExperienced", orangeThrone.CurrentEventID.ToString (), UserDataStore.LocalAndServer);
 				return true;
 
 			}
@@ -903,6 +902,8 @@ namespace leash.game.ui
 
 		private void CreateNewOrangeThroneEventDialog()
 		{
+			IOrangeThroneSystem orangeThrone = SubsystemContainerSingleton<GameSystems>.Get<IOrangeThroneSystem> ();
+			zCurrentUser.instance.setString ("LastOrangeThroneEventExperienced", orangeThrone.CurrentEventID.ToString (), UserDataStore.LocalAndServer);
 			UIOrangeThronePreround.ShowOrangeThroneDialog (UIOrangeThronePreround.OrangeThronePreroundMode.NewEvent);
 		}
 
