@@ -30,7 +30,7 @@ namespace leash.core.localization
 
         public string TableName
         {
-            get { return m_UnprocessedString.TableName; }
+            get { return m_UnprocessedString != null ? m_UnprocessedString.TableName : null; }
         }
 
         public string Key
@@ -46,7 +46,7 @@ namespace leash.core.localization
         // The internall unprocessed string. Formatted it if it is a missing string.
         public string UnprocessedString
         {
-            get { return this.m_UnprocessedString.IsMissing ? (TableName + '-' + Key) : m_UnprocessedString.ToString(); }
+            get { return this.m_UnprocessedString == null ? null : (this.m_UnprocessedString.IsMissing ? (TableName + '-' + Key) : m_UnprocessedString.ToString()); }
         }
 
         // The localized string after processing
