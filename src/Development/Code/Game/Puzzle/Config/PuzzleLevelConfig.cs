@@ -231,6 +231,7 @@ namespace leash.game.puzzle
                 //Deep copy
                 newLevelData.FTUESteps = CloneFTUESteps(this.FTUESteps);
                 newLevelData.CharacterIntroducedInLevel = this.CharacterIntroducedInLevel;
+                newLevelData.SceneObjectAssetName = this.SceneObjectAssetName;
                 
                 return newLevelData;
             }
