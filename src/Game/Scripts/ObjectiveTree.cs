@@ -185,9 +185,12 @@ public class ObjectiveTree
 
         for (int i = 0; i < m_pMultipleObjectives.Count; ++i)
         {
-            for (int j = 0; j < m_pMultipleObjectives[i].m_pMultipleObjectives.Count; ++j)
+            List<Objective> pWaveLeaves = new List<Objective>();
+            m_pMultipleObjectives[i].PopulateLeafObjectives(ref pWaveLeaves);
+
+            for (int j = 0; j < pWaveLeaves.Count; ++j)
             {
-                if (!m_pMultipleObjectives[i].m_pMultipleObjectives[j].m_pSingleObjective.IsComplete)
+                if (!pWaveLeaves[j].IsComplete)
                 {
                     return m_pMultipleObjectives.Count - i;
                 }
