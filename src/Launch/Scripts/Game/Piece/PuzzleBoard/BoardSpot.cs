@@ -746,7 +746,7 @@ public class BoardSpot
 			GameObject gameObject = this.m_PuzzleLevelGameRes.m_Case[0];
 			this.m_Case -= nCount;
 			SendBSEvent(gameObject, BoardSpotEvent.eAction.CaseHit);
-			if (ObjectiveManager.get.IsAnyActiveObjectiveNormanLight)
+			if (ObjectiveManager.get.IsAnyActiveObjectiveNormanLight && this.m_NormanLight != null)
 			{
 				this.m_NormanLight.LitRound = Puzzle.get.m_NormanLightManager.LightRound;
 			}
