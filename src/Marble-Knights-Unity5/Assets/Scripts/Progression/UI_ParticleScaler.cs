@@ -6,7 +6,7 @@ public class UIParticleScaler : MonoBehaviour
 
 	void Start ()
     {
-        m_Scale = this.transform.lossyScale.magnitude;
+        m_Scale = this.transform.lossyScale.magnitude / Mathf.Sqrt(3f);
 
         ParticleSystem[] particles = this.GetComponentsInChildren<ParticleSystem>();
 
