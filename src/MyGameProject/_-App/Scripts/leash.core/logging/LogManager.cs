@@ -65,8 +65,11 @@ namespace leash.core.logging
         public void Add(ILogger logger)
         {
             SetupLogger(logger);
-            Remove(logger.GetType());
-            m_Loggers.Add(logger);
+            lock (m_Lock)
+            {
+                Remove(logger.GetType());
+                m_Loggers.Add(logger);
+            }
         }
 
         /// <summary>
@@ -88,14 +91,17 @@ namespace leash.core.logging
         /// <param name="loggerType">Type of Logger to remove</param>
         public void Remove(Type loggerType)
         {
-            for (int iIndex = 0, iIndexMax = m_Loggers.Count; iIndex < iIndexMax; ++iIndex)
+            lock (m_Lock)
             {
-                ILogger oldLogger = m_Loggers[iIndex];
-                if (oldLogger.GetType() == loggerType)
+                for (int iIndex = 0, iIndexMax = m_Loggers.Count; iIndex < iIndexMax; ++iIndex)
                 {
-                    MaybeDispose(oldLogger);
-                    m_Loggers.RemoveAt(iIndex);
-                    return;
+                    ILogger oldLogger = m_Loggers[iIndex];
+                    if (oldLogger.GetType() == loggerType)
+                    {
+                        MaybeDispose(oldLogger);
+                        m_Loggers.RemoveAt(iIndex);
+                        return;
+                    }
                 }
             }
         }
@@ -140,13 +146,16 @@ namespace leash.core.logging
         /// <param name="additionalLoggerTypes"></param>
         public void OutputLogEvent(LogEvent logEvent, List<Type> additionalLoggerTypes)
         {
-            if (!m_Initialized)
+            lock (m_Lock)
             {
-                AddPendingEvent(logEvent, additionalLoggerTypes);
-                return;
-            }
+                if (!m_Initialized)
+                {
+                    AddPendingEvent(logEvent, additionalLoggerTypes);
+                    return;
+                }
 
-            ActuallyOutputLogEvent(logEvent, additionalLoggerTypes);
+                ActuallyOutputLogEvent(logEvent, additionalLoggerTypes);
+            }
         }
 
         /// <summary>
@@ -156,20 +165,23 @@ namespace leash.core.logging
         {
             ConfigSettings.Initialized -= HandleConfigLoaded;
 
-            m_LogFlags = flags;
-
-            m_Initialized = true;
-
-            // Go through all of the pending events that have happened before Awake
-            if (m_PendingEvents != null)
+            lock (m_Lock)
             {
-                for (int iIndex = 0, iIndexMax = m_PendingEvents.Count; iIndex < iIndexMax; ++iIndex)
-                {
-                    PendingLogEvent pendingLogEvent = m_PendingEvents[iIndex];
-                    ActuallyOutputLogEvent(pendingLogEvent.Event, null, pendingLogEvent.OptionalLoggers);
-                }
+                m_LogFlags = flags;
 
-                m_PendingEvents = null;
+                m_Initialized = true;
+
+                // Go through all of the pending events that have happened before Awake
+                if (m_PendingEvents != null)
+                {
+                    for (int iIndex = 0, iIndexMax = m_PendingEvents.Count; iIndex < iIndexMax; ++iIndex)
+                    {
+                        PendingLogEvent pendingLogEvent = m_PendingEvents[iIndex];
+                        ActuallyOutputLogEvent(pendingLogEvent.Event, null, pendingLogEvent.OptionalLoggers);
+                    }
+
+                    m_PendingEvents = null;
+                }
             }
         }
 
@@ -439,6 +451,7 @@ namespace leash.core.logging
 
         private static bool s_bReadingUnityEvents;
 
+        private readonly object m_Lock = new object();
         private bool m_Initialized;
         private List<ILogger> m_Loggers;
         private Dictionary<Type, ILogger> m_OptionalLoggers;
