@@ -38,6 +38,11 @@ public class SPParakeet : SpecialPiece
 
 		// raise SP activated event
 		ZEventSystem.Raise(new PuzzlePieceModActivatedEvent(pp == null ? null : pp.boardSpot, ppm.m_Type));
+		if(pp == null)
+		{
+			FinishSpecialPieceStuff(false);
+			yield break;
+		}
 
 		PieceAITargeter pSetupComponent = pp.GetComponent<PieceAITargeter>();
 		if(pSetupComponent.m_nPower > 1)
