@@ -188,7 +188,8 @@ public partial class Puzzle : BaseBehaviour
 			int prevScore = pLevel.Score;
 			isChallenge = progressEvent.goalAchieved && progressEvent.score > prevScore;
 
-			FeedbackUI.Show(FeedbackUI.EFeedbackTypes.LevelSuccess);
+			if (progressEvent.goalAchieved)
+				FeedbackUI.Show(FeedbackUI.EFeedbackTypes.LevelSuccess);
 
 			if (progressEvent.goalAchieved)
 			{
