@@ -110,6 +110,7 @@ public class PieceTileEater : MonoBehaviour {
 				m_AnimationController.SetTrigger(k_DestroyTrigger);
 			}
 		} else if (e.m_pPuzzlePiece == m_pPuzzlePiece) {
+			UpdateHitsLabel(m_pPuzzlePiece.m_HitsRemaining);
 			m_AnimationController.SetTrigger(k_DestroyShieldTrigger);
 		}
 	}
@@ -160,16 +161,16 @@ public class PieceTileEater : MonoBehaviour {
 		Vector3 target = boardSpot.transform.position;
 
 		if (target.x > v.x) {
-			m_SpotsToHitOnMecanimEvent.Add(MecanimTracker.StateEvents.FrogDestroyLeft, boardSpot);
+			m_SpotsToHitOnMecanimEvent[MecanimTracker.StateEvents.FrogDestroyLeft] = boardSpot;
 			m_AnimationController.SetTrigger(k_EatLeftTrigger);
 		} else if (target.x < v.x) {
-			m_SpotsToHitOnMecanimEvent.Add(MecanimTracker.StateEvents.FrogDestroyRight, boardSpot);
+			m_SpotsToHitOnMecanimEvent[MecanimTracker.StateEvents.FrogDestroyRight] = boardSpot;
 			m_AnimationController.SetTrigger(k_EatRightTrigger);
 		} else if (target.y < v.y) {
-			m_SpotsToHitOnMecanimEvent.Add(MecanimTracker.StateEvents.FrogDestroyDown, boardSpot);
+			m_SpotsToHitOnMecanimEvent[MecanimTracker.StateEvents.FrogDestroyDown] = boardSpot;
 			m_AnimationController.SetTrigger(k_EatDownTrigger);
 		} else {
-			m_SpotsToHitOnMecanimEvent.Add(MecanimTracker.StateEvents.FrogDestroyUp, boardSpot);
+			m_SpotsToHitOnMecanimEvent[MecanimTracker.StateEvents.FrogDestroyUp] = boardSpot;
 			m_AnimationController.SetTrigger(k_EatUpTrigger);
 		}
 	}
