@@ -104,7 +104,9 @@ namespace leash.core.jobs
                 // If we can't load it from the asset bundle, then attempt to load it from resources
                 if (attemptResourceLoad)
                 {
-                    AssetLoadedCallback(request, null, false);
+                    ResourceRequest resourceRequest = Resources.LoadAsync(request.AssetName);
+
+                    MonoSingleton<ZProcessor>.Instance.StartCoroutine(this.WaitForResource(resourceRequest, request));
                 }
             }
 
