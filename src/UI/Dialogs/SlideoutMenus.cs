@@ -157,16 +157,16 @@ namespace Assets.Pets.Scripts.UI
 
         private void UpdatePanel(int toShow)
         {
-            if (m_TabInstances[m_CurrentTab] != null)
+            if (m_CurrentTab >= 0 && m_TabInstances[m_CurrentTab] != null)
             {
                 m_TabInstances[m_CurrentTab].SetActive(false);
             }
 
-            if (m_TabInstances[toShow] != null)
+            if (toShow >= 0 && m_TabInstances[toShow] != null)
             {
                 m_TabInstances[toShow].SetActive(true);
             }
-            else if (toShow < m_TabPrefabs.Count)
+            else if (toShow >= 0 && toShow < m_TabPrefabs.Count)
             {
                 GameObject tabInstance = Prefabber.Build(m_TabPrefabs[toShow], m_PanelTransform);
                 RectTransform rectTransform = (RectTransform)tabInstance.transform;
