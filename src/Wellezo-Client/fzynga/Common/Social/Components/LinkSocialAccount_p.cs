@@ -201,6 +201,7 @@ public static class LinkSocialAccount
                     // no data to worry about, just reload
                     RelinkOrRelinkAll();
                 }
+                return;
             }
         }
         else
