@@ -379,6 +379,7 @@ namespace leash.game.resourcemanager
 				{
 					string bundleName = ai.BundleName;
 					bundleSystem.GetVariation(ref bundleName, true);
+					IncrementReferenceCount(weakAssetReference);
 					bundleSystem.SetLoad(bundleName, true);
 					bundleSystem.GetAsync(bundleName, ai.AssetName, callback);
 				}
