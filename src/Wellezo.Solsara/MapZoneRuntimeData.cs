@@ -122,7 +122,7 @@ public class MapZoneRuntimeData {
             {
                 while (!m_MapRef.IsAvailable || !moviesAvailable)
                 {
-                   if (failed) { yield break; }
+                   if (failed) { State = LoadingState.Unloaded; yield break; }
 
                     yield return null;
 
