@@ -72,6 +72,11 @@ public class PieceClimberManager : MonoBehaviour
 					return 1;
 				}
 				
+				if(pClimber1.m_pPuzzlePiece.boardSpot == null)
+				{
+					return 0;
+				}
+				
 				return pClimber1.m_pPuzzlePiece.boardSpot.coordinates.row.CompareTo(pClimber2.m_pPuzzlePiece.boardSpot.coordinates.row);
 			});
 
