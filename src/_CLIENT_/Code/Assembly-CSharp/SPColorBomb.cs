@@ -179,6 +179,7 @@ public class SPColorBomb : SpecialPiece
 							else
 							{
 								
+								this.m_ppOnSpot.Clear();
 								foreach (PuzzlePiece puzzlePiece in boardSpotFast.piecesOnBoardspot)
 								{
 									if (!(puzzlePiece == null))
