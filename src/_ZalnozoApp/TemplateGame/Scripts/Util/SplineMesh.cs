@@ -317,7 +317,7 @@ public class SplineMesh {
         position = AIUtils.SplineCR(t, m_SplineControlPoints);
         
         // check if we should animate position
-        if (m_IsAnimating)
+        if (m_IsAnimating && jiggleAnimation != null)
         {
             float timeDiff = ((Time.time - m_JiggleStartTime) / jiggleTime) - ((Mathf.Abs(t - m_JiggleStartT) / jigglePropagationSpeed) * (m_SplineEndPoint.x - m_SplineStartPoint.x));
             timeDiff = Mathf.Clamp01(timeDiff);
@@ -330,7 +330,7 @@ public class SplineMesh {
 
     public void SetAlpha(float alpha) {
         // Colors should be within 0-255 instead of standard 0-1 range
-        int byteAlpha = Mathf.RoundToInt(alpha * 127.5f);
+        int byteAlpha = Mathf.RoundToInt(alpha * 255f);
 
         byte clampedAlpha = 0;
         if (byteAlpha > 255) {
