@@ -592,8 +592,8 @@ public class DynamicDifficultyManager : BaseBehaviour
         else if (m_SegmentGroup == DDASegmentGroup.SegmentGroup_Online)
         {
             ClearGameHistory(); // online dda doesn't use the offline game history
-            m_fTargetPuzzleDifficulty = m_PuzzleData.Difficulty;
-            m_nTargetPuzzleSeed = m_PuzzleData.Seed;
+            m_fTargetPuzzleDifficulty = (m_PuzzleData == null ? kDefaultDifficulty : m_PuzzleData.Difficulty);
+            m_nTargetPuzzleSeed = (m_PuzzleData == null ? m_pSeeds.TrySelectRandomSeed(gameManager.SelectedLevelRuntime.Tuning.LevelReference.AssetName, out m_TargetPuzzleSeedID) : m_PuzzleData.Seed);
         }
         else
         {
