@@ -72,7 +72,8 @@ namespace leash.game.ui
 
                     if (!IsCreditValid(credit))
                         m_RemovableCredits.Add(credit);
-                    SurfaceCredit(credit);
+                    else
+                        SurfaceCredit(credit);
                 }
 
                 for (int i = 0, count = m_RemovableCredits.Count; i < count; ++i)
