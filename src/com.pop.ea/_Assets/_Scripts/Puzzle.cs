@@ -352,7 +352,7 @@ public partial class Puzzle : BaseBehaviour
 
 		foreach (BoardSpot bs in board)
 		{
-			if (bs.offBoard || bs.puzzlePiece != null)
+			if (bs.offBoard)
 			{
 				continue;
 			}
