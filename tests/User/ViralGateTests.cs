@@ -45,6 +45,12 @@ namespace Pets.Tests.User
 			Assert.True(chapter.GatePassed);
 			Assert.Equal(1, unlocks);
 			Assert.Null(progress.GetCurrentActiveViralGateChapter());
+
+			// The gate's timer then fires (24 hours on, past AppTime's reach): the gate is not completed again.
+			ZEventSystem.AddListener(onUnlock);
+			chapter.HandleCountdownComplete();
+			ZEventSystem.RemoveListener(onUnlock);
+			Assert.Equal(1, unlocks);
 		}
 
 		// The gate's popup (ViralGatePopup) starts the gate's timer and prices the bypass by the hours left; Bypass buys

@@ -277,6 +277,10 @@ namespace leash.game.progress
 
         public void HandleCountdownComplete()
         {
+            if (GatePassed)
+            {
+                return;
+            }
             CompleteGate(kGateCompleteReasonCountdown);
         }
 
