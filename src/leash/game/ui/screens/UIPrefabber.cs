@@ -40,6 +40,9 @@ public class UIPrefabber : MonoBehaviour
     {
         baseName = name.Replace("(Clone)", string.Empty);
 
+        anchor = new GameObject(baseName);
+        anchor.transform.SetParent(transform.parent, false);
+
         instance = ObjectPoolController.Instantiate(m_Prefab);
         instance.transform.parent = anchor.transform;
         instance.transform.localPosition = transform.localPosition;
