@@ -90,7 +90,7 @@ public class TestSetup : MonoBehaviour
 		int nextSimLevel = m_TestData.m_SimulationSetup.GetNextSimLevel();
 		if(nextSimLevel > 0)
 		{
-			m_TestData.m_StartupPuzzleLevel = m_TestData.m_SimulationSetup.m_LevelIndexStart;
+			m_TestData.m_StartupPuzzleLevel = nextSimLevel;
 		}
 	}
 
@@ -236,7 +236,7 @@ public class TestSetup : MonoBehaviour
 				
 	void OnEnable()
 	{
-		TestSetup.Get = new TestData();
+		TestSetup.Get = m_TestData ?? new TestData();
 		m_TestData = Get;	// the setup steps below (ApplySimulationTestSetup) work on the component's data: the one in use
 		ApplyCommandLineArguments(System.Environment.GetCommandLineArgs());
 		if(SimSetup.m_SimulationType == TestSetup.SimulationType.Continuous)
