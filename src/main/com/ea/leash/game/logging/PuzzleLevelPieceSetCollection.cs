@@ -48,7 +48,7 @@ namespace leash.game.logging
 			// traverse through all definitions, and assign each definitions to the m_PieceSets
 			foreach( var psetAndIndex in puzzleLevelDefinitions )
 			{
-				var usedSets = new System.Collections.Generic.HashSet<PuzzlePieceSet>();
+				var usedSets = new System.Collections.Generic.HashSet<PuzzlePieceSet> { psetAndIndex.Key };
 				var newSet = psetAndIndex.Key.Clone();
 				index = psetAndIndex.Value;
 				
