@@ -90,7 +90,7 @@ public class MapRewards : leash.core.behaviour.BaseBehaviour
 				return oInfo;
 			}
 
-			if (oReward != null)
+			if (oReward != null && oReward.m_RewardInfos.Count > rewardIndex)
 			{
 				foreach (RewardItem gift in oReward.m_RewardInfos[rewardIndex].m_Rewards)
 				{
@@ -283,7 +283,9 @@ public class MapRewards : leash.core.behaviour.BaseBehaviour
 				zCurrentUser.instance.save(UserDataStore.LocalAndServer, "Collected Map Reward");
 
 				// Add this to the list of collected rewards for the event we will log for Telemetry
-				telemetryRewardList.Add(gift.m_GiftType, gift.m_Quantity);
+				int nPrevQuantity;
+				telemetryRewardList.TryGetValue(gift.m_GiftType, out nPrevQuantity);
+				telemetryRewardList[gift.m_GiftType] = nPrevQuantity + gift.m_Quantity;
 
 				if (info.m_Type == MapRewardType.OrangeThroneMap)
 				{
