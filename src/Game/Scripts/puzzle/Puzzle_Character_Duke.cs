@@ -61,34 +61,34 @@ public class Puzzle_Character_Duke : BaseBehaviour
 	private void OnPuzzleMoveCompleteEvent(PuzzleMoveCompleteEvent e)
 		{
 		int totalObjectivesRequired = 0;
-		int totalObjectivesCollected = 0;
+		int totalObjectivesRemaining = 0;
 
-		ObjectiveManager.get.CalcTotalObjectiveCounts(ref totalObjectivesRequired, ref totalObjectivesCollected);
+		ObjectiveManager.get.CalcTotalObjectiveCounts(ref totalObjectivesRequired, ref totalObjectivesRemaining);
 
-		int totalRemaining = totalObjectivesRequired - totalObjectivesCollected;
+		int totalObjectivesCollected = totalObjectivesRequired - totalObjectivesRemaining;
 
 		bool bValidHigh = false;
-		int totalRemainingPercent = (totalRemaining * 100) / totalObjectivesRequired;
+		int totalCollectedPercent = (totalObjectivesCollected * 100) / totalObjectivesRequired;
 		int totalPreviousPercent = (m_PreviousCollected * 100) / totalObjectivesRequired;
 
-		if(m_PreviousCollected < totalRemaining)
+		if(m_PreviousCollected < totalObjectivesCollected)
 			{
 			if(ObjectiveManager.get.IsComplete == true)
 				{
 				return;
 				}
 
-			if(totalRemainingPercent >= m_Objective_3_Percent && totalPreviousPercent < m_Objective_3_Percent)
+			if(totalCollectedPercent >= m_Objective_3_Percent && totalPreviousPercent < m_Objective_3_Percent)
 				{
 				bValidHigh = true;
 				m_PuzzleCharacter.GetAnimator().SetInteger(Puzzle_Character.StateTypes.Animation_Variation.ToString(), k_ObjectiveProgress3);
 				}
-			else if(totalRemainingPercent >= m_Objective_2_Percent && totalPreviousPercent < m_Objective_2_Percent)
+			else if(totalCollectedPercent >= m_Objective_2_Percent && totalPreviousPercent < m_Objective_2_Percent)
 				{
 				bValidHigh = true;
 				m_PuzzleCharacter.GetAnimator().SetInteger(Puzzle_Character.StateTypes.Animation_Variation.ToString(), k_ObjectiveProgress2);
 				}
-			else if(totalRemainingPercent >= m_Objective_1_Percent && totalPreviousPercent < m_Objective_1_Percent)
+			else if(totalCollectedPercent >= m_Objective_1_Percent && totalPreviousPercent < m_Objective_1_Percent)
 				{
 				bValidHigh = true;
 				m_PuzzleCharacter.GetAnimator().SetInteger(Puzzle_Character.StateTypes.Animation_Variation.ToString(), k_ObjectiveProgress1);
@@ -103,7 +103,7 @@ public class Puzzle_Character_Duke : BaseBehaviour
 				m_PuzzleCharacter.GetAnimator().SetTrigger(Puzzle_Character.StateTypes.Duke_ExecuteAction.ToString());
 				}
 
-			m_PreviousCollected = totalRemaining;
+			m_PreviousCollected = totalObjectivesCollected;
 			}
 		}
 
