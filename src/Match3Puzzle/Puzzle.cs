@@ -449,18 +449,18 @@ public partial class Puzzle : BaseBehaviour
 	{
 		ObjectiveManager manager = ObjectiveManager.get;
 
-		int curObjectiveCount = 0;
-		int maxObjectiveCount = 0;
+		int totalObjectiveCount = 0;
+		int remainingObjectiveCount = 0;
 
-		manager.CalcTotalObjectiveCounts(ref curObjectiveCount, ref maxObjectiveCount);
+		manager.CalcTotalObjectiveCounts(ref totalObjectiveCount, ref remainingObjectiveCount);
 
-		if(maxObjectiveCount > 0)
+		if(remainingObjectiveCount > 0)
 		{
 			switch(GetCharacter())
 			{
 			case Puzzle_Character.Character.Chloe:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallReveals", 2) ||
+				if(remainingObjectiveCount <= Config.getValue("CloseCallReveals", 2) ||
 				   CountRemainingObstacles() <= Config.getValue("CloseCallRevealObstacles", 5))
 				{
 					return true;
@@ -469,7 +469,7 @@ public partial class Puzzle : BaseBehaviour
 			}
 			case Puzzle_Character.Character.Duke:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallDigging", 2) ||
+				if(remainingObjectiveCount <= Config.getValue("CloseCallDigging", 2) ||
 				   CountRemainingObstacles() <= Config.getValue("CloseCallDiggingObstacles", 5))
 				{
 					return true;
@@ -478,7 +478,7 @@ public partial class Puzzle : BaseBehaviour
 			}
 			case Puzzle_Character.Character.Gidget:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallDrops", 2) &&
+				if(remainingObjectiveCount <= Config.getValue("CloseCallDrops", 2) &&
 				   CountDropperDistance() <= Config.getValue("CloseCallDropsToys", kDefaultCloseCallDropsToys))
 				{
 					return true;
@@ -487,7 +487,7 @@ public partial class Puzzle : BaseBehaviour
 			}
 			case Puzzle_Character.Character.Max:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallScore", kDefaultCloseCallScore))
+				if(remainingObjectiveCount <= Config.getValue("CloseCallScore", kDefaultCloseCallScore))
 				{
 					return true;
 				}
@@ -495,14 +495,14 @@ public partial class Puzzle : BaseBehaviour
 			}
 			case Puzzle_Character.Character.Leonard:
 			{
-				if(maxObjectiveCount > manager.NumTotalObjectives * Config.getValue("CloseCallRecipeCountMultiplier", 4))
+				if(remainingObjectiveCount > manager.NumTotalObjectives * Config.getValue("CloseCallRecipeCountMultiplier", 4))
 					return false;
 
 				return manager.AreIndividualObjectivesClose(Config.getValue("CloseCallRecipes", 7));
 			}
 			case Puzzle_Character.Character.Mel:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallSquirrels", 3))
+				if(remainingObjectiveCount <= Config.getValue("CloseCallSquirrels", 3))
 				{
 					return true;
 				}
@@ -511,7 +511,7 @@ public partial class Puzzle : BaseBehaviour
 			// Snow's default should be he's about to match his final reveal set
 			case Puzzle_Character.Character.Snowball:
 			{
-				if(maxObjectiveCount <= Config.getValue("CloseCallReveals", 2) ||
+				if(remainingObjectiveCount <= Config.getValue("CloseCallReveals", 2) ||
 				   CountRemainingObstacles() <= Config.getValue("CloseCallRevealObstacles", 5))
 				{
 					return true;

@@ -429,34 +429,34 @@ public class UIOutOfMoves : UILeashDialog
 
 
             ObjectiveManager om = ObjectiveManager.get;
-            int active = 0, total = 0;
-            om.CalcTotalObjectiveCounts(ref active, ref total);
+            int totalObjectives = 0, remainingObjectives = 0;
+            om.CalcTotalObjectiveCounts(ref totalObjectives, ref remainingObjectives);
 
-            if (total != 1)
+            if (remainingObjectives != 1)
             {
 
                 switch (Puzzle.get.GetCharacter())
                 {
                     case Puzzle_Character.Character.Chloe:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseChloe", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseChloe", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Duke:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseDuke", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseDuke", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Gidget:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseGidget", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseGidget", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Leonard:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseLeonard", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseLeonard", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Max:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMax", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMax", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Mel:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMel", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMel", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Snowball:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseSnowball", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseSnowball", remainingObjectives);
                         break;
                     default:
                         break;
@@ -467,25 +467,25 @@ public class UIOutOfMoves : UILeashDialog
                 switch (Puzzle.get.GetCharacter())
                 {
                     case Puzzle_Character.Character.Chloe:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseChloe_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseChloe_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Duke:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseDuke_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseDuke_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Gidget:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseGidget_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseGidget_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Leonard:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseLeonard_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseLeonard_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Max:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMax_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMax_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Mel:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMel_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseMel_Singular", remainingObjectives);
                         break;
                     case Puzzle_Character.Character.Snowball:
-                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseSnowball_Singular", total);
+                        so_close_text = PetsLocalization.CreateLocString(kStringLib, "#SoCloseSnowball_Singular", remainingObjectives);
                         break;
                     default:
                         break;
