@@ -30,9 +30,6 @@ namespace leash.game {
     private GameObject m_GO;
     private MonoBehaviour m_Component;
 
-    private class CoroutineHost : MonoBehaviour {
-    }
-
     public CoroutineManager() {
     }
 

@@ -70,7 +70,7 @@ namespace leash.core.subsystems
 
 			m_PumpObject = new GameObject( typeof(T).Name );
 			UnityEngine.Object.DontDestroyOnLoad( m_PumpObject );
-			MonoBehaviour pump = m_PumpObject.AddComponent<SubsystemContainerPump>();
+			MonoBehaviour pump = m_PumpObject.AddComponent<CoroutineHost>();
 			pump.StartCoroutine( InitializeCoroutine( initializationCompleteCallback ) );
 		}
 
@@ -163,8 +163,8 @@ namespace leash.core.subsystems
 		}
 	}
 
-	// Runs a container's initialization coroutine: Unity adds no bare MonoBehaviour.
-	internal class SubsystemContainerPump : MonoBehaviour
+	// Runs the coroutines of code that is no MonoBehaviour (a container's initialization, the coroutine manager's): Unity adds no bare MonoBehaviour.
+	internal class CoroutineHost : MonoBehaviour
 	{
 	}
 }
