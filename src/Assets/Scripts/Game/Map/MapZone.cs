@@ -67,6 +67,9 @@ public class MapZone : MonoBehaviour
 	private ContentEndGate m_EndGate;
     private int m_SetIndex;
 
+    // The spline's length between two nodes (a zone of one node has none).
+    private float SplineSectionSize { get { return m_NodeCount > 1 ? 1f / (m_NodeCount - 1) : 0f; } }
+
     public IEnumerator SetupNodes(int setIndex, int firstNodeIndex, int lastVisibleNodeIndex)
     {
 		m_SetIndex = setIndex;
@@ -287,7 +290,7 @@ public class MapZone : MonoBehaviour
             done = m_RibbonMesh.UpdateJiggleAnimation(SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
             for( int i = 0; i < m_Nodes.Count; ++i )
             {
-                m_Nodes[i].transform.position = m_RibbonMesh.GetSplinePositionAtT(m_NodeCount > 1 ? 1f / (m_NodeCount - 1) * i : 0f, SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
+                m_Nodes[i].transform.position = m_RibbonMesh.GetSplinePositionAtT(SplineSectionSize * i, SagaMap.Get.m_JiggleTime, SagaMap.Get.m_JigglePropagationSpeed, SagaMap.Get.m_JiggleAnimation);
             }
             yield return null;
         }
@@ -309,7 +312,7 @@ public class MapZone : MonoBehaviour
         List<Vector3> orderedTrans = new List<Vector3>( m_NodeCount );
         for ( int i = 0; i < m_NodeCount; i++ )
         {         
-             orderedTrans.Add(m_RibbonMesh.GetSplinePositionAtT(m_NodeCount > 1 ? 1f / (m_NodeCount - 1) * i : 0f));
+             orderedTrans.Add(m_RibbonMesh.GetSplinePositionAtT(SplineSectionSize * i));
         }
         return orderedTrans;
     }
@@ -331,7 +334,7 @@ public class MapZone : MonoBehaviour
             meshRendererComponent.material = SagaMap.Get.m_RibbonMaterial;
         }
 
-        float splineSectionSize = m_NodeCount > 1 ? 1f / (m_NodeCount - 1) : 0f;
+        float splineSectionSize = SplineSectionSize;
         float ribbonUnlockSplineT = m_HighestUnlockedNode * splineSectionSize;
 
         m_RibbonMesh.Build(
