@@ -55,10 +55,6 @@ public class UIVideoAdButton : BaseBehaviour
         );
     }
 
-    public void OnDisable()
-    {
-    }
-
     public void OnDestroy()
     {
         if (m_EventBank != null)
