@@ -134,6 +134,51 @@ namespace Pets.Tests.Core
 			}
 			Assert.Equal("after handle", log[log.Count - 1]);
 			Assert.True(queue.IsComplete);
+
+			// A job that yields one already complete goes on.
+			Job again = queue.Add(WaitsOn(log, main, handle));
+			for (int frame = 0; frame < 5; frame++)
+			{
+				queue.RunSynchronously();
+			}
+			Assert.True(again.IsComplete);
+		}
+
+		// A coroutine that adds a job and then yields it: on the worker threads, the job runs each of its steps, one thread at a
+		// time, before it is complete.
+		[Fact]
+		public void AJobAddedAndThenYieldedRunsEveryStepOnWorkerThreads()
+		{
+			var queue = new JobQueue();
+			int steps = 0;
+			var slow = new Job { Coroutine = Slow(() => Interlocked.Increment(ref steps)) };
+			queue.Add(AddsThenWaits(queue, slow));
+			queue.Start(2);
+			DateTime deadline = DateTime.UtcNow.AddSeconds(10);
+			while (!queue.IsComplete && DateTime.UtcNow < deadline)
+			{
+				Thread.Sleep(10);
+			}
+			queue.Dispose();
+
+			Assert.True(slow.IsComplete);
+			Assert.Equal(5, steps);
+		}
+
+		private static IEnumerator AddsThenWaits(JobQueue queue, Job job)
+		{
+			queue.Add(job);
+			yield return job;
+		}
+
+		private static IEnumerator Slow(Action step)
+		{
+			for (int count = 0; count < 5; count++)
+			{
+				Thread.Sleep(20);
+				step();
+				yield return null;
+			}
 		}
 
 		private class PingEvent : ZGameEvent
@@ -152,6 +197,24 @@ namespace Pets.Tests.Core
 			ZEventSystem.Raise(new PingEvent { Value = 2 });
 
 			Assert.Equal(new[] { 1 }, heard);
+		}
+
+		// A listener that throws ends its event's post: what is added or removed after it takes effect at once.
+		[Fact]
+		public void ZEventSystemAddsAndRemovesListenersAfterOneThatThrew()
+		{
+			ZEventSystem.EventDelegate<PingEvent> thrower = e => throw new InvalidOperationException();
+			ZEventSystem.AddListener(thrower);
+			Assert.ThrowsAny<Exception>(() => ZEventSystem.Raise(new PingEvent { Value = 1 }));
+			ZEventSystem.RemoveListener(thrower);
+
+			var heard = new List<int>();
+			ZEventSystem.EventDelegate<PingEvent> listener = e => heard.Add(e.Value);
+			ZEventSystem.AddListener(listener);
+			ZEventSystem.Raise(new PingEvent { Value = 2 });
+			ZEventSystem.RemoveListener(listener);
+
+			Assert.Equal(new[] { 2 }, heard);
 		}
 
 		private enum Phase { Idle, Running }

@@ -73,6 +73,11 @@ namespace leash.core.jobs
 		/// <param name="other"></param>
 		public void DependsOn(Job other)
 		{
+			if(other.IsComplete)
+			{
+				// Its Complete has run: nothing would remove it again
+				return;
+			}
 			m_Dependencies.Add(other);
 			other.m_Dependents.Add(this);
 		}
@@ -175,6 +180,17 @@ namespace leash.core.jobs
 			Add(job);
 
 			return job;
+		}
+
+		/// <summary>
+		/// Has the job been added (it is pending, waiting, running or complete)
+		/// </summary>
+		internal bool Contains(Job job)
+		{
+			lock(m_AllJobs)
+			{
+				return m_AllJobs.Contains(job);
+			}
 		}
 
 		public void Add(Job job)
@@ -566,7 +582,10 @@ namespace leash.core.jobs
 			{
 				var dependentJob = (Job)coroutineResult;
 				job.DependsOn(dependentJob);
-				queue.Add(dependentJob);
+				if (!queue.Contains(dependentJob))
+				{
+					queue.Add(dependentJob);
+				}
 				queue.Add(job);
 				return true;
 			}
@@ -575,7 +594,10 @@ namespace leash.core.jobs
 				foreach (var dependentJob in (IEnumerable<Job>)coroutineResult)
 				{
 					job.DependsOn(dependentJob);
-					queue.Add(dependentJob);
+					if (!queue.Contains(dependentJob))
+					{
+						queue.Add(dependentJob);
+					}
 				}
 				queue.Add(job);
 				return true;
