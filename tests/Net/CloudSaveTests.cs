@@ -97,6 +97,57 @@ namespace Pets.Tests.Net
 			Assert.Equal(new[] { eStates.title, eStates.Sync, eStates.map }, states);
 		}
 
+		// A save queued through the Parse wrapper (as the debug resets queue one) ends when the server has answered it, a
+		// success; after a switch of Parse user outside the queue, the next queued save still ends with its own answer (offline,
+		// a failure).
+		[Fact]
+		public void AQueuedSaveEndsWithTheServersAnswerAlsoAfterASwitchOfUser()
+		{
+			UserGame.StartOnTheMap();
+			string userId = Authentication.Session.UserID;
+			List<CParseOperationEvent> ended = new List<CParseOperationEvent>();
+			ZEventSystem.EventDelegate<CParseOperationEvent> onEnded = e =>
+			{
+				if (e.Operation == CParseWrapper.EOperation.SaveData)
+				{
+					ended.Add(e);
+				}
+			};
+			ZEventSystem.AddListener(onEnded);
+			int saves = ParseSaves(userId);
+
+			CParseWrapper.QueueOperationIfNecessary(CParseWrapper.EOperation.SaveData);
+			UserGame.RunUntil(() => ended.Count == 1);
+			Assert.True(ended[0].Result);
+			Assert.Equal(saves + 1, ParseSaves(userId));
+
+			zFriendFlixUser.instance.StartCoroutine(CParseWrapper.LoginAsDifferentParseUserCR(userId, new CParseWrapper.CParseOperationResult(), false));
+			Assert.True(Program.Play("offline"));
+			CParseWrapper.QueueOperationIfNecessary(CParseWrapper.EOperation.SaveData);
+			UserGame.RunUntil(() => ended.Count == 2);
+			ZEventSystem.RemoveListener(onEnded);
+			Assert.False(ended[1].Result);
+		}
+
+		// An immediate cloud call made with credentials of its own goes out under them.
+		[Fact]
+		public void ACloudCallGoesOutUnderTheCredentialsItIsGiven()
+		{
+			UserGame.StartOnTheMap();
+
+			ZParseOperation call = CParseWrapper.CloudCall("ping", new System.Collections.Hashtable(), 0, null, new CParseCredentials("test-app", "test-key"));
+			UserGame.RunUntil(() => call.IsDone);
+
+			GameServerStandIn.RecordedRequest sent = Assert.Single(UserGame.Server.RequestsTo("/parse/functions/ping"));
+			Assert.Equal("test-app", sent.Headers["X-Parse-Application-Id"]);
+			Assert.Equal("test-key", sent.Headers["X-Parse-REST-API-Key"]);
+		}
+
+		private static int ParseSaves(string userId)
+		{
+			return TestEngine.Server.RequestsTo("/rest/user/" + userId).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == "Parse Save Operation");
+		}
+
 		private static int SyncSaves()
 		{
 			return Authentication.Session == null ? 0 : TestEngine.Server.RequestsTo("/rest/user/" + Authentication.Session.UserID).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == "Low-mem device sync state");
