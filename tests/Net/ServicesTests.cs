@@ -104,7 +104,28 @@ namespace Pets.Tests.Net
 			GameServerStandIn.RecordedRequest sent = UserGame.Server.RequestsTo("/loggly/")[0];
 			Assert.Equal("POST", sent.Method);
 			Assert.StartsWith("/loggly/bulk/", sent.Path);
-			Assert.DoesNotContain("\"logLevel\":2", string.Join("", UserGame.Server.RequestsTo("/loggly/").ConvertAll(r => r.Text)));
+			Assert.DoesNotContain("\"logLevel\":\"Info\"", string.Join("", UserGame.Server.RequestsTo("/loggly/").ConvertAll(r => r.Text)));
+		}
+
+		// An app config that turns Loggly on without filters: the logger still sends the lines it gathers, every one (its filter
+		// check includes them all then). It sends on a line logged once its interval is over: here a warning each second.
+		[Fact]
+		public void WithoutLogFiltersLogglySendsEveryLine()
+		{
+			UserGame.StartOnTheMap(() => UserGame.EditAppConfig(c => c.Remove("logFilterInfos")));
+			LogEmitter log = new LogEmitter(LogGroups.App, "ServicesTests");
+			System.DateTime next = System.DateTime.UtcNow;
+
+			UserGame.RunUntil(() =>
+			{
+				if (System.DateTime.UtcNow > next)
+				{
+					log.Warning("WithoutLogFilters", "a warning");
+					next = System.DateTime.UtcNow.AddSeconds(1);
+				}
+				return UserGame.Server.RequestsTo("/loggly/").Exists(r => r.Text.Contains("a warning"));
+			});
+			Assert.Contains("\"logLevel\":\"Info\"", string.Join("", UserGame.Server.RequestsTo("/loggly/").ConvertAll(r => r.Text)));
 		}
 	}
 }

@@ -125,7 +125,7 @@ namespace leash.core.logging
                 }
             }
 
-            if (!s_QueueEmpty && m_Filters.Count > 0 && TimeManager.Instance.TimeInMilliseconds - m_LastProcessTime > m_processInterval)
+            if (!s_QueueEmpty && TimeManager.Instance.TimeInMilliseconds - m_LastProcessTime > m_processInterval)
             {
                 Samite.ExecuteOnWorkerThread(ProcessLogEvents);
                 m_LastProcessTime = TimeManager.Instance.TimeInMilliseconds;
