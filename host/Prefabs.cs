@@ -653,7 +653,7 @@ namespace Host
 					environment.m_SceneCamera.gameObject.AddComponent<Animator>().runtimeAnimatorController = shake;
 					environment.m_SceneCamera.gameObject.AddComponent<CameraShake>();
 					environment.m_CenterAnchor = go.transform;
-					// The scene's backdrop, behind the board: as wide as the camera's view (on start and when the screen turns).
+					// The scene's backdrop, behind the board: as wide and as high as the camera's view (on start and when the screen turns).
 					GameObject backdrop = Child(go, "Backdrop");
 					backdrop.transform.localPosition = new Vector3(0, 0, -10);
 					backdrop.AddComponent<ScaleToFitCamera>().m_Camera = environment.m_SceneCamera;

@@ -78,7 +78,7 @@ namespace Pets.Tests.LocAudio
 
 		// The puzzle scene's backdrop (the host's Puzzle/PuzzleScene) spans its camera's view where it stands.
 		[Fact]
-		public void ThePuzzleScenesBackdropTakesItsCamerasWidth()
+		public void ThePuzzleScenesBackdropTakesItsCamerasWidthAndHeight()
 		{
 			using PuzzleBoard board = PuzzleBoard.Start();
 			Camera camera = ZEnvironment.get.m_SceneCamera;
@@ -86,8 +86,9 @@ namespace Pets.Tests.LocAudio
 			float fDistance = Vector3.Distance(backdrop.position, camera.transform.position);
 
 			float fWidth = Vector3.Distance(camera.ViewportToWorldPoint(new Vector3(1, 0.5f, fDistance)), camera.ViewportToWorldPoint(new Vector3(0, 0.5f, fDistance)));
+			float fHeight = Vector3.Distance(camera.ViewportToWorldPoint(new Vector3(0.5f, 1, fDistance)), camera.ViewportToWorldPoint(new Vector3(0.5f, 0, fDistance)));
 			Assert.Equal(fWidth, backdrop.localScale.x, 3);
-			Assert.Equal(fWidth, backdrop.localScale.y, 3);	// unlimited, its height follows its width
+			Assert.Equal(fHeight, backdrop.localScale.y, 3);	// unlimited: the view's height
 		}
 
 		// The FX on the piece whose tint is the piece's FX color.

@@ -43,7 +43,7 @@ public class ScaleToFitCamera : MonoBehaviour
         float height = 2.0f * Mathf.Tan(0.5f * m_Camera.fieldOfView * Mathf.Deg2Rad) * distance;
         float width = height * m_Camera.aspect;
 
-        height = m_LimitHeightScale ? Mathf.Min(width, m_MaxHeightScale) : width;
+        height = m_LimitHeightScale ? Mathf.Min(height, m_MaxHeightScale) : height;
 
         transform.localScale = new Vector3(width,  height, 1.0f);
     }
