@@ -1210,8 +1210,8 @@ namespace Host
 					powerups.m_ButtonParents = new List<GameObject> { Child(powerups.gameObject, "Slot0"), Child(powerups.gameObject, "Slot1"), Child(powerups.gameObject, "Slot2") };
 				}
 			},
-			// The viral gate (its map node): while locked, the chapter's quest (Quest) or a bypass for coins (Bypass, its
-			// price in Cost); once open, on to the next chapter (Next).
+			// The viral gate (its map node): while locked, the chapter's quest (Quest), a bypass for coins (Bypass, its
+			// price in Cost) or Facebook's friends (Facebook: a prompt to connect); once open, on to the next chapter (Next).
 			{ UIDialogType.ViralPopup, go =>
 				{
 					ViralGatePopup gate = go.AddComponent<ViralGatePopup>();
@@ -1228,6 +1228,7 @@ namespace Host
 					Label(gate.m_PercentOffSticker, "Percent");
 					gate.m_BypassButton = DialogButton(gate.m_IncompleteRoot, "Bypass", gate, "BuyViralGatePass");
 					DialogButton(gate.m_IncompleteRoot, "Quest", gate, "StartNextQuest");
+					DialogButton(gate.m_IncompleteRoot, "Facebook", gate, "FacebookClicked");
 					DialogButton(gate.m_CompletedRoot, "Next", gate, "GoToNextChapter");
 					DialogButton(go, "Close", gate, "CancelDialog");
 					// Its quest pane (UIPrePostQuest): a recipe per quest of the chapter (revealed, done, or just done after the

@@ -74,6 +74,21 @@ namespace Pets.Tests.User
 			UserGame.RunUntil(() => popup == null);
 		}
 
+		// Not connected to Facebook, the gate's Facebook button queues a prompt to connect (shown once the gate's popup is
+		// closed); Connect logs in.
+		[Fact]
+		public void TheClosedGatesFacebookButtonConnectsToFacebook()
+		{
+			ViralGatePopup popup = OpenTheClosedGatesPopup();
+			Assert.True(Host.Program.Play("press " + Host.Program.PathOf(popup.m_IncompleteRoot.transform) + "/Facebook"));
+			Assert.True(Host.Program.Play("press UIGlobal/DialogParent/ViralPopup(Clone)/Close"));	// the prompt waits its turn
+			string connect = "UIGlobal/DialogParent/SmallTwoButtonDialog(Clone)/Choices/Choice0";
+			Puzzle.PuzzleBoard.WaitForButton(connect);
+			Assert.True(Host.Program.Play("press " + connect));
+
+			UserGame.RunUntil(() => Facebook.Unity.FB.IsLoggedIn);
+		}
+
 		// ViralGatePopupChoice, a quest's choice on the gate's popup: choosing it selects that quest level of the chapter
 		// and opens its pre-round popup (UIManager.TryQuest), whose Play plays it. (No prefab of the host holds a choice:
 		// the test puts one on the popup.)

@@ -339,6 +339,7 @@ public class ViralGatePopup : UILeashDialog
             yes.m_Action = () =>
             {
                 SendFBTelemetry(FB_PromptResponse.Yes);
+                leash.game.facebook.FacebookUtil.Login(leash.game.facebook.LoginLocation.ConnectPrompt);
             };
 
             var no = new ScreenDialog.ButtonOption();
