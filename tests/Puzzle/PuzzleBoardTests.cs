@@ -554,9 +554,38 @@ namespace Pets.Tests.Puzzle
 			Assert.Equal(5, info.GameboardHeight);
 			Assert.Equal(4, info.NumberOfFillColors);
 			Assert.Equal(1000, info.OneStarRequirement);
+			Assert.Equal(0, info.Data["RequiredCarrots2x1"]);	// exported under each count's own name
 		}
 
 		// Rules and error paths.
+
+		// Play on the pre-round popup while a toggle group holds the game's input (ToggleGroups' lock): the popups still go
+		// and the round starts.
+		[Fact]
+		public void PlayWhileTheInputIsHeldClosesThePopupsAndStartsTheRound()
+		{
+			try
+			{
+				using PuzzleBoard board = PuzzleBoard.Start(onThePopup: () => ToggleGroups.m_AllowInput = false);
+				Assert.False(UIPopupManager.Instance.IsPopupShowing());
+			}
+			finally
+			{
+				ToggleGroups.m_AllowInput = true;
+			}
+		}
+
+		// Above and below on the board go by row (up is row minus one), whatever the columns: IsAbove(other), the other is
+		// above it.
+		[Fact]
+		public void APositionIsAboveOrBelowAnotherByItsRow()
+		{
+			CRPair crC2 = new CRPair("c2");
+			Assert.True(crC2.IsAbove(new CRPair("d1")));
+			Assert.False(crC2.IsAbove(new CRPair("b3")));
+			Assert.True(crC2.IsBelow(new CRPair("b3")));
+			Assert.False(crC2.IsBelow(new CRPair("d1")));
+		}
 
 		[Fact]
 		public void ASwapWithoutAMatchSwapsBackAndSpendsNoMove()

@@ -239,8 +239,8 @@ namespace leash.game.logging
 
     public int RequiredCarrots2x1
     {
-      get { return (int)GetData("RequiredCarrots1x1"); }
-      protected set { m_Data["RequiredCarrots1x1"] = value; }
+      get { return (int)GetData("RequiredCarrots2x1"); }
+      protected set { m_Data["RequiredCarrots2x1"] = value; }
     }
 
     public int RequiredCarrots3x2
