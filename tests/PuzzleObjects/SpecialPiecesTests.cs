@@ -33,6 +33,19 @@ namespace Pets.Tests.PuzzleObjects
 			return board.Raised<T>();
 		}
 
+		// Taking the special logic off a piece that has none (as a triggered mod does) leaves it a plain piece.
+		[Fact]
+		public void RemovingTheSpecialLogicOfAPlainPieceLeavesItPlain()
+		{
+			using PuzzleBoard board = PuzzleBoard.Start();
+			PuzzlePiece pp = board.Puzzle.GetPiece(new CRPair("a0"));
+
+			pp.RemoveSPLMod();
+
+			Assert.Equal(PuzzlePieceMod.eTypes.invalid, pp.specialPieceLogicType);
+			Assert.Empty(board.BoardErrors());
+		}
+
 		[Fact]
 		public void AMatchOfFourMergesIntoALineClearPieceOfItsColor()
 		{
