@@ -22,6 +22,22 @@ namespace Pets.Tests.UI
 			Assert.StartsWith("An internet connection is required", UIRig.Text(ok, "Description"));
 		}
 
+		// The player's saved data found unreadable: the game tells the player once.
+		[Fact]
+		public void AnUnreadableSaveIsToldInOneOkDialog()
+		{
+			Pets.Tests.User.UserGame.StartOnTheMap();
+			int told = 0;
+			ZEventSystem.EventDelegate<DisplayOkSystemDialog> onTold = e => told++;
+			ZEventSystem.AddListener(onTold);
+
+			ZHockeyApp.IsGameCorrupt = true;
+			StandIn.RunFrames(10);
+			ZEventSystem.RemoveListener(onTold);
+
+			Assert.Equal(1, told);
+		}
+
 		[Fact]
 		public void AYesNoSystemDialogIsANativeAlertWhoseAnswerGoesToTheCallback()
 		{
