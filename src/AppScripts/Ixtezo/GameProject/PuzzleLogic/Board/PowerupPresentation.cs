@@ -2,7 +2,8 @@ using UnityEngine;
 
 /// <summary>
 /// The presentation of an in-game powerup while the player picks its target on the board: it starts when the
-/// powerup is selected (PowerupActivationStart, and PowerupHammerStart for a hammer), builds the powerup's activation
+/// powerup is selected (PowerupActivationStart, and PowerupHammerStart: the board's use flow raises the hammer's
+/// presentation events for every in-game powerup, as PowerupHammerCancelSelect and PowerupHammerSmash), builds the powerup's activation
 /// screen (its m_PresActivationScreen), shows its cancel button while the player may still cancel, and ends when killed
 /// (the powerup is cancelled) or when the powerup's activation finishes (it is used).
 /// </summary>
