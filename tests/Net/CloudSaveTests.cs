@@ -86,7 +86,7 @@ namespace Pets.Tests.Net
 				Assert.True(Program.Play("press " + play));
 				Puzzle.PuzzleBoard.WaitForButton("UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim");	// the login promotion's credit
 				Assert.True(Program.Play("press UIGlobal/AboveLoadingScreenParent/CreditConfirm(Clone)/Claim"));
-				UserGame.RunUntil(() => states.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null && SyncSaves() > 0);
+				UserGame.RunUntil(() => states.LastOrDefault() == eStates.map && GameObject.Find("pfr_map(Clone)") != null && Saves("Low-mem device sync state") > 0);
 			}
 			finally
 			{
@@ -114,12 +114,12 @@ namespace Pets.Tests.Net
 				}
 			};
 			ZEventSystem.AddListener(onEnded);
-			int saves = ParseSaves(userId);
+			int saves = Saves("Parse Save Operation");
 
 			CParseWrapper.QueueOperationIfNecessary(CParseWrapper.EOperation.SaveData);
 			UserGame.RunUntil(() => ended.Count == 1);
 			Assert.True(ended[0].Result);
-			Assert.Equal(saves + 1, ParseSaves(userId));
+			Assert.Equal(saves + 1, Saves("Parse Save Operation"));
 
 			zFriendFlixUser.instance.StartCoroutine(CParseWrapper.LoginAsDifferentParseUserCR(userId, new CParseWrapper.CParseOperationResult(), false));
 			Assert.True(Program.Play("offline"));
@@ -143,14 +143,10 @@ namespace Pets.Tests.Net
 			Assert.Equal("test-key", sent.Headers["X-Parse-REST-API-Key"]);
 		}
 
-		private static int ParseSaves(string userId)
+		// The player's saves to the server at the save point.
+		private static int Saves(string savePoint)
 		{
-			return TestEngine.Server.RequestsTo("/rest/user/" + userId).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == "Parse Save Operation");
-		}
-
-		private static int SyncSaves()
-		{
-			return Authentication.Session == null ? 0 : TestEngine.Server.RequestsTo("/rest/user/" + Authentication.Session.UserID).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == "Low-mem device sync state");
+			return Authentication.Session == null ? 0 : TestEngine.Server.RequestsTo("/rest/user/" + Authentication.Session.UserID).Count(r => r.Headers.ContainsKey(UserGamestate.kSavePointHeader) && r.Headers[UserGamestate.kSavePointHeader] == savePoint);
 		}
 	}
 }
