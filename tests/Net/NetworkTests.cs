@@ -89,6 +89,13 @@ namespace Pets.Tests.Net
 			Assert.Equal(server.Country, session.Country);
 			Assert.True(announced);
 			Assert.Equal(SystemInfo.deviceUniqueIdentifier, (string)Newtonsoft.Json.Linq.JObject.Parse(server.RequestsTo(Authentication.kLoginEndpoint)[0].Text)["deviceId"]);
+
+			// The server also lists an account of a kind this version doesn't know: the sign-in keeps the others.
+			server.LinkIdentity(session.UserID, "twitter", "t-1");
+			server.LinkIdentity(session.UserID, "facebook", "f-1");
+			Authentication.Logout();
+			session = SignIn();
+			Assert.Equal("f-1", Assert.Single(session.SocialIdentities).ExternalID);
 		}
 
 		[Fact]

@@ -103,11 +103,16 @@ public static partial class Authentication
 				{
 					foreach ( IdentityDTO identity in answer.identities )
 					{
+						IdentityType type;
+						if ( !Enum.TryParse( identity.type, true, out type ) )
+						{
+							continue;	// a kind of account this version doesn't know
+						}
 						UserIdentity ui = new UserIdentity();
 						ui.ID = identity.id;
 						ui.UserID = answer.userId;
 						ui.ExternalID = identity.externalId;
-						ui.Type = (IdentityType)Enum.Parse( typeof(IdentityType), identity.type, true );
+						ui.Type = type;
 						session.SocialIdentities.Add( ui );
 					}
 				}
