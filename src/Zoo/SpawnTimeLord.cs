@@ -50,27 +50,32 @@ public static class SpawnTimeLord
 
 		private IEnumerator crRun(MonoBehaviour owner)
 		{
-			if (m_PreTask != null)
+			try
 			{
-				m_PreTask();
-			}
+				if (m_PreTask != null)
+				{
+					m_PreTask();
+				}
 
-			if (m_fDuration > 0f)
+				if (m_fDuration > 0f)
+				{
+					yield return new WaitForSeconds(m_fDuration);
+				}
+
+				if (m_OnTask != null)
+				{
+					m_OnTask(this);
+				}
+
+				if (m_PostTask != null)
+				{
+					m_PostTask();
+				}
+			}
+			finally
 			{
-				yield return new WaitForSeconds(m_fDuration);
+				m_RunningOwners.Remove(owner);	// also when a task throws, so the owner can run it again
 			}
-
-			if (m_OnTask != null)
-			{
-				m_OnTask(this);
-			}
-
-			if (m_PostTask != null)
-			{
-				m_PostTask();
-			}
-
-			m_RunningOwners.Remove(owner);
 		}
 	}
 }
